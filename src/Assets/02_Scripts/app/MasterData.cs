@@ -1,0 +1,5 @@
+namespace app {
+	public class MasterData {
+		public int seed { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace app {
+	public class MessageConverter : MonoBehaviour {
+		private TextAsset csvFile { get; set; }
+
+		void Start() {
+		}
+	}
+}

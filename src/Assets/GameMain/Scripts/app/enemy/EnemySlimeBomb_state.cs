@@ -1,0 +1,7 @@
+namespace app
+{
+    public partial class EnemySlimeBomb
+    {
+        static int[] stateHashes;
+    }
+}

@@ -1,0 +1,10 @@
+namespace app
+{
+    public partial class EnemySlime
+    {
+
+
+        static int[] stateHashes;
+
+    }
+}

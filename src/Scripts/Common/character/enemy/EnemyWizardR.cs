@@ -1,0 +1,45 @@
+using System;
+using UnityEngine;
+using DG.Tweening;
+using DG.Tweening.Core;
+using DG.Tweening.Plugins.Options;
+using EasingLerps;
+using app.bullet;
+using app.character.action;
+using app.draw;
+using app.game.collision;
+using app.gamemodel.action;
+using app.manager;
+using app.physics;
+using app;
+using Extentions;
+using UnityEngine.Serialization;
+
+namespace app
+{
+	public class EnemyWizardR : EnemyWizard
+	{
+		protected override void Awake()
+		{
+			base.Awake();
+
+			var seqAttack = new Sequence().
+				add( createBullet ).
+				wait( 60 ).//1秒
+				add( createBullet )
+				;
+			createState((int)EWState.AttackA).
+				addSetupEvent(setupTargetDirection).
+				add(new PlayAnimation3(MultiAnimationHashes.Attack)).
+				add(seqAttack).
+				addThinkFinishedEvent(()=>setState(EWState.AttackEnd));
+		}
+
+		void createBullet()
+		{
+			var angle = moveDirection;
+			requestBullet( BulletData.Index.EnemyWizard, cog, angle.angleTowards( getPlayerDirection(), 90.0f.deg2rad() ) );
+		}
+		
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace app.gui
+{
+    public class GUIPortionShop : MonoBehaviour
+    {
+    }
+}

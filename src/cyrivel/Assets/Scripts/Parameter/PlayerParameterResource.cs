@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace app
+{
+    [CreateAssetMenu(menuName = "Resource/PlayerParameterResource", fileName = "PlayerParameterResource")]
+    public class PlayerParameterResource : CharacterParameterResource
+    {
+    }
+}
