@@ -1,0 +1,79 @@
+// The scene table: what each scene that the code loads holds at its root (Unity scenes are not here).
+// Component types are found by name in Assembly-CSharp, so the table compiles while a class is out of the build.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        // One root object of a scene: its name, its components (class names), values the scene sets before Awake.
+        public record Root(string name, string[] types, Action<GameObject> setup = null);
+
+        static Root root(string name, params string[] types) => new Root(name, types.Length == 0 ? new[] { name } : types);
+
+        public static readonly Dictionary<string, Root[]> table = new Dictionary<string, Root[]>
+        {
+            ["Title"] = new[] { root("GUITitle"), root("AppInput") },
+            ["Loading"] = new[] { root("LoadingManager") },
+            ["FatalError"] = new[] { root("FatalErrorHandler") },
+        };
+
+        static Dictionary<string, Type> types;
+
+        public static Assembly game => Assembly.Load("Assembly-CSharp");
+
+        // A class of the game by its name ("GUITitle") or full name ("app.GUITitle"); null when it is out of the build.
+        public static Type type(string name)
+        {
+            if (types == null)
+            {
+                types = new Dictionary<string, Type>();
+                foreach (var t in game.GetTypes())
+                {
+                    types.TryAdd(t.FullName, t);
+                    types.TryAdd(t.Name, t);
+                }
+            }
+            return types.TryGetValue(name, out var found) ? found : null;
+        }
+
+        // Sets a field or property (static when `go` has no such component) of the game's class `typeName`.
+        public static void set(GameObject go, string typeName, string member, object value)
+        {
+            var t = type(typeName);
+            if (t == null) { Console.Error.WriteLine($"host: no class {typeName}"); return; }
+            object target = go.transform.GetComponents<Component>().FirstOrDefault(t.IsInstanceOfType);
+            const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+            var f = t.GetField(member, all);
+            var p = t.GetProperty(member, all);
+            var mt = f?.FieldType ?? p?.PropertyType;
+            if (mt == null) { Console.Error.WriteLine($"host: no member {typeName}.{member}"); return; }
+            if (mt.IsEnum && value is string s) value = Enum.Parse(mt, s);
+            if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
+        }
+
+        // Engine.sceneLoader: builds the roots of scene `name`.
+        public static void load(string name)
+        {
+            if (!table.TryGetValue(name, out var roots))
+            {
+                Console.Error.WriteLine($"host: scene {name} is not in the host's table");
+                return;
+            }
+            foreach (var r in roots)
+            {
+                var missing = r.types.Where(n => type(n) == null).ToList();
+                if (missing.Count > 0)
+                {
+                    Console.Error.WriteLine($"host: scene {name}: root {r.name} skipped, class {string.Join(", ", missing)} is out of the build");
+                    continue;
+                }
+                Engine.buildRoot(r.name, r.types.Select(type).ToArray(), r.setup);
+            }
+        }
+    }
+}

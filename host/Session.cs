@@ -1,0 +1,205 @@
+// One run of the game as the Unity player would start it, driven by the host's commands (DESIGN.md "The host's input").
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public class Session
+    {
+        readonly string saveDir;
+        TextWriter output = Console.Out;
+        bool started;
+
+        public Session(string saveDir)
+        {
+            this.saveDir = Path.GetFullPath(saveDir ?? "save");
+            reset();
+        }
+
+        // Resets the engine and the game's static object references left by an earlier session.
+        static void reset()
+        {
+            Engine.reset();
+            Joystick.hostPosition = Vector2.zero;
+            foreach (var t in Scenes.game.GetTypes().Where(t => !t.ContainsGenericParameters)
+                         .SelectMany(t => closedBases(t).Prepend(t)).Distinct())
+                foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsInitOnly && !f.IsLiteral && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
+                        f.SetValue(null, null);
+        }
+
+        // Constructed generic base classes of the game (Singleton<SystemManager> ...), whose statics are their own.
+        static System.Collections.Generic.IEnumerable<Type> closedBases(Type t)
+        {
+            for (var b = t.BaseType; b != null; b = b.BaseType)
+                if (b.IsConstructedGenericType && b.Assembly == t.Assembly) yield return b;
+        }
+
+        // The player's start: RuntimeInitializeOnLoadMethods before the first scene, the Title scene, those after.
+        public void start()
+        {
+            if (started) return;
+            started = true;
+            Directory.CreateDirectory(saveDir);
+            Application.setPersistentDataPath(saveDir);
+            Engine.sceneLoader = Scenes.load;
+            var inits = Scenes.game.GetTypes()
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
+                .Where(x => x.a != null && !x.m.ContainsGenericParameters).ToList();
+            bool after(RuntimeInitializeOnLoadMethodAttribute a) =>
+                (a.GetType().GetProperty("loadType")?.GetValue(a)?.ToString() ?? "AfterSceneLoad") == "AfterSceneLoad";
+            foreach (var x in inits.Where(x => !after(x.a))) guard(() => x.m.Invoke(null, null));
+            guard(() => SceneManager.LoadScene("Title"));
+            foreach (var x in inits.Where(x => after(x.a))) guard(() => x.m.Invoke(null, null));
+            frame();
+        }
+
+        // Runs the commands (one a line) and returns what `show` printed and the error lines.
+        public string run(string commands)
+        {
+            var sw = new StringWriter();
+            var old = output;
+            output = sw;
+            try
+            {
+                start();
+                foreach (var line in commands.Split('\n'))
+                    if (!exec(line)) break;
+            }
+            finally { output = old; }
+            return sw.ToString();
+        }
+
+        // One command, then one frame. False on `quit`.
+        public bool exec(string line)
+        {
+            var w = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0 || w[0].StartsWith("#")) return true;
+            string arg(int i) => w.Length > i ? w[i] : null;
+            switch (w[0])
+            {
+                case "quit": return false;
+                case "wait":
+                    for (int n = int.TryParse(arg(1), out var k) ? k : 1; n > 1; n--) frame();
+                    break;
+                case "click": click(arg(1)); break;
+                case "text":
+                    with<InputField>(arg(1), f => { f.text = arg(2) ?? ""; f.onEndEdit.Invoke(f.text); });
+                    break;
+                case "select":
+                    if (!float.TryParse(arg(2), NumberStyles.Float, CultureInfo.InvariantCulture, out var v)) { error($"select {arg(1)}: no number"); break; }
+                    var go = find(arg(1));
+                    if (go == null) break;
+                    if (go.GetComponent<Dropdown>() is Dropdown d && d) d.value = (int)v;
+                    else if (go.GetComponent<Slider>() is Slider s && s) s.value = v;
+                    else error($"select {arg(1)}: no Dropdown or Slider");
+                    break;
+                case "key":
+                    var down = arg(2) == "down";
+                    if (Enum.TryParse<KeyCode>(arg(1), out var key)) Input.setKey(key, down);
+                    else if (arg(1) != null) Input.setButton(arg(1), down);
+                    break;
+                case "stick":
+                    var xy = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                        .Select(a => float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : 0f).ToArray();
+                    Joystick.hostPosition = new Vector2(xy.ElementAtOrDefault(0), xy.ElementAtOrDefault(1));
+                    break;
+                case "show": show(arg(1)); break;
+                default: error($"unknown command: {w[0]}"); break;
+            }
+            frame();
+            return true;
+        }
+
+        void click(string path)
+        {
+            var go = find(path);
+            if (go == null) return;
+            var b = go.GetComponent<Button>();
+            var t = go.GetComponent<Toggle>();
+            if (b && b.interactable && go.activeInHierarchy) guard(() => b.onClick.Invoke());
+            else if (t && t.interactable && go.activeInHierarchy) guard(() => t.isOn = !t.isOn);
+            else error($"click {path}: not clickable");
+        }
+
+        void with<T>(string path, Action<T> act) where T : Component
+        {
+            var go = find(path);
+            if (go == null) return;
+            var c = go.GetComponent<T>();
+            if (c) guard(() => act(c));
+            else error($"{path}: no {typeof(T).Name}");
+        }
+
+        // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name.
+        GameObject find(string path)
+        {
+            var parts = (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
+            var level = Engine.roots().Where(g => g).ToList();
+            GameObject found = null;
+            foreach (var p in parts)
+            {
+                found = level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
+                if (found == null) { error($"unknown path: {path}"); return null; }
+                level = children(found).ToList();
+            }
+            if (found == null) error($"unknown path: {path}");
+            return found;
+        }
+
+        static System.Collections.Generic.IEnumerable<GameObject> children(GameObject go)
+        {
+            var t = go.transform;
+            for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i).gameObject;
+        }
+
+        // The look at the screen: active objects as an indented tree with their texts and values.
+        void show(string path)
+        {
+            var sb = new StringBuilder();
+            if (path == null) foreach (var r in Engine.roots().Where(g => g)) tree(r, 0, sb);
+            else if (find(path) is GameObject go) tree(go, 0, sb);
+            output.Write(sb.ToString());
+        }
+
+        static void tree(GameObject go, int depth, StringBuilder sb)
+        {
+            if (!go.activeSelf) return;
+            sb.Append(' ', depth * 2).Append(go.name);
+            if (go.GetComponent<InputField>() is InputField f && f) sb.Append(" [").Append(f.text).Append(']');
+            else if (go.GetComponent<Text>() is Text t && t) sb.Append(" \"").Append((t.text ?? "").Replace("\n", "\\n")).Append('"');
+            if (go.GetComponent<Toggle>() is Toggle tg && tg) sb.Append(tg.isOn ? " (on)" : " (off)");
+            if (go.GetComponent<Slider>() is Slider s && s) sb.Append(" =").Append(s.value.ToString(CultureInfo.InvariantCulture));
+            if (go.GetComponent<Dropdown>() is Dropdown d && d) sb.Append(" =").Append(d.value);
+            if (go.GetComponent<Button>() is Button b && b && !b.interactable) sb.Append(" (disabled)");
+            sb.Append('\n');
+            foreach (var c in children(go)) tree(c, depth + 1, sb);
+        }
+
+        void frame() => guard(Engine.step);
+
+        void error(string message) => output.WriteLine(message);
+
+        // Like Unity's console: an exception from game code is printed and the player goes on.
+        // run() also returns the first line of it.
+        void guard(Action act)
+        {
+            try { act(); }
+            catch (Exception e)
+            {
+                while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+                Console.Error.WriteLine($"{e.GetType().Name}: {e.Message}");
+                if (output != Console.Out) output.WriteLine($"exception {e.GetType().Name}: {e.Message}");
+                foreach (var l in (e.StackTrace ?? "").Split('\n').Take(4)) Console.Error.WriteLine(l.TrimEnd());
+            }
+        }
+    }
+}

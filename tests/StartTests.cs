@@ -1,0 +1,17 @@
+using Xunit;
+
+namespace Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void startsOnAnEmptySaveAndShows()
+        {
+            var save = Harness.newSave();
+            var screen = Harness.run("wait 5\nshow\n", save);
+            Assert.False(string.IsNullOrWhiteSpace(screen));
+            Assert.DoesNotContain("unknown", screen);
+            if (Host.Scenes.type("GUITitle") != null) Assert.Contains("GUITitle", screen);
+        }
+    }
+}
