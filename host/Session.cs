@@ -167,7 +167,7 @@ namespace Host
             var sb = new StringBuilder();
             if (path == null) foreach (var r in Engine.roots().Where(g => g)) tree(r, 0, sb);
             else if (find(path) is GameObject go) tree(go, 0, sb);
-            output.Write(sb.ToString());
+            output.Write(sb.Length > 0 ? sb.ToString() : "(nothing on the screen)\n");
         }
 
         static void tree(GameObject go, int depth, StringBuilder sb)
