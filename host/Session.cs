@@ -27,6 +27,7 @@ namespace Host
         static void reset()
         {
             Engine.reset();
+            Debug.unityLogger.logEnabled = true;
             Joystick.hostPosition = Vector2.zero;
             foreach (var t in Scenes.game.GetTypes().Where(t => !t.ContainsGenericParameters)
                          .SelectMany(t => closedBases(t).Prepend(t)).Distinct())
@@ -54,11 +55,11 @@ namespace Host
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
                 .Where(x => x.a != null && !x.m.ContainsGenericParameters).ToList();
-            bool after(RuntimeInitializeOnLoadMethodAttribute a) =>
-                (a.GetType().GetProperty("loadType")?.GetValue(a)?.ToString() ?? "AfterSceneLoad") == "AfterSceneLoad";
+            bool after(RuntimeInitializeOnLoadMethodAttribute a) => a.loadType == RuntimeInitializeLoadType.AfterSceneLoad;
             foreach (var x in inits.Where(x => !after(x.a))) guard(() => x.m.Invoke(null, null));
             guard(() => SceneManager.LoadScene("Title"));
             foreach (var x in inits.Where(x => after(x.a))) guard(() => x.m.Invoke(null, null));
+            reportErrors();
             frame();
         }
 
@@ -184,7 +185,18 @@ namespace Host
             foreach (var c in children(go)) tree(c, depth + 1, sb);
         }
 
-        void frame() => guard(Engine.step);
+        void frame()
+        {
+            guard(Engine.step);
+            reportErrors();
+        }
+
+        // Exceptions that the engine caught in life-cycle calls; it logs them itself unless the game turned logging off.
+        int seenErrors;
+        void reportErrors()
+        {
+            while (seenErrors < Engine.errors.Count) print(Engine.errors[seenErrors++], !Debug.unityLogger.logEnabled);
+        }
 
         void error(string message) => output.WriteLine(message);
 
@@ -196,10 +208,18 @@ namespace Host
             catch (Exception e)
             {
                 while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+                print(e, true);
+            }
+        }
+
+        void print(Exception e, bool toStderr)
+        {
+            if (toStderr)
+            {
                 Console.Error.WriteLine($"{e.GetType().Name}: {e.Message}");
-                if (output != Console.Out) output.WriteLine($"exception {e.GetType().Name}: {e.Message}");
                 foreach (var l in (e.StackTrace ?? "").Split('\n').Take(4)) Console.Error.WriteLine(l.TrimEnd());
             }
+            if (output != Console.Out) output.WriteLine($"exception {e.GetType().Name}: {e.Message}");
         }
     }
 }
