@@ -39,7 +39,9 @@ namespace UnityEngine.Networking
                 error = e.Message;
             }
             isDone = true;
-            return new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            op.finish();
+            return op;
         }
 
         public void Dispose() { }
