@@ -60,6 +60,17 @@ namespace UnityEngine
         public static void Quit() => quitRequested = true;
     }
 
+    /// <summary>A 1920x1080 screen unless the game sets another resolution.</summary>
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static bool fullScreen { get; set; } = true;
+        public static float dpi => 160f;
+        public static int sleepTimeout { get; set; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+    }
+
     public enum LogType { Error, Assert, Warning, Log, Exception }
     public interface ILogger
     {
@@ -263,7 +274,7 @@ namespace UnityEngine.SceneManagement
         /// DontDestroyOnLoad, then Engine.sceneLoader(name) builds the scene.</summary>
         public static void LoadScene(string sceneName) => Engine.requestScene(sceneName, null);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadScene(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); Engine.requestScene(sceneName, op); return op; }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = AsyncOperation.waiting(); Engine.requestScene(sceneName, op); return op; }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName);
     }
 }

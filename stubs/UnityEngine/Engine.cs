@@ -108,7 +108,7 @@ namespace UnityEngine
         {
             bool now = g.activeInHierarchy;
             if (was == now) return;
-            foreach (var x in g.tree(false).ToList())
+            foreach (var x in changed(g).ToList())
                 foreach (var c in x.components.ToArray())
                 {
                     if (c is Transform || c.destroyed) continue;
@@ -118,6 +118,11 @@ namespace UnityEngine
             if (!now) foreach (var co in coroutines) if (!alive(co.owner) || !co.owner.gameObject.activeInHierarchy) co.done = true;
         }
         static bool alive(Object o) => Object.alive(o);
+        static IEnumerable<GameObject> changed(GameObject g)
+        {   // g and the descendants whose own activeSelf lets the change through
+            yield return g;
+            foreach (var ch in g.transform.children.ToArray()) if (ch.go._active) foreach (var x in changed(ch.go)) yield return x;
+        }
 
         /// <summary>Host: tells every live component OnApplicationPause(paused).</summary>
         public static void applicationPause(bool paused) { foreach (var c in live.ToArray()) if (!c.destroyed && c.awoken) send(c, "OnApplicationPause", paused); }
@@ -143,7 +148,7 @@ namespace UnityEngine
             {
                 if (co.done) continue;
                 if (!alive(co.owner) || !co.owner.gameObject.activeInHierarchy) { co.done = true; continue; }
-                if ((co.wait is WaitForEndOfFrame) != endOfFrame) continue;
+                if ((co.wait is WaitForEndOfFrame) != endOfFrame || !endOfFrame && co.frame == Time.frameCount) continue;
                 bool ready = co.wait switch
                 {
                     WaitForSeconds _ => Time.time >= co.until,
@@ -156,7 +161,7 @@ namespace UnityEngine
         }
         static void advance(Coroutine co)
         {
-            co.wait = null;
+            co.wait = null; co.frame = Time.frameCount;
             while (!co.done && co.stack.Count > 0)
             {
                 var top = co.stack.Peek();
@@ -294,8 +299,8 @@ namespace UnityEngine
         }
         static readonly MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         static bool stop(Type k) => k == null || k == typeof(object) || k == typeof(Object) || k == typeof(Component) || k == typeof(Behaviour) || k == typeof(MonoBehaviour) || k == typeof(ScriptableObject) || k == typeof(Transform);
-        internal static bool serialized(FieldInfo f) => !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
-        static bool isSerializableClass(Type t) => t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && t.IsSerializable;
+        internal static bool serialized(FieldInfo f) => !f.IsStatic && !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+        static bool isSerializableClass(Type t) => t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && (t.Attributes & TypeAttributes.Serializable) != 0;
         /// <summary>Copies the fields of a memberwise clone: references into the cloned tree go to the clone; lists and
         /// arrays of Objects (and every serialized list, array and [Serializable] class) are copied.</summary>
         static void copyFields(object o, Dictionary<Object, Object> map, int depth)

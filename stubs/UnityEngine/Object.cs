@@ -251,6 +251,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float until;
+        internal int frame;
         internal string method;
         internal bool done, invoke;
     }
@@ -284,13 +285,14 @@ namespace UnityEngine
     }
     public class AsyncOperation : YieldInstruction
     {
-        bool _done;
+        bool _done = true;   // done unless it is a scene load still waiting for the end of the frame
         public bool isDone => _done;
         public float progress => _done ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void finish() { _done = true; completed?.Invoke(this); }
-        internal static AsyncOperation done() { var a = new AsyncOperation(); a._done = true; return a; }
+        internal static AsyncOperation done() => new AsyncOperation();
+        internal static AsyncOperation waiting() => new AsyncOperation { _done = false };
     }
 }
