@@ -213,19 +213,26 @@ namespace UnityEngine
         // ---------- scenes ----------
         internal static void requestScene(string name, AsyncOperation op)
         {
-            if (inFrame) { pendingScene = name; pendingOp = op; }
-            else { pendingOp = op; loadScene(name); }
+            pendingScene = name; pendingOp = op;
+            if (inFrame || loading) return;
+            while (pendingScene != null) { var s = pendingScene; pendingScene = null; loadScene(s); }
         }
+        static bool loading;
         static void loadScene(string name)
+        {
+            var op = pendingOp; pendingOp = null;
+            loading = true;
+            try { buildScene(name); } finally { loading = false; }
+            op?.finish();
+        }
+        static void buildScene(string name)
         {
             foreach (var g in roots()) if (!g.keep) destroyNow(g);
             objects.RemoveAll(g => g.destroyed);
             live.RemoveAll(c => c.destroyed);
             SceneManagement.SceneManager.active = name;
-            var op = pendingOp; pendingOp = null;
             if (sceneLoader != null) { try { sceneLoader(name); } catch (Exception ex) { report(ex); } }
             else Debug.LogWarning($"No Engine.sceneLoader to build scene '{name}'.");
-            op?.finish();
         }
 
         /// <summary>Host: a scene root with those components. Null serialized references get default objects
@@ -249,7 +256,7 @@ namespace UnityEngine
             foreach (var g in objects.ToArray()) if (g.transform._parent is null) destroyNow(g);
             objects.Clear(); live.Clear(); coroutines.Clear(); doomed.Clear(); errors.Clear();
             onUpdate = onLateUpdate = onEndOfFrame = null;
-            pendingScene = null; pendingOp = null; inFrame = false;
+            pendingScene = null; pendingOp = null; inFrame = loading = false;
             SceneManagement.SceneManager.active = "";
             Time.reset(); Input.reset(); Resources.reset();
             Application.openedUrls.Clear();
@@ -300,7 +307,6 @@ namespace UnityEngine
         static readonly MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         static bool stop(Type k) => k == null || k == typeof(object) || k == typeof(Object) || k == typeof(Component) || k == typeof(Behaviour) || k == typeof(MonoBehaviour) || k == typeof(ScriptableObject) || k == typeof(Transform);
         internal static bool serialized(FieldInfo f) => !f.IsStatic && !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
-        static bool isSerializableClass(Type t) => t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && (t.Attributes & TypeAttributes.Serializable) != 0;
         /// <summary>Copies the fields of a memberwise clone: references into the cloned tree go to the clone; lists and
         /// arrays of Objects (and every serialized list, array and [Serializable] class) are copied.</summary>
         static void copyFields(object o, Dictionary<Object, Object> map, int depth)
@@ -315,6 +321,7 @@ namespace UnityEngine
                     if (!ReferenceEquals(nv, v)) f.SetValue(o, nv);
                 }
         }
+        static bool isEvent(Type t) { for (; t != null; t = t.BaseType) if (t.Namespace == "UnityEngine.Events") return true; return false; }
         static object copyValue(object v, Dictionary<Object, Object> map, bool ser, int depth)
         {
             switch (v)
@@ -324,7 +331,7 @@ namespace UnityEngine
                 case string _: case Delegate _: return v;
             }
             var t = v.GetType();
-            if (t.Namespace == "UnityEngine.Events" && t.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(t);
+            if (isEvent(t) && t.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(t);   // runtime listeners are not copied
             if (depth > 6) return v;
             if (v is Array arr)
             {
@@ -342,7 +349,7 @@ namespace UnityEngine
                 foreach (var e in (IList)v) nl.Add(copyValue(e, map, ser, depth + 1));
                 return nl;
             }
-            if (ser && isSerializableClass(t))
+            if (ser && Resources.serializableClass(t))
             {
                 var c = memberwise.Invoke(v, null);
                 copyFields(c, map, depth + 1);
