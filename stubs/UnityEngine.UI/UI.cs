@@ -64,13 +64,6 @@ namespace UnityEngine.UI
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public Graphic targetGraphic { get; set; }
         public virtual bool IsInteractable() => m_Interactable;
-        // Listeners added at run time are not cloned by Instantiate (as in Unity): a clone, having
-        // another instance id than the one that made the event, makes its own.
-        protected T own<T>(ref T ev, ref int owner) where T : new()
-        {
-            if (ev == null || owner != GetInstanceID()) { ev = new T(); owner = GetInstanceID(); }
-            return ev;
-        }
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
         public virtual void OnPointerEnter(PointerEventData eventData) { }
@@ -80,8 +73,7 @@ namespace UnityEngine.UI
     public class Button : Selectable
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
-        ButtonClickedEvent m_OnClick; int m_OnClickOwner;
-        public ButtonClickedEvent onClick { get => own(ref m_OnClick, ref m_OnClickOwner); set { m_OnClick = value; m_OnClickOwner = GetInstanceID(); } }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
         /// <summary>A click: fires onClick when the button is active and interactable.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -93,8 +85,7 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
-        ToggleEvent m_OnValueChanged; int m_OnValueChangedOwner;
-        public ToggleEvent onValueChanged { get => own(ref m_OnValueChanged, ref m_OnValueChangedOwner); set { m_OnValueChanged = value; m_OnValueChangedOwner = GetInstanceID(); } }
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public bool isOn
         {
             get => m_IsOn;
@@ -114,8 +105,7 @@ namespace UnityEngine.UI
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] bool m_WholeNumbers;
         [SerializeField] float m_Value;
-        SliderEvent m_OnValueChanged; int m_OnValueChangedOwner;
-        public SliderEvent onValueChanged { get => own(ref m_OnValueChanged, ref m_OnValueChangedOwner); set { m_OnValueChanged = value; m_OnValueChangedOwner = GetInstanceID(); } }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, false); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, false); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, false); } }
@@ -145,8 +135,7 @@ namespace UnityEngine.UI
         }
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
-        DropdownEvent m_OnValueChanged; int m_OnValueChangedOwner;
-        public DropdownEvent onValueChanged { get => own(ref m_OnValueChanged, ref m_OnValueChangedOwner); set { m_OnValueChanged = value; m_OnValueChangedOwner = GetInstanceID(); } }
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public Text captionText { get; set; }
         public Image captionImage { get; set; }
         public List<OptionData> options { get => m_Options; set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
@@ -178,10 +167,8 @@ namespace UnityEngine.UI
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [SerializeField] string m_Text = "";
         [SerializeField] int m_CharacterLimit;
-        OnChangeEvent m_OnValueChanged; int m_OnValueChangedOwner;
-        SubmitEvent m_OnEndEdit; int m_OnEndEditOwner;
-        public OnChangeEvent onValueChanged { get => own(ref m_OnValueChanged, ref m_OnValueChangedOwner); set { m_OnValueChanged = value; m_OnValueChangedOwner = GetInstanceID(); } }
-        public SubmitEvent onEndEdit { get => own(ref m_OnEndEdit, ref m_OnEndEditOwner); set { m_OnEndEdit = value; m_OnEndEditOwner = GetInstanceID(); } }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public ContentType contentType { get; set; }
         public Graphic placeholder { get; set; }
         public Text textComponent { get; set; }
