@@ -154,3 +154,18 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine.Rendering
+{
+    /// <summary>Sorts a group of renderers together; kept values only.</summary>
+    public sealed class SortingGroup : Behaviour
+    {
+        public int sortingLayerID { get; set; }
+        public int sortingOrder { get; set; }
+    }
+}
+
+namespace UnityEngine.Experimental.Rendering
+{
+    public enum GraphicsFormat { None = 0, R8G8B8A8_UNorm = 8 }
+}
