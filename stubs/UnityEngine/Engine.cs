@@ -2,6 +2,7 @@
 // (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause), coroutines,
 // Instantiate (deep clone with references remapped into the clone), deferred Destroy and scene roots.
 // Stand-in components (other folders of stubs/) may declare these methods too; they are called alike.
+#pragma warning disable SYSLIB0050 // the [Serializable]/[NonSerialized] flags are what Unity's serializer reads
 using System;
 using System.Collections;
 using System.Collections.Generic;
