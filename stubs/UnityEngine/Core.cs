@@ -16,12 +16,8 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime => Frame * timeScale;
         public static float unscaledDeltaTime => Frame;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float timeSinceLevelLoad => time;
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
         internal static void advance() { time += deltaTime; unscaledTime += Frame; frameCount++; }
         internal static void reset() { time = unscaledTime = 0; frameCount = 0; timeScale = 1f; }
@@ -35,7 +31,6 @@ namespace UnityEngine
         Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
         Hungarian = 18
     }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -43,21 +38,14 @@ namespace UnityEngine
         public static string persistentDataPath => _persistent;
         public static void setPersistentDataPath(string dir) { _persistent = Path.GetFullPath(dir); PlayerPrefs.reload(); }
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string dataPath => AppContext.BaseDirectory;
         public static SystemLanguage systemLanguage { get; private set; } =
             System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
         public static void setSystemLanguage(SystemLanguage l) => systemLanguage = l;
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version => "1.0";
         /// <summary>Every url the game asked to open, for the host and tests.</summary>
         public static readonly List<string> openedUrls = new List<string>();
         public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("OpenURL " + url); }
-        public static bool quitRequested { get; private set; }
-        public static void Quit() => quitRequested = true;
     }
 
     /// <summary>A 1920x1080 screen unless the game sets another resolution.</summary>
@@ -66,8 +54,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static float dpi => 160f;
-        public static int sleepTimeout { get; set; }
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
 
@@ -94,17 +80,6 @@ namespace UnityEngine
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) => unityLogger.Log(LogType.Exception, e);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError("Assertion failed: " + message); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
-        public static void DrawRay(Vector3 a, Vector3 dir) { }
-        public static void DrawRay(Vector3 a, Vector3 dir, Color c) { }
-        public static bool isDebugBuild => true;
     }
 
     /// <summary>Kept in persistentDataPath/PlayerPrefs.json, written on every change.</summary>
@@ -194,8 +169,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int b) => down.Contains("m:" + b);
         public static bool GetMouseButtonUp(int b) => up.Contains("m:" + b);
         public static Vector3 mousePosition { get; private set; }
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         /// <summary>An axis set by the host; else Horizontal/Vertical from the arrow and WASD keys, as the Input Manager maps them.</summary>
         public static float GetAxis(string name)
         {
@@ -208,9 +181,7 @@ namespace UnityEngine
         public static float GetAxisRaw(string name) { var v = GetAxis(name); return v > 0 ? 1f : v < 0 ? -1f : 0f; }
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
-        public static Touch[] touchesArray => touches;
         public static bool touchSupported => _touchSupported;
-        public static bool multiTouchEnabled { get; set; } = true;
     }
 
     // ---------- attributes ----------

@@ -112,7 +112,7 @@ namespace UnityEngine
             foreach (var x in changed(g).ToList())
                 foreach (var c in x.components.ToArray())
                 {
-                    if (c is Transform || c.destroyed) continue;
+                    if (c is Transform || c.destroyed || x.activeInHierarchy != now) continue;   // a handler changed it again
                     if (now) awaken(c);
                     else if (c.awoken && (!(c is Behaviour b) || b.enabled)) send(c, "OnDisable");
                 }
@@ -280,6 +280,7 @@ namespace UnityEngine
             root.name = srcGo.name + "(Clone)";
             foreach (var kv in map) if (kv.Value is Component c && !(c is Transform)) copyFields(c, map, 0);
             if (parent is not null) root.transform.link(parent, worldStays);
+            else if (srcGo.transform.parent is not null) { root.transform.position = srcGo.transform.position; root.transform.rotation = srcGo.transform.rotation; }
             if (pos.HasValue) root.transform.position = pos.Value;
             if (rot.HasValue) root.transform.rotation = rot.Value;
             if (root.activeInHierarchy) activationChanged(root, false);
