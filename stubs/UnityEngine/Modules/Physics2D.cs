@@ -38,8 +38,9 @@ namespace UnityEngine
 
     public abstract class Collider2D : Behaviour
     {
-        internal static int version;
-        protected Collider2D() { version++; }
+        internal static int version;   // changes when a collider comes or goes: Physics2D looks them up again
+        void OnEnable() => version++;
+        void OnDisable() => version++;
         public Vector2 offset { get; set; }
         public bool isTrigger { get; set; }
         /// <summary>Sweeps a circle (radius r, 0 for a ray) from o along unit d for up to dist; keeps the nearest hit.</summary>
