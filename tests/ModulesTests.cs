@@ -91,6 +91,8 @@ namespace Tests
             var f = new GameObject("f").AddComponent<InputField>(); string typed = null; f.onValueChanged.AddListener(v => typed = v);
             f.characterLimit = 3; f.text = "abcdef";
             Assert.Equal("abc", f.text); Assert.Equal("abc", typed);
+            Assert.NotNull(b.GetComponentInChildren<Text>());   // the label child of a default button
+            Assert.NotNull(new GameObject("d2").AddComponent<Dropdown>().captionText);
             var img = new GameObject("i").AddComponent<Image>(); img.fillAmount = 2f;
             Assert.Equal(1f, img.fillAmount);
         }

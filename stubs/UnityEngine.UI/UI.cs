@@ -64,6 +64,13 @@ namespace UnityEngine.UI
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public Graphic targetGraphic { get; set; }
         public virtual bool IsInteractable() => m_Interactable;
+        /// <summary>The child graphic that Unity's default control holds (a label...), made when missing.</summary>
+        protected T defaultChild<T>(string childName) where T : Graphic
+        {
+            var go = new GameObject(childName);
+            go.transform.SetParent(transform, false);
+            return go.AddComponent<T>();
+        }
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
         public virtual void OnPointerEnter(PointerEventData eventData) { }
@@ -74,6 +81,7 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        protected override void Awake() { if (GetComponentInChildren<Text>(true) == null) defaultChild<Text>("Text"); }
         /// <summary>A click: fires onClick when the button is active and interactable.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -137,6 +145,7 @@ namespace UnityEngine.UI
         [SerializeField] int m_Value;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public Text captionText { get; set; }
+        protected override void Awake() { if (captionText == null) captionText = defaultChild<Text>("Label"); RefreshShownValue(); }
         public Image captionImage { get; set; }
         public List<OptionData> options { get => m_Options; set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
         public int value { get => m_Value; set => Set(value, true); }
@@ -152,7 +161,8 @@ namespace UnityEngine.UI
         }
         void Set(int input, bool notify)
         {
-            var v = Mathf.Clamp(input, 0, Math.Max(0, m_Options.Count - 1));
+            if (m_Options.Count == 0) return;
+            var v = Mathf.Clamp(input, 0, m_Options.Count - 1);
             if (v == m_Value) return;
             m_Value = v;
             RefreshShownValue();
@@ -172,6 +182,11 @@ namespace UnityEngine.UI
         public ContentType contentType { get; set; }
         public Graphic placeholder { get; set; }
         public Text textComponent { get; set; }
+        protected override void Awake()
+        {
+            if (textComponent == null) textComponent = defaultChild<Text>("Text");
+            if (placeholder == null) placeholder = defaultChild<Text>("Placeholder");
+        }
         public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); text = m_Text; } }
         /// <summary>Truncated to characterLimit (0 = none); shows in textComponent; fires onValueChanged when it changes.</summary>
         public string text
