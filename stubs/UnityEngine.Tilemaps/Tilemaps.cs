@@ -34,8 +34,6 @@ namespace UnityEngine.Tilemaps
         // cell bounds: grow with SetTile as Unity's do (min inclusive, max exclusive); empty at first
         internal int xMin, yMin, zMin, xMax, yMax, zMax;
 
-        public Color color { get; set; } = Color.white;
-
         public BoundsInt cellBounds => new BoundsInt(new Vector3Int(xMin, yMin, zMin), new Vector3Int(xMax - xMin, yMax - yMin, zMax - zMin));
 
         /// <summary>Places (or, with null, removes) a tile; the cell takes the tile's collider type.</summary>
@@ -69,8 +67,6 @@ namespace UnityEngine.Tilemaps
             foreach (var t in used) { if (n >= usedTiles.Length) break; usedTiles[n++] = t; }
             return n;
         }
-
-        public void ClearAllTiles() { tiles.Clear(); colliders.Clear(); xMin = yMin = zMin = xMax = yMax = zMax = 0; }
 
         /// <summary>Solid cells within [x0,x1]x[y0,y1] in world space, each as a world box.</summary>
         internal void solidCells(float x0, float y0, float x1, float y1, Action<float, float, float, float> box)

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI (Unity UI): graphics that keep what is set, and controls whose value
-// setters fire their UnityEvents as Unity's do. Nothing is drawn.
+// setters fire their UnityEvents as Unity's do. Nothing is drawn. A Button, Dropdown or InputField made
+// without its child graphics gets them as Unity's default controls hold them (Text, Label, Placeholder).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -9,11 +10,8 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        [SerializeField] protected Color m_Color = Color.white;
-        public virtual Color color { get => m_Color; set => m_Color = value; }
+        public virtual Color color { get; set; } = Color.white;
         public RectTransform rectTransform => transform as RectTransform;
-        public bool raycastTarget { get; set; } = true;
-        public virtual Material material { get; set; }
         public virtual void SetNativeSize() { }
     }
 
@@ -21,20 +19,14 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        [SerializeField] Sprite m_Sprite;
-        [SerializeField] float m_FillAmount = 1f;
-        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
+        float m_FillAmount = 1f;
+        public Sprite sprite { get; set; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp(value, 0f, 1f); }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
     }
 
     public class Text : MaskableGraphic
     {
-        [SerializeField] protected string m_Text = "";
+        string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
         public int fontSize { get; set; } = 14;
     }
@@ -58,23 +50,17 @@ namespace UnityEngine.UI
     /// <summary>A control: interactable, colours, pointer calls (the host may send them).</summary>
     public class Selectable : UIBehaviour
     {
-        [SerializeField] bool m_Interactable = true;
-        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public Graphic targetGraphic { get; set; }
-        public virtual bool IsInteractable() => m_Interactable;
-        /// <summary>The child graphic that Unity's default control holds (a label...), made when missing.</summary>
+        public bool interactable { get; set; } = true;
+        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public virtual bool IsInteractable() => interactable;
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
         protected T defaultChild<T>(string childName) where T : Graphic
         {
             var go = new GameObject(childName);
             go.transform.SetParent(transform, false);
             return go.AddComponent<T>();
         }
-        public virtual void OnPointerDown(PointerEventData eventData) { }
-        public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     public class Button : Selectable
@@ -92,14 +78,9 @@ namespace UnityEngine.UI
     public class Toggle : Selectable
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        [SerializeField] bool m_IsOn;
+        bool m_IsOn;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public bool isOn
-        {
-            get => m_IsOn;
-            set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
-        }
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
+        public bool isOn { get => m_IsOn; set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); } }
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (IsActive() && IsInteractable()) isOn = !isOn;
@@ -109,23 +90,23 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
-        [SerializeField] float m_MinValue;
-        [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
-        [SerializeField] float m_Value;
+        float m_Value;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, false); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, false); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, false); } }
-        public float value { get => m_Value; set => Set(value, true); }
-                public void SetValueWithoutNotify(float input) => Set(input, false);
-        void Set(float input, bool notify)
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        public bool wholeNumbers { get; set; }
+        /// <summary>Clamped to [minValue, maxValue] (rounded with wholeNumbers); fires onValueChanged when it changes.</summary>
+        public float value
         {
-            var v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers) v = MathF.Round(v);
-            if (v == m_Value) return;
-            m_Value = v;
-            if (notify) onValueChanged.Invoke(v);
+            get => m_Value;
+            set
+            {
+                var v = Mathf.Clamp(value, Math.Min(minValue, maxValue), Math.Max(minValue, maxValue));
+                if (wholeNumbers) v = MathF.Round(v);
+                if (v == m_Value) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
         }
     }
 
@@ -136,37 +117,31 @@ namespace UnityEngine.UI
         {
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
-        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
-        [SerializeField] int m_Value;
+        int m_Value;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public Text captionText { get; set; }
+        [SerializeField] List<OptionData> m_Options = new List<OptionData>();   // serialized: a clone copies its options
+        public List<OptionData> options { get => m_Options; set => m_Options = value; }
         protected override void Awake() { if (captionText == null) captionText = defaultChild<Text>("Label"); RefreshShownValue(); }
-        public Image captionImage { get; set; }
-        public List<OptionData> options { get => m_Options; set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
-        public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-        public void AddOptions(List<string> texts) { foreach (var t in texts) m_Options.Add(new OptionData(t)); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> list) { m_Options.AddRange(list); RefreshShownValue(); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
+        /// <summary>As Unity's: ignored without options, else clamped to them; shows the option in captionText.</summary>
+        public int value
+        {
+            get => m_Value;
+            set
+            {
+                if (options.Count == 0) return;
+                var v = Mathf.Clamp(value, 0, options.Count - 1);
+                if (v == m_Value) return;
+                m_Value = v;
+                RefreshShownValue();
+                onValueChanged.Invoke(v);
+            }
+        }
         public void RefreshShownValue()
         {
-            var data = m_Options.Count > 0 && m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
-            if (captionText != null) captionText.text = data?.text ?? "";
-            if (captionImage != null) captionImage.sprite = data?.image;
-        }
-        void Set(int input, bool notify)
-        {
-            if (m_Options.Count == 0) return;
-            var v = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            if (v == m_Value) return;
-            m_Value = v;
-            RefreshShownValue();
-            if (notify) onValueChanged.Invoke(v);
+            if (captionText != null) captionText.text = m_Value < options.Count ? options[m_Value].text : "";
         }
     }
 
@@ -175,8 +150,8 @@ namespace UnityEngine.UI
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [SerializeField] string m_Text = "";
-        [SerializeField] int m_CharacterLimit;
+        string m_Text = "";
+        int m_CharacterLimit;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public ContentType contentType { get; set; }
@@ -188,7 +163,7 @@ namespace UnityEngine.UI
             if (placeholder == null) placeholder = defaultChild<Text>("Placeholder");
         }
         public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); text = m_Text; } }
-        /// <summary>Truncated to characterLimit (0 = none); shows in textComponent; fires onValueChanged when it changes.</summary>
+        /// <summary>Truncated to characterLimit (0 = none); shown in textComponent; fires onValueChanged when it changes.</summary>
         public string text
         {
             get => m_Text;

@@ -30,12 +30,8 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         int stateHash;
         float time;
-        HashSet<int> trig;
-        int trigOwner;   // a clone (new instance id) gets its own set
-        HashSet<int> triggers
-        {
-            get { if (trigOwner != GetInstanceID()) { trig = trig == null ? new HashSet<int>() : new HashSet<int>(trig); trigOwner = GetInstanceID(); } return trig; }
-        }
+        HashSet<int> triggers;
+        int triggersOwner;   // a clone (another instance id) makes its own set
 
         /// <summary>CRC-32 of the name: stable across runs.</summary>
         public static int StringToHash(string name)
@@ -49,11 +45,9 @@ namespace UnityEngine
             return (int)~crc;
         }
 
-        public void Play(string stateName) => Play(StringToHash(stateName), -1, float.NegativeInfinity);
-        public void Play(string stateName, int layer, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
-        public void Play(int stateNameHash) => Play(stateNameHash, -1, float.NegativeInfinity);
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
         /// <summary>Without a time, the state already playing goes on (as in Unity); else it starts there.</summary>
-        public void Play(int stateNameHash, int layer, float normalizedTime = float.NegativeInfinity)
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             ModuleClock.add(this);
             if (float.IsNegativeInfinity(normalizedTime))
@@ -68,9 +62,11 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo(stateHash, stateLength > 0f ? time / stateLength : 1f, stateLength);
 
-        public void SetTrigger(int id) => triggers.Add(id);
-        public void SetTrigger(string name) => triggers.Add(StringToHash(name));
-        public void ResetTrigger(int id) => triggers.Remove(id);
+        public void SetTrigger(int id)
+        {
+            if (triggersOwner != GetInstanceID()) { triggers = triggers == null ? new HashSet<int>() : new HashSet<int>(triggers); triggersOwner = GetInstanceID(); }
+            triggers.Add(id);
+        }
 
         void OnEnable() => ModuleClock.add(this);
 
@@ -104,9 +100,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
-            public float duration { get => ps.duration; set => ps.duration = value; }
-            public bool loop { get => ps.loop; set => ps.loop = value; }
-            public bool playOnAwake { get => ps.playOnAwake; set => ps.playOnAwake = value; }
             public float simulationSpeed { get => ps.simulationSpeed; set => ps.simulationSpeed = value; }
             public MinMaxGradient startColor { get => ps.startColor; set => ps.startColor = value; }
             public MinMaxCurve startRotation { get => ps.startRotation; set => ps.startRotation = value; }
@@ -123,22 +116,19 @@ namespace UnityEngine
 
         public MainModule main => new MainModule(this);
         public bool isPlaying => playing;
-        public bool IsAlive() => IsAlive(true);
-        public bool IsAlive(bool withChildren)
+        public bool IsAlive(bool withChildren = true)
         {
             if (!withChildren) return playing;
             foreach (var ps in GetComponentsInChildren<ParticleSystem>()) if (ps.playing) return true;
             return false;
         }
-        public void Play() => Play(true);
-        public void Play(bool withChildren)
+        public void Play(bool withChildren = true)
         {
             if (withChildren) { foreach (var ps in GetComponentsInChildren<ParticleSystem>()) ps.Play(false); return; }
             ModuleClock.add(this);
             if (!playing) { playing = true; time = 0f; }
         }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren)
+        public void Stop(bool withChildren = true)
         {
             if (withChildren) { foreach (var ps in GetComponentsInChildren<ParticleSystem>()) ps.Stop(false); return; }
             playing = false;

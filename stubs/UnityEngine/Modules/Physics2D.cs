@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public bool useLayerMask;
         public LayerMask layerMask;
-        public bool useTriggers;
     }
 
     public struct RaycastHit2D
@@ -27,7 +26,6 @@ namespace UnityEngine
         public Collider2D collider { get; set; }
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
-        public Vector2 centroid { get; set; }
         public float distance { get; set; }
         public float fraction { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
@@ -127,7 +125,6 @@ namespace UnityEngine
             }
             if (best.collider == null) return default;
             best.fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : best.distance / distance;
-            best.centroid = new Vector2(origin.x + d.x * best.distance, origin.y + d.y * best.distance);
             return best;
         }
 
@@ -213,11 +210,6 @@ namespace UnityEngine
         {
             var s = cellSize;
             return new Bounds(new Vector3(cellPosition.x * s.x, cellPosition.y * s.y, cellPosition.z * s.z), s);
-        }
-        public Vector3 CellToWorld(Vector3Int cellPosition)
-        {
-            var s = cellSize;
-            return transform.localToWorldMatrix.MultiplyPoint(new Vector3(cellPosition.x * s.x, cellPosition.y * s.y, cellPosition.z * s.z));
         }
     }
 

@@ -30,8 +30,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        public Material() { }
-        public Material(Material source) { name = source.name; foreach (var kv in source.props) props[kv.Key] = kv.Value; }
         public void SetColor(string name, Color value) => props[name] = value;
         public Color GetColor(string name) => props.TryGetValue(name, out var v) ? (Color)v : Color.white;
         public void SetTexture(string name, Texture value) => props[name] = value;
@@ -42,19 +40,11 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        Material m_Material;
         public bool enabled { get; set; } = true;
         public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
-        public Material sharedMaterial { get; set; }
-        Material instance;
-        /// <summary>As Unity: the first read gives this renderer its own copy of the shared material.</summary>
-        public Material material
-        {
-            get { if (instance == null) instance = sharedMaterial != null ? new Material(sharedMaterial) : new Material(); return instance; }
-            set { instance = value; sharedMaterial = value; }
-        }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
+        public Material material { get => m_Material ?? (m_Material = new Material()); set => m_Material = value; }
     }
 
     public class SpriteRenderer : Renderer
@@ -76,7 +66,6 @@ namespace UnityEngine
             if (i < 0) { names.Add(name); i = names.Count - 1; }
             return i;
         }
-        public static string IDToName(int id) => id >= 0 && id < names.Count ? names[id] : "";
     }
 
     public static class Graphics
@@ -95,19 +84,15 @@ namespace UnityEngine
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     /// <summary>Orthographic: the view is 2*orthographicSize high and aspect times that wide, centred on
-    /// the camera's position; the screen is Screen.width x Screen.height pixels.</summary>
+    /// the camera's position; the screen is Screen.width x Screen.height pixels (or the target texture's).</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic { get; set; } = true;
-        public float orthographicSize { get; set; } = 5f;
         float m_Aspect = -1f;
+        public float orthographicSize { get; set; } = 5f;
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-        public void ResetAspect() => m_Aspect = -1f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : System.Math.Max(1, Screen.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : System.Math.Max(1, Screen.height);
 
@@ -119,7 +104,7 @@ namespace UnityEngine
                 Camera any = null;
                 foreach (var c in Object.FindObjectsOfType<Camera>())
                 {
-                    if (!c.enabled || !c.gameObject.activeInHierarchy) continue;
+                    if (!c.enabled) continue;
                     if (c.gameObject.tag == "MainCamera" || c.gameObject.name == "MainCamera") return c;
                     if (any == null) any = c;
                 }
@@ -130,16 +115,14 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
             var p = transform.position;
-            var h = orthographicSize * 2f;
-            var w = h * aspect;
+            float h = orthographicSize * 2f, w = h * aspect;
             return new Vector3(p.x + (position.x / pixelWidth - 0.5f) * w, p.y + (position.y / pixelHeight - 0.5f) * h, p.z + position.z);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var p = transform.position;
-            var h = orthographicSize * 2f;
-            var w = h * aspect;
+            float h = orthographicSize * 2f, w = h * aspect;
             return new Vector3(((position.x - p.x) / w + 0.5f) * pixelWidth, ((position.y - p.y) / h + 0.5f) * pixelHeight, position.z - p.z);
         }
     }
