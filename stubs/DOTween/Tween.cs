@@ -20,8 +20,18 @@ namespace DG.Tweening
 
         static readonly List<Tween> active = new List<Tween>();
 
+        static int lastFrame;
+
+        // Engine.reset() (tests) sets the frame count back: the tweens of before are dropped.
+        static void checkReset()
+        {
+            if (Time.frameCount < lastFrame) active.Clear();
+            lastFrame = Time.frameCount;
+        }
+
         internal static void add(Tween t)
         {
+            checkReset();
             active.Add(t);
             Engine.onUpdate -= update;   // re-hooked on every add: Engine.reset() clears the events
             Engine.onUpdate += update;
@@ -29,12 +39,15 @@ namespace DG.Tweening
 
         static void update()
         {
+            checkReset();
             float dt = Time.deltaTime * timeScale;
             foreach (var t in active.ToArray())
             {
                 if (!t.killed && !t.nested && t.hasTarget && t.targetGone) t.killed = true;
                 if (t.killed || t.nested) { active.Remove(t); continue; }
-                if (t.playing && !t.done) t.goTo(t.elapsed + dt);
+                if (!t.playing || t.done) continue;
+                try { t.goTo(t.elapsed + dt); }
+                catch (Exception e) { Engine.errors.Add(e); Debug.LogError(e.ToString()); }
             }
         }
     }

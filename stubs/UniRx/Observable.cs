@@ -17,8 +17,18 @@ namespace UniRx
     {
         static readonly List<Func<bool>> update = new List<Func<bool>>(), endOfFrame = new List<Func<bool>>();
 
+        static int lastFrame;
+
+        // Engine.reset() (tests) sets the frame count back: the ticks of before are dropped.
+        static void checkReset()
+        {
+            if (Time.frameCount < lastFrame) { update.Clear(); endOfFrame.Clear(); }
+            lastFrame = Time.frameCount;
+        }
+
         internal static void every(FrameCountType type, Func<bool> tick)
         {
+            checkReset();
             (type == FrameCountType.EndOfFrame ? endOfFrame : update).Add(tick);
             Engine.onUpdate -= runUpdate; Engine.onUpdate += runUpdate;   // re-hooked: Engine.reset() clears events
             Engine.onEndOfFrame -= runEnd; Engine.onEndOfFrame += runEnd;
@@ -29,6 +39,7 @@ namespace UniRx
 
         static void run(List<Func<bool>> list)
         {
+            checkReset();
             var now = list.ToArray();
             list.Clear();
             var keep = new List<Func<bool>>();
@@ -36,7 +47,7 @@ namespace UniRx
             {
                 bool again;
                 try { again = tick(); }
-                catch (Exception e) { Debug.LogError(e); again = false; }
+                catch (Exception e) { Engine.errors.Add(e); Debug.LogError(e.ToString()); again = false; }
                 if (again) keep.Add(tick);
             }
             list.InsertRange(0, keep);

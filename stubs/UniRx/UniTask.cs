@@ -28,7 +28,7 @@ namespace UniRx.Async
             if (list == null) return;
             foreach (var c in list)
             {
-                try { c(); } catch (Exception ex) { Debug.LogError(ex); }
+                try { c(); } catch (Exception ex) { Engine.errors.Add(ex); Debug.LogError(ex.ToString()); }
             }
         }
 
@@ -134,7 +134,7 @@ namespace UniRx.Async
         public static void Forget(this UniTask task)
         {
             var p = task.promise;
-            p?.onCompleted(() => { if (p.exception != null) Debug.LogError(p.exception); });
+            p?.onCompleted(() => { if (p.exception != null) { Engine.errors.Add(p.exception); Debug.LogError(p.exception.ToString()); } });
         }
     }
 }
