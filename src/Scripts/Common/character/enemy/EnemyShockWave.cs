@@ -1,7 +1,7 @@
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine;
 using app.action;
 using app.bullet;

@@ -3,7 +3,7 @@ using UnityEngine;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using EasingLerps;
+using static EasingLerps;
 using app.bullet;
 using app.character.action;
 using app.draw;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UniRx;
 using DG.Tweening;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine.Tilemaps;
 using app.character.action;
 using app.gamemodel.action;
