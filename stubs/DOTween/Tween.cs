@@ -11,7 +11,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InSine, OutSine, OutQuad }
+    public enum Ease { Linear, InSine, OutSine, OutQuad }
 
     public static class DOTween
     {
