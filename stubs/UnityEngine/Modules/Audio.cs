@@ -25,8 +25,7 @@ namespace UnityEngine
             remaining = loop ? float.PositiveInfinity : clip.length;
             ModuleClock.add(this);
         }
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             if (clip == null) return;
             remaining = System.Math.Max(remaining, clip.length);
@@ -37,7 +36,8 @@ namespace UnityEngine
 
         bool IModuleClock.tick(float dt)
         {
-            if (remaining > 0f && enabled && gameObject.activeInHierarchy) remaining -= dt * pitch;
+            // sound runs in real time, whatever Time.timeScale is
+            if (remaining > 0f && enabled && gameObject.activeInHierarchy) remaining -= Time.unscaledDeltaTime * pitch;
             return true;
         }
     }
