@@ -6,8 +6,8 @@ namespace app
     // 残像。再生中はTimingフレーム毎に今の見た目(SpriteRenderer)を写し取って置き、Fadeフレームで消す
     public class AfterImagerController : MonoBehaviour
     {
-        [SerializeField]
-        SpriteRenderer Target = null;
+        //写し取る見た目(自分か子のSpriteRenderer)
+        SpriteRenderer Target { get; set; }
 
         //残像を置く間隔(フレーム)
         public float Timing { get; set; } = 4.0f;
@@ -20,6 +20,11 @@ namespace app
         float timer { get; set; }
 
         List<(SpriteRenderer renderer, float time)> images { get; } = new List<(SpriteRenderer, float)>();
+
+        void Awake()
+        {
+            Target = GetComponentInChildren<SpriteRenderer>();
+        }
 
         public void start()
         {

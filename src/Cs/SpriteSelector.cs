@@ -5,8 +5,7 @@ namespace app
     // Spritesの中からindex番目を表示する(ペットの支援アイコンなど)
     public class SpriteSelector : MonoBehaviour
     {
-        [SerializeField]
-        SpriteRenderer Renderer = null;
+        SpriteRenderer Renderer => GetComponent<SpriteRenderer>();
 
         [SerializeField]
         Sprite[] Sprites = new Sprite[0];
