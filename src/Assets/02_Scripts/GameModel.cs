@@ -667,6 +667,8 @@ namespace app
             return states[id];
         }
 
+        public State createState<T>(T id) where T : Enum => createState(id.toInt());
+
         public SpriteRenderer cachedSprite { get; private set; } = null;
         public Animator cachedAnimator { get; private set; } = null;
         public Rigidbody2D cachedRigidBody { get; private set; } = null;
