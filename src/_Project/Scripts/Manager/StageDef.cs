@@ -1,0 +1,13 @@
+namespace app
+{
+    /// <summary>ステージの定義</summary>
+    public static class StageDef
+    {
+        /// <summary>フロアの行き先（End はダンジョンの終わり）</summary>
+        public enum Area
+        {
+            Next,
+            End,
+        }
+    }
+}
