@@ -450,8 +450,8 @@ namespace app.gamemodel.action
     {
         private Vector3 startPos { get; set; }
         private Vector3 endPos { get; set; }
-        private float maxHeight { get; set; } = 0;
-        private float maxTime { get; set; } = 0;
+        public float maxHeight { get; set; } = 0;
+        public float maxTime { get; set; } = 0;
         public float maxDistance { get; set; } = -1;
         private float timer { get; set; } = 0;
 
