@@ -6,6 +6,9 @@ namespace app
 {
     public class BgmManager : Singleton<BgmManager>
     {
+        /// <summary>闘技場の難易度ごとの曲（Clip の添字）</summary>
+        public enum Music { Hard, VHard, UHard }
+
         [SerializeField]
         private AudioSource Audio = null;
 

@@ -81,6 +81,7 @@ namespace app
         {
             Player,
             Enemy,
+            Character = Player,
         }
 
         //----------------------------------------------------------
@@ -896,6 +897,8 @@ namespace app
             psm.startRotation = rotationZ * -1f;
             ParticleObject[id].transform.localScale = new Vector3(1f + (scale * rotationZ.cos()).abs(), 1f + (scale * rotationZ.sin()).abs(), 0f);
         }
+
+        public void requestSE(int id) => requestSE(0, id);
 
         public void requestSE(int table, int id)
         {

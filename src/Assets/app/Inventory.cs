@@ -608,6 +608,7 @@ namespace app
             Material6,
             Material7,
             Material8,
+            IronOre = Material1,    // 鍛冶で使う素材の先頭
 
             OldCoin,
 

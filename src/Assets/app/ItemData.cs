@@ -7,6 +7,9 @@ namespace app
     // アイテムを生成、アイテムの情報、アイテムの効果等を記述する.
     public class ItemData
     {
+        /// <summary>アーツ（武器種ごとの技）の種類。並びは WeaponData.Category と同じ</summary>
+        public enum ArtsType { Bare, Sword, Spear, Dagger, Whip, Bow, Hammer, FireRune, ThunderRune, IceRune, Boomerang }
+
         public static ItemData createItemData(ItemType type)
         {
             switch (type)

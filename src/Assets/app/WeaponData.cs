@@ -26,6 +26,8 @@ namespace app
             ThunderRune,
             IceRune,
             RuneEnd = IceRune,
+            Ring1 = RuneStart,  // ルーンを指輪として数える範囲
+            Ring3 = RuneEnd,
 
             Boomerang,  // ブーメラン
 

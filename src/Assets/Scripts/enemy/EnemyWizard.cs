@@ -19,6 +19,7 @@ namespace app
 
             AttackStart,
             Attack,
+            AttackA = Attack,
             AttackEnd,
             HealingStart,
             Healing,

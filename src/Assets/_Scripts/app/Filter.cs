@@ -10,6 +10,9 @@ namespace app
 	/// </summary>
 	public class Filter : MonoBehaviour
 	{
+		/// <summary>色の番号（changeColor の index）</summary>
+		public static class Type { public const int Wave = 0; }
+
 		#region 変数
 		public Material[] Materials;
 		Material mat;

@@ -37,7 +37,14 @@ namespace app.manager
             TreasureBoxOpen,
             Warp,
             ItemGet,
+
+            // RequestSE(type, id) で使う SE 表の番号
+            Effect = 1,
+            GUI = 2,
         }
+
+        /// <summary>Effect 表の SE 番号</summary>
+        public enum Effect2 { Floating, Shoot, Shoot0 }
 
         public enum GUISEType
         {
@@ -183,6 +190,12 @@ namespace app.manager
                 }
             }
         }
+
+        /// <summary>表 type の id 番の SE</summary>
+        public void RequestSE(SEType type, int id) => RequestSE((int)type, id);
+
+        /// <summary>0 番の表の id 番の SE</summary>
+        public void RequestSE(int id) => RequestSE(0, id);
 
         public void RequestSE(SEType type)
         {

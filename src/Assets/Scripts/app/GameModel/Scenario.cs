@@ -7,6 +7,7 @@ namespace app {
     public enum ScenarioFlag
     {
       None,
+      NONE = None,
       MainScenario00_Cave,
       MainScenario01_Forest,
       MainScenario02_Swamp,

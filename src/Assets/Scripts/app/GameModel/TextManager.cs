@@ -57,6 +57,7 @@ namespace app
     {
       Japanease,
       English,
+      ja = Japanease,
     }
 
     public static void initialize()

@@ -11,6 +11,9 @@ namespace app.gamemodel.action
     /// </summary>
     class ChangeFilter : Action
     {
+        /// <summary>フィルター色の番号</summary>
+        public static class Type { public const int Damage = 0, OutSide = 1; }
+
         int index { get; set; }
         float timer { get; set; }
 

@@ -36,6 +36,11 @@ namespace app {
       AutoAttack = 1 << 12
     }
 
+    /// <summary>ボタン配置の並び（buttonPositions の添字）</summary>
+    public enum ButtonLayout { Assult, Guard }
+    /// <summary>guardType の値（0: パッドを払ってガード、1: ボタンでガード）</summary>
+    public static class GuardType { public const int Auto = 0; }
+
     const int NoticeID = 11;
     const int ButtonCount = 7;
     const int version = 0;

@@ -469,6 +469,8 @@ namespace app.think
     {
     }
 
+    public new Random level(int i) => level<Random>(i);
+
     public Random add(State s,float w)
     {
       cod.Add(new Work(){ state = s , weight = w});
