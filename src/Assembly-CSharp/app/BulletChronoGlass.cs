@@ -1,5 +1,6 @@
 using System;
 using app.gamemodel.action;
+using app.manager;
 
 namespace app
 {

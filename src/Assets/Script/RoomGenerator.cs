@@ -1,6 +1,5 @@
 using app.manager;
 using System.Collections.Generic;
-using StageGenerator;
 using System;
 using UnityEngine.UI;
 using UnityEngine.Tilemaps;

@@ -121,12 +121,12 @@ namespace app.enemy
         }
         Color darkGrey => new Color(0.1f, 0.1f, 0.1f);
 
-        private action.Sequence seqAttackL { get; set; }
-        private action.Sequence seqAttackR { get; set; }
-        private action.Sequence seqBeam { get; set; }
-        private action.Action seqAttackLRCombo { get; set; }
-        private action.Action seqAttackRLCombo { get; set; }
-        private action.Sequence seqBeamCombo { get; set; }
+        private app.gamemodel.action.Sequence seqAttackL { get; set; }
+        private app.gamemodel.action.Sequence seqAttackR { get; set; }
+        private app.gamemodel.action.Sequence seqBeam { get; set; }
+        private app.gamemodel.action.Action seqAttackLRCombo { get; set; }
+        private app.gamemodel.action.Action seqAttackRLCombo { get; set; }
+        private app.gamemodel.action.Sequence seqBeamCombo { get; set; }
 
         private bool battleStarted { get; set; }
         private ObjectPool straightPool { get; set; }
@@ -163,7 +163,7 @@ namespace app.enemy
 
 
             //開始ムービー
-            var seqStartup = new action.Sequence()
+            var seqStartup = new app.gamemodel.action.Sequence()
                 .addAwaiter(checkStart)
                 .add(() =>
                 {
@@ -175,7 +175,7 @@ namespace app.enemy
                 .add(resetShurikenColor)
                 .add(setupTile, true)
                 .addAwaiter(resetCameraOffset, true)
-                .add(new action.RequestCommonSE(3, 12), true)
+                .add(new app.gamemodel.action.RequestCommonSE(3, 12), true)
                 .add(() => { ShurikenL.wakeup(); }, true)
                 .add(() => { ShurikenR.wakeup(); }, true)
                 ;
@@ -187,57 +187,57 @@ namespace app.enemy
                 })
                 .addThinkFinishedEvent(gotoWait);
             createState((int)EQState.Idle)
-                .add(new action.PlayAnimation(Sleep))
+                .add(new app.gamemodel.action.PlayAnimation(Sleep))
                 .addThinkFinishedEvent(think);
 
-            var seqBeam3 = new action.Sequence()
-                .add(new action.ChangeFilter(8, 60f))
-                .add(new action.RequestEffect(0), true)
-                .add(new action.Timer(90f), true)
-                .add(new action.RequestSpriteAnimation(0, 0) { offset = -90f.radian(), xOffset = -92, withScale = true })
-                .add(new action.RequestCollision(5) { always = true }, true)
-                .add(new action.Timer(120f), true)
-                .add(new action.RequestSE(0, 0, 10f), true)
-                .add(new action.RequestCameraShake(2.5f, 0.2f) { repeatTimer = 10f, always = true }, true)
-                .add(new action.StopSpriteAnimation(0) { withScale = true })
-                .add(new action.ChangeFilter(0, 30f), true)
+            var seqBeam3 = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.ChangeFilter(8, 60f))
+                .add(new app.gamemodel.action.RequestEffect(0), true)
+                .add(new app.gamemodel.action.Timer(90f), true)
+                .add(new app.gamemodel.action.RequestSpriteAnimation(0, 0) { offset = -90f.radian(), xOffset = -92, withScale = true })
+                .add(new app.gamemodel.action.RequestCollision(5) { always = true }, true)
+                .add(new app.gamemodel.action.Timer(120f), true)
+                .add(new app.gamemodel.action.RequestSE(0, 0, 10f), true)
+                .add(new app.gamemodel.action.RequestCameraShake(2.5f, 0.2f) { repeatTimer = 10f, always = true }, true)
+                .add(new app.gamemodel.action.StopSpriteAnimation(0) { withScale = true })
+                .add(new app.gamemodel.action.ChangeFilter(0, 30f), true)
                 ;
-            seqBeam = new action.Sequence()
-                .add(new action.PlayAnimation(AttackBeam) { noFlip = true })
+            seqBeam = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.PlayAnimation(AttackBeam) { noFlip = true })
                 .add(seqBeam3, true)
                 ;
 
             createState((int)EQState.Damage)
                 .addSetupEvent(startDamage)
-                .add(new action.Conditional(isAwaken, new action.PlayAnimation(Sleep)))
-                .add(new action.Timer(120f))
+                .add(new app.gamemodel.action.Conditional(isAwaken, new app.gamemodel.action.PlayAnimation(Sleep)))
+                .add(new app.gamemodel.action.Timer(120f))
                 .addThinkFinishedEvent(resetDamage)
                 ;
 
-            var seqAttackR3 = new action.Sequence()
-                .add(new action.Timer(70f))
+            var seqAttackR3 = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.Timer(70f))
                 .add(attackREffect)
-                .add(new action.RequestCameraShake(2.5f, 0.2f), true)
-                .add(new action.RequestCommonSE(3, 1), true)
-                .add(new action.RequestCollision(6) { owner = HandR }, true)
+                .add(new app.gamemodel.action.RequestCameraShake(2.5f, 0.2f), true)
+                .add(new app.gamemodel.action.RequestCommonSE(3, 1), true)
+                .add(new app.gamemodel.action.RequestCollision(6) { owner = HandR }, true)
                 ;
-            seqAttackR = new action.Sequence()
-                .add(new action.PlayAnimation(AttackR))
+            seqAttackR = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.PlayAnimation(AttackR))
                 .add(seqAttackR3, true)
                 ;
             createState((int)EQState.AttackR)
                 .add(seqAttackR)
                 .addThinkFinishedEvent(gotoWait);
             var seqAttackL3 =
-                new action.Sequence()
-                .add(new action.Timer(70f))
+                new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.Timer(70f))
                 .add(attackLEffect)
-                .add(new action.RequestCameraShake(2.5f, 0.2f), true)
-                .add(new action.RequestCommonSE(3, 1), true)
-                .add(new action.RequestCollision(6) { owner = HandL }, true)
+                .add(new app.gamemodel.action.RequestCameraShake(2.5f, 0.2f), true)
+                .add(new app.gamemodel.action.RequestCommonSE(3, 1), true)
+                .add(new app.gamemodel.action.RequestCollision(6) { owner = HandL }, true)
                 ;
-            seqAttackL = new action.Sequence()
-                .add(new action.PlayAnimation(AttackL))
+            seqAttackL = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.PlayAnimation(AttackL))
                 .add(seqAttackL3, true)
                 ;
             createState((int)EQState.AttackL)
@@ -247,13 +247,13 @@ namespace app.enemy
             seqAttackRLCombo = createPunchCombo(false);
 
 
-            seqBeamCombo = new action.Sequence()
-                .add(new action.Timer(120f))
+            seqBeamCombo = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.Timer(120f))
                 .add(seqBeam)
                 ;
 
             createState((int)EQState.Wait)
-                .add(new action.PlayAnimation(AnimationHashes.Wait))
+                .add(new app.gamemodel.action.PlayAnimation(AnimationHashes.Wait))
                 .addThinkFinishedEvent(think);
 
 
@@ -261,7 +261,7 @@ namespace app.enemy
             var tweenL = ShurikenL.Lighting.DOColor(targetColor, 30f);
             var tweenR = ShurikenR.Lighting.DOColor(targetColor, 30f);
 
-            var seqRedLineDelayExplosion = new action.Sequence()
+            var seqRedLineDelayExplosion = new app.gamemodel.action.Sequence()
                 .add(tweenL)
                 .add(tweenR, true)
                 .add(new queen.action.MoveSinglePath(ExplosionPathL[0], ShurikenL, lerpSpeed: 120f), true)
@@ -289,14 +289,14 @@ namespace app.enemy
             createHomingBulletAction(EQState.AttackHomingBulletB, HomingBulletPositionRB, HomingBulletPositionLB);
 
             //Barrier
-            var seqBarrierCore = new action.Sequence()
+            var seqBarrierCore = new app.gamemodel.action.Sequence()
                 .add(new queen.action.MoveSinglePath(BarrierPositionL[0], ShurikenL, lerpSpeed: 120f), true)
                 .add(new queen.action.MoveSinglePath(BarrierPositionR[0], ShurikenR, lerpSpeed: 120f), true)
                 .add(new queen.action.Barrier(BarrierPositionL[0], ShurikenL))
                 .add(new queen.action.Barrier(BarrierPositionR[0], ShurikenR), true)
                 ;
             createState((int)EQState.Barrier)
-                .add(new action.Conditional(isAwaken, seqBeamCombo))
+                .add(new app.gamemodel.action.Conditional(isAwaken, seqBeamCombo))
                 .add(seqBarrierCore)
                 .addThinkFinishedEvent(gotoWait)
                 ;
@@ -307,16 +307,16 @@ namespace app.enemy
             createStraightBulletAction(EQState.StraightA, StraightPathR, StraightPathL);
 
             //ビーム
-            var seqBeamLine = new action.Sequence()
-                .add(new action.RequestEffect(1))
-                .add(new action.RequestEffect(2), true)
-                .add(new action.RequestCommonSE(3, 7), true)
+            var seqBeamLine = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.RequestEffect(1))
+                .add(new app.gamemodel.action.RequestEffect(2), true)
+                .add(new app.gamemodel.action.RequestCommonSE(3, 7), true)
                 .add(new queen.action.MoveSinglePath(BasePosL, ShurikenL, lerpSpeed: 120f), true)
                 .add(new queen.action.MoveSinglePath(BasePosR, ShurikenR, lerpSpeed: 120f), true)
                 .add(requestShurikenBeam)
-                .add(new action.Timer(60f), true)
-                .add(new action.RequestSE(0, 0, 10f), true)
-                .add(new action.RequestCollision(5))
+                .add(new app.gamemodel.action.Timer(60f), true)
+                .add(new app.gamemodel.action.RequestSE(0, 0, 10f), true)
+                .add(new app.gamemodel.action.RequestCollision(5))
                 ;
             createState((int)EQState.Beam)
                 .add(seqBeamLine)
@@ -331,35 +331,35 @@ namespace app.enemy
             createElectric(EQState.ElectricD, ElectricPathRD, ElectricPathLD, createPunchCombo(true, 60f, 30f));
             createElectric(EQState.ElectricE, ElectricPathRE, ElectricPathLE, createPunchCombo(false, 60f, 30f));
 
-            var seqRoateBase = new action.Sequence()
-                .add(new action.Timer(60f))
-                .add(new action.RequestCollision(2) {always = true, owner = ShurikenL})
-                .add(new action.RequestCollision(2) {always = true, owner = ShurikenR}, true)
+            var seqRoateBase = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.Timer(60f))
+                .add(new app.gamemodel.action.RequestCollision(2) {always = true, owner = ShurikenL})
+                .add(new app.gamemodel.action.RequestCollision(2) {always = true, owner = ShurikenR}, true)
                 ;
             var seqRotate = seqRoateBase;
             createRotateAction(EQState.RotateA, seqRotate, false);
             createRotateAction(EQState.RotateB, seqRotate, true);
 
-            var seqHoming3 = new action.Sequence()
-                .add(new action.WaitUntil(ShurikenL.isDefaultSpeed))
-                .add(new action.WaitUntil(ShurikenR.isDefaultSpeed), true)
-                .add(new action.GeneralEvent() { always=true, onUpdate = accel })
+            var seqHoming3 = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.WaitUntil(ShurikenL.isDefaultSpeed))
+                .add(new app.gamemodel.action.WaitUntil(ShurikenR.isDefaultSpeed), true)
+                .add(new app.gamemodel.action.GeneralEvent() { always=true, onUpdate = accel })
                 .add(seqRotate, true)
-                .add(new action.Conditional(isAwaken, seqAttackLRCombo), true)
+                .add(new app.gamemodel.action.Conditional(isAwaken, seqAttackLRCombo), true)
                 .add(new queen.action.Homing(abortTime: 2f, rotateAcceralation: 0.035f, maxRotateSpeed: 0.025f, rotateSpeedDecay: 0.0001f, owner: ShurikenL), true)
                 .add(new queen.action.Homing(abortTime: 2f, rotateAcceralation: 0.035f, maxRotateSpeed: 0.025f, rotateSpeedDecay: 0.0001f, owner: ShurikenR), true)
                 ;
             var seqHoming2 = seqHoming3
                 .add(new gamemodel.action.RequestCommonSE(3, 2) { loopTimer = 20f, always = true }, true)
-                .add(new action.Timer(180), true);
+                .add(new app.gamemodel.action.Timer(180), true);
             createState((int)EQState.Homing)
                 .add(seqHoming2)
                 .addThinkFinishedEvent(gotoWait)
                 ;
 
             createState((int)EQState.Die)
-                .add(new action.PlayAnimation(AnimationHashes.Wait) { noFlip = true })
-                .add(new action.Timer(180f))
+                .add(new app.gamemodel.action.PlayAnimation(AnimationHashes.Wait) { noFlip = true })
+                .add(new app.gamemodel.action.Timer(180f))
                 .addThinkFinishedEvent(() =>
                 {
                     Human.SetActive(true);
@@ -383,56 +383,56 @@ namespace app.enemy
             startStateID = (int)EQState.Setup;
             setupSpritesColor();
         }
-        private void createElectric(EQState stateID, Vector3[] pathR, Vector3[] pathL, action.Action action)
+        private void createElectric(EQState stateID, Vector3[] pathR, Vector3[] pathL, app.gamemodel.action.Action action)
         {
-                var seqWarn = new action.Sequence()
+                var seqWarn = new app.gamemodel.action.Sequence()
                 .add(new queen.action.MoveSinglePath(pathL[0], ShurikenL, lerpSpeed: 120f))
                 .add(new queen.action.MoveSinglePath(pathR[0], ShurikenR, lerpSpeed: 120f), true)
                 .add(activateLayline)
-                .add(new action.Timer(60f))
-                .add(new action.RequestCommonSE(3, 11) { always = true, loopTimer = 20f });
+                .add(new app.gamemodel.action.Timer(60f))
+                .add(new app.gamemodel.action.RequestCommonSE(3, 11) { always = true, loopTimer = 20f });
 
             var seq1 = seqWarn
                 .add(new queen.action.MovePath(pathL, ShurikenL, lerpSpeed: 20f, loopCount: 1) { dependsOnDistance = true }, true);
             var seq2 = seq1
                 .add(new queen.action.MovePath(pathR, ShurikenR, lerpSpeed: 20f, loopCount: 1) { dependsOnDistance = true }, true);
             createState((int)stateID)
-                .add(new action.Conditional(isAwaken, action))
+                .add(new app.gamemodel.action.Conditional(isAwaken, action))
                 .add(seq2)
                 .addFinalizer(deactivateLayline)
                 .addThinkFinishedEvent(gotoWait)
                 ;
         }
 
-        private action.Action createPunchCombo(bool isLR, float timingA = 60f, float timingB = 60f)
+        private app.gamemodel.action.Action createPunchCombo(bool isLR, float timingA = 60f, float timingB = 60f)
         {
             if (isLR)
             {
-                return new action.Sequence()
-                .add(new action.Timer(timingA))
+                return new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.Timer(timingA))
                 .add(seqAttackL)
-                .add(new action.Timer(timingB))
+                .add(new app.gamemodel.action.Timer(timingB))
                 .add(seqAttackR);
             }
             else
             {
-                return new action.Sequence()
-                .add(new action.Timer(timingA))
+                return new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.Timer(timingA))
                 .add(seqAttackR)
-                .add(new action.Timer(timingB))
+                .add(new app.gamemodel.action.Timer(timingB))
                 .add(seqAttackL);
             }
         }
 
-        private void createRotateAction(EQState state, action.Action collider, bool reverse)
+        private void createRotateAction(EQState state, app.gamemodel.action.Action collider, bool reverse)
         {
             int z0 = reverse ? 1 : 0;
             int z1 = 1 - z0;
             var combo = reverse ? seqAttackLRCombo : seqAttackRLCombo;
             createState((int)state)
-                .add(new action.Conditional(isAwaken, combo))
+                .add(new app.gamemodel.action.Conditional(isAwaken, combo))
                 .add(collider)
-                .add(new action.RequestCommonSE(3, 2) { loopTimer = 20, always = true })
+                .add(new app.gamemodel.action.RequestCommonSE(3, 2) { loopTimer = 20, always = true })
                 .add(new queen.action.Rotate(RotatePath[z0], rotatePath2:RotatePath[z1], 90f.radian(), ShurikenL, reverse))
                 .add(new queen.action.Rotate(RotatePath[z0], rotatePath2:RotatePath[z1], 270f.radian(), ShurikenR, reverse))
                 .addThinkFinishedEvent(gotoWait);
@@ -452,18 +452,18 @@ namespace app.enemy
 
         void createHomingBulletAction(EQState state, Vector3[] pathR, Vector3[] pathL)
         {
-            var seqHomingBullet = new action.Sequence()
+            var seqHomingBullet = new app.gamemodel.action.Sequence()
                 //オーラ
-                .add(new action.RequestEffect(1, false))
-                .add(new action.RequestEffect(2, false), true)
-                .add(new action.RequestCommonSE(3, 7), true)
-                .add(new action.Timer(60f), true)
+                .add(new app.gamemodel.action.RequestEffect(1, false))
+                .add(new app.gamemodel.action.RequestEffect(2, false), true)
+                .add(new app.gamemodel.action.RequestCommonSE(3, 7), true)
+                .add(new app.gamemodel.action.Timer(60f), true)
 
                 .add(new queen.action.MoveSinglePath(pathL[0], ShurikenL, lerpSpeed: 120f), true)
                 .add(new queen.action.MoveSinglePath(pathR[0], ShurikenR, lerpSpeed: 120f), true)
                 .add(new queen.action.CreateHomingBullet(pathL, ShurikenL))
                 .add(new queen.action.CreateHomingBullet(pathR, ShurikenR), true)
-                .add(new action.Conditional(isAwaken, new queen.action.CreateHomingBulletHead(pathL.Length)), true);
+                .add(new app.gamemodel.action.Conditional(isAwaken, new queen.action.CreateHomingBulletHead(pathL.Length)), true);
 
             createState((int)state)
                 .add(seqHomingBullet)
@@ -473,25 +473,25 @@ namespace app.enemy
 
         void createStraightBulletAction(EQState state, Vector3[] pathR, Vector3[] pathL, float timing = 20f, float offsetSpeed = 0, float lerpSpeed = 240f)
         {
-            var seqBeamL_2 = new action.Sequence()
-                .add(new action.Timer(lerpSpeed - 120.0f))
+            var seqBeamL_2 = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.Timer(lerpSpeed - 120.0f))
                 .add(new queen.action.CreateBullet(ShurikenL, timing, offsetSpeed), true)
                 .add(new queen.action.CreateBullet(ShurikenR, timing, offsetSpeed: -offsetSpeed), true)
-                .add(action.Empty.EmptyI)
+                .add(app.gamemodel.action.Empty.EmptyI)
                 ;
-            var seqBeamL = new action.Sequence()
-                .add(new action.RequestEffect(1))
-                .add(new action.RequestEffect(2), true)
-                .add(new action.RequestCommonSE(3, 7), true)
+            var seqBeamL = new app.gamemodel.action.Sequence()
+                .add(new app.gamemodel.action.RequestEffect(1))
+                .add(new app.gamemodel.action.RequestEffect(2), true)
+                .add(new app.gamemodel.action.RequestCommonSE(3, 7), true)
                 .add(new queen.action.MoveSinglePath(pathL[0], ShurikenL, lerpSpeed: 120f), true)
                 .add(new queen.action.MoveSinglePath(pathR[0], ShurikenR, lerpSpeed: 120f), true)
-                .add(new action.Timer(60))
+                .add(new app.gamemodel.action.Timer(60))
                 .add(seqBeamL_2)
                 .add(new queen.action.MoveSinglePath(pathL[1], ShurikenL, lerpSpeed: lerpSpeed), true)
                 .add(new queen.action.MoveSinglePath(pathR[1], ShurikenR, lerpSpeed: lerpSpeed), true);
 
             createState((int)state)
-                .add(new action.Conditional(isAwaken, seqBeamCombo))
+                .add(new app.gamemodel.action.Conditional(isAwaken, seqBeamCombo))
                 .add(seqBeamL)
                 .addThinkFinishedEvent(gotoWait);
         }

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using app.bullet;
-using app.card;
 using app.gamemodel;
-using app.maptile;
 using app.gamemodel.action;
-using app.hita;
 using app.ghostking.action;
 using app.manager;
-using app.drop;
 using app.think;
 using Sequence = app.gamemodel.action.Sequence;
 

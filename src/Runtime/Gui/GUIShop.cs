@@ -268,7 +268,7 @@ namespace app
 
             // アイテム削除
             Inventory inventory = GameManager.inventory;
-            ItemData[] items = inventory.items;
+            var items = inventory.items;
             inventory.removeItem(grabItem.data);
 
             // アイテム消す
@@ -572,7 +572,7 @@ namespace app
             inventoryItemPool.disposeAll(false);
 
             Inventory inventory = GameManager.inventory;
-            ItemData[] items = inventory.items;
+            var items = inventory.items;
 
             foreach (ItemData data in items)
             {
@@ -729,7 +729,7 @@ namespace app
             SellAllWindow.gameObject.SetActive(false);
 
             Inventory inventory = GameManager.inventory;
-            ItemData[] items = inventory.items;
+            var items = inventory.items;
             uint sellPrice = 0;
 
             foreach (GuiItem g in Player.GetComponentsInChildren<GuiItem>())

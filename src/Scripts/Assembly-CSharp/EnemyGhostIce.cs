@@ -6,8 +6,6 @@ using app.gamemodel.action;
 using app.manager;
 using UnityEngine;
 using static app.Character;
-using static app.character.action.ActionPack;
-using static app.gamemodel.action.ActionPack;
 using Attack = app.Character.CharacterTempStatus;
 
 namespace app

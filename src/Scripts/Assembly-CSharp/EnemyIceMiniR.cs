@@ -3,11 +3,9 @@ using app.character.action;
 using app.enemy.action;
 using app.gamemodel.action;
 using app.gamemodel;
-using app.map;
 using app.manager;
 using app.think;
 using static app.Character;
-using static app.character.action.ActionPack;
 using Easing = EasingLerps.EasingInOutType;
 using Attack = app.Character.CharacterTempStatus;
 

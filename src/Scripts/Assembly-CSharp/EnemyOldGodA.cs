@@ -1,13 +1,10 @@
 using UnityEngine;
-using app.map;
 using app.manager;
 using app.gamemodel;
 using app.gamemodel.action;
 using app.bullet;
 using app.think;
-using TmxLib;
 using static app.Character;
-using static app.gamemodel.action.ActionPack;
 
 namespace app
 {
@@ -120,7 +117,7 @@ namespace app
 
 			createState((int)EOState.Wait)
 				.addSetupEvent(setupWait)
-				.add(new PlayAnimation(Character.AnimationHashes.Wait))
+				.add(new PlayAnimation(AnimationHashes.Wait))
 				.add(new Endless())
 				.addThinkEvent(updateWait)
 			;
@@ -135,7 +132,7 @@ namespace app
 			;
 
 			createState((int)EOState.Setup)
-				.add(new PlayAnimation(Character.AnimationHashes.Wait))
+				.add(new PlayAnimation(AnimationHashes.Wait))
 				.add(s0)
 				.addFinalizer(() => { GameManager.player.bindControl = false; })
 				.addThinkFinishedEvent(this.updateWait)
@@ -145,7 +142,7 @@ namespace app
 			createHomingTypeA(EOState.AttackAStart_01, EOState.AttackA_01, HomingBulletPositionsB);
 
 			createState((int)EOState.AttackEnd)
-				.add(new PlayAnimation(Character.AnimationHashes.AttackAEnd))
+				.add(new PlayAnimation(AnimationHashes.AttackAEnd))
 				.addThinkFinishedEvent(this.gotoWait)
 			;
 
@@ -166,7 +163,7 @@ namespace app
 				.addThinkFinishedEvent(() => this.setState(EOState.AttackE))
 			;
 			createState((int)EOState.AttackE)
-				.add(new PlayAnimation(Character.AnimationHashes.AttackA))
+				.add(new PlayAnimation(AnimationHashes.AttackA))
 				.add(createCyclone)
 				.wait(60)
 				.addThinkFinishedEvent(() => this.setState(EOState.AttackEnd))
@@ -230,7 +227,7 @@ namespace app
 				.add(() => createHomingBulletA(list), true, false);
 
 			createState((int)attack)
-				.add(new PlayAnimation(Character.AnimationHashes.AttackA))
+				.add(new PlayAnimation(AnimationHashes.AttackA))
 				.add(sb)
 				.addThinkFinishedEvent(() => this.setState(EOState.AttackEnd))
 			;
@@ -254,7 +251,7 @@ namespace app
 			}
 
 			createState((int)attack)
-				.add(new PlayAnimation(Character.AnimationHashes.AttackA))
+				.add(new PlayAnimation(AnimationHashes.AttackA))
 				.add(sb)
 				.addThinkFinishedEvent(() => this.setState(EOState.AttackEnd))
 			;
@@ -269,7 +266,7 @@ namespace app
 			;
 
 			createState((int)attack)
-				.add(new PlayAnimation(Character.AnimationHashes.AttackA))
+				.add(new PlayAnimation(AnimationHashes.AttackA))
 				.add(() => createSinCurveBullet(param))
 				.wait(60)
 				.addThinkFinishedEvent(() => this.setState(EOState.AttackEnd))
@@ -284,7 +281,7 @@ namespace app
 			;
 
 			createState((int)attack)
-				.add(new PlayAnimation(Character.AnimationHashes.AttackA))
+				.add(new PlayAnimation(AnimationHashes.AttackA))
 				.add(createLaylineAction(index))
 				.wait(60)
 				.addThinkFinishedEvent(() => this.setState(EOState.AttackEnd))

@@ -4,6 +4,7 @@ using app.manager;
 using app.gamemodel.action;
 using app.enemy.action;
 using app.character.action;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

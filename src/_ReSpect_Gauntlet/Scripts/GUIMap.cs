@@ -6,9 +6,7 @@ using DG.Tweening.Plugins.Options;
 using UnityEngine.Assertions;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
-using UnityExtension;
 using app.manager;
-using AudioHelper;
 using UniRx;
 
 namespace app

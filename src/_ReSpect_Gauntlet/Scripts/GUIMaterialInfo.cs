@@ -2,7 +2,6 @@ using UnityEngine;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using UnityExtension;
 using app.manager;
 
 namespace app

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityExtension;
 using DG.Tweening;
 using UniRx;
 using app.manager;

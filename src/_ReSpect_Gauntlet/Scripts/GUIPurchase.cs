@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityExtension;
 
 // アプリ内課金の処理
 namespace app

@@ -5,7 +5,6 @@ using DG.Tweening.Plugins.Options;
 using UnityEngine.Assertions;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
-using UnityExtension;
 using app.manager;
 
 namespace app

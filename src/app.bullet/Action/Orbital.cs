@@ -1,4 +1,3 @@
-using app.extension;
 namespace app.bullet.action
 {
     /// <summary>

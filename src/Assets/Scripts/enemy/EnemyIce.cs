@@ -9,6 +9,7 @@ using app.enemy.action;
 using app.bullet;
 using UniRx;
 using Sequence = app.gamemodel.action.Sequence;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

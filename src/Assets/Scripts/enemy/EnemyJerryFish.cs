@@ -4,6 +4,7 @@ using app.gamemodel.action;
 using app.character.action;
 using app.manager;
 using app.enemy.action;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

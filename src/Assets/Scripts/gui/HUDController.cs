@@ -9,7 +9,6 @@ using DG.Tweening;
 using UniRx;
 
 using app.gui;
-using TMPro;
 using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 using Random = UnityEngine.Random;

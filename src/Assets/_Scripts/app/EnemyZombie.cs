@@ -2,6 +2,7 @@ using UnityEngine;
 using app.gamemodel.action;
 using app.character.action;
 using app.enemy.action;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

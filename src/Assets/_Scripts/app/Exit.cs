@@ -1,6 +1,5 @@
 using UnityEngine;
 using app.manager;
-using app.gamemodel.uimessage;
 
 namespace app
 {

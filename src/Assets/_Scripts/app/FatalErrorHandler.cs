@@ -3,7 +3,6 @@ using UnityEngine;
 using UniRx.Async;
 using UniRx;
 using UnityEngine.Diagnostics;
-using app.gamemodel.uimessage;
 
 namespace app
 {

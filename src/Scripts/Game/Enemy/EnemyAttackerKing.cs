@@ -5,11 +5,10 @@ using app.character.action;
 using app.enemy.action;
 using app.gamemodel;
 using app.gamemodel.action;
-using app.gamemodel.draw;
 using app.manager;
-using server;
 using UniRx;
 using UnityEngine;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

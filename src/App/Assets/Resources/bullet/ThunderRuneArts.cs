@@ -1,7 +1,7 @@
 using app.gamemodel;
 using app.manager;
 using app.gamemodel.action;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine;
 
 namespace app.bullet

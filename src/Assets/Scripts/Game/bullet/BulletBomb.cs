@@ -1,6 +1,10 @@
 using app.bullet.action;
 using app.gamemodel.action;
 using UnityEngine;
+using Timer = app.gamemodel.action.Timer;
+using RequestEffect = app.gamemodel.action.RequestEffect;
+using RequestSE = app.gamemodel.action.RequestSE;
+using Parabola = app.bullet.action.Parabola;
 
 namespace app.bullet
 {

@@ -65,7 +65,7 @@ namespace app
             }
 
             Difficulty.text = TextManager.getText(TextManager.Category.System, 3);
-            if (setting.difficulty == Difficulty.SuperHard)
+            if (setting.difficulty == GameDef.Difficulty.SuperHard)
             {
                 Depth.text = "？？？";
             }
@@ -118,7 +118,7 @@ namespace app
             Singleton<SystemManager>.Instance.setupStage(setting);
 
             var level = setting.bossLevel;
-            if (setting.difficulty == Difficulty.SuperHard)
+            if (setting.difficulty == GameDef.Difficulty.SuperHard)
             {
                 level = Singleton<SystemManager>.Instance.userData.level;
             }
@@ -131,7 +131,7 @@ namespace app
             Singleton<SystemManager>.Instance.setupStage(setting);
 
             var level = setting.bossLevel;
-            if (setting.difficulty == Difficulty.SuperHard)
+            if (setting.difficulty == GameDef.Difficulty.SuperHard)
             {
                 level = Singleton<SystemManager>.Instance.userData.level;
             }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using app.gamemodel.action;
-using app.extension;
 using app.manager;
 
 namespace app.bullet.action

@@ -1,5 +1,4 @@
 using UnityEngine;
-using app.extension;
 using app.manager;
 
 namespace app.bullet.action
@@ -69,9 +68,9 @@ namespace app.bullet.action
         {
             base.start();
 
-            cachedBullet.rotationZ += app.extension.AppRandom.range(app.extension.AppRandom.freeRandom, -0.25f, 0.25f);
+            cachedBullet.rotationZ += AppRandom.range(AppRandom.freeRandom, -0.25f, 0.25f);
 
-            addZ = AppRandom.range(app.extension.AppRandom.freeRandom, -0.01f, +0.01f);
+            addZ = AppRandom.range(AppRandom.freeRandom, -0.01f, +0.01f);
             if (addZ < 0.0f) addZ -= 0.01f; else addZ += 0.01f;
         }
 

@@ -1,7 +1,7 @@
 using app.gamemodel;
 using app.gamemodel.action;
 using app.manager;
-using Character;
+using static app.Character;
 using UnityEngine;
 
 namespace app.bullet

@@ -1,7 +1,6 @@
 using UnityEngine;
 using app.manager;
 using app.gamemodel.action;
-using app.gamemodel.state;
 
 namespace app {
   public class TrapArrow : Enemy {

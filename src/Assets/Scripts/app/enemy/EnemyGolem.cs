@@ -5,6 +5,8 @@ using app.bullet;
 using app.character;
 using app.enemy.action;
 using app.gamemodel.action;
+using Chase = app.enemy.action.Chase;
+using WaitUntil = app.gamemodel.action.WaitUntil;
 
 namespace app {
   public class EnemyGolem : Enemy {

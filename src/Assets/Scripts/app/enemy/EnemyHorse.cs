@@ -1,10 +1,10 @@
 using app.character;
 using app.character.action;
-using app.effect;
 using app.enemy.action;
 using app.gamemodel.action;
 using app.manager;
 using UnityEngine;
+using Chase = app.enemy.action.Chase;
 
 
 namespace app {

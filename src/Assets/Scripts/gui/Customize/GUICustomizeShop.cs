@@ -4,9 +4,8 @@ using UnityEngine.UI;
 using app.manager;
 using UniRx;
 using UnityEngine.Events;
-using app.attribute;
 
-using static TextManager;
+using static app.TextManager;
 
 namespace app.gui
 {

@@ -29,8 +29,8 @@ namespace app {
 		//--------------------------------------------------
 		// プロパティ
 
-		private app.bullet.ObjectPool bulletStraightPool { get; set; }	//弾直進プール
-		private app.bullet.ObjectPool bulletHomingPool { get; set; }	//弾誘導プール
+		private app.ObjectPool bulletStraightPool { get; set; }	//弾直進プール
+		private app.ObjectPool bulletHomingPool { get; set; }	//弾誘導プール
 
 		//--------------------------------------------------
 		// 処理
@@ -149,8 +149,8 @@ namespace app {
 				.addThinkFinishedEvent(() => { setState(EOState.Wait); });
 
 			if(app.manager.GameManager.Instance != null) {
-				this.bulletStraightPool = new bullet.ObjectPool(this.Bullets[0], app.manager.GameManager.temp);
-				this.bulletHomingPool = new bullet.ObjectPool(this.Bullets[1], app.manager.GameManager.temp);
+				this.bulletStraightPool = new ObjectPool(this.Bullets[0], app.manager.GameManager.temp);
+				this.bulletHomingPool = new ObjectPool(this.Bullets[1], app.manager.GameManager.temp);
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace app {
 				.addSetupEvent(() => { this.setHoming(Mathf.PI / 2.0f); })
 				.add(new app.gamemodel.action.PlayAnimation3(MultiAnimationHashes.Attack))
 				.add(new app.gamemodel.action.SetWeight(400.0f))
-				.add(new app.gamemodel.action.MoveStraight(Extentions.block(this.PetChaseRange), 14.0f))
+				.add(new app.gamemodel.action.MoveStraight(Extentions.block(PetChaseRange), 14.0f))
 				.add(new app.character.action.AddTempStatus(Character.CharacterTempStatus.Attack))
 				.addThinkFinishedEvent(() => { setState(ESState.AttackEnd); });
 

@@ -3,7 +3,7 @@ namespace app {
 	public class EnemyAttackerSubR : EnemyAttackerSub {
 
 		/// <summary>弾プール</summary>
-		private bullet.ObjectPool bulletPool { get; set; }
+		private ObjectPool bulletPool { get; set; }
 
 		/// <summary>弾を生成する</summary>
 		private void createBullet() {
@@ -32,7 +32,7 @@ namespace app {
 				});
 
 			if(app.manager.EnemyManager.Instance != null) {
-				this.bulletPool = new app.bullet.ObjectPool(this.Bullets[0], app.manager.GameManager.temp);
+				this.bulletPool = new app.ObjectPool(this.Bullets[0], app.manager.GameManager.temp);
 			}
 		}
 	}

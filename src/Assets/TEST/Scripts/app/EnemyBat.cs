@@ -7,7 +7,7 @@ namespace app {
 		//--------------------------------------------------
 		// プロパティ
 
-		private app.bullet.ObjectPool beamPool { get; set; }	//ビームプール
+		private app.ObjectPool beamPool { get; set; }	//ビームプール
 		private app.bullet.BulletBeam beam { get; set; }		//ビーム
 
 		//--------------------------------------------------
@@ -52,7 +52,7 @@ namespace app {
 		/// <summary>開始</summary>
 		protected override void Start() {
 			base.Start();
-			this.beamPool = new bullet.ObjectPool(this.Bullets[0], app.manager.GameManager.temp);
+			this.beamPool = new ObjectPool(this.Bullets[0], app.manager.GameManager.temp);
 		}
 
 		/// <summary>ビームの開放</summary>

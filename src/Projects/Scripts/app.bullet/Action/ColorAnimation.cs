@@ -1,4 +1,3 @@
-using app.extension;
 using UnityEngine;
 
 namespace app.bullet.action

@@ -1,9 +1,10 @@
 using app.gamemodel;
 using app.manager;
 using app.gamemodel.action;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine;
 using DG.Tweening;
+using Sequence = app.gamemodel.action.Sequence;
 
 namespace app.bullet
 {

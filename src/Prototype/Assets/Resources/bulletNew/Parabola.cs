@@ -1,6 +1,6 @@
 using app.gamemodel;
 using app.gamemodel.action;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine;
 
 namespace app.bullet

@@ -2,7 +2,7 @@ using app.gamemodel;
 using app.manager;
 using System;
 using app.gamemodel.action;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine;
 using action = app.bullet.action;
 

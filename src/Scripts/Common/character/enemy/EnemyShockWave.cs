@@ -1,18 +1,15 @@
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine;
-using app.action;
 using app.bullet;
 using app.character.action;
-using app.draw;
 using app.enemy.action;
-using app.game.collision;
 using app.gamemodel.action;
 using app.manager;
-using app.physics;
-using Extentions;
+using static Extentions;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

@@ -2,16 +2,13 @@ using UnityEngine;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using EasingLerps;
+using static EasingLerps;
 using app.bullet;
 using app.character.action;
-using app.draw;
-using app.game.collision;
 using app.gamemodel.action;
 using app.manager;
-using app.physics;
 using app;
-using Extentions;
+using static Extentions;
 
 namespace app
 {

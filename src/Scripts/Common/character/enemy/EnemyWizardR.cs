@@ -3,17 +3,15 @@ using UnityEngine;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using EasingLerps;
+using static EasingLerps;
 using app.bullet;
 using app.character.action;
-using app.draw;
-using app.game.collision;
 using app.gamemodel.action;
 using app.manager;
-using app.physics;
 using app;
-using Extentions;
+using static Extentions;
 using UnityEngine.Serialization;
+using Sequence = app.gamemodel.action.Sequence;
 
 namespace app
 {

@@ -3,11 +3,10 @@ using app.bullet;
 using app.gamemodel.action;
 using app.manager;
 using app.squid.action;
-using app.status;
 using DG.Tweening;
 using UniRx;
 using UnityEngine;
-using Achievement = app.status.Achievement;
+using Achievement = app.Achievement;
 using Sequence = app.gamemodel.action.Sequence;
 
 namespace app

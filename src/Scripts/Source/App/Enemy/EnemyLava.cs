@@ -4,7 +4,6 @@ using app.gamemodel.action;
 using app.character;
 using app.character.action;
 using app.manager;
-using app.manager.tool;
 using app.enemy;
 using app.enemy.action;
 

@@ -5,7 +5,7 @@ using app.character.action;
 using app.gamemodel.action;
 using app.enemy.action;
 using app.manager;
-using app.action;
+using Chase = app.enemy.action.Chase;
 
 
 namespace app

@@ -4,9 +4,7 @@ using app.character;
 using app.character.action;
 using app.enemy.action;
 using app.gamemodel.action;
-using app.action;
 using app.manager;
-using UTiling;
 
 
 namespace app

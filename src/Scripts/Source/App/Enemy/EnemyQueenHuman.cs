@@ -1,11 +1,9 @@
 using System;
 using DG.Tweening;
 using UnityEngine;
-using UTiling;
 using app.enemy;
 using app.manager;
 using UnityEngine.UI;
-using app.manager.tool;
 
 namespace app {
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using app;
 
 public class DropData {
 

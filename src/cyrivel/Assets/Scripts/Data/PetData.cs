@@ -1,4 +1,5 @@
 using System.IO;
+using app;
 using System.Collections.Generic;
 using app.manager;
 using UnityEngine;

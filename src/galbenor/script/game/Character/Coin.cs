@@ -1,4 +1,3 @@
-using app.data;
 using app.manager;
 using UnityEngine;
 

@@ -2,6 +2,9 @@ using UnityEngine;
 using app.gamemodel.action;
 using app.bullet.action;
 using app.manager;
+using RequestEffect = app.gamemodel.action.RequestEffect;
+using RequestCommonSE = app.gamemodel.action.RequestCommonSE;
+using RequestCameraShake = app.gamemodel.action.RequestCameraShake;
 
 namespace app{
     namespace bullet{

@@ -318,28 +318,28 @@ namespace app
         {
             thinkTable = new Manager(this);
 
-            var miniLazer = new State((int)EBState.Stomp).once(0);
+            var miniLazer = new app.think.State((int)EBState.Stomp).once(0);
 
-            var comboHard = new State((int)EBState.ComboHard).once(0);//コンボ
-            var comboNormal = new State((int)EBState.ComboNormal).once(0);//コンボ
+            var comboHard = new app.think.State((int)EBState.ComboHard).once(0);//コンボ
+            var comboNormal = new app.think.State((int)EBState.ComboNormal).once(0);//コンボ
 
-            var boundA = new State((int)EBState.BoundA).once(1);
-            var boundB = new State((int)EBState.BoundB).once(1);
-            var boundC = new State((int)EBState.BoundC).once(1);
-            var boundD = new State((int)EBState.BoundD).once(1);
+            var boundA = new app.think.State((int)EBState.BoundA).once(1);
+            var boundB = new app.think.State((int)EBState.BoundB).once(1);
+            var boundC = new app.think.State((int)EBState.BoundC).once(1);
+            var boundD = new app.think.State((int)EBState.BoundD).once(1);
 
-            var boundEasyA = new State((int)EBState.BoundEasyA).once(1);
-            var boundEasyB = new State((int)EBState.BoundEasyB).once(1);
-            var boundEasyC = new State((int)EBState.BoundEasyC).once(1);
+            var boundEasyA = new app.think.State((int)EBState.BoundEasyA).once(1);
+            var boundEasyB = new app.think.State((int)EBState.BoundEasyB).once(1);
+            var boundEasyC = new app.think.State((int)EBState.BoundEasyC).once(1);
 
-            var rotateBulletRL = new State((int)EBState.RotateBulletRL).timer(2,60.0f * 10);
-            var rotateBulletLR = new State((int)EBState.RotateBulletLR).timer(2,60.0f * 10);
-            var rotateBulletR = new State((int)EBState.RotateBulletR).once(2);
-            var rotateBulletL = new State((int)EBState.RotateBulletL).once(2);
+            var rotateBulletRL = new app.think.State((int)EBState.RotateBulletRL).timer(2,60.0f * 10);
+            var rotateBulletLR = new app.think.State((int)EBState.RotateBulletLR).timer(2,60.0f * 10);
+            var rotateBulletR = new app.think.State((int)EBState.RotateBulletR).once(2);
+            var rotateBulletL = new app.think.State((int)EBState.RotateBulletL).once(2);
 
-            var bulletStraight = new State((int)EBState.CreateBulletStraight).once(2);
-            var bulletCircle = new State((int)EBState.CreateCircleNormal).once(4);//※気合い
-            var bulletCircleL = new State((int)EBState.CreateCircle).once(4);//※岩盤
+            var bulletStraight = new app.think.State((int)EBState.CreateBulletStraight).once(2);
+            var bulletCircle = new app.think.State((int)EBState.CreateCircleNormal).once(4);//※気合い
+            var bulletCircleL = new app.think.State((int)EBState.CreateCircle).once(4);//※岩盤
 
             ////level1
             //規則性A

@@ -2,8 +2,9 @@ using System;
 using app.gamemodel.action;
 using app.enemy.action;
 using app.character.action;
-using Character = app.character.Character;
+using Character = app.Character;
 using System.Runtime.CompilerServices;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

@@ -1,7 +1,8 @@
 using app.enemy.action;
 using app.gamemodel.action;
 using app.character.action;
-using Character = app.character.Character;
+using Character = app.Character;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

@@ -1,10 +1,9 @@
 using UnityEngine;
-using app.attack;
 using app.character.action;
 using app.enemy.action;
 using app.gamemodel.action;
-using core2d;
-using Character = app.character.Character;
+using Character = app.Character;
+using Chase = app.enemy.action.Chase;
 namespace app
 {
     // ★電撃の鳥

@@ -2,6 +2,7 @@ using UnityEngine;
 using app.character.action;
 using app.enemy.action;
 using app.gamemodel.action;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

@@ -1,6 +1,5 @@
 using app.bullet.action;
 using UnityEngine;
-using app.extension;
 
 namespace app.bullet.circle.action
 {

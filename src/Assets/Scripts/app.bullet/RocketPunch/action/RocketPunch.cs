@@ -1,5 +1,4 @@
 using app.bullet.action;
-using app.extension;
 using app.manager;
 using UnityEngine;
 

@@ -1,12 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
-using app.attribute;
 using UniRx;
 using System;
-using app.event_attribute;
 
 using System.Collections.Generic;
-using static TextManager;
+using static app.TextManager;
 
 namespace app.gui
 {

@@ -11,7 +11,6 @@ using app.fb.action;
 using app.gamemodel.action;
 using app.manager;
 using app.think;
-using ad;
 
 namespace app {
 	public class EnemyForestBoss : Enemy {

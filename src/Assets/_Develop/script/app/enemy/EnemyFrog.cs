@@ -6,6 +6,7 @@ using app;
 using app.enemy.action;
 using app.gamemodel.action;
 using app.character.action;
+using Chase = app.enemy.action.Chase;
 
 namespace app {
 	public class EnemyFrog : Enemy {

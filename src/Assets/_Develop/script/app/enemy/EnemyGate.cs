@@ -1,4 +1,3 @@
-using ad;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -2,8 +2,8 @@ using UnityEngine;
 using app.enemy.action;
 using app.gamemodel.action;
 using app.character.action;
-using app.bullet.behavior;
 using app.manager;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

@@ -3,7 +3,7 @@ using app.enemy.action;
 using app.gamemodel.action;
 using app.character.action;
 using app.manager;
-using app.bullet.behavior;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

@@ -2,9 +2,8 @@ using app.enemy.action;
 using app.gamemodel.action;
 using app.character.action;
 using app.bullet;
-using app.bullet.behavior;
-using app.item.behavior;
 using app.manager;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

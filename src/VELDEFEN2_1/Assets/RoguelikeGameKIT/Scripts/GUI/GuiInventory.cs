@@ -1,5 +1,4 @@
 using app.manager;
-using MasterData;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,11 +1,10 @@
 using app.bullet;
 using app.character.action;
-using app.character.context;
 using app.enemy.action;
 using app.gamemodel;
 using app.gamemodel.action;
-using app.gamemodel.view;
 using UnityEngine;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {

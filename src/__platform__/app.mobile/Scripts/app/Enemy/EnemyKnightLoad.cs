@@ -1,12 +1,12 @@
 using app.bullet;
 using app.character.action;
-using app.character.context;
 using app.enemy.action;
 using app.gamemodel;
 using app.gamemodel.action;
-using app.gamemodel.view;
 using app.manager;
 using UnityEngine;
+using Chase = app.enemy.action.Chase;
+using WaitUntil = app.gamemodel.action.WaitUntil;
 
 namespace app
 {

@@ -4,16 +4,13 @@ using app.manager;
 using app.bullet;
 using app.gamemodel;
 using app.gamemodel.action;
-using app.gamemodel.condition;
 using app.think;
 using app.dragon.action;
-using Condition = app.gamemodel.condition.Condition;
 using State = app.think.State;
 using Random = app.think.Random;
 using Sequence = app.gamemodel.action.Sequence;
 using app.character.action;
 using app.character;
-using app.math;
 using DG.Tweening;
 
 namespace app {
@@ -539,32 +536,32 @@ public class EnemyDragon : Enemy {
     void setupThink() {
         thinkTable = new Manager(this);
 
-        State thinkEasyL = new State((int)DRState.AttackFlameLStart).timer(0, 600f);
-        State thinkEasyR = new State((int)DRState.AttackFlameRStart).timer(0, 600f);
-        State thinkEasyFlame = new State((int)DRState.AttackFlameHomingStart).timer(0, 600f);
+        app.think.State thinkEasyL = new app.think.State((int)DRState.AttackFlameLStart).timer(0, 600f);
+        app.think.State thinkEasyR = new app.think.State((int)DRState.AttackFlameRStart).timer(0, 600f);
+        app.think.State thinkEasyFlame = new app.think.State((int)DRState.AttackFlameHomingStart).timer(0, 600f);
 
-        State thinkHard = new State((int)DRState.AttackMeteorStartEasyLR).timer(1, 1200f);
-        State thinkHardB = new State((int)DRState.AttackMeteorStartEasyRL).timer(1, 1200f);
-        State thinkHardM = new State((int)DRState.AttackMeteorStartHardLR).timer(1, 1200f);
-        State thinkHardMB = new State((int)DRState.AttackMeteorStartHardRL).timer(1, 1200f);
+        app.think.State thinkHard = new app.think.State((int)DRState.AttackMeteorStartEasyLR).timer(1, 1200f);
+        app.think.State thinkHardB = new app.think.State((int)DRState.AttackMeteorStartEasyRL).timer(1, 1200f);
+        app.think.State thinkHardM = new app.think.State((int)DRState.AttackMeteorStartHardLR).timer(1, 1200f);
+        app.think.State thinkHardMB = new app.think.State((int)DRState.AttackMeteorStartHardRL).timer(1, 1200f);
 
-        State thinkInsane = new State((int)DRState.AttackBiteHomingStart).timer(2, 300f);
-        State thinkInsaneB = new State((int)DRState.BiteComboHoming00).timer(2, 600f);
+        app.think.State thinkInsane = new app.think.State((int)DRState.AttackBiteHomingStart).timer(2, 300f);
+        app.think.State thinkInsaneB = new app.think.State((int)DRState.BiteComboHoming00).timer(2, 600f);
 
-        State thinkBallEasyA = new State((int)DRState.DragonBallEasyA).timer(3, 600f);
-        State thinkBallEasyB = new State((int)DRState.DragonBallEasyB).timer(3, 600f);
-        State thinkBallEasyC = new State((int)DRState.DragonBallEasyC).timer(3, 600f);
-        State thinkBallHardA = new State((int)DRState.DragonBallHardA).timer(3, 900f);
-        State thinkBallHardB = new State((int)DRState.DragonBallHardB).timer(3, 900f);
-        State thinkSuperInsaneHand = new State((int)DRState.AttackHandRL).timer(4, 300f);
+        app.think.State thinkBallEasyA = new app.think.State((int)DRState.DragonBallEasyA).timer(3, 600f);
+        app.think.State thinkBallEasyB = new app.think.State((int)DRState.DragonBallEasyB).timer(3, 600f);
+        app.think.State thinkBallEasyC = new app.think.State((int)DRState.DragonBallEasyC).timer(3, 600f);
+        app.think.State thinkBallHardA = new app.think.State((int)DRState.DragonBallHardA).timer(3, 900f);
+        app.think.State thinkBallHardB = new app.think.State((int)DRState.DragonBallHardB).timer(3, 900f);
+        app.think.State thinkSuperInsaneHand = new app.think.State((int)DRState.AttackHandRL).timer(4, 300f);
         
-        State thinkSuperInsane = new State((int)DRState.AttackMeteorLargeLStart)
+        app.think.State thinkSuperInsane = new app.think.State((int)DRState.AttackMeteorLargeLStart)
             .timer(4, 600f)
             .conditional(() => { return meteorCreated == null || !meteorCreated.activeSelf; });
-        State thinkSuperInsaneB = new State((int)DRState.AttackMeteorLargeCStart)
+        app.think.State thinkSuperInsaneB = new app.think.State((int)DRState.AttackMeteorLargeCStart)
             .timer(4, 600f)
             .conditional(() => { return meteorCreated == null || !meteorCreated.activeSelf; });
-        State thinkSuperInsaneC = new State((int)DRState.AttackMeteorLargeRStart)
+        app.think.State thinkSuperInsaneC = new app.think.State((int)DRState.AttackMeteorLargeRStart)
             .timer(4, 600f)
             .conditional(() => { return meteorCreated == null || !meteorCreated.activeSelf; });
 

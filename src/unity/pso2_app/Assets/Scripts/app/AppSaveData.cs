@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 using app.manager;
-using app.text;
 
 namespace app
 {

@@ -1,7 +1,6 @@
 using System.IO;
 using UnityEngine;
 using app.manager;
-using app.text;
 
 namespace app
 {

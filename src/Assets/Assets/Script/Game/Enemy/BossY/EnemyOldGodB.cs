@@ -1,7 +1,7 @@
 using UnityEngine;
 using UniRx;
 using DG.Tweening;
-using EasingLerps;
+using static EasingLerps;
 using UnityEngine.Tilemaps;
 using app.character.action;
 using app.gamemodel.action;
@@ -143,7 +143,7 @@ namespace app {
 				})
 			;
 
-			State state = createState((int)EOState.Appear1)
+			app.gamemodel.action.State state = createState((int)EOState.Appear1)
 				.addSetupEvent(appear1Setup)
 				.add(updateShadowEvent())
 				.add(new RequestCommonSE(CommonSE.Type.EnemyBossCry, 1))
@@ -259,7 +259,7 @@ namespace app {
 				.addThinkFinishedEvent(() => { setState(EOState.AttackD); })
 			;
 
-			State attackDEnd = createState((int)EOState.AttackDEnd)
+			app.gamemodel.action.State attackDEnd = createState((int)EOState.AttackDEnd)
 				.addSetupEvent(setupKickDirection)
 				.add(updateShadowEvent())
 				.add(new RequestCommonSE(CommonSE.Type.EnemyBossCry, 1))
@@ -391,7 +391,7 @@ namespace app {
 				.wait(10f, false)
 				.add(() => createBomb(7f), false, false);
 
-			State attackFEnd = createState((int)EOState.AttackFEnd)
+			app.gamemodel.action.State attackFEnd = createState((int)EOState.AttackFEnd)
 				.add(updateShadowEvent())
 				.add(attackBombSequence)
 				.add(new RequestCommonSE(CommonSE.Type.EnemyBossCry, 1))
@@ -471,7 +471,7 @@ namespace app {
 			}
 		}
 
-		void createBulletAction(EOState stateS, EOState stateL, EOState stateE, Action act) {
+		void createBulletAction(EOState stateS, EOState stateL, EOState stateE, app.gamemodel.action.Action act) {
 			createState((int)stateS)
 				.add(new PlayAnimation(AnimationHashes.AttackCStart))
 				.add(updateShadowEvent())
@@ -510,7 +510,7 @@ namespace app {
 				.add(new RequestCameraShake(2.5f, 0.2f), true)
 				.add(new RequestCollision(3), true)
 			;
-			State s = createState((int)state)
+			app.gamemodel.action.State s = createState((int)state)
 				.addSetupEvent(()=>{
 					targetPos = GameManager.player.cog;
 				})
@@ -573,7 +573,7 @@ namespace app {
 			moveDirection = FloatExtensions.atan2(position - originalPos);
 		}
 
-		Action updateShadowEvent() {
+		app.gamemodel.action.Action updateShadowEvent() {
 			// 影の位置更新
 			return new GeneralEvent { onUpdate = updateShadow, always = true };
 		}

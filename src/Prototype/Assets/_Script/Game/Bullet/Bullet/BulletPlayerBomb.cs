@@ -3,6 +3,7 @@ using UnityEngine;
 
 using app.bullet.action;
 using app.bullet;
+using Collision = app.bullet.action.Collision;
 
 
 

@@ -2,7 +2,8 @@ using app.character.action;
 using app.enemy.action;
 using app.gamemodel.action;
 using UnityEngine;
-using Character = app.character.Character;
+using Character = app.Character;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {
