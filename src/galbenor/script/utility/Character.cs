@@ -4,8 +4,6 @@ namespace app
     using app.gamemodel.action;
     using System.Collections.Generic;
     using app.vfx;
-    using forcan;
-    using sound;
     using UnityEngine;
 
     [RequireComponent(typeof(CollisionContoller))]
