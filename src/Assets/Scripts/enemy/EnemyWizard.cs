@@ -5,6 +5,7 @@ using app.manager;
 using app.gamemodel.action;
 using app.enemy.action;
 using app.character.action;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {
@@ -19,6 +20,7 @@ namespace app
 
             AttackStart,
             Attack,
+            AttackA = Attack,
             AttackEnd,
             HealingStart,
             Healing,
