@@ -1,15 +1,20 @@
 using UnityEngine;
+using app.gui;
 using app.manager;
 
 namespace app
 {
     // プレイヤーの一番近くにあるButtonInteractableを選び、決定ボタンで反応させる
+    // シーンにGUIInteractableManagerがあれば、選んだものの名前のボタンも出す(押すと反応する)
     public class ButtonInteractableManager : Singleton<ButtonInteractableManager>
     {
         //反応できるものが近くにある(攻撃ボタンが決定ボタンになる)
         public bool isInteractable { get; set; }
 
         public ButtonInteractable selected { get; private set; }
+
+        GUIInteractable label { get; set; }
+        ButtonInteractable labelled { get; set; }
 
         void Update()
         {
@@ -33,11 +38,30 @@ namespace app
                 }
             }
             isInteractable = selected != null;
+            updateLabel();
 
             if (selected != null && AppInput.Instance != null && AppInput.Instance.isSubmit)
             {
                 selected.interact();
             }
+        }
+
+        void updateLabel()
+        {
+            if (labelled == selected) return;
+            labelled = selected;
+            if (label != null)
+            {
+                Destroy(label.gameObject);
+                label = null;
+            }
+            var guiManager = FindObjectOfType<GUIInteractableManager>();
+            if (selected == null || guiManager == null) return;
+            label = guiManager.getInteractable();
+            label.text = selected.type.ToString();
+            label.hideSubText();
+            var target = selected;
+            label.Button.onClick.AddListener(target.interact);
         }
     }
 }
