@@ -47,7 +47,7 @@ namespace app
             }
             if (timer >= Life)
             {
-                dispose();
+                if (!dispose()) Destroy(gameObject);
             }
         }
     }
