@@ -22,14 +22,14 @@ namespace app
         }
 
         #region 成長曲線
-        // base * rate^(level-1) + levelRate * (level-1)
-        static float curve(int level, float b, float rate, float levelRate)
+        // base * rate^(level-1) + levelRate * (level-1)。指数の伸びはEndingLevelまでで、その先は直線
+        float curve(int level, float b, float rate, float levelRate)
         {
             int l = Mathf.Max(level, 1) - 1;
-            return b * Mathf.Pow(rate, l) + levelRate * l;
+            return b * Mathf.Pow(rate, Mathf.Min(l, resource.EndingLevel - 1)) + levelRate * l;
         }
 
-        //そのレベルから次のレベルまでに必要な経験値(一定のレベルからは固定値)
+        //そのレベルから次のレベルまでに必要な経験値(PlayerFixExpValueで頭打ち)
         float expStep(int level)
         {
             return Mathf.Min(resource.ExpBase * Mathf.Pow(resource.ExpRate, Mathf.Max(level, 1) - 1), resource.PlayerFixExpValue);
@@ -80,8 +80,9 @@ namespace app
         public float getEnemyAttack(int level)
             => curve(level, resource.EnemyAttackBase, resource.EnemyAttackRate, resource.EnemyAttackLevelRate) * difficulty.EnemyAttackRate;
 
+        //敵の経験値はEnemyFixExpValueのレベルで頭打ち
         public float getEnemyExp(int level)
-            => Mathf.Min(resource.EnemyExpBase * Mathf.Pow(resource.EnemyExpRate, Mathf.Max(level, 1) - 1), resource.EnemyFixExpValue) * difficulty.EnemyExpRate;
+            => resource.EnemyExpBase * Mathf.Pow(resource.EnemyExpRate, Mathf.Min(Mathf.Max(level, 1), resource.EnemyFixExpValue) - 1) * difficulty.EnemyExpRate;
         #endregion
 
         #region 装備
