@@ -6,7 +6,7 @@ namespace app
 {
     // 村(Base)や牧場(Farm)で、プレイヤーが近くに立って決定ボタンを押すと反応するもの
     // (店、宝箱、鉱山、鉱夫、牧場主...)。近さの判定と決定はButtonInteractableManagerが行い、
-    // 反応の内容はTypeで決まる
+    // 反応の内容はTypeで決まる(Noneなら持ち主のコンポーネントが反応する)
     public class ButtonInteractable : MonoBehaviour
     {
         public enum IntaractableType
@@ -23,9 +23,6 @@ namespace app
             Trainer,
             Ending,
             TimeGate,
-            TreasureBox,
-            Mine,
-            Miner,
             Farm,
             PetFarm,
             ReturnToBase,
@@ -82,9 +79,12 @@ namespace app
                 case IntaractableType.Ending: BaseManager.Instance.onDispEnding(); break;
                 case IntaractableType.TimeGate: BaseManager.Instance.onTimeGate(); break;
                 case IntaractableType.Farm: BaseManager.Instance.onFarmEntered(); break;
-                case IntaractableType.TreasureBox: GetComponentInParent<BaseTreasureBox>()?.onInteract(); break;
-                case IntaractableType.Mine: GetComponentInParent<Mine>()?.onInteract(); break;
-                case IntaractableType.Miner: GetComponentInParent<Miner>()?.onMessageEnd(); break;
+                case IntaractableType.None:
+                    //持ち主(村の宝箱、鉱山、鉱夫)に任せる
+                    GetComponentInParent<BaseTreasureBox>()?.onInteract();
+                    GetComponentInParent<Mine>()?.onInteract();
+                    GetComponentInParent<Miner>()?.onMessageEnd();
+                    break;
                 case IntaractableType.PetFarm: FarmController.Instance.enableFarmer(); break;
                 case IntaractableType.ReturnToBase: FarmController.Instance.returnToBase(); break;
             }

@@ -58,7 +58,8 @@ namespace app
             var guiManager = FindObjectOfType<GUIInteractableManager>();
             if (selected == null || guiManager == null) return;
             label = guiManager.getInteractable();
-            label.text = selected.type.ToString();
+            var owner = selected.transform.parent != null ? selected.transform.parent.name : selected.name;
+            label.text = selected.type != ButtonInteractable.IntaractableType.None ? selected.type.ToString() : owner;
             label.hideSubText();
             var target = selected;
             label.Button.onClick.AddListener(target.interact);
