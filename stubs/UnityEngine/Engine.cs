@@ -241,7 +241,8 @@ namespace UnityEngine
         public static GameObject buildRoot(string name, Type[] components, Action<GameObject> beforeAwake = null)
         {
             var g = new GameObject(name); g._active = false;
-            var made = components.Select(t => g.addRaw(t)).ToList();
+            foreach (var t in components) g.addRaw(t);
+            Resources.budget = 2000;
             foreach (var c in g.components.ToArray()) Resources.fillDefaults(c, 0, g);
             beforeAwake?.Invoke(g);
             g.SetActive(true);
