@@ -21,6 +21,7 @@ namespace EngineTestTypes
         public Prof prof; public Body body; [SerializeField] Transform hand; public List<GameObject> list; public Item item;
         public GameObject shotPrefab; public Probe self; public float speed;
         public Transform handRef => hand;
+        public List<string> notes { get; } = new List<string>();
         void Awake() { log.Add("Awake " + name); self = this; }
         void OnEnable() => log.Add("OnEnable " + name);
         void Start() => log.Add("Start " + name);
@@ -94,6 +95,7 @@ namespace Tests
             Assert.Same(clone.body.gameObject, clone.list[0]);
             Assert.Equal(new Vector3(1, 2, 3), clone.transform.position);
             Assert.Equal("g(Clone)", clone.name);
+            Assert.NotSame(pr.notes, clone.notes);   // non-serialized state is never shared
         }
 
         [Fact]

@@ -310,20 +310,31 @@ namespace UnityEngine
         static readonly MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         static bool stop(Type k) => k == null || k == typeof(object) || k == typeof(Object) || k == typeof(Component) || k == typeof(Behaviour) || k == typeof(MonoBehaviour) || k == typeof(ScriptableObject) || k == typeof(Transform);
         internal static bool serialized(FieldInfo f) => !f.IsStatic && !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
-        /// <summary>Copies the fields of a memberwise clone: references into the cloned tree go to the clone; lists and
-        /// arrays of Objects (and every serialized list, array and [Serializable] class) are copied.</summary>
+        /// <summary>Mends the fields of a memberwise clone: references into the cloned tree go to the clone; lists and
+        /// arrays of Objects (and every serialized list, array and [Serializable] class) are copied. In the game's own
+        /// classes a non-serialized field holding another object (a collection, a state machine, a delegate) takes the
+        /// value of the field initialiser instead, as in Unity, so that clones never share such state.</summary>
         static void copyFields(object o, Dictionary<Object, Object> map, int depth)
         {
+            object fresh = null; bool triedFresh = depth > 0;
             for (var k = o.GetType(); !stop(k); k = k.BaseType)
                 foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string)) continue;
+                    if (f.FieldType.IsValueType || f.FieldType == typeof(string)) continue;
                     var v = f.GetValue(o);
+                    bool ser = serialized(f);
+                    if (!ser && k.Assembly != typeof(Object).Assembly && !(v is Object) && !holdsObjects(v?.GetType()))
+                    {
+                        if (!triedFresh) { triedFresh = true; try { fresh = o is ScriptableObject ? ScriptableObject.CreateInstance(o.GetType()) : Activator.CreateInstance(o.GetType(), true); } catch (Exception) { } }
+                        if (fresh != null) { f.SetValue(o, f.GetValue(fresh)); continue; }
+                    }
                     if (v == null) continue;
-                    var nv = copyValue(v, map, serialized(f), depth);
+                    var nv = copyValue(v, map, ser, depth);
                     if (!ReferenceEquals(nv, v)) f.SetValue(o, nv);
                 }
         }
+        static bool holdsObjects(Type t) => t != null && (t.IsArray ? typeof(Object).IsAssignableFrom(t.GetElementType())
+            : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(t.GetGenericArguments()[0]));
         static bool isEvent(Type t) { for (; t != null; t = t.BaseType) if (t.Namespace == "UnityEngine.Events") return true; return false; }
         static object copyValue(object v, Dictionary<Object, Object> map, bool ser, int depth)
         {
