@@ -178,7 +178,7 @@ namespace UnityEngine
             if (name == "Vertical") return k(KeyCode.UpArrow, KeyCode.W) - k(KeyCode.DownArrow, KeyCode.S);
             return 0f;
         }
-        public static float GetAxisRaw(string name) { var v = GetAxis(name); return v > 0 ? 1f : v < 0 ? -1f : 0f; }
+        public static float GetAxisRaw(string name) => GetAxis(name);   // no smoothing here, so both are raw
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
         public static bool touchSupported => _touchSupported;
