@@ -263,7 +263,7 @@ namespace app
             if(flag)
             {
                 Singleton<SystemManager>.Instance.scenario.addSenario(Scenario.ScenarioFlag.Purchased);
-                Singleton<SystemManager>.Instance.requestSave(useSound:true, option:AppSaveData.SaveOption.Scenario);
+                Singleton<SystemManager>.Instance.requestSave(isImmediate:true, option:AppSaveData.SaveOption.Scenario);
                 PurchaseMessage.text = TextManager.getText(TextManager.Category.Message, 118);
                 Purchase.interactable = false;
             }

@@ -916,7 +916,7 @@ namespace app
         /// <param name="pos"></param>
         /// <param name="rotationZ"></param>
         /// <returns></returns>
-        public app.bullet.Bullet requestBullet(int bulletID, Vector3 pos, float rotationZ)
+        public app.bullet.Bullet requestBullet(int bulletID, Vector3 pos, float rotationZ = 0f)
         {
             if (Bullets == null)
             {

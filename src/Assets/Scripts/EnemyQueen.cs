@@ -346,8 +346,8 @@ namespace app.enemy
                 .add(new app.gamemodel.action.GeneralEvent() { always=true, onUpdate = accel })
                 .add(seqRotate, true)
                 .add(new app.gamemodel.action.Conditional(isAwaken, seqAttackLRCombo), true)
-                .add(new queen.action.Homing(abortTime: 2f, rotateAcceralation: 0.035f, maxRotateSpeed: 0.025f, rotateSpeedDecay: 0.0001f, owner: ShurikenL), true)
-                .add(new queen.action.Homing(abortTime: 2f, rotateAcceralation: 0.035f, maxRotateSpeed: 0.025f, rotateSpeedDecay: 0.0001f, owner: ShurikenR), true)
+                .add(new queen.action.Homing(maxSpeed: 2f, angleAccel: 0.035f, speedRadMax: 0.025f, accel: 0.0001f, shuriken: ShurikenL), true)
+                .add(new queen.action.Homing(maxSpeed: 2f, angleAccel: 0.035f, speedRadMax: 0.025f, accel: 0.0001f, shuriken: ShurikenR), true)
                 ;
             var seqHoming2 = seqHoming3
                 .add(new gamemodel.action.RequestCommonSE(3, 2) { loopTimer = 20f, always = true }, true)
@@ -433,8 +433,8 @@ namespace app.enemy
                 .add(new app.gamemodel.action.Conditional(isAwaken, combo))
                 .add(collider)
                 .add(new app.gamemodel.action.RequestCommonSE(3, 2) { loopTimer = 20, always = true })
-                .add(new queen.action.Rotate(RotatePath[z0], rotatePath2:RotatePath[z1], 90f.radian(), ShurikenL, reverse))
-                .add(new queen.action.Rotate(RotatePath[z0], rotatePath2:RotatePath[z1], 270f.radian(), ShurikenR, reverse))
+                .add(new queen.action.Rotate(RotatePath[z0], p1:RotatePath[z1], 90f.radian(), ShurikenL, reverse))
+                .add(new queen.action.Rotate(RotatePath[z0], p1:RotatePath[z1], 270f.radian(), ShurikenR, reverse))
                 .addThinkFinishedEvent(gotoWait);
         }
 

@@ -229,7 +229,7 @@ namespace app
         }
         #endregion
 
-        public bool saveSuspend(bool isImmediate)
+        public bool saveSuspend(bool isImmediate = false)
         {
             if (playMode == PlayMode.Tutorial)
             {
@@ -1015,7 +1015,7 @@ namespace app
             save(true, AppSaveData.SaveOption.Normal);
         }
 
-        public void requestSave(bool isImmediate, AppSaveData.SaveOption option)
+        public void requestSave(bool isImmediate = false, AppSaveData.SaveOption option = AppSaveData.SaveOption.Normal)
         {
             if(playMode == PlayMode.Tutorial)
             {

@@ -229,7 +229,7 @@ namespace app {
 
 		public bool isDamageRegistered => damages.Count > 0;
 
-		public Capsule2D getDamagCapsule( int index ) {
+		public Capsule2D getDamagCapsule( int index = 0 ) {
 			Capsule2D d = Resource.CollisionList[ damages[index].Value.index ].Shapes[ 0 ];
 			Vector3 c = cachedGameModel.cog;
 			d.p0.x += c.x;

@@ -32,9 +32,9 @@ namespace app
             });
 
             var sleep = new Sequence()
-            .add(new AddStatus(CharacterStatus.Die), cashing:false)
-            .add(new Timer(30.0f), cashing:false)
-            .add(new AddStatus(CharacterStatus.DieEnd), cashing:false)
+            .add(new AddStatus(CharacterStatus.Die))
+            .add(new Timer(30.0f))
+            .add(new AddStatus(CharacterStatus.DieEnd))
             ;
 
             createState(State.Escape)

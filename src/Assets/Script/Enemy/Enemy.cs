@@ -458,7 +458,7 @@ namespace app
 					if ( shieldHP <= 0.0f )
 					{
 						setState( damageState );
-						requestEffect( 0, 0.0f, _isBreakGuard: true );
+						requestEffect( 0, 0.0f );
 						requestSE( 0, 1 );
 					}
 					else

@@ -135,7 +135,7 @@ namespace app
             }
             this.pressWork.group = 10;
             for(int i=0; i < this.works.Length; ++i){
-                this.works[i] = CollisionSystem.Instance.add(this.characterParameter.PressRadius, this.childTransform[i], this.characterParameter.PressOffset);
+                this.works[i] = CollisionSystem.Instance.add(this.characterParameter.PressRadius, this.childTransform[i], this.characterParameter.PressOffset, this.characterParameter.DefaultWeight);
                 this.works[i].group = 10;
             }
 

@@ -42,7 +42,7 @@ namespace app.ball.action {
       set;
     }
 
-    public CreateRotateBullet(int maxCount, float speed, float timing, bool reverse) {
+    public CreateRotateBullet(int maxCount, float speed, float timing, bool reverse = false) {
       this.maxCount = maxCount;
       this.speed = speed;
       this.timing = timing;

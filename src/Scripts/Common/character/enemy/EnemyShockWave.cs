@@ -70,7 +70,7 @@ namespace app
             createState((int)ESState.AttackA).
                 add(new PlayAnimation(AnimationHashes.Attack)).
                 add(createBulletA).
-                add(new RequestCommonSE(Character_Common.Attack_Miss)).
+                add(new RequestCommonSEOld(Character_Common.Attack_Miss)).
                 wait(100f).
                 add(new AddTempStatus(CharacterTempStatus.Attack | CharacterTempStatus.NoKnockBack)).
                 addThinkFinishedEvent(()=>
@@ -83,7 +83,7 @@ namespace app
             createState((int)ESState.AttackB).
                 add(new PlayAnimation(AnimationHashes.Attack)).
                 add(createBulletB).
-                add(new RequestCommonSE(Character_Common.Attack_Miss)).
+                add(new RequestCommonSEOld(Character_Common.Attack_Miss)).
                 wait(100f).
                 add(new AddTempStatus(CharacterTempStatus.Attack | CharacterTempStatus.NoKnockBack)).
                 addThinkFinishedEvent(()=>
@@ -108,14 +108,14 @@ namespace app
             // 死亡
             var tweenColor = cachedSprite.DOColor( Color.red, KnockBackTime );
             createState((int)ESState.Die).
-                add(new RequestCommonSE(Character_Common.Enemy_Dead2)).
+                add(new RequestCommonSEOld(Character_Common.Enemy_Dead2)).
                 add(new TweenAction(tweenColor)).
                 addThinkFinishedEvent(()=>setState(ESState.DieEnd));
 
             // 死亡
             createState((int)ESState.DieEnd).
-                add( new HideSprite( hide:true ) ). 
-                add( new RequestCommonSE(Character_Common.Enemy_Dead1) ).
+                add( new HideSprite( true ) ). 
+                add( new RequestCommonSEOld(Character_Common.Enemy_Dead1) ).
                 wait( KnockBackTime ).	//なんかいい感じに消す。
                 add( new RequestEffect(0) ). 
                 add( new RequestCollision(2) ). 

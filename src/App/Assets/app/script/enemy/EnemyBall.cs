@@ -132,7 +132,7 @@ namespace app
                 .add((gamemodel.action.Action)new ball.action.LerpPosition(10.0f, 0.0f), false)//落下.
                 .add((gamemodel.action.Action)new AddTempStatus(CharacterTempStatus.NoDamage | Character.CharacterTempStatus.PressOff), true)
                 .add((gamemodel.action.Action)new RequestCollision(CollisionJudge.Down))
-                .add((gamemodel.action.Action)new RequestCommonSE(CommonSE.Stomp), true)
+                .add((gamemodel.action.Action)new RequestCommonSEOld(CommonSE.Stomp), true)
                 .add((gamemodel.action.Action)new Scale(10.0f, new Vector3(1.0f, 0.5f, 1.0f)), true)
                 .add((gamemodel.action.Action)new ActivateObject(0, new Vector3(0, -64, 0)), true)
                 .add((gamemodel.action.Action)new RequestCameraShake(2.5f, 0.2f), true);
@@ -237,7 +237,7 @@ namespace app
 
             var createCircleSquence = new Sequence()
                 .add(createCircle)
-                .add(chaseBall, isTick: false, isTerm: true);
+                .add(chaseBall, isParallel: false, isAlways: true);
 
             createState((int)EBState.CreateCircle)
                 .add((gamemodel.action.Action)new RequestCommonSE(CommonSE.BlastCharge,7))
@@ -503,7 +503,7 @@ namespace app
                 sequence
                     .add((gamemodel.action.Action)new RequestCollision(CollisionJudge.Side) { always = true }, true)
                     .add((gamemodel.action.Action)new RequestCameraShake(2.5f, 0.2f), false)
-                    .add((gamemodel.action.Action)new RequestCommonSE(CommonSE.Stomp), false)
+                    .add((gamemodel.action.Action)new RequestCommonSEOld(CommonSE.Stomp), false)
                     .add((gamemodel.action.Action)new Scale(10.0f, new Vector3(1.0f, 0.5f, 1.0f)), true)
                     .add((gamemodel.action.Action)new Timer(20.0f), true);
             }

@@ -175,7 +175,7 @@ namespace app
 
             if (getPlayerDistance() <= parameter.EscapeRange.block())
             {
-                setEscape(ESState.Escape);
+                setEscape((int)ESState.Escape);
                 return;
 
             }

@@ -12,7 +12,7 @@ namespace app.player.action
         //! 予約開始直後にt=1.0fになっているので一フレームスキップさせる
         private bool firstSkip { get; set; }
 
-        public ArtsAnimation(WeaponData.Category category, int index, bool isLoop)
+        public ArtsAnimation(WeaponData.Category category, int index = 0, bool isLoop = false)
         {
             animationHash = Animator.StringToHash(AppString.build(category.ToString()).Append(index).ToString());
             this.isLoop = false;

@@ -332,13 +332,16 @@ namespace app.think
       return this;
     }
 
+    /// <summary>重み付きの候補を足す（Random の表で、level や distance の後に続けるとき）</summary>
+    public State add(State s, float weight) => ((Random)this).add(s, weight);
+
     public State group(int g)
     {
       groupI = g;
       return this;
     }
 
-    public State once(int g)
+    public State once(int g = 0)
     {
       groupI = g;
       flag |= Flag.Once;
@@ -352,10 +355,10 @@ namespace app.think
       return this;
     }
 
-    public State timer(int g , float t)
+    public State timer(int timerID , float time)
     {
-      timerI = t;
-      groupI = g;
+      timerI = time;
+      groupI = timerID;
       return this;
     }
 

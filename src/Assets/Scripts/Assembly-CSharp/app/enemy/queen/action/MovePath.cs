@@ -24,12 +24,17 @@ namespace app.enemy.queen.action
 
         public bool dependsOnDistance { get; set; }
         
-        public MovePath(Vector3[] positions, EnemyShuriken shuriken, float lerpTime = 120, int startIndex = 0)
+        private int loopCount { get; set; }
+
+        private int loop { get; set; }
+
+        public MovePath(Vector3[] positions, EnemyShuriken shuriken, float lerpSpeed = 120, int startIndex = 0, int loopCount = 1)
         {
             this.positions = positions;
             this.shuriken = shuriken;
-            this.lerpTime = lerpTime;
+            this.lerpTime = lerpSpeed;
             this.startIndex = startIndex;
+            this.loopCount = loopCount;
         }
 
         public override void start()
@@ -38,6 +43,7 @@ namespace app.enemy.queen.action
             timer = 0f;
             oldPosition = shuriken.position;
             index = startIndex;
+            loop = 0;
         }
 
         public override void update()
@@ -59,7 +65,14 @@ namespace app.enemy.queen.action
                 timer = 0f;
                 if(index >= positions.Length)
                 {
-                    isFinished = true;
+                    if(++loop < loopCount)
+                    {
+                        index = 0;
+                    }
+                    else
+                    {
+                        isFinished = true;
+                    }
                 }
             }
             else

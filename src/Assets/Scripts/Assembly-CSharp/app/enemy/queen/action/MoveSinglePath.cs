@@ -17,11 +17,11 @@ namespace app.enemy.queen.action
 
         private float timer { get; set; }
 
-        public MoveSinglePath(Vector3 target, EnemyShuriken shuriken, float lerpTime = 120f)
+        public MoveSinglePath(Vector3 target, EnemyShuriken shuriken, float lerpSpeed = 120f)
         {
             this.target = target;
             this.shuriken = shuriken;
-            this.lerpTime = lerpTime;
+            this.lerpTime = lerpSpeed;
         }
 
         public override void start()
