@@ -38,13 +38,15 @@ namespace app.manager
         private const float FrameRate = 60f;
 
         private static readonly float[] rates = new float[(int)Type.Max + 1];
-        private static readonly float[] endTimes = new float[(int)Type.Max + 1];
+        private static readonly int[] startFrames = new int[(int)Type.Max + 1];
+        private static readonly int[] frames = new int[(int)Type.Max + 1];
 
         /// <summary>その種別だけの倍率（期限切れなら 1）</summary>
         private static float ownRate(Type type)
         {
             var i = (int)type;
-            return endTimes[i] - Time.time > 0.5f / FrameRate ? rates[i] : 1f;
+            var elapsed = Time.frameCount - startFrames[i];
+            return elapsed >= 0 && elapsed < frames[i] ? rates[i] : 1f;
         }
 
         /// <summary>標準の時間に対する倍率</summary>
@@ -75,7 +77,8 @@ namespace app.manager
         {
             var i = (int)type;
             rates[i] = rate;
-            endTimes[i] = Time.time + frame / FrameRate;
+            startFrames[i] = Time.frameCount;
+            frames[i] = Mathf.CeilToInt(frame);
         }
     }
 }
