@@ -30,7 +30,7 @@ namespace app
         /// <summary>名前で子孫から指定のコンポーネントを探す</summary>
         public T findSpecificComponentInChildren<T>(string name) where T : Component
         {
-            foreach (var c in GetComponentsInChildren<T>())
+            foreach (var c in GetComponentsInChildren<T>(true))
             {
                 if (c.gameObject.name == name)
                 {
