@@ -3,7 +3,7 @@
 /// </summary>
 public static class Extentions
 {
-    public const float BlockSize = 32f;
+    private const float BlockSize = 32f;
 
     public static float block(this float v) => v * BlockSize;
 
