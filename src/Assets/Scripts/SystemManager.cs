@@ -597,7 +597,7 @@ namespace app
                 (Social.Active as PlayGamesPlatform).SavedGame.OpenWithAutomaticConflictResolution(
                     saveFileName,
                     DataSource.ReadCacheOrNetwork,
-                    SavedGame.ConflictResolutionStrategy.UseLongestPlaytime,
+                    ConflictResolutionStrategy.UseLongestPlaytime,
                     onSavedGameOpened);
             }
             else
@@ -605,7 +605,7 @@ namespace app
                 (Social.Active as PlayGamesPlatform).SavedGame.OpenWithAutomaticConflictResolution(
                     saveFileName,
                     DataSource.ReadCacheOrNetwork,
-                    SavedGame.ConflictResolutionStrategy.UseLongestPlaytime,
+                    ConflictResolutionStrategy.UseLongestPlaytime,
                     onSavedGameOpenedWithLoad);
             }
         }
