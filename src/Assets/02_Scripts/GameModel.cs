@@ -81,6 +81,7 @@ namespace app
         {
             Player,
             Enemy,
+            Character = Player,
         }
 
         //----------------------------------------------------------
@@ -667,6 +668,8 @@ namespace app
             return states[id];
         }
 
+        public State createState<T>(T id) where T : Enum => createState(id.toInt());
+
         public SpriteRenderer cachedSprite { get; private set; } = null;
         public Animator cachedAnimator { get; private set; } = null;
         public Rigidbody2D cachedRigidBody { get; private set; } = null;
@@ -895,6 +898,8 @@ namespace app
             ParticleObject[id].transform.localScale = new Vector3(1f + (scale * rotationZ.cos()).abs(), 1f + (scale * rotationZ.sin()).abs(), 0f);
         }
 
+        public void requestSE(int id) => requestSE(0, id);
+
         public void requestSE(int table, int id)
         {
             if (SEData == null || SEData.Data.Count <= table || SEData.Data[table].Works.Count <= id)
@@ -911,7 +916,7 @@ namespace app
         /// <param name="pos"></param>
         /// <param name="rotationZ"></param>
         /// <returns></returns>
-        public app.bullet.Bullet requestBullet(int bulletID, Vector3 pos, float rotationZ)
+        public app.bullet.Bullet requestBullet(int bulletID, Vector3 pos, float rotationZ = 0f)
         {
             if (Bullets == null)
             {

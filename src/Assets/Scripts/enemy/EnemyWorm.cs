@@ -4,6 +4,7 @@ using app.manager;
 using app.gamemodel.action;
 using app.enemy.action;
 using app.character.action;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {
@@ -134,7 +135,7 @@ namespace app
             }
             this.pressWork.group = 10;
             for(int i=0; i < this.works.Length; ++i){
-                this.works[i] = CollisionSystem.Instance.add(this.characterParameter.PressRadius, this.childTransform[i], this.characterParameter.PressOffset);
+                this.works[i] = CollisionSystem.Instance.add(this.characterParameter.PressRadius, this.childTransform[i], this.characterParameter.PressOffset, this.characterParameter.DefaultWeight);
                 this.works[i].group = 10;
             }
 

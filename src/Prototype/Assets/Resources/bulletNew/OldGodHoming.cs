@@ -4,6 +4,7 @@ using app.gamemodel.action;
 using static EasingLerps;
 using UnityEngine;
 using DG.Tweening;
+using Sequence = app.gamemodel.action.Sequence;
 
 namespace app.bullet
 {

@@ -3,16 +3,13 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using static EasingLerps;
 using UnityEngine;
-using app.action;
 using app.bullet;
 using app.character.action;
-using app.draw;
 using app.enemy.action;
-using app.game.collision;
 using app.gamemodel.action;
 using app.manager;
-using app.physics;
-using Extentions;
+using static Extentions;
+using Chase = app.enemy.action.Chase;
 
 namespace app
 {
@@ -73,7 +70,7 @@ namespace app
             createState((int)ESState.AttackA).
                 add(new PlayAnimation(AnimationHashes.Attack)).
                 add(createBulletA).
-                add(new RequestCommonSE(Character_Common.Attack_Miss)).
+                add(new RequestCommonSEOld(Character_Common.Attack_Miss)).
                 wait(100f).
                 add(new AddTempStatus(CharacterTempStatus.Attack | CharacterTempStatus.NoKnockBack)).
                 addThinkFinishedEvent(()=>
@@ -86,7 +83,7 @@ namespace app
             createState((int)ESState.AttackB).
                 add(new PlayAnimation(AnimationHashes.Attack)).
                 add(createBulletB).
-                add(new RequestCommonSE(Character_Common.Attack_Miss)).
+                add(new RequestCommonSEOld(Character_Common.Attack_Miss)).
                 wait(100f).
                 add(new AddTempStatus(CharacterTempStatus.Attack | CharacterTempStatus.NoKnockBack)).
                 addThinkFinishedEvent(()=>
@@ -111,14 +108,14 @@ namespace app
             // 死亡
             var tweenColor = cachedSprite.DOColor( Color.red, KnockBackTime );
             createState((int)ESState.Die).
-                add(new RequestCommonSE(Character_Common.Enemy_Dead2)).
+                add(new RequestCommonSEOld(Character_Common.Enemy_Dead2)).
                 add(new TweenAction(tweenColor)).
                 addThinkFinishedEvent(()=>setState(ESState.DieEnd));
 
             // 死亡
             createState((int)ESState.DieEnd).
-                add( new HideSprite( hide:true ) ). 
-                add( new RequestCommonSE(Character_Common.Enemy_Dead1) ).
+                add( new HideSprite( true ) ). 
+                add( new RequestCommonSEOld(Character_Common.Enemy_Dead1) ).
                 wait( KnockBackTime ).	//なんかいい感じに消す。
                 add( new RequestEffect(0) ). 
                 add( new RequestCollision(2) ). 

@@ -6,14 +6,12 @@ using DG.Tweening.Plugins.Options;
 using static EasingLerps;
 using app.bullet;
 using app.character.action;
-using app.draw;
-using app.game.collision;
 using app.gamemodel.action;
 using app.manager;
-using app.physics;
 using app;
-using Extentions;
+using static Extentions;
 using UnityEngine.Serialization;
+using Sequence = app.gamemodel.action.Sequence;
 
 namespace app
 {
