@@ -93,15 +93,13 @@ namespace Host
                     break;
                 case "click": click(arg(1)); break;
                 case "text":
-                    with<InputField>(arg(1), f => { f.text = arg(2) ?? ""; f.onEndEdit.Invoke(f.text); });
+                    if (find(arg(1)) is GameObject field && !use<InputField>(field, f => { f.text = arg(2) ?? ""; f.onEndEdit.Invoke(f.text); }))
+                        error($"text {arg(1)}: no InputField that takes input");
                     break;
                 case "select":
                     if (!float.TryParse(arg(2), NumberStyles.Float, CultureInfo.InvariantCulture, out var v)) { error($"select {arg(1)}: no number"); break; }
-                    var go = find(arg(1));
-                    if (go == null) break;
-                    if (go.GetComponent<Dropdown>() is Dropdown d && d) d.value = (int)v;
-                    else if (go.GetComponent<Slider>() is Slider s && s) s.value = v;
-                    else error($"select {arg(1)}: no Dropdown or Slider");
+                    if (find(arg(1)) is GameObject go && !(use<Dropdown>(go, d => d.value = (int)v) || use<Slider>(go, sl => sl.value = v)))
+                        error($"select {arg(1)}: no Dropdown or Slider that takes input");
                     break;
                 case "key":
                     var down = arg(2) == "down";
@@ -122,22 +120,17 @@ namespace Host
 
         void click(string path)
         {
-            var go = find(path);
-            if (go == null) return;
-            var b = go.GetComponent<Button>();
-            var t = go.GetComponent<Toggle>();
-            if (b && b.interactable && go.activeInHierarchy) guard(() => b.onClick.Invoke());
-            else if (t && t.interactable && go.activeInHierarchy) guard(() => t.isOn = !t.isOn);
-            else error($"click {path}: not clickable");
+            if (find(path) is GameObject go && !use<Button>(go, b => b.onClick.Invoke()) && !use<Toggle>(go, t => t.isOn = !t.isOn))
+                error($"click {path}: not clickable");
         }
 
-        void with<T>(string path, Action<T> act) where T : Component
+        // Acts on the control T of `go` when a user could reach it (active, interactable); false when there is none.
+        bool use<T>(GameObject go, Action<T> act) where T : Selectable
         {
-            var go = find(path);
-            if (go == null) return;
             var c = go.GetComponent<T>();
-            if (c) guard(() => act(c));
-            else error($"{path}: no {typeof(T).Name}");
+            if (!c || !c.interactable || !go.activeInHierarchy) return false;
+            guard(() => act(c));
+            return true;
         }
 
         // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name.
