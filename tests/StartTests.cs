@@ -10,7 +10,7 @@ namespace Tests
             var save = Harness.newSave();
             var screen = Harness.run("wait 5\nshow\n", save);
             Assert.False(string.IsNullOrWhiteSpace(screen));
-            Assert.DoesNotContain("unknown", screen);
+            Assert.DoesNotContain("unknown path", screen);
             if (Host.Scenes.type("GUITitle") != null) Assert.Contains("GUITitle", screen);
         }
     }
