@@ -180,15 +180,17 @@ namespace Host
 
         void frame()
         {
+            bool logging = Debug.unityLogger.logEnabled;
             guard(Engine.step);
-            reportErrors();
+            reportErrors(logging);
         }
 
         // Exceptions that the engine caught in life-cycle calls; it logs them itself unless the game turned logging off.
         int seenErrors;
-        void reportErrors()
+        void reportErrors(bool logging = true)
         {
-            while (seenErrors < Engine.errors.Count) print(Engine.errors[seenErrors++], !Debug.unityLogger.logEnabled);
+            bool printed = logging && Debug.unityLogger.logEnabled;
+            while (seenErrors < Engine.errors.Count) print(Engine.errors[seenErrors++], !printed);
         }
 
         void error(string message) => output.WriteLine(message);
