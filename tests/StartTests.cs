@@ -12,6 +12,7 @@ namespace Tests
             Assert.False(string.IsNullOrWhiteSpace(screen));
             Assert.DoesNotContain("unknown path", screen);
             if (Host.Scenes.type("GUITitle") != null) Assert.Contains("GUITitle", screen);
+            if (Host.Scenes.type("SystemManager") != null) Assert.Contains("SystemManager", screen);   // its [RuntimeInitializeOnLoadMethod] ran
         }
     }
 }
