@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -23,17 +24,26 @@ namespace Host
             reset();
         }
 
-        // Resets the engine and the game's static object references left by an earlier session.
+        // Resets the engine and the game's static state (singletons' Instance, SystemManager.initialized, TextManager.language ...)
+        // to what a fresh process holds: the values right after the classes' static initialisers, taken once.
+        static System.Collections.Generic.Dictionary<FieldInfo, object> initial;
         static void reset()
         {
             Engine.reset();
             Debug.unityLogger.logEnabled = true;
             Joystick.hostPosition = Vector2.zero;
-            foreach (var t in Scenes.game.GetTypes().Where(t => !t.ContainsGenericParameters)
-                         .SelectMany(t => closedBases(t).Prepend(t)).Distinct())
-                foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (!f.IsInitOnly && !f.IsLiteral && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
-                        f.SetValue(null, null);
+            if (initial == null)
+            {
+                initial = new System.Collections.Generic.Dictionary<FieldInfo, object>();
+                foreach (var t in Scenes.game.GetTypes().Where(t => !t.ContainsGenericParameters && !t.IsDefined(typeof(CompilerGeneratedAttribute)))
+                             .SelectMany(t => closedBases(t).Prepend(t)).Distinct())
+                {
+                    try { RuntimeHelpers.RunClassConstructor(t.TypeHandle); } catch (TypeInitializationException) { continue; }
+                    foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsInitOnly && !f.IsLiteral) initial[f] = f.GetValue(null) is Array a ? a.Clone() : f.GetValue(null);
+                }
+            }
+            foreach (var (f, v) in initial) f.SetValue(null, v is Array a ? a.Clone() : v);
         }
 
         // Constructed generic base classes of the game (Singleton<SystemManager> ...), whose statics are their own.
