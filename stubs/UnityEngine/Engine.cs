@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -32,6 +33,7 @@ namespace UnityEngine
         {
             if (inFrame) return;
             inFrame = true;
+            var old = enter();
             try
             {
                 for (int n = 0; n < live.Count; n++)
@@ -41,6 +43,7 @@ namespace UnityEngine
                 }
                 foreach (var c in live.ToArray()) if (c.started && enabledLive(c)) send(c, "Update");
                 guard(onUpdate);
+                context.drain();
                 runCoroutines(false);
                 foreach (var c in live.ToArray()) if (c.started && enabledLive(c)) send(c, "LateUpdate");
                 guard(onLateUpdate);
@@ -48,7 +51,7 @@ namespace UnityEngine
                 endOfFrame();
                 guard(onEndOfFrame);
             }
-            finally { inFrame = false; }
+            finally { inFrame = false; leave(old); }
             Input.endFrame();
             Time.advance();
         }
@@ -93,8 +96,39 @@ namespace UnityEngine
         {
             var m = findMethod(c.GetType(), msg, arg == null ? 0 : 1);
             if (m == null) return null;
+            var old = enter();
             try { return m.Invoke(c, arg == null ? null : new[] { arg }); }
             catch (Exception ex) { report(ex); return null; }
+            finally { leave(old); }
+        }
+
+        // The game's async code (async void Start, awaited Tasks) continues inside frames, after Update, as in Unity;
+        // an exception of an async void method is reported like any other. A thread without a context keeps this one.
+        static readonly FrameContext context = new FrameContext();
+        static SynchronizationContext enter()
+        {
+            var old = SynchronizationContext.Current;
+            if (old != context) SynchronizationContext.SetSynchronizationContext(context);
+            return old;
+        }
+        static void leave(SynchronizationContext old) { if (old != null && old != context) SynchronizationContext.SetSynchronizationContext(old); }
+        sealed class FrameContext : SynchronizationContext
+        {
+            readonly Queue<(SendOrPostCallback, object)> queue = new Queue<(SendOrPostCallback, object)>();
+            public override void Post(SendOrPostCallback d, object state) { lock (queue) queue.Enqueue((d, state)); }
+            public override void Send(SendOrPostCallback d, object state) => d(state);
+            public override SynchronizationContext CreateCopy() => this;
+            internal void clear() { lock (queue) queue.Clear(); }
+            internal void drain()
+            {
+                int n; lock (queue) n = queue.Count;
+                for (int i = 0; i < n; i++)
+                {
+                    (SendOrPostCallback d, object state) item;
+                    lock (queue) { if (queue.Count == 0) return; item = queue.Dequeue(); }
+                    try { item.d(item.state); } catch (Exception ex) { report(ex); }
+                }
+            }
         }
         internal static void register(Component c) { if (!(c is Transform)) live.Add(c); }
         /// <summary>First activation of a component in an active object: Awake, then OnEnable.</summary>
@@ -241,7 +275,7 @@ namespace UnityEngine
         public static GameObject buildRoot(string name, Type[] components, Action<GameObject> beforeAwake = null)
         {
             var g = new GameObject(name); g._active = false;
-            foreach (var t in components) g.addRaw(t);
+            foreach (var t in components) Resources.withImplied(g, t);
             Resources.budget = 2000;
             foreach (var c in g.components.ToArray()) Resources.fillDefaults(c, 0, g);
             beforeAwake?.Invoke(g);
@@ -256,7 +290,7 @@ namespace UnityEngine
         public static void reset()
         {
             foreach (var g in objects.ToArray()) if (g.transform._parent is null) destroyNow(g);
-            objects.Clear(); live.Clear(); coroutines.Clear(); doomed.Clear(); errors.Clear();
+            objects.Clear(); live.Clear(); coroutines.Clear(); doomed.Clear(); errors.Clear(); context.clear();
             onUpdate = onLateUpdate = onEndOfFrame = null;
             pendingScene = null; pendingOp = null; inFrame = loading = false;
             SceneManagement.SceneManager.active = "";
