@@ -36,16 +36,18 @@ namespace UnityEngine
             var old = enter();
             try
             {
-                for (int n = 0; n < live.Count; n++)
+                for (int round = 0; round < 20; round++)
                 {
-                    var c = live[n];
-                    if (!c.started && c.awoken && enabledLive(c)) { c.started = true; var r = send(c, "Start"); if (r is IEnumerator e && c is MonoBehaviour mb) startCoroutine(mb, e, "Start"); }
+                    var starting = ordered(live.Where(c => !c.started && c.awoken && enabledLive(c)));
+                    if (starting.Length == 0) break;
+                    foreach (var c in starting)
+                        if (!c.started && enabledLive(c)) { c.started = true; var r = send(c, "Start"); if (r is IEnumerator e && c is MonoBehaviour mb) startCoroutine(mb, e, "Start"); }
                 }
-                foreach (var c in live.ToArray()) if (c.started && enabledLive(c)) send(c, "Update");
+                foreach (var c in ordered(live)) if (c.started && enabledLive(c)) send(c, "Update");
                 guard(onUpdate);
                 context.drain();
                 runCoroutines(false);
-                foreach (var c in live.ToArray()) if (c.started && enabledLive(c)) send(c, "LateUpdate");
+                foreach (var c in ordered(live)) if (c.started && enabledLive(c)) send(c, "LateUpdate");
                 guard(onLateUpdate);
                 runCoroutines(true);
                 endOfFrame();
@@ -54,6 +56,14 @@ namespace UnityEngine
             finally { inFrame = false; leave(old); }
             Input.endFrame();
             Time.advance();
+        }
+        /// <summary>Host: the project's script execution order (Unity keeps it in the project settings): Start, Update
+        /// and LateUpdate of a class (or its subclasses) with a lower number run first; others count 0, in creation order.</summary>
+        public static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
+        static Component[] ordered(IEnumerable<Component> cs)
+        {
+            if (executionOrder.Count == 0) return cs.ToArray();
+            return cs.OrderBy(c => { for (var t = c.GetType(); t != null; t = t.BaseType) if (executionOrder.TryGetValue(t, out var n)) return n; return 0; }).ToArray();
         }
         static void guard(Action a)
         {
