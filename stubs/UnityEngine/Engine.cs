@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -32,25 +33,37 @@ namespace UnityEngine
         {
             if (inFrame) return;
             inFrame = true;
+            var old = enter();
             try
             {
-                for (int n = 0; n < live.Count; n++)
+                for (int round = 0; round < 20; round++)
                 {
-                    var c = live[n];
-                    if (!c.started && c.awoken && enabledLive(c)) { c.started = true; var r = send(c, "Start"); if (r is IEnumerator e && c is MonoBehaviour mb) startCoroutine(mb, e, "Start"); }
+                    var starting = ordered(live.Where(c => !c.started && c.awoken && enabledLive(c)));
+                    if (starting.Length == 0) break;
+                    foreach (var c in starting)
+                        if (!c.started && enabledLive(c)) { c.started = true; var r = send(c, "Start"); if (r is IEnumerator e && c is MonoBehaviour mb) startCoroutine(mb, e, "Start"); }
                 }
-                foreach (var c in live.ToArray()) if (c.started && enabledLive(c)) send(c, "Update");
+                foreach (var c in ordered(live)) if (c.started && enabledLive(c)) send(c, "Update");
                 guard(onUpdate);
+                context.drain();
                 runCoroutines(false);
-                foreach (var c in live.ToArray()) if (c.started && enabledLive(c)) send(c, "LateUpdate");
+                foreach (var c in ordered(live)) if (c.started && enabledLive(c)) send(c, "LateUpdate");
                 guard(onLateUpdate);
                 runCoroutines(true);
                 endOfFrame();
                 guard(onEndOfFrame);
             }
-            finally { inFrame = false; }
+            finally { inFrame = false; leave(old); }
             Input.endFrame();
             Time.advance();
+        }
+        /// <summary>Host: the project's script execution order (Unity keeps it in the project settings): Start, Update
+        /// and LateUpdate of a class (or its subclasses) with a lower number run first; others count 0, in creation order.</summary>
+        public static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
+        static Component[] ordered(IEnumerable<Component> cs)
+        {
+            if (executionOrder.Count == 0) return cs.ToArray();
+            return cs.OrderBy(c => { for (var t = c.GetType(); t != null; t = t.BaseType) if (executionOrder.TryGetValue(t, out var n)) return n; return 0; }).ToArray();
         }
         static void guard(Action a)
         {
@@ -93,8 +106,39 @@ namespace UnityEngine
         {
             var m = findMethod(c.GetType(), msg, arg == null ? 0 : 1);
             if (m == null) return null;
+            var old = enter();
             try { return m.Invoke(c, arg == null ? null : new[] { arg }); }
             catch (Exception ex) { report(ex); return null; }
+            finally { leave(old); }
+        }
+
+        // The game's async code (async void Start, awaited Tasks) continues inside frames, after Update, as in Unity;
+        // an exception of an async void method is reported like any other. A thread without a context keeps this one.
+        static readonly FrameContext context = new FrameContext();
+        static SynchronizationContext enter()
+        {
+            var old = SynchronizationContext.Current;
+            if (old != context) SynchronizationContext.SetSynchronizationContext(context);
+            return old;
+        }
+        static void leave(SynchronizationContext old) { if (old != null && old != context) SynchronizationContext.SetSynchronizationContext(old); }
+        sealed class FrameContext : SynchronizationContext
+        {
+            readonly Queue<(SendOrPostCallback, object)> queue = new Queue<(SendOrPostCallback, object)>();
+            public override void Post(SendOrPostCallback d, object state) { lock (queue) queue.Enqueue((d, state)); }
+            public override void Send(SendOrPostCallback d, object state) => d(state);
+            public override SynchronizationContext CreateCopy() => this;
+            internal void clear() { lock (queue) queue.Clear(); }
+            internal void drain()
+            {
+                int n; lock (queue) n = queue.Count;
+                for (int i = 0; i < n; i++)
+                {
+                    (SendOrPostCallback d, object state) item;
+                    lock (queue) { if (queue.Count == 0) return; item = queue.Dequeue(); }
+                    try { item.d(item.state); } catch (Exception ex) { report(ex); }
+                }
+            }
         }
         internal static void register(Component c) { if (!(c is Transform)) live.Add(c); }
         /// <summary>First activation of a component in an active object: Awake, then OnEnable.</summary>
@@ -241,7 +285,7 @@ namespace UnityEngine
         public static GameObject buildRoot(string name, Type[] components, Action<GameObject> beforeAwake = null)
         {
             var g = new GameObject(name); g._active = false;
-            foreach (var t in components) g.addRaw(t);
+            foreach (var t in components) Resources.withImplied(g, t);
             Resources.budget = 2000;
             foreach (var c in g.components.ToArray()) Resources.fillDefaults(c, 0, g);
             beforeAwake?.Invoke(g);
@@ -256,7 +300,7 @@ namespace UnityEngine
         public static void reset()
         {
             foreach (var g in objects.ToArray()) if (g.transform._parent is null) destroyNow(g);
-            objects.Clear(); live.Clear(); coroutines.Clear(); doomed.Clear(); errors.Clear();
+            objects.Clear(); live.Clear(); coroutines.Clear(); doomed.Clear(); errors.Clear(); context.clear();
             onUpdate = onLateUpdate = onEndOfFrame = null;
             pendingScene = null; pendingOp = null; inFrame = loading = false;
             SceneManagement.SceneManager.active = "";
