@@ -22,6 +22,20 @@ namespace Host
             ["FatalError"] = new[] { root("FatalErrorHandler") },
         };
 
+        // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.
+        // SystemManager loads the saves in its Start, which the scenes' Start reads.
+        public static readonly Dictionary<string, int> executionOrder = new Dictionary<string, int>
+        {
+            ["SystemManager"] = -100,
+        };
+
+        public static void setExecutionOrder()
+        {
+            Engine.executionOrder.Clear();
+            foreach (var (name, n) in executionOrder)
+                if (type(name) is Type t) Engine.executionOrder[t] = n;
+        }
+
         static Dictionary<string, Type> types;
 
         public static Assembly game => Assembly.Load("Assembly-CSharp");

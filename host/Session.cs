@@ -61,6 +61,7 @@ namespace Host
             Directory.CreateDirectory(saveDir);
             Application.setPersistentDataPath(saveDir);
             Engine.sceneLoader = Scenes.load;
+            Scenes.setExecutionOrder();
             var inits = Scenes.game.GetTypes()
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
