@@ -11,6 +11,7 @@ namespace Tests
             var screen = Harness.run("wait 5\nshow\n", save);
             Assert.False(string.IsNullOrWhiteSpace(screen));
             Assert.DoesNotContain("unknown path", screen);
+            Assert.DoesNotContain("exception", screen);
             if (Host.Scenes.type("GUITitle") != null) Assert.Contains("GUITitle", screen);
             if (Host.Scenes.type("SystemManager") != null) Assert.Contains("SystemManager", screen);   // its [RuntimeInitializeOnLoadMethod] ran
         }
