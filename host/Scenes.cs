@@ -36,6 +36,9 @@ namespace Host
                 if (type(name) is Type t) Engine.executionOrder[t] = n;
         }
 
+        // Where the table's complaints go (a missing class or scene); the session also returns them from run().
+        public static Action<string> report = Console.Error.WriteLine;
+
         static Dictionary<string, Type> types;
 
         public static Assembly game => Assembly.Load("Assembly-CSharp");
@@ -59,13 +62,13 @@ namespace Host
         public static void set(GameObject go, string typeName, string member, object value)
         {
             var t = type(typeName);
-            if (t == null) { Console.Error.WriteLine($"host: no class {typeName}"); return; }
+            if (t == null) { report($"host: no class {typeName}"); return; }
             object target = go.transform.GetComponents<Component>().FirstOrDefault(t.IsInstanceOfType);
             const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
             var f = t.GetField(member, all);
             var p = t.GetProperty(member, all);
             var mt = f?.FieldType ?? p?.PropertyType;
-            if (mt == null) { Console.Error.WriteLine($"host: no member {typeName}.{member}"); return; }
+            if (mt == null) { report($"host: no member {typeName}.{member}"); return; }
             if (mt.IsEnum && value is string s) value = Enum.Parse(mt, s);
             if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
         }
@@ -75,7 +78,7 @@ namespace Host
         {
             if (!table.TryGetValue(name, out var roots))
             {
-                Console.Error.WriteLine($"host: scene {name} is not in the host's table");
+                report($"host: scene {name} is not in the host's table");
                 return;
             }
             foreach (var r in roots)
@@ -83,7 +86,7 @@ namespace Host
                 var missing = r.types.Where(n => type(n) == null).ToList();
                 if (missing.Count > 0)
                 {
-                    Console.Error.WriteLine($"host: scene {name}: root {r.name} skipped, class {string.Join(", ", missing)} is out of the build");
+                    report($"host: scene {name}: root {r.name} skipped, class {string.Join(", ", missing)} is out of the build");
                     continue;
                 }
                 Engine.buildRoot(r.name, r.types.Select(type).ToArray(), r.setup);

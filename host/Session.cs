@@ -62,6 +62,7 @@ namespace Host
             Application.setPersistentDataPath(saveDir);
             Engine.sceneLoader = Scenes.load;
             Scenes.setExecutionOrder();
+            Scenes.report = m => { Console.Error.WriteLine(m); if (output != Console.Out) output.WriteLine(m); };
             var inits = Scenes.game.GetTypes()
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
