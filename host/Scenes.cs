@@ -17,10 +17,14 @@ namespace Host
 
         public static readonly Dictionary<string, Root[]> table = new Dictionary<string, Root[]>
         {
-            ["Title"] = new[] { root("GUITitle"), root("AppInput") },
+            ["Title"] = new[] { root("GUITitle") with { setup = configPanel }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { root("FatalErrorHandler") },
         };
+
+        // GUITitle's Config panel holds the config screen (the GUIConfig prefab, Resources/GUIConfig.json), shown with it.
+        static void configPanel(GameObject title) =>
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUIConfig"), title.transform.Find("Config")).name = "GUIConfig";
 
         // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.
         // SystemManager loads the saves in its Start, which the scenes' Start reads.

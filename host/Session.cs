@@ -123,6 +123,13 @@ namespace Host
                         .Select(a => float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : 0f).ToArray();
                     Joystick.hostPosition = new Vector2(xy.ElementAtOrDefault(0), xy.ElementAtOrDefault(1));
                     break;
+                case "mouse":   // mouse X Y: the left button held at (X, Y) in screen pixels; mouse up: released
+                    if (arg(1) == "up") { Input.setMouseButton(0, false); break; }
+                    var m = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                        .Select(a => float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : 0f).ToArray();
+                    Input.setMouse(new Vector3(m.ElementAtOrDefault(0), m.ElementAtOrDefault(1), 0));
+                    Input.setMouseButton(0, true);
+                    break;
                 case "show": show(arg(1)); break;
                 default: error($"unknown command: {w[0]}"); break;
             }

@@ -129,7 +129,7 @@ namespace app
                 .Subscribe(x =>
                 {
                     isUpdated = true;
-                    Singleton<SystemManager>.Instance.hiRes(true);
+                    Singleton<SystemManager>.Instance.hiRes(x);
                 })
                 .AddTo(this.gameObject);
 
