@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using app;
 using NCMB;
 using UnityEngine;
@@ -33,9 +34,9 @@ namespace Tests
         }
 
         [Fact]
-        public void registersAUserAndReadsTheWorldsHistoriesAndRanking()
+        public async Task registersAUserAndReadsTheWorldsHistoriesAndRanking()
         {
-            string id = LeaderboardManager.RegisterUser().GetAwaiter().GetResult();
+            string id = await LeaderboardManager.RegisterUser();
             Assert.False(string.IsNullOrEmpty(id));
             Assert.Equal(id, PlayerPrefs.GetString(LeaderboardManager.UserData.OBJECT_ID));
 
@@ -45,18 +46,18 @@ namespace Tests
             leave(7, "d", 50f, false);
 
             var list = new History[20];
-            Assert.Equal(3, LeaderboardManager.GetHistoryList(list, 7).GetAwaiter().GetResult());
+            Assert.Equal(3, await LeaderboardManager.GetHistoryList(list, 7));
             Assert.Equal("d", list[0].userName);   // newest first
             Assert.Equal(3, list[0].floor);
             Assert.Equal(1.5f, list[0].positionX);
 
             var ranking = new List<History>();
-            LeaderboardManager.GetRanking(ranking, 7).GetAwaiter().GetResult();
+            await LeaderboardManager.GetRanking(ranking, 7);
             Assert.Equal(new[] { "c", "a" }, ranking.ConvertAll(h => h.userName));
 
-            Assert.Equal((false, 0), LeaderboardManager.GetMasterSeed().GetAwaiter().GetResult());
+            Assert.Equal((false, 0), await LeaderboardManager.GetMasterSeed());
             LeaderboardManager.SendHistory(new HistoryMini { uniqID = id, floor = 2 });
-            LeaderboardManager.SendError(new Error { uniqID = id, log = "boom" }).GetAwaiter().GetResult();
+            await LeaderboardManager.SendError(new Error { uniqID = id, log = "boom" });
             new NCMBQuery<NCMBObject>("Error").FindAsync((found, e) => Assert.Equal("boom", found[0][Error.LOG]));
         }
     }
