@@ -11,6 +11,7 @@ namespace GooglePlayGames
     {
         static PlayGamesPlatform instance;
         public static PlayGamesPlatform Instance => instance ??= new PlayGamesPlatform();
+        internal static void reset() { instance = null; configuration = default; }   // Engine.reset: a fresh process
         public static PlayGamesClientConfiguration configuration { get; private set; }
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration) => PlayGamesPlatform.configuration = configuration;

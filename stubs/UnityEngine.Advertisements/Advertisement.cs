@@ -25,6 +25,8 @@ namespace UnityEngine.Advertisements
         // What the host and tests read: the placements shown, in order.
         public static readonly List<string> shown = new List<string>();
 
+        internal static void reset() { listeners.Clear(); shown.Clear(); isInitialized = false; gameId = null; }   // Engine.reset: a fresh process
+
         public static void Initialize(string gameId, bool testMode)
         {
             Advertisement.gameId = gameId;

@@ -9,6 +9,7 @@ namespace UnityEngine
     public static class Social
     {
         public static ISocialPlatform Active { get; set; } = new Local();
+        internal static void reset() { Active = new Local(); Local.achievementsUIShown = Local.leaderboardUIShown = 0; }   // Engine.reset: a fresh process
         public static ILocalUser localUser => Active.localUser;
         public static void ReportScore(long score, string board, Action<bool> callback) => Active.ReportScore(score, board, callback);
         public static void ShowAchievementsUI() => Active.ShowAchievementsUI();

@@ -306,6 +306,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.active = "";
             Time.reset(); Input.reset(); Resources.reset();
             Application.openedUrls.Clear();
+            Social.reset(); GooglePlayGames.PlayGamesPlatform.reset(); Advertisements.Advertisement.reset(); AndroidJavaObject.reset();
         }
 
         // ---------- Instantiate ----------

@@ -25,6 +25,8 @@ namespace UnityEngine
         // What the host and tests read: the rewarded videos asked for, in order.
         public static readonly List<string> rewardVideosShown = new List<string>();
 
+        internal static void reset() => rewardVideosShown.Clear();   // Engine.reset: a fresh process
+
         protected readonly string className;
 
         public AndroidJavaObject(string className, params object[] args) { this.className = className; }
