@@ -138,12 +138,11 @@ namespace Tests
         public void achievementsLeaderboardAndManualReachTheServices()
         {
             var s = save();
-            int achievements = UnityEngine.SocialPlatforms.Local.achievementsUIShown, boards = UnityEngine.SocialPlatforms.Local.leaderboardUIShown;
             var screen = config($"click {Panel}/Achievement\nclick {Panel}/Ranking\nclick {Panel}/Manual\nwait 21\nshow {Panel}/ManualMessage\n" +
                                 $"click {Panel}/ManualMessage/ButtonYes\n", s);
             Assert.Contains("\"マニュアルをブラウザで開きますか？\"", screen);
-            Assert.Equal(achievements + 1, UnityEngine.SocialPlatforms.Local.achievementsUIShown);
-            Assert.Equal(boards + 1, UnityEngine.SocialPlatforms.Local.leaderboardUIShown);
+            Assert.Equal(1, UnityEngine.SocialPlatforms.Local.achievementsUIShown);
+            Assert.Equal(1, UnityEngine.SocialPlatforms.Local.leaderboardUIShown);
             Assert.Equal(new[] { "http://manual.example/curseddungeons/manual/ja-jp/" }, Application.openedUrls);
         }
     }
