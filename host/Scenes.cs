@@ -20,6 +20,13 @@ namespace Host
             ["Title"] = new[] { root("GUITitle"), root("AppInput") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { root("FatalErrorHandler") },
+            ["MainScene"] = new[] {
+                new Root("GameManager", new[] { "GameManager" }, g => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
+                    "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon")),
+                new Root("HUDContoller", new[] { "HUDContoller" }, g => children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5)),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), root("SEManager"), root("BgmManager"), root("CollisionSystem"),
+                root("DebugManager") },
         };
 
         // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.
@@ -71,6 +78,37 @@ namespace Host
             if (mt == null) { report($"host: no member {typeName}.{member}"); return; }
             if (mt.IsEnum && value is string s) value = Enum.Parse(mt, s);
             if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
+        }
+
+        // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
+        // "Field=Path" = Resources/Path (a data file, or the template of the class the last segment names).
+        static void prefabs(GameObject go, string typeName, params string[] members)
+        {
+            var t = type(typeName);
+            foreach (var m in members)
+            {
+                var (name, path) = m.Contains('=') ? (m.Split('=')[0], m.Split('=')[1]) : (m, null);
+                var f = t?.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                if (f == null) { report($"host: no member {typeName}.{name}"); continue; }
+                var target = go.GetComponent(t);
+                if (f.GetValue(target) is UnityEngine.Object old && old != null)
+                    UnityEngine.Object.Destroy(old is Component c ? c.gameObject : old);
+                var want = f.FieldType == typeof(GameObject) ? typeof(GameObject) : f.FieldType;
+                f.SetValue(target, Resources.Load(path ?? f.FieldType.Name, want));
+            }
+        }
+
+        // An array field of `n` children named after it (Field0, Field1 ...) holding a T each.
+        static void children<T>(GameObject go, string typeName, string member, int n) where T : Component
+        {
+            var a = new T[n];
+            for (int i = 0; i < n; i++)
+            {
+                var c = new GameObject(member + i);
+                c.transform.SetParent(go.transform, false);
+                a[i] = c.AddComponent<T>();
+            }
+            set(go, typeName, member, a);
         }
 
         // Engine.sceneLoader: builds the roots of scene `name`.
