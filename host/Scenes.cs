@@ -25,7 +25,7 @@ namespace Host
                     "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
                     "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon")),
                 new Root("HUDContoller", new[] { "HUDContoller" }, g => children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5)),
-                root("AppInput"), root("EnemyManager"), root("FadeManager"), root("SEManager"), root("BgmManager"), root("CollisionSystem"),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
                 root("DebugManager") },
         };
 
@@ -109,6 +109,16 @@ namespace Host
                 a[i] = c.AddComponent<T>();
             }
             set(go, typeName, member, a);
+        }
+
+        // An array field of `n` fresh elements (a [Serializable] class with its initialisers), e.g. one per value of an enum.
+        static void filled(GameObject go, string typeName, string member, int n)
+        {
+            var f = type(typeName)?.GetField(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            if (f == null) { report($"host: no member {typeName}.{member}"); return; }
+            var a = Array.CreateInstance(f.FieldType.GetElementType(), n);
+            for (int i = 0; i < n; i++) a.SetValue(Activator.CreateInstance(f.FieldType.GetElementType()), i);
+            f.SetValue(go.GetComponent(type(typeName)), a);
         }
 
         // Engine.sceneLoader: builds the roots of scene `name`.

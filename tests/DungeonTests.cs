@@ -28,7 +28,16 @@ namespace Tests
             var s = new Host.Session(save);
             var o = s.run(firstLaunch);
             startCave();
-            o += s.run("wait 10\nshow\n");
+            o += s.run("wait 3\n");
+            app.manager.GameManager.Instance.resetPlayerParameter();   // the village's GameManager (Mode Base) did it
+            o += s.run("wait 10\n");
+            var pl = app.manager.GameManager.player;
+            o += "player at " + pl.transform.position + " hp " + pl.hp + " floor " + app.manager.GameManager.floor + "\n";
+            o += s.run("key RightArrow down\nwait 30\nkey RightArrow up\n");
+            o += "player at " + pl.transform.position + "\n";
+            o += s.run("key UpArrow down\nwait 200\nkey UpArrow up\n");
+            o += "player at " + pl.transform.position + "\n";
+            o += s.run("show\n");
             File.WriteAllText("/tmp/dev.txt", o);
             File.WriteAllText("/tmp/dev.err", err.ToString());
         }
