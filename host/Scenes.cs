@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         // One root object of a scene: its name, its components (class names), values the scene sets before Awake.
         public record Root(string name, string[] types, Action<GameObject> setup = null);
@@ -20,6 +20,7 @@ namespace Host
             ["Title"] = new[] { root("GUITitle"), root("AppInput") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { root("FatalErrorHandler") },
+            ["Base"] = baseScene(),
         };
 
         // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Events (Unity engine): UnityEvent, UnityEvent<T>, UnityAction.
 // Listeners are held as one immutable delegate: Invoke calls those present when it starts, and a
-// cloned object's event never shares a list with the original's.
+// cloned object's event never shares a list with the original's. Persistent calls (the inspector's wiring, set by the
+// host's scene table: a component and a method name) are called before the runtime listeners; Instantiate carries them
+// to the clone, pointed at the clone's component.
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
@@ -9,10 +11,26 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         UnityAction calls;
+        internal System.Collections.Generic.List<(Object target, string method)> persistent;
         public void AddListener(UnityAction call) => calls += call;
         public void RemoveListener(UnityAction call) => calls -= call;
         public void RemoveAllListeners() => calls = null;
-        public void Invoke() => calls?.Invoke();
+        public void Invoke()
+        {
+            if (persistent != null)
+                foreach (var (target, method) in persistent.ToArray())
+                    if (Object.alive(target))
+                        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(target, null);
+            calls?.Invoke();
+        }
+        /// <summary>Host only (scene table): wires `method` of `target` as the inspector would.</summary>
+        public void addPersistentListener(Object target, string method) => (persistent ??= new System.Collections.Generic.List<(Object, string)>()).Add((target, method));
+        internal UnityEvent cloneFor(System.Collections.Generic.Dictionary<Object, Object> map)
+        {
+            var e = (UnityEvent)System.Activator.CreateInstance(GetType());
+            if (persistent != null) e.persistent = persistent.ConvertAll(p => (map.TryGetValue(p.target, out var m) ? m : p.target, p.method));
+            return e;
+        }
     }
 
     public class UnityEvent<T0>

@@ -389,6 +389,7 @@ namespace UnityEngine
                 case string _: case Delegate _: return v;
             }
             var t = v.GetType();
+            if (v is Events.UnityEvent ue) return ue.cloneFor(map);   // persistent calls go to the clone, runtime listeners are not copied
             if (isEvent(t) && t.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(t);   // runtime listeners are not copied
             if (depth > 6) return v;
             if (v is Array arr)

@@ -3,14 +3,15 @@ namespace GameDef
 {
     /// <summary>
     /// 難易度（セーブに Int16 で書く）。別名は同じ段階を指す。
+    /// Normal..SuperHard は 0..3: ステージ選択の難易度タブ（GUIStageSelectWindow.Buttons[(int)difficulty]）の順。
     /// </summary>
     public enum Difficulty
     {
-        Easy,
         Normal,
         Hard,
         VeryHard,
         SuperHard,
+        Easy,
         /// <summary>段階の数（配列の大きさ）</summary>
         Max,
 

@@ -624,9 +624,9 @@ namespace app
 
             //アリーナ(ArenaActivatorが Arena/<難易度> を読む)
             int arena = rows.Length;
-            s[arena, 0] = new SystemManager.StageSetting(StageName.Arena, 0, 10, Scenario.ScenarioFlag.Arena, 0, Difficulty.Easy, 10);
-            s[arena, 1] = new SystemManager.StageSetting(StageName.Arena, 0, 30, Scenario.ScenarioFlag.Arena, 0, Difficulty.Normal, 30);
-            s[arena, 2] = new SystemManager.StageSetting(StageName.Arena, 0, 60, Scenario.ScenarioFlag.Arena, 0, Difficulty.Hard, 60);
+            s[arena, 0] = new SystemManager.StageSetting(StageName.Arena, 0, 10, Scenario.ScenarioFlag.Arena, 0, Difficulty.Normal, 10);
+            s[arena, 1] = new SystemManager.StageSetting(StageName.Arena, 0, 30, Scenario.ScenarioFlag.Arena, 0, Difficulty.Hard, 30);
+            s[arena, 2] = new SystemManager.StageSetting(StageName.Arena, 0, 60, Scenario.ScenarioFlag.Arena, 0, Difficulty.VeryHard, 60);
             return s;
         }
         #endregion

@@ -1,0 +1,94 @@
+// The village (Base scene): what BaseManager and its screens hold, as the scene would (Unity scenes are not here).
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        // The player starts at (8.8, 22) and walks 2.2 units a frame; a spot answers within 48 (1.5 blocks).
+        // Spots lie 96, 192 and 288 units away along the four arrows.
+        static Root[] baseScene() => new[]
+        {
+            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Base"); hide(g, clonedOnly); }),
+            new Root("BaseManager", new[] { "BaseManager" }, baseManager),
+            root("ButtonInteractableManager"), root("GUIBaseHUD"), root("AppInput"), root("BgmManager"), root("SEManager"),
+            root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
+            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable", "GUIInteractable")),
+            spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0),
+        };
+
+        // GameManager's children that the code only clones (drops, effects, pooled objects): prefabs, not in the scene.
+        static readonly string[] clonedOnly = { "TBox", "Weapon", "Portion", "Heal", "Orb", "Coin", "Key", "EliteStar", "PetIcon",
+            "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow", "DieEffect", "Lighting" };
+
+        // A ButtonInteractable of the village (a shop's door, an NPC) of type `type`, (dx, dy) from the player's start.
+        static Root spot(string type, float dx, float dy) => new Root(type, new[] { "ButtonInteractable" }, g =>
+        {
+            g.transform.position = new Vector3(8.8f + dx, 22f + dy, 0f);
+            set(g, "ButtonInteractable", "Type", type);
+        });
+
+        static void baseManager(GameObject g)
+        {
+            var stageSelect = panel(g, "BaseManager", "StageSelect", "GUIStageSelect");
+            set(stageSelect, "GUIStageSelect", "Buttons", Enumerable.Range(0, 10)
+                .Select(i => part(stageSelect, "Stage" + i, true, typeof(Button), "GUIButtonStageSelect").GetComponent<Button>()).ToArray());
+            var window = stageSelect.transform.Find("Window").gameObject;
+            set(window, "GUIStageSelectWindow", "Buttons", new[] { "Normal", "Hard", "VeryHard", "SuperHard" }
+                .Select(n => part(window, n, true, typeof(Button)).GetComponent<Button>()).ToArray());
+            var element = window.transform.Find("Element").gameObject;
+            element.SetActive(false);
+            wire(element, element.GetComponent(type("GUIStageSelectElement")), "onButtonClicked");
+
+            var shop = panel(g, "BaseManager", "WeaponShop", "GUIShop");
+            var item = shop.transform.Find("Item").gameObject;
+            item.SetActive(false);
+            wire(item, item.GetComponent(type("GuiItem")), "onClicked");
+            wire(shop.transform.Find("ExitButton").gameObject, g.GetComponent(type("BaseManager")), "onWeaponShopExit");
+            wire(shop.transform.Find("SellAllButton").gameObject, shop.GetComponent(type("GUIShop")), "onSellAll");
+        }
+
+        // A panel that BaseManager shows itself: a child of `owner` with `types` (and their default references), inactive,
+        // set into the owner's GameObject field of the same name.
+        static GameObject panel(GameObject owner, string ownerType, string name, params string[] types)
+        {
+            var p = part(owner, name, false, types);
+            set(owner, ownerType, name, p);
+            return p;
+        }
+
+        // A child of `parent` built like a scene root (its components with their default references), in place of a
+        // default child of the same name. Only while `parent` is not yet active (a root's setup).
+        static GameObject part(GameObject parent, string name, bool active, params object[] types)
+        {
+            var old = parent.transform.Find(name);
+            if (old != null) Object.DestroyImmediate(old.gameObject);
+            var p = Engine.buildRoot(name, types.Select(t => t as System.Type ?? type((string)t)).ToArray(), x => x.transform.SetParent(parent.transform, false));
+            if (!active) p.SetActive(false);
+            return p;
+        }
+
+        // A prefab field that the code only clones: the default child of that name goes, a template holding `cls` comes.
+        static void prefab(GameObject g, string ownerType, string field, string cls)
+        {
+            var old = g.transform.Find(field);
+            if (old != null) Object.DestroyImmediate(old.gameObject);
+            set(g, ownerType, field, Resources.Load(cls, type(cls)));
+        }
+
+        // Sets the named children of `g` inactive.
+        static void hide(GameObject g, params string[] children)
+        {
+            foreach (var n in children) g.transform.Find(n)?.gameObject.SetActive(false);
+        }
+
+        // The inspector's On Click wiring: the Button on `button` calls `method` of `target`.
+        static void wire(GameObject button, Component target, string method)
+        {
+            var b = button.GetComponent<Button>() ?? button.AddComponent<Button>();
+            b.onClick.addPersistentListener(target, method);
+        }
+    }
+}
