@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         // One root object of a scene: its name, its components (class names), values the scene sets before Awake.
         public record Root(string name, string[] types, Action<GameObject> setup = null);
@@ -27,6 +27,7 @@ namespace Host
                 new Root("HUDContoller", new[] { "HUDContoller" }, g => children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5)),
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
                 root("DebugManager") },
+            ["Base"] = baseScene(),
         };
 
         // GUITitle's Config panel holds the config screen (the GUIConfig prefab, Resources/GUIConfig.json), shown with it.
