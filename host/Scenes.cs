@@ -23,7 +23,7 @@ namespace Host
             ["MainScene"] = new[] {
                 new Root("GameManager", new[] { "GameManager" }, g => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
                     "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
-                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon")),
+                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=")),
                 new Root("HUDContoller", new[] { "HUDContoller" }, g => children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5)),
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
                 root("DebugManager") },
@@ -81,7 +81,7 @@ namespace Host
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
-        // "Field=Path" = Resources/Path (a data file, or the template of the class the last segment names).
+        // "Field=Path" = Resources/Path (a data file, or the template of the class the last segment names), "Field=" = none.
         static void prefabs(GameObject go, string typeName, params string[] members)
         {
             var t = type(typeName);
@@ -94,7 +94,7 @@ namespace Host
                 if (f.GetValue(target) is UnityEngine.Object old && old != null)
                     UnityEngine.Object.Destroy(old is Component c ? c.gameObject : old);
                 var want = f.FieldType == typeof(GameObject) ? typeof(GameObject) : f.FieldType;
-                f.SetValue(target, Resources.Load(path ?? f.FieldType.Name, want));
+                f.SetValue(target, path == "" ? null : Resources.Load(path ?? f.FieldType.Name, want));
             }
         }
 

@@ -1,59 +1,119 @@
 using System.IO;
+using System.Linq;
+using app;
+using app.manager;
+using UnityEngine;
+using UnityEngine.Tilemaps;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
     public class DungeonTests
     {
-        readonly ITestOutputHelper log;
-        public DungeonTests(ITestOutputHelper log) { this.log = log; }
-
         const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
             "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
 
-        // The village's stage select (GUIStageSelectElement.onGameStarted) on the first dungeon: Cave, Normal.
-        static void startCave()
+        // From the program's start to floor 1 of the first dungeon (Cave, Normal = stage settings row 0). Until the village
+        // (Base) is in, the test makes the stage select's call (GUIStageSelectElement.onGameStarted) and the village
+        // GameManager's resetPlayerParameter (Mode Base does it when the village starts) itself.
+        static Host.Session startCave(string save, int seed = 0)
         {
-            var setting = app.MasterTable.settings[0, 0];
-            app.Singleton<app.SystemManager>.Instance.setupStage(setting);
-            app.Singleton<app.SystemManager>.Instance.startGame(setting.bossLevel);
+            var s = new Host.Session(save);
+            s.run(firstLaunch);
+            var setting = MasterTable.settings[0, 0];
+            Singleton<SystemManager>.Instance.setupStage(setting);
+            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            if (seed != 0) Singleton<SystemManager>.Instance.gameSeed = seed;
+            s.run("wait 3");
+            GameManager.Instance.resetPlayerParameter();
+            s.run("wait 2");
+            return s;
+        }
+
+        static Tilemap[] baseMaps() => Object.FindObjectsOfType<AStarController>().Where(a => a.name.StartsWith("MapChip"))
+            .Select(a => a.BaseMap).ToArray();
+
+        [Fact]
+        public void aFloorHasRoomsWallsTheExitTheKeyHolderAndTreasureBoxes()
+        {
+            var save = Harness.newSave();
+            startCave(save);
+            Assert.Equal("MainScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(1, GameManager.floor);
+            var maps = baseMaps();
+            Assert.InRange(maps.Length, 3, 7);   // Cave floor 1: the start and RoomCount 6 more (merged ones count once)
+            var tiles = maps.SelectMany(m => Enumerable.Range(m.cellBounds.xMin, m.cellBounds.size.x)
+                .SelectMany(x => Enumerable.Range(m.cellBounds.yMin, m.cellBounds.size.y).Select(y => m.GetTile<CustomTile>(new Vector3Int(x, y, 0)))))
+                .Where(t => t != null).ToList();
+            Assert.Contains(tiles, t => t.Attribute == CustomTile.TileAttribute.Wall);
+            Assert.Contains(tiles, t => t.Attribute == CustomTile.TileAttribute.Ground);
+            Assert.All(maps, m => Assert.Equal(10, m.gameObject.layer));
+            Assert.Single(Object.FindObjectsOfType<Exit>());
+            var enemies = Object.FindObjectsOfType<Enemy>();
+            Assert.Single(enemies, e => e.hasKey);
+            Assert.True(enemies.Length > 1);
+            Assert.All(enemies, e => Assert.IsType<EnemySlime>(e));   // the floor's weights: only slimes on Cave floor 1
+            Assert.InRange(Object.FindObjectsOfType<TreasureBox>().Count(b => b.transform.parent == GameManager.temp && b.gameObject.activeInHierarchy), 3, 6);
+            Assert.NotNull(GameManager.player);
+        }
+
+        static string floorPrint()
+        {
+            var rooms = baseMaps().Select(m => m.transform.parent.position.ToString() + ":" + m.cellBounds.size).OrderBy(x => x);
+            var things = Object.FindObjectsOfType<Enemy>().Select(e => "E" + e.transform.position)
+                .Concat(Object.FindObjectsOfType<TreasureBox>().Where(b => b.transform.parent == GameManager.temp && b.gameObject.activeInHierarchy).Select(b => "T" + b.transform.position))
+                .Concat(Object.FindObjectsOfType<Exit>().Select(e => "X" + e.transform.position)).OrderBy(x => x);
+            return string.Join(";", rooms.Concat(things)) + "|P" + GameManager.player.transform.position;
         }
 
         [Fact]
-        public void dev()
+        public void theSameSeedGivesTheSameFloor()
         {
-            var err = new StringWriter(); System.Console.SetError(err);
+            startCave(Harness.newSave(), 12345);
+            var a = floorPrint();
+            startCave(Harness.newSave(), 12345);
+            Assert.Equal(a, floorPrint());
+            startCave(Harness.newSave(), 777);
+            Assert.NotEqual(a, floorPrint());
+        }
+
+        [Fact]
+        public void thePlayerMovesWallsStopItAndAnAttackHurtsAnEnemy()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var player = GameManager.player;
+            var start = player.transform.position;
+            s.run("key RightArrow down\nwait 10\nkey RightArrow up\nwait 1");
+            Assert.True(player.transform.position.x > start.x + 10);
+            s.run("key UpArrow down\nwait 200");
+            var stopped = player.transform.position;
+            s.run("wait 20\nkey UpArrow up\nwait 1");
+            Assert.Equal(stopped.y, player.transform.position.y, 1);   // the wall above holds it
+            Assert.False(GameManager.Instance.stagegenerator.isWall(player.position));
+
+            var enemy = Object.FindObjectsOfType<Enemy>().First();
+            enemy.warp(player.position + new Vector3(20, 0, 0));
+            var hp = enemy.hp;
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 10");
+            Assert.True(enemy.hp < hp);
+        }
+
+        [Fact]
+        public void theExitWithTheKeyLeadsToTheNextFloorAndSavesTheRun()
+        {
             var save = Harness.newSave();
-            var s = new Host.Session(save);
-            var o = s.run(firstLaunch);
-            startCave();
-            o += s.run("wait 3\n");
-            app.manager.GameManager.Instance.resetPlayerParameter();   // the village's GameManager (Mode Base) did it
-            o += s.run("wait 10\n");
-            var pl = app.manager.GameManager.player;
-            o += "player at " + pl.transform.position + " hp " + pl.hp + " floor " + app.manager.GameManager.floor + "\n";
-            o += s.run("key RightArrow down\nwait 30\nkey RightArrow up\n");
-            o += "player at " + pl.transform.position + "\n";
-            o += s.run("key UpArrow down\nwait 200\nkey UpArrow up\n");
-            o += "player at " + pl.transform.position + "\n";
-            var en = UnityEngine.Object.FindObjectOfType<app.EnemySlime>();
-            en.warp(pl.transform.position + new UnityEngine.Vector3(20, 0, 0));
-            o += "enemy hp " + en.hp + "\n";
-            o += s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\n");
-            var pc = pl.GetComponent<app.CollisionContoller>(); var ec = en.GetComponent<app.CollisionContoller>();
-            o += "pc timer " + pc.timerWorks.Count + " ec dmg " + ec.damages.Count + " ppos " + pl.transform.position + " epos " + en.transform.position + " pcog " + pl.cog + " ecog " + en.cog + " ctrls " + app.CollisionSystem.Instance.controllers.Count + " ecat " + en.category + " pcat " + pl.category + " dir " + pl.moveDirection + "\n";
-            o += "state " + pl.getCurrentStateID() + " trig " + app.Singleton<app.AppInput>.Instance.isAttackBTrigger + " mp " + pl.mp + "\n";
-            o += s.run("key D up\nwait 30\n");
-            o += "enemy hp " + en.hp + " player hp " + pl.hp + "\n";
-            var exit = UnityEngine.Object.FindObjectOfType<app.Exit>();
-            app.manager.GameManager.Instance.hasExitKey = true;
-            pl.warp(exit.transform.position);
-            o += s.run("wait 200\n");
-            o += "floor " + app.manager.GameManager.floor + " suspend " + File.Exists(Path.Combine(save, "Suspend.json")) + "\n";
-            o += s.run("show\n");
-            File.WriteAllText("/tmp/dev.txt", o);
-            File.WriteAllText("/tmp/dev.err", err.ToString());
+            var s = startCave(save, 12345);
+            var exit = Object.FindObjectsOfType<Exit>().Single();
+            GameManager.player.warp(exit.transform.position);
+            s.run("wait 200");
+            Assert.Equal(1, GameManager.floor);   // no key: the gate does nothing
+            File.Delete(Path.Combine(save, "Suspend.json"));   // written at the floor's start; the next autosave is 15 min away
+            GameManager.Instance.hasExitKey = true;   // the key holder's key, picked up (ExitKey.onPickup)
+            s.run("wait 160");
+            Assert.Equal(2, GameManager.floor);
+            Assert.True(File.Exists(Path.Combine(save, "Suspend.json")));
+            Assert.NotNull(GameManager.player);
+            Assert.NotEqual(exit, Object.FindObjectsOfType<Exit>().Single());
         }
     }
 }
