@@ -17,7 +17,7 @@ namespace Host
 
         public static readonly Dictionary<string, Root[]> table = new Dictionary<string, Root[]>
         {
-            ["Title"] = new[] { root("GUITitle"), root("AppInput") },
+            ["Title"] = new[] { root("GUITitle") with { setup = configPanel }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { root("FatalErrorHandler") },
             ["MainScene"] = new[] {
@@ -28,6 +28,10 @@ namespace Host
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
                 root("DebugManager") },
         };
+
+        // GUITitle's Config panel holds the config screen (the GUIConfig prefab, Resources/GUIConfig.json), shown with it.
+        static void configPanel(GameObject title) =>
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUIConfig"), title.transform.Find("Config")).name = "GUIConfig";
 
         // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.
         // SystemManager loads the saves in its Start, which the scenes' Start reads.
