@@ -17,10 +17,67 @@ namespace Host
 
         public static readonly Dictionary<string, Root[]> table = new Dictionary<string, Root[]>
         {
-            ["Title"] = new[] { root("GUITitle"), root("AppInput") },
+            ["Title"] = new[] { new Root("GUITitle", new[] { "GUITitle" }, title), root("AppInput") },
             ["Loading"] = new[] { root("LoadingManager") },
-            ["FatalError"] = new[] { root("FatalErrorHandler") },
+            ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
         };
+
+        // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language
+        // options, and the labels' message ids (Message_Message) on AppText.
+        static void title(GameObject g)
+        {
+            Transform at(string path) => g.transform.Find(path);
+            at("Language").SetParent(at("LanguageObj"));
+            at("ExitConfig").SetParent(at("Config"));
+            replace(g, "ExitNotice", at("MBNotice/ButtonOK").GetComponent<UnityEngine.UI.Button>());
+            replace(g, "NoticeButtonText", label(g, "NoticeButton/Text", 0));
+            at("LanguageObj/Language").GetComponent<UnityEngine.UI.Dropdown>().options =
+                new List<UnityEngine.UI.Dropdown.OptionData> { new("日本語"), new("English") };
+            foreach (var (path, id) in new[] {
+                ("StartButton/Text", 98), ("NewGameButton/Text", 99), ("RankingButton/Text", 100), ("ButtonPrivacyPolicy/Text", 101),
+                ("ConfigButton/Text", 103), ("PrivacyPolicy/Message", 104), ("NameInputText", 105),
+                ("Submit/Text", 106), ("MBSuspend/Message", 110), ("MBNotice/Message", 111), ("MBNotice/ButtonOK/Text", 113),
+                ("Config/ExitConfig/Text", 113), ("CloudSaveButton/Text", 124), ("MBSaveDataBroken", 125) })
+                label(g, path, id);
+            foreach (var box in new[] { "PrivacyPolicy", "NameConfirm", "MBSuspend", "CloudSave", "MessageBox" })
+            {
+                label(g, box + "/ButtonYes/Text", 107);
+                label(g, box + "/ButtonNo/Text", 108);
+            }
+            foreach (var box in new[] { "Ranking", "CloudSave", "MessageBox" }) label(g, box + "/ButtonOK/Text", 109);
+        }
+
+        // A label whose text is message `id` in the current language (AppText on a Text).
+        // A button's label: its child "Text", made here as the scene holds it (id 0: a Text without AppText).
+        static UnityEngine.UI.Text label(GameObject root, string path, int id)
+        {
+            var at = root.transform.Find(path);
+            if (at == null)
+            {
+                int slash = path.LastIndexOf('/');
+                at = new GameObject(path.Substring(slash + 1)).transform;
+                at.SetParent(root.transform.Find(path.Substring(0, slash)));
+            }
+            var go = at.gameObject;
+            var text = go.GetComponent<UnityEngine.UI.Text>() ?? go.AddComponent<UnityEngine.UI.Text>();
+            if (id == 0) return text;
+            if (type("AppText") is not Type t) { report("host: no class AppText"); return text; }
+            go.AddComponent(t);
+            set(go, "AppText", "Category", "Message");
+            set(go, "AppText", "MessageID", id);
+            set(go, "AppText", "CheckUpdate", true);
+            return text;
+        }
+
+        // The root's field `field` refers to `to` (an object elsewhere in the scene) instead of its default child.
+        static void replace(GameObject root, string field, Component to)
+        {
+            var t = type(root.name);
+            var f = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            var owner = root.GetComponent(t);
+            if (f.GetValue(owner) is Component old) UnityEngine.Object.DestroyImmediate(old.gameObject);
+            f.SetValue(owner, to);
+        }
 
         // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.
         // SystemManager loads the saves in its Start, which the scenes' Start reads.

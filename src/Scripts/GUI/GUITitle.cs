@@ -321,6 +321,7 @@ namespace app
                     {
                         SystemManager.Instance.configuration.updateNotice();
                         SystemManager.Instance.saveConfigValue();
+                        updateNotice();
                     }
                 }
             ).AddTo(this.gameObject);
@@ -615,6 +616,8 @@ namespace app
 
             ConfigButton.gameObject.SetActive(true);
             NoticeButton.gameObject.SetActive(true);
+            RankingButton.gameObject.SetActive(true);
+            CloudSaveButton.gameObject.SetActive(true);
 
             StartButton.OnClickAsObservable().Where(_ => !Ranking.gameObject.activeSelf).Where(_ => !this.buttonMask).Subscribe(
                 _ =>
