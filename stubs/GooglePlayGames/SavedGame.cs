@@ -1,6 +1,6 @@
 // Stand-in for GooglePlayGames.BasicApi.SavedGame (Google Play Games plugin): each saved game is a pair of
 // files in persistentDataPath/SavedGames: NAME.bin (the data) and NAME.meta (played time in ticks, description).
-// Callbacks answer at once.
+// Callbacks answer on the next frame's update (not inside the call), as on a device.
 using System;
 using System.IO;
 using GooglePlayGames.BasicApi;
@@ -51,11 +51,18 @@ namespace GooglePlayGames.BasicApi.SavedGame
             public TimeSpan TotalTimePlayed { get; set; }
         }
 
+        static void later(Action answer)
+        {
+            Action once = null;
+            once = () => { Engine.onUpdate -= once; answer(); };
+            Engine.onUpdate += once;
+        }
+
         static string pathOf(string filename, string extension) => Path.Combine(Application.persistentDataPath, "SavedGames", filename + extension);
 
         public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
-            if (string.IsNullOrEmpty(filename)) { callback(SavedGameRequestStatus.BadInputError, null); return; }
+            if (string.IsNullOrEmpty(filename)) { later(() => callback(SavedGameRequestStatus.BadInputError, null)); return; }
             var meta = new Metadata { IsOpen = true, Filename = filename };
             try
             {
@@ -69,26 +76,27 @@ namespace GooglePlayGames.BasicApi.SavedGame
             }
             catch (Exception e) when (e is IOException || e is FormatException || e is IndexOutOfRangeException)
             {
-                callback(SavedGameRequestStatus.InternalError, null);
+                later(() => callback(SavedGameRequestStatus.InternalError, null));
                 return;
             }
-            callback(SavedGameRequestStatus.Success, meta);
+            later(() => callback(SavedGameRequestStatus.Success, meta));
         }
 
         public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
         {
-            if (metadata == null || !metadata.IsOpen) { completedCallback(SavedGameRequestStatus.BadInputError, null); return; }
+            if (metadata == null || !metadata.IsOpen) { later(() => completedCallback(SavedGameRequestStatus.BadInputError, null)); return; }
             try
             {
                 var path = pathOf(metadata.Filename, ".bin");
-                completedCallback(SavedGameRequestStatus.Success, File.Exists(path) ? File.ReadAllBytes(path) : new byte[0]);
+                var data = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
+                later(() => completedCallback(SavedGameRequestStatus.Success, data));
             }
-            catch (IOException) { completedCallback(SavedGameRequestStatus.InternalError, null); }
+            catch (IOException) { later(() => completedCallback(SavedGameRequestStatus.InternalError, null)); }
         }
 
         public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
-            if (metadata == null || !metadata.IsOpen || updatedBinaryData == null) { callback(SavedGameRequestStatus.BadInputError, null); return; }
+            if (metadata == null || !metadata.IsOpen || updatedBinaryData == null) { later(() => callback(SavedGameRequestStatus.BadInputError, null)); return; }
             var meta = new Metadata
             {
                 Filename = metadata.Filename,
@@ -101,8 +109,8 @@ namespace GooglePlayGames.BasicApi.SavedGame
                 File.WriteAllBytes(pathOf(meta.Filename, ".bin"), updatedBinaryData);
                 File.WriteAllLines(pathOf(meta.Filename, ".meta"), new[] { meta.TotalTimePlayed.Ticks.ToString(), meta.Description });
             }
-            catch (IOException) { callback(SavedGameRequestStatus.InternalError, null); return; }
-            callback(SavedGameRequestStatus.Success, meta);
+            catch (IOException) { later(() => callback(SavedGameRequestStatus.InternalError, null)); return; }
+            later(() => callback(SavedGameRequestStatus.Success, meta));
         }
     }
 }
