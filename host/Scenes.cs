@@ -47,8 +47,8 @@ namespace Host
             foreach (var box in new[] { "Ranking", "CloudSave", "MessageBox" }) label(g, box + "/ButtonOK/Text", 109);
         }
 
-        // A label whose text is message `id` in the current language (AppText on a Text).
-        // A button's label: its child "Text", made here as the scene holds it (id 0: a Text without AppText).
+        // A label at `path` whose text is message `id` of Message_Message in the current language (AppText on a Text);
+        // id 0: a plain Text. A missing last segment (a button's "Text") is made here, as the scene held it.
         static UnityEngine.UI.Text label(GameObject root, string path, int id)
         {
             var at = root.transform.Find(path);
