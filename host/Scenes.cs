@@ -17,7 +17,7 @@ namespace Host
 
         public static readonly Dictionary<string, Root[]> table = new Dictionary<string, Root[]>
         {
-            ["Title"] = new[] { new Root("GUITitle", new[] { "GUITitle" }, title), root("AppInput") },
+            ["Title"] = new[] { root("GUITitle") with { setup = g => { title(g); configPanel(g); } }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
         };
@@ -78,6 +78,10 @@ namespace Host
             if (f.GetValue(owner) is Component old) UnityEngine.Object.DestroyImmediate(old.gameObject);
             f.SetValue(owner, to);
         }
+
+        // GUITitle's Config panel holds the config screen (the GUIConfig prefab, Resources/GUIConfig.json), shown with it.
+        static void configPanel(GameObject title) =>
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUIConfig"), title.transform.Find("Config")).name = "GUIConfig";
 
         // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.
         // SystemManager loads the saves in its Start, which the scenes' Start reads.
