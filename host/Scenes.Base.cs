@@ -45,9 +45,15 @@ namespace Host
             var shop = panel(g, "BaseManager", "WeaponShop", "GUIShop");
             var item = shop.transform.Find("Item").gameObject;
             item.SetActive(false);
+
+            into(shop, "StoreWindow", "Store");
+            into(shop, "InventoryWindow", "Player", "SellAllButton");
+            into(shop, "BuyWindow", "BuyText", "BuyMessage");
+            into(shop, "SellWindow", "SellText");
+            into(shop, "SellAllWindow", "SellAllText");
             wire(item, item.GetComponent(type("GuiItem")), "onClicked");
             wire(shop.transform.Find("ExitButton").gameObject, g.GetComponent(type("BaseManager")), "onWeaponShopExit");
-            wire(shop.transform.Find("SellAllButton").gameObject, shop.GetComponent(type("GUIShop")), "onSellAll");
+            wire(shop.transform.Find("InventoryWindow/SellAllButton").gameObject, shop.GetComponent(type("GUIShop")), "onSellAll");
         }
 
         // A panel that BaseManager shows itself: a child of `owner` with `types` (and their default references), inactive,
@@ -76,6 +82,13 @@ namespace Host
             var old = g.transform.Find(field);
             if (old != null) Object.DestroyImmediate(old.gameObject);
             set(g, ownerType, field, Resources.Load(cls, type(cls)));
+        }
+
+        // Moves the named children of `g` into its child `parent` (the screen's layout: what shows and hides together).
+        static void into(GameObject g, string parent, params string[] children)
+        {
+            var p = g.transform.Find(parent);
+            foreach (var n in children) g.transform.Find(n)?.SetParent(p, false);
         }
 
         // Sets the named children of `g` inactive.

@@ -69,7 +69,7 @@ namespace app
             SystemManager.Instance.achievement.addCoin((int)c);
         }
 
-        public void subCoin(uint c) => coins += (int)c;
+        public void subCoin(uint c) => coins -= (int)c;
 
         public void setCoin(uint c) => coins = (int)c;
 
