@@ -1,0 +1,67 @@
+// The village (Base scene) from the program's start: the title's Submit goes to the village, the player walks to a
+// spot and submits there; the stage select.
+using System.IO;
+using app;
+using Xunit;
+
+namespace Tests
+{
+    // The ways in: a first launch (name given), the title's Submit to the village, walking, submitting at a spot.
+    public static class Village
+    {
+        public const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
+            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 3\n";
+
+        // A next launch: the title, then its Submit (the pad's A) goes to the village.
+        public const string enter = "wait 3\nkey Submit down\nwait 2\nkey Submit up\nwait 3\n";
+
+        // Walks with an arrow key (Up/Down/Left/Right) for `frames` frames (2.2 units a frame), then submits at the spot there.
+        public static string walkAndSubmit(string arrow, int frames) =>
+            $"key {arrow}Arrow down\nwait {frames}\nkey {arrow}Arrow up\nkey Submit down\nkey Submit up\nwait 2\n";
+
+        // A new player's save folder (the first launch done), with `progress` made by the game's code and saved by it.
+        public static string newPlayer(System.Action<SystemManager> progress = null)
+        {
+            var save = Harness.newSave();
+            var session = new Host.Session(save);
+            session.run(firstLaunch);
+            if (progress != null)
+            {
+                progress(SystemManager.Instance);
+                SystemManager.Instance.requestSave(true);
+                session.run("wait 2");
+            }
+            return save;
+        }
+    }
+
+    public class VillageTests
+    {
+        [Fact]
+        public void theStageSelectShowsTheDungeonsOfTheProgressAndAStageAsksForItsRun()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 4);   // the cave's Normal and Hard
+                sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin);
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario03_Ruin, 2);   // Hard opens
+            });
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) + "show BaseManager/StageSelect\n" +
+                "click BaseManager/StageSelect/Stage0\nwait 1\nshow BaseManager/StageSelect/Window\n" +
+                "click BaseManager/StageSelect/Window/Normal\nwait 1\nshow BaseManager/StageSelect/Window/Content\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)\nwait 3\n", save);
+
+            Assert.Contains("  Stage3\n", screen);             // the ruin's row, the forest's not yet
+            Assert.DoesNotContain("  Stage1\n", screen);
+            Assert.Contains("DungeonName \"洞窟\"", screen);
+            Assert.Contains("Hard (disabled)", screen);          // the highest tab opens first
+            Assert.Contains("Depth \"推奨Lv26\"", screen);       // the cave's Hard dungeon
+            Assert.Contains("Depth \"推奨Lv1\"", screen);        // the Normal tab: dungeon, boss (Lv5), other side
+            Assert.DoesNotContain("unknown path", screen);
+            Assert.Equal(GameDef.StageName.Cave, SystemManager.Instance.setting.stageName);
+            Assert.Equal(GameDef.Difficulty.Normal, SystemManager.Instance.setting.difficulty);
+            Assert.Equal(SystemManager.PlayMode.Game, SystemManager.Instance.playMode);
+            Assert.Equal("MainScene", SystemManager.Instance.nextSceneName);
+        }
+    }
+}
