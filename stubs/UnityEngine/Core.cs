@@ -48,13 +48,14 @@ namespace UnityEngine
         public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("OpenURL " + url); }
     }
 
-    /// <summary>A 1920x1080 screen unless the game sets another resolution.</summary>
+    /// <summary>A 1920x1080 screen unless the game sets another resolution (back to it at Engine.reset, a fresh process).</summary>
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        internal static void reset() => SetResolution(1920, 1080, true);
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
