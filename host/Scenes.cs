@@ -28,6 +28,7 @@ namespace Host
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
                 root("DebugManager") },
             ["Base"] = baseScene(),
+            ["CaveBoss"] = bossScene("EnemyAttackerKing", "CaveBoss", "MainScenario01_Forest"),
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

@@ -161,6 +161,9 @@ namespace Host
             foreach (var p in parts)
             {
                 found = level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
+                // "Name#N": the N-th (from 0) of the children of that name, in their order (e.g. a list's clones)
+                if (found == null && System.Text.RegularExpressions.Regex.Match(p, @"^(.*)#(\d+)$") is { Success: true } m)
+                    found = level.Where(g => g.name == m.Groups[1].Value).ElementAtOrDefault(int.Parse(m.Groups[2].Value));
                 if (found == null) { error($"unknown path: {path}"); return null; }
                 level = children(found).ToList();
             }

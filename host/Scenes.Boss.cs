@@ -1,0 +1,64 @@
+// The boss stages (CaveBoss, ForestBoss, ...): what each boss scene holds, as the scene would (Unity scenes are not here).
+// GameManager in BossBattle mode, the HUD, and BossArea with the boss (Resources/Enemies/<boss>), its gate and its messages.
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        // A boss scene: `boss` = the boss's prefab (Resources/Enemies/<boss>), `category` = BossArea's StageType,
+        // `scenario` = the ScenarioFlag that its win records (the next area: it opens it).
+        static Root[] bossScene(string boss, string category, string scenario) => new[]
+        {
+            new Root("GameManager", new[] { "GameManager" }, g =>
+            {
+                set(g, "GameManager", "Mode", "BossBattle");
+                prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "DamageNumber", "HitEffect", "Shadow",
+                    "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
+            }),
+            new Root("BossArea", new[] { "BossArea" }, g => bossArea(g, boss, category, scenario)),
+            root("GUIResult"),
+            new Root("HUDContoller", new[] { "HUDContoller" }, g =>
+            {
+                children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
+                resultPanel(g);
+                set(g, "HUDContoller", "Boss", Object.FindObjectOfType(type("BossArea")) is Component a ? a.transform.Find("Boss").GetComponent(type("Enemy")) : null);
+            }),
+            root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"),
+            new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
+        };
+
+        // The result panel sits beside the HUD (the HUD hides itself, then shows it), hidden until the result.
+        static void resultPanel(GameObject hud)
+        {
+            var old = hud.transform.Find("Result");
+            if (old != null) Object.DestroyImmediate(old.gameObject);
+            var result = GameObject.Find("GUIResult");
+            result.SetActive(false);
+            set(hud, "HUDContoller", "Result", result.GetComponent(type("GUIResult")));
+        }
+
+        // BossArea: the boss (its prefab, in the scene), the gate (an area end: an Exit that clears the stage, shown on the
+        // win), the first-clear message (OK) and the boss video offer (Yes/No), both hidden until the win.
+        static void bossArea(GameObject g, string boss, string category, string scenario)
+        {
+            set(g, "BossArea", "Category", category);
+            set(g, "BossArea", "Scenario", scenario);
+            foreach (var n in new[] { "Boss", "Gate" })
+                if (g.transform.Find(n) is Transform old) Object.DestroyImmediate(old.gameObject);
+            var b = (GameObject)Object.Instantiate(Resources.Load("Enemies/" + boss, typeof(GameObject)), g.transform);
+            b.name = "Boss";
+            b.transform.position = new Vector3(0f, 96f, 0f);
+            set(g, "BossArea", "Boss", b.GetComponent(type("Enemy")));
+            var gate = (GameObject)Object.Instantiate(Resources.Load("BossGate", typeof(GameObject)), g.transform);
+            gate.name = "Gate";
+            gate.SetActive(false);
+            set(g, "BossArea", "Gate", gate);
+            prefab(g, "BossArea", "RIP", "RIP");
+            hide(g, "Message", "BOSSVideoMessage");
+            foreach (var (path, id) in new[] { ("Message/Message", 299), ("Message/ButtonOK/Text", 109), ("BOSSVideoMessage/Message", 300),
+                ("BOSSVideoMessage/ButtonYes/Text", 107), ("BOSSVideoMessage/ButtonNo/Text", 108) })
+                label(g, path, id);
+        }
+    }
+}
