@@ -65,3 +65,76 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    // The boss AI table (app.think): which state a boss takes next. The owner only records the states it is set to.
+    public class ThinkTests
+    {
+        public class Probe : Character
+        {
+            public readonly List<int> states = new List<int>();
+            protected override CharacterParameterResource characterParameter => null;
+            protected override app.gamemodel.action.State initalizeState(int stateID) { states.Add(stateID); return null; }
+        }
+
+        static (app.think.Manager, Probe) manager()
+        {
+            var probe = new UnityEngine.GameObject("probe").AddComponent<Probe>();
+            return (new app.think.Manager(probe), probe);
+        }
+
+        [Fact]
+        public void aTableOfAHigherLevelIsSkippedAndTheNextTableAnswers()
+        {
+            // As EnemyAttackerKing: level 0 while its HP is above half, level 1 below; each table takes its level.
+            var (man, probe) = manager();
+            var low = new app.think.Random().level(0).add(new app.think.State(1), 1f);
+            low.next(new app.think.Random().level(1).add(new app.think.State(2), 1f));
+            man.add(low);
+            man.execute();
+            man.level = 1;
+            man.execute();
+            Assert.Equal(new[] { 1, 2 }, probe.states);
+        }
+
+        [Fact]
+        public void aSequenceRunsItsNextStepThenTheTableStartsOver()
+        {
+            var (man, probe) = manager();
+            var first = new app.think.State(1);
+            first.sequence(new app.think.State(2)).sequence(new app.think.State(3));
+            man.add(first);
+            for (int i = 0; i < 4; i++) man.execute();
+            Assert.Equal(new[] { 1, 2, 3, 1 }, probe.states);
+        }
+
+        [Fact]
+        public void aOnceStateWaitsForAnotherGroupAndADistanceRuleChoosesByTheTargetsDistance()
+        {
+            var (man, probe) = manager();
+            var once = new app.think.State(1).once(2);
+            once.next(new app.think.State(2).once(1).distance(d => d >= 64f)).next(new app.think.State(3));
+            man.add(once);
+            man.targetDistance = 100f;
+            man.execute();   // once: 1
+            man.execute();   // 1 again is refused; far: 2
+            man.targetDistance = 10f;
+            man.execute();   // another group ran since: 1
+            man.execute();   // near: 3
+            Assert.Equal(new[] { 1, 2, 1, 3 }, probe.states);
+        }
+
+        [Fact]
+        public void aSelectTakesTheFirstStateWhoseConditionHolds()
+        {
+            var (man, probe) = manager();
+            bool right = false;
+            man.add(new app.think.Select().add(new app.think.State(1).conditional(() => right)).add(new app.think.State(2)));
+            man.execute();
+            right = true;
+            man.execute();
+            Assert.Equal(new[] { 2, 1 }, probe.states);
+        }
+    }
+}
