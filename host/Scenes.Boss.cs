@@ -22,6 +22,7 @@ namespace Host
             {
                 children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
                 resultPanel(g);
+                foreach (var b in new[] { "ButtonYes", "ButtonNo" }) label(g, "MBContinue/" + b + "/Text", 0);
                 set(g, "HUDContoller", "Boss", Object.FindObjectOfType(type("BossArea")) is Component a ? a.transform.Find("Boss").GetComponent(type("Enemy")) : null);
             }),
             root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"),

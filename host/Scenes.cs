@@ -29,6 +29,7 @@ namespace Host
                 root("DebugManager") },
             ["Base"] = baseScene(),
             ["CaveBoss"] = bossScene("EnemyAttackerKing", "CaveBoss", "MainScenario01_Forest"),
+            ["ForestBoss"] = bossScene("EnemyForestBoss", "ForestBoss", "MainScenario02_Swamp"),
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

@@ -1,6 +1,7 @@
 // The boss battles from the program's start (the village's stage select -> the boss stage), and the boss AI table
 // (app.think) that the bosses' attack patterns rest on.
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using app;
 using app.manager;
@@ -10,14 +11,30 @@ namespace Tests
 {
     public class BossTests
     {
-        // A player whose cave dungeon is done (the progress the run gives), at the stage select's cave boss.
-        static Host.Session atBossStage(string boss, out string save, out string screen)
+        // A player whose dungeon `stage` (0 the cave, 1 the forest ...) is done (the progress its run gives), at the stage
+        // select's boss of that dungeon (its second element), with the level its dungeons gave.
+        static Host.Session atBossStage(int stage, Scenario.ScenarioFlag flag, out string save, out string screen)
         {
-            save = Village.newPlayer(sm => sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 2));
+            save = Village.newPlayer(sm => { sm.scenario.addSenario(flag); sm.scenario.setProgress(flag, 2); sm.userData.level = 10 + 5 * stage; });
             var session = new Host.Session(save);
-            screen = session.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
-                $"show BaseManager/StageSelect/Window/Content/Element(Clone)#1\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#{boss}\nwait 3\n");
+            screen = session.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click BaseManager/StageSelect/Stage{stage}\nwait 1\n" +
+                "show BaseManager/StageSelect/Window/Content/Element(Clone)#1\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#1\nwait 3\n");
             return session;
+        }
+
+        // The boss's states and the classes of the bullets out, seen over at most `frames` frames (sampled every 5),
+        // until `enough` holds.
+        static HashSet<string> watch(Host.Session session, Enemy boss, int frames, System.Func<HashSet<string>, bool> enough)
+        {
+            var names = boss.GetType().GetNestedTypes(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).First(t => t.IsEnum && t.Name.EndsWith("State"));
+            var seen = new HashSet<string>();
+            for (int i = 0; i < frames && !enough(seen); i += 5)
+            {
+                session.run("wait 5\n");
+                seen.Add(System.Enum.GetName(names, boss.getCurrentStateID()));
+                foreach (var b in UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>()) seen.Add(b.GetType().Name);
+            }
+            return seen;
         }
 
         // The player's strike: it stands left of the boss and attacks (the D key) facing right.
@@ -26,7 +43,7 @@ namespace Tests
         [Fact]
         public void theCaveBossFallsTheGateOpensAndTheWinIsSaved()
         {
-            var session = atBossStage("1", out var save, out var screen);
+            var session = atBossStage(0, Scenario.ScenarioFlag.MainScenario00_Cave, out var save, out var screen);
             Assert.Contains("PlaceName \"ボス\"", screen);
             Assert.Equal("CaveBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyAttackerKing>();
@@ -35,8 +52,7 @@ namespace Tests
             Assert.True(player.hp > 0);
 
             // The boss acts by its table: it leaves its wait (a chase, a thrown rock or a ground attack).
-            var seen = new HashSet<int>();
-            for (int i = 0; i < 12; i++) { session.run("wait 10\n"); seen.Add(boss.getCurrentStateID()); }
+            var seen = watch(session, boss, 120, _ => false);
             Assert.True(seen.Count >= 2, string.Join(",", seen));
 
             // The last blow (a test's shortcut: the boss is at 1 HP), then its death (120 frames) and the win.
@@ -62,6 +78,24 @@ namespace Tests
             Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainScenario01_Forest));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.CaveBoss));
             Assert.Equal(coins + 300, SystemManager.Instance.userData.coins);
+        }
+
+        [Fact]
+        public void theForestBossSowsSeedsRaisesRootsAndFallsToTheLastBlow()
+        {
+            var session = atBossStage(1, Scenario.ScenarioFlag.MainScenario01_Forest, out var save, out var screen);
+            Assert.Equal("ForestBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyForestBoss>();
+            var seen = watch(session, boss, 3000, x => x.Contains("ForestBossRoot") && x.Contains("BulletStraight"));
+            Assert.Contains("ForestBossRoot", seen);   // CreateRootEasy
+            Assert.Contains("BulletStraight", seen);   // the seeds of SeedLR / SeedRL
+
+            typeof(Character).GetProperty("hp").SetValue(boss, 1);
+            GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
+            screen = session.run(strike + "wait 150\nshow BossArea\n");
+            Assert.Contains("  Gate\n", screen);
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.ForestBoss));
+            Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainScenario02_Swamp));
         }
     }
 }
