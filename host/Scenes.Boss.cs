@@ -15,6 +15,8 @@ namespace Host
                 set(g, "GameManager", "Mode", "BossBattle");
                 prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "DamageNumber", "HitEffect", "Shadow",
                     "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
+                cameraFilter(g.transform.Find("Camera").gameObject);
+                set(g, "GameManager", "StageColor", Resources.Load("BossStageColor", type("StageColor")));
             }),
             new Root("BossArea", new[] { "BossArea" }, g => bossArea(g, boss, category, scenario)),
             root("GUIResult"),
@@ -22,12 +24,23 @@ namespace Host
             {
                 children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
                 resultPanel(g);
-                foreach (var b in new[] { "ButtonYes", "ButtonNo" }) label(g, "MBContinue/" + b + "/Text", 0);
                 set(g, "HUDContoller", "Boss", Object.FindObjectOfType(type("BossArea")) is Component a ? a.transform.Find("Boss").GetComponent(type("Enemy")) : null);
             }),
             root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"),
             new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
         };
+
+        // The screen filter sits on the camera itself (ChangeFilter takes it from there), with its material; its colours
+        // (GameManager.StageColor: a boss's ChangeFilter fades to profile 0) come from Resources/BossStageColor.
+        static void cameraFilter(GameObject camera)
+        {
+            if (camera.transform.Find("Filter") is Transform old) Object.DestroyImmediate(old.gameObject);
+            var filter = camera.AddComponent(type("Filter"));
+            set(camera, "Filter", "Materials", new[] { new Material() });
+            set(camera, "Filter", "MaterialIndex", 0);
+            set(camera, "Filter", "ColorIndex", 0);
+            set(camera, "GameCamera", "Filter", filter);
+        }
 
         // The result panel sits beside the HUD (the HUD hides itself, then shows it), hidden until the result.
         static void resultPanel(GameObject hud)

@@ -30,6 +30,8 @@ namespace Host
             ["Base"] = baseScene(),
             ["CaveBoss"] = bossScene("EnemyAttackerKing", "CaveBoss", "MainScenario01_Forest"),
             ["ForestBoss"] = bossScene("EnemyForestBoss", "ForestBoss", "MainScenario02_Swamp"),
+            ["SwampBoss"] = bossScene("EnemyGhostKing", "MarbleBoss", "MainScenario03_Ruin"),
+            ["RuinBoss"] = bossScene("EnemyBall", "MaskarianBoss", "MainScenario04_Sea"),
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

@@ -90,12 +90,43 @@ namespace Tests
             Assert.Contains("ForestBossRoot", seen);   // CreateRootEasy
             Assert.Contains("BulletStraight", seen);   // the seeds of SeedLR / SeedRL
 
-            typeof(Character).GetProperty("hp").SetValue(boss, 1);
-            GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
-            screen = session.run(strike + "wait 150\nshow BossArea\n");
-            Assert.Contains("  Gate\n", screen);
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.ForestBoss));
             Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainScenario02_Swamp));
+        }
+
+        // The player's last blow on the boss while it waits (a test's shortcut: the boss is at 1 HP), its death and the
+        // win: the screen then.
+        static string lastBlow(Host.Session session, Enemy boss)
+        {
+            for (int i = 0; i < 120 && boss.getCurrentStateID() != 0; i++) session.run("wait 5\n");
+            typeof(Character).GetProperty("hp").SetValue(boss, 1);
+            GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
+            return session.run(strike + "wait 200\nshow BossArea\n");
+        }
+
+        [Fact]
+        public void theSwampBossThrowsSwordsAndFalls()
+        {
+            var session = atBossStage(2, Scenario.ScenarioFlag.MainScenario02_Swamp, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyGhostKing>();
+            var seen = watch(session, boss, 1200, x => x.Contains("Bullet"));
+            Assert.Contains("Bullet", seen);   // the swords of AttackA
+            Assert.True(seen.Contains("AttackA_EasyPatternA") || seen.Contains("AttackA_EasyPatternB"), string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SwampBoss));
+        }
+
+        [Fact]
+        public void theRuinBossAppearsThroughTheFilterAttacksAndFalls()
+        {
+            var session = atBossStage(3, Scenario.ScenarioFlag.MainScenario03_Ruin, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyBall>();
+            var seen = watch(session, boss, 1200, x => x.Count > 3);
+            Assert.Contains("Appear", seen);
+            Assert.True(seen.Overlaps(new[] { "Stomp", "BoundEasyA", "BoundEasyB", "BoundEasyC", "BoundEasyD", "CreateBulletStraight", "CreateBulletHoming", "CreateBulletCircle" }), string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.RuinBoss));
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in-only driver of the Unity player loop (no Unity counterpart): frames, the reflective life cycle
-// (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause), coroutines,
+// (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause; OnRenderImage on a camera), coroutines,
 // Instantiate (deep clone with references remapped into the clone), deferred Destroy and scene roots.
 // Stand-in components (other folders of stubs/) may declare these methods too; they are called alike.
 #pragma warning disable SYSLIB0050 // the [Serializable]/[NonSerialized] flags are what Unity's serializer reads
@@ -49,6 +49,7 @@ namespace UnityEngine
                 runCoroutines(false);
                 foreach (var c in ordered(live)) if (c.started && enabledLive(c)) send(c, "LateUpdate");
                 guard(onLateUpdate);
+                render();
                 runCoroutines(true);
                 endOfFrame();
                 guard(onEndOfFrame);
@@ -102,6 +103,22 @@ namespace UnityEngine
                      .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args && !x.IsGenericMethodDefinition);
             return methods[(t, name, args)] = m;
         }
+        // Rendering: the scripts on an enabled camera's object get OnRenderImage(source, destination) once a frame
+        // (no pixels here: both textures are null).
+        static void render()
+        {
+            foreach (var c in ordered(live))
+            {
+                if (!c.started || !enabledLive(c) || !(c.gameObject.GetComponent<Camera>() is Camera cam) || !cam.enabled) continue;
+                var m = c.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (m == null || m.GetParameters().Length != 2) continue;
+                var old = enter();
+                try { m.Invoke(c, new object[] { null, null }); }
+                catch (Exception ex) { report(ex); }
+                finally { leave(old); }
+            }
+        }
+
         internal static object send(Component c, string msg, object arg = null)
         {
             var m = findMethod(c.GetType(), msg, arg == null ? 0 : 1);

@@ -63,12 +63,8 @@ namespace app.manager
         /// <summary>経過秒</summary>
         public static float getDeltaSec(Type type) => Time.deltaTime * getDeltaRate(type);
 
-        /// <summary>経過フレーム数（UISecond だけは秒）</summary>
-        public static float getDeltaTime(Type type)
-        {
-            var sec = getDeltaSec(type);
-            return type == Type.UISecond ? sec : sec * FrameRate;
-        }
+        /// <summary>経過フレーム数（UISecond も: Filter の色変更の長さは ChangeFilter がフレームで渡す）</summary>
+        public static float getDeltaTime(Type type) => getDeltaSec(type) * FrameRate;
 
         public static float getDeltaTime() => getDeltaTime(Type.Default);
 
