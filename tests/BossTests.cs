@@ -99,10 +99,14 @@ namespace Tests
         // win: the screen then.
         static string lastBlow(Host.Session session, Enemy boss)
         {
-            for (int i = 0; i < 120 && boss.getCurrentStateID() != 0; i++) session.run("wait 5\n");
             typeof(Character).GetProperty("hp").SetValue(boss, 1);
-            GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
-            return session.run(strike + "wait 200\nshow BossArea\n");
+            for (int i = 0; i < 5 && !boss.isDead; i++)   // again if a bullet held the player or the blow fell in a guard
+            {
+                for (int j = 0; j < 120 && boss.getCurrentStateID() != 0; j++) session.run("wait 5\n");
+                GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
+                session.run(strike + "wait 20\n");
+            }
+            return session.run("wait 200\nshow BossArea\n");
         }
 
         [Fact]
@@ -115,6 +119,20 @@ namespace Tests
             Assert.True(seen.Contains("AttackA_EasyPatternA") || seen.Contains("AttackA_EasyPatternB"), string.Join(",", seen));
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SwampBoss));
+        }
+
+        [Fact]
+        public void theSeaBossRaisesItsTentaclesShootsStingersAndBubblesAndFalls()
+        {
+            var session = atBossStage(4, Scenario.ScenarioFlag.MainScenario04_Sea, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemySquid>();
+            var seen = watch(session, boss, 1500, x => x.Contains("BulletStinger") && x.Contains("BulletBubble"));
+            Assert.Contains("Appear", seen);
+            Assert.Contains("BulletStinger", seen);
+            Assert.Contains("BulletBubble", seen);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyTentacle>().Length);
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SeaBoss));
         }
 
         [Fact]
