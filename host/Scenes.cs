@@ -33,6 +33,7 @@ namespace Host
             ["SwampBoss"] = bossScene("EnemyGhostKing", "MarbleBoss", "MainScenario03_Ruin"),
             ["RuinBoss"] = bossScene("EnemyBall", "MaskarianBoss", "MainScenario04_Sea"),
             ["SeaBoss"] = bossScene("EnemySquid", "MysteryBoss", "MainScenario05_Volcano"),
+            ["VolcanoBoss"] = bossScene("EnemyDragon", "DarkOneBoss", "MainScenario06_Castle"),
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

@@ -106,7 +106,9 @@ namespace Tests
                 GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
                 session.run(strike + "wait 20\n");
             }
-            return session.run("wait 200\nshow BossArea\n");
+            for (int j = 0; j < 120 && boss && !boss.isDeadEnd; j++) session.run("wait 5\n");   // its death (2-4 s)
+            var screen = session.run("wait 5\nshow BossArea\n");
+            return $"boss hp {boss?.hp} state {boss?.getCurrentStateID()}, player hp {GameManager.player.hp}\n" + screen;
         }
 
         [Fact]
@@ -133,6 +135,19 @@ namespace Tests
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyTentacle>().Length);
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SeaBoss));
+        }
+
+        [Fact]
+        public void theVolcanoBossBreathesFlamesDropsMeteorsAndFalls()
+        {
+            var session = atBossStage(5, Scenario.ScenarioFlag.MainScenario05_Volcano, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyDragon>();
+            var seen = watch(session, boss, 2400, x => x.Contains("BulletFlameBall") && x.Contains("BulletMeteor"));
+            Assert.Contains("BulletFlameBall", seen);   // AttackFlameL / AttackFlameR
+            Assert.Contains("BulletMeteor", seen);      // the meteors
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyDragonHand>().Length);
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.VolcanoBoss));
         }
 
         [Fact]
