@@ -34,6 +34,7 @@ namespace Host
             ["RuinBoss"] = bossScene("EnemyBall", "MaskarianBoss", "MainScenario04_Sea"),
             ["SeaBoss"] = bossScene("EnemySquid", "MysteryBoss", "MainScenario05_Volcano"),
             ["VolcanoBoss"] = bossScene("EnemyDragon", "DarkOneBoss", "MainScenario06_Castle"),
+            ["CastleBoss"] = bossScene("EnemyQueen", "ColossBoss", "MainScenario07_IceCave"),
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

@@ -106,9 +106,9 @@ namespace Tests
                 GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
                 session.run(strike + "wait 20\n");
             }
-            for (int j = 0; j < 120 && boss && !boss.isDeadEnd; j++) session.run("wait 5\n");   // its death (2-4 s)
+            for (int j = 0; j < 200 && boss && !boss.isDeadEnd; j++) session.run("wait 5\n");   // its death (2-12 s)
             var screen = session.run("wait 5\nshow BossArea\n");
-            return $"boss hp {boss?.hp} state {boss?.getCurrentStateID()}, player hp {GameManager.player.hp}\n" + screen;
+            return $"boss hp {boss?.hp} state {boss?.getCurrentStateID()}, player hp {GameManager.player.hp} held {GameManager.player.isTempStatus(Character.CharacterTempStatus.Detention)} nodmg {boss?.isTempStatus(Character.CharacterTempStatus.NoDamage)} pstate {GameManager.player.getCurrentStateID()}\n" + screen;
         }
 
         [Fact]
@@ -148,6 +148,23 @@ namespace Tests
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyDragonHand>().Length);
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.VolcanoBoss));
+        }
+
+        [Fact]
+        public void theCastleBossWakesWhenThePlayerComesUpAttacksWithHerShurikensAndEndsAsAHuman()
+        {
+            var session = atBossStage(6, Scenario.ScenarioFlag.MainScenario06_Castle, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<app.enemy.EnemyQueen>();
+            session.run("wait 60\n");
+            Assert.Equal("Setup", watch(session, boss, 5, _ => false).First());   // asleep until the player comes up
+            session.run("key UpArrow down\nwait 240\nkey UpArrow up\n");
+            var seen = watch(session, boss, 1500, x => x.Count > 4);
+            Assert.Contains("Idle", seen);
+            Assert.True(seen.Overlaps(new[] { "ElectricA", "ElectricB", "ElectricC", "ElectricD", "ElectricE", "AttackHomingBulletA", "AttackHomingBulletB",
+                "RotateA", "RotateB", "StraightA", "StraightB", "StraightC", "Barrier", "Beam", "Homing", "DelayExplosion" }), string.Join(",", seen));
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<app.enemy.EnemyShuriken>().Length);
+            Assert.Contains("  Gate\n", lastBlow(session, boss));   // after the queen's human form fades (EnemyQueenHuman)
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.CastleBoss));
         }
 
         [Fact]
