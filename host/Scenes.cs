@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         // One root object of a scene: its name, its components (class names), values the scene sets before Awake.
         public record Root(string name, string[] types, Action<GameObject> setup = null);
@@ -20,6 +20,7 @@ namespace Host
             ["Title"] = new[] { root("GUITitle") with { setup = configPanel }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { root("FatalErrorHandler") },
+            ["Base"] = baseScene(),
         };
 
         // GUITitle's Config panel holds the config screen (the GUIConfig prefab, Resources/GUIConfig.json), shown with it.
