@@ -1,0 +1,67 @@
+// The pet farm (Farm scene): FarmController and its screens, as the scene would hold them (Unity scenes are not here).
+using System.Collections;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        // The player starts at (232, -57) (GameManager, Mode Farm); the farmer stands 64 units left of it, the way back 64 right.
+        static Root[] farmScene() => new[]
+        {
+            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Farm"); prefabs(g, "GameManager", "PlayerPrefab=Player"); hide(g, clonedOnly); field(g); }),
+            new Root("FarmController", new[] { "FarmController" }, farmController),
+            new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, g => { set(g, "GUIBaseHUD", "HUDMode", "Farm"); var t = g.transform.Find("PetText").gameObject; t.AddComponent<Text>(); t.SetActive(false); }),
+            root("ButtonInteractableManager"), root("AppInput"), root("BgmManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
+            root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
+            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable", "GUIInteractable")),
+            new Root("ReturnToBase", new[] { "ButtonInteractable" }, g =>
+            {
+                g.transform.position = new Vector3(232f + 64f, -57f, 0f);
+                set(g, "ButtonInteractable", "Type", "ReturnToBase");
+            }),
+        };
+
+        // The farm's field: floor cells 4..10 x -4..0 of the map (32 units a cell), where the pets walk.
+        static void field(GameObject g)
+        {
+            var map = g.transform.Find("CustomAStar/BaseMap").GetComponent<UnityEngine.Tilemaps.Tilemap>();
+            var floor = Resources.Load<UnityEngine.Tilemaps.TileBase>("Tiles/Floor");
+            for (int x = 4; x <= 10; x++)
+                for (int y = -4; y <= 0; y++) map.SetTile(new Vector3Int(x, y, 0), floor);
+        }
+
+        static void farmController(GameObject g)
+        {
+            // Enemies: the pets' prefabs by EnemyCategory number (Slime = 1).
+            var pets = (IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type("Enemy")));
+            for (int i = 0; i < 27; i++) pets.Add(null);
+            pets[1] = Resources.Load("Enemies/EnemySlime", type("Enemy"));
+            set(g, "FarmController", "Enemies", pets);
+
+            var farmer = g.transform.Find("FarmerInteractable").gameObject;
+            farmer.transform.position = new Vector3(232f - 64f, -57f, 0f);
+            set(farmer, "ButtonInteractable", "Type", "PetFarm");
+            var fc = g.GetComponent(type("FarmController"));
+            var box = g.transform.Find("Farmer").gameObject;
+            box.SetActive(false);
+            wire(box.transform.Find("ButtonYes").gameObject, fc, "enableShop");
+            wire(box.transform.Find("ButtonNo").gameObject, fc, "enablePetList");
+            wire(box.transform.Find("ButtonOK").gameObject, fc, "disableFarmar");
+
+            var shop = panel(g, "FarmController", "Shop", "GUIPetShop");
+            shop.transform.Find("JoinMessageBox").gameObject.SetActive(false);
+            shop.transform.Find("MBoxError").gameObject.SetActive(false);
+            wire(part(shop, "ExitButton", true, typeof(Button)), fc, "disableShop");
+
+            var list = panel(g, "FarmController", "PetList", "GUIPetSelect");
+            prefab(list, "GUIPetSelect", "Element", "GUIPetSelectElement");
+            list.transform.Find("SkillMessageBox").gameObject.SetActive(false);
+            list.transform.Find("BreakupMessageBox").gameObject.SetActive(false);
+            wire(part(list, "ExitButton", true, typeof(Button)), fc, "disablePetList");
+            g.transform.Find("Inventory").gameObject.SetActive(false);
+        }
+    }
+}
