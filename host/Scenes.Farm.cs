@@ -13,7 +13,7 @@ namespace Host
         {
             new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Farm"); prefabs(g, "GameManager", "PlayerPrefab=Player"); hide(g, clonedOnly); field(g); }),
             new Root("FarmController", new[] { "FarmController" }, farmController),
-            new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, g => { set(g, "GUIBaseHUD", "HUDMode", "Farm"); var t = g.transform.Find("PetText").gameObject; t.AddComponent<Text>(); t.SetActive(false); }),
+            new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, g => { set(g, "GUIBaseHUD", "HUDMode", "Farm"); prefabs(g, "GUIBaseHUD", "PetText=PetText"); }),
             root("ButtonInteractableManager"), root("AppInput"), root("BgmManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
             new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable", "GUIInteractable")),
@@ -54,14 +54,53 @@ namespace Host
             var shop = panel(g, "FarmController", "Shop", "GUIPetShop");
             shop.transform.Find("JoinMessageBox").gameObject.SetActive(false);
             shop.transform.Find("MBoxError").gameObject.SetActive(false);
+            foreach (var b in new[] { "MBoxError", "ButtonA/MessageBox", "ButtonB/MessageBox" }) closedByOK(shop, b);
             wire(part(shop, "ExitButton", true, typeof(Button)), fc, "disableShop");
 
             var list = panel(g, "FarmController", "PetList", "GUIPetSelect");
             prefab(list, "GUIPetSelect", "Element", "GUIPetSelectElement");
-            list.transform.Find("SkillMessageBox").gameObject.SetActive(false);
+            closedByOK(list, "SkillMessageBox");
             list.transform.Find("BreakupMessageBox").gameObject.SetActive(false);
             wire(part(list, "ExitButton", true, typeof(Button)), fc, "disablePetList");
             g.transform.Find("Inventory").gameObject.SetActive(false);
+
+            foreach (var (path, id) in new[] {
+                ("Farmer/Message", 270), ("Farmer/ButtonYes/Text", 271), ("Farmer/ButtonNo/Text", 272), ("Farmer/ButtonOK/Text", 273),
+                ("Shop/Purchase/Text", 274), ("Shop/SearchCoin/Text", 275), ("Shop/FarmCapacityButton/Text", 276), ("Shop/ExitButton/Text", 273),
+                ("Shop/JoinMessageBox/Message", 277), ("Shop/JoinMessageBox/ButtonYes/Text", 107), ("Shop/JoinMessageBox/ButtonNo/Text", 108),
+                ("Shop/MBoxError/Message", 280), ("PetList/ExitButton/Text", 273),
+                ("PetList/BreakupMessageBox/Message", 278), ("PetList/BreakupMessageBox/ButtonYes/Text", 107),
+                ("PetList/BreakupMessageBox/ButtonNo/Text", 108) })
+                appText(g, path, id);
+            var element = (Component)type("GUIPetSelect").GetField("Element", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(list.GetComponent(type("GUIPetSelect")));
+            appText(element.gameObject, "BreakUp/Text", 279);
+        }
+
+        // A message box under `root` that starts hidden and that its OK button hides (the inspector's SetActive(false)).
+        static void closedByOK(GameObject root, string path)
+        {
+            var box = root.transform.Find(path).gameObject;
+            box.SetActive(false);
+            box.transform.Find("ButtonOK").GetComponent<Button>().onClick.AddListener(() => box.SetActive(false));
+            appText(box, "ButtonOK/Text", 109);
+        }
+
+        // A label at `path` under `root` showing message `id` of Message_Message in the current language (AppText on a Text).
+        static void appText(GameObject root, string path, int id)
+        {
+            var at = root.transform.Find(path);
+            if (at == null)
+            {
+                int slash = path.LastIndexOf('/');
+                at = new GameObject(path.Substring(slash + 1)).transform;
+                at.SetParent(root.transform.Find(path.Substring(0, slash)), false);
+            }
+            if (at.GetComponent<Text>() == null) at.gameObject.AddComponent<Text>();
+            at.gameObject.AddComponent(type("AppText"));
+            set(at.gameObject, "AppText", "Category", "Message");
+            set(at.gameObject, "AppText", "MessageID", id);
+            set(at.gameObject, "AppText", "CheckUpdate", true);
         }
     }
 }
