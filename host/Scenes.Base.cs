@@ -17,6 +17,7 @@ namespace Host
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
             new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable", "GUIInteractable")),
             spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0),
+            spot("Farm", -96, -96),
         };
 
         // GameManager's children that the code only clones (drops, effects, pooled objects): prefabs, not in the scene.
