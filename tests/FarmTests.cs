@@ -46,5 +46,62 @@ namespace Tests
             Assert.Contains("EnemySlime(Clone)", screen);    // it walks in the farm
             Assert.Equal("Pochi", Singleton<SystemManager>.Instance.pet.name);
         }
+
+        [Fact]
+        public void searchWithOldCoinsOrAnAd()
+        {
+            var s = village(Harness.newSave());
+            s.run(adopt(false) + "click FarmController/Shop/ExitButton\nwait 21\n");
+            var inventory = app.manager.GameManager.inventory;
+            inventory.addMaterial(Inventory.Material.OldCoin, 5);   // old coins found in a dungeon
+            var screen = s.run("click FarmController/Farmer/ButtonYes\nwait 25\nshow FarmController/Shop\nclick FarmController/Shop/SearchCoin\nwait 2\n" +
+                "show FarmController/Shop\nwait 21\nclick FarmController/Shop/SearchAdvertisement\nwait 3\nshow FarmController/Shop\n");
+            var shown = screen.Split("Shop\n");
+            Assert.DoesNotContain("WindowElement", shown[1]);                     // nothing found yet
+            Assert.Contains("WindowElement", shown[2]);                           // found with the old coins
+            Assert.Equal(0, inventory.oldCoin);
+            Assert.Contains("SearchCoin (disabled)", shown[3]);
+            Assert.Equal(new[] { "SearchPet" }, UnityEngine.AndroidJavaObject.rewardVideosShown);
+            Assert.DoesNotContain("  SearchAdvertisement\n", shown[3]);            // the ad again in 10 minutes
+            Assert.Equal(Singleton<SystemManager>.Instance.currentTime, Singleton<SystemManager>.Instance.userData.farmSearchAdvertisementTime);
+        }
+
+        [Fact]
+        public void farmIsEnlargedForCoins()
+        {
+            var s = village(Harness.newSave());
+            var screen = s.run(toFarmer + "click FarmController/Farmer/ButtonYes\nwait 25\nshow FarmController/Shop/FarmCapacityButton\n");
+            Assert.Contains("FarmCapacityButton (disabled)", screen);               // 300 coins, 1000 asked
+            Singleton<SystemManager>.Instance.userData.addCoin(1000);              // coins earned in dungeons
+            screen = s.run("wait 2\nclick FarmController/Shop/FarmCapacityButton\nwait 2\nshow FarmController/Shop\n");
+            Assert.Contains("FarmCapacityText \"0/3\"", screen);
+            Assert.Contains("FarmCapacityPrice \"2000\"", screen);
+            Assert.Equal(1, Singleton<SystemManager>.Instance.userData.farmLevel);
+        }
+
+        [Fact]
+        public void petIsTakenLeftAndBrokenUpWith()
+        {
+            var screen = village(Harness.newSave()).run(adopt(false) + petList + $"show {element}/TakeText\nclick {element}/Take\nwait 2\n" +
+                $"show {element}/TakeText\nclick {element}/SkillButtonA/TargetButton\nwait 21\nshow FarmController/PetList/SkillMessageBox/Message\n" +
+                $"click FarmController/PetList/SkillMessageBox/ButtonOK\nclick {element}/BreakUp\nwait 21\nclick FarmController/PetList/BreakupMessageBox/ButtonYes\nwait 2\n" +
+                "show FarmController/PetList\nshow GameManager/TempParent\n");
+            var takeTexts = System.Text.RegularExpressions.Regex.Matches(screen, "TakeText \"(.*)\"");
+            Assert.Equal("連れて行く", takeTexts[0].Groups[1].Value);
+            Assert.Equal("預ける", takeTexts[1].Groups[1].Value);
+            Assert.Matches("Message \"近くにいると(攻撃|防御)力が5.2%上がります\"|Message \".*[0-9]\\.[0-9]%.*\"", screen);
+            Assert.DoesNotContain("GUIPetSelectElement", screen.Substring(screen.LastIndexOf("PetList")));
+            Assert.DoesNotContain("EnemySlime", screen.Substring(screen.LastIndexOf("TempParent")));
+            Assert.Null(Singleton<SystemManager>.Instance.pet);
+            Assert.Empty(Singleton<SystemManager>.Instance.petData.works);
+        }
+
+        [Fact]
+        public void petsGainExpOverTime()
+        {
+            var screen = village(Harness.newSave()).run(adopt(false) + petList + $"show {element}/LevelText\nwait 3400\nshow {element}/LevelText\n");
+            Assert.Contains("LevelText \"Lv.1\\nExp.0/100\"", screen);
+            Assert.Contains("LevelText \"Lv.1\\nExp.1/100\"", screen);   // a minute
+        }
     }
 }
