@@ -71,10 +71,10 @@ namespace Host
                 ("Shop/MBoxError/Message", 280), ("PetList/ExitButton/Text", 273),
                 ("PetList/BreakupMessageBox/Message", 278), ("PetList/BreakupMessageBox/ButtonYes/Text", 107),
                 ("PetList/BreakupMessageBox/ButtonNo/Text", 108) })
-                appText(g, path, id);
+                label(g, path, id);
             var element = (Component)type("GUIPetSelect").GetField("Element", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .GetValue(list.GetComponent(type("GUIPetSelect")));
-            appText(element.gameObject, "BreakUp/Text", 279);
+            label(element.gameObject, "BreakUp/Text", 279);
         }
 
         // A message box under `root` that starts hidden and that its OK button hides (the inspector's SetActive(false)).
@@ -83,24 +83,7 @@ namespace Host
             var box = root.transform.Find(path).gameObject;
             box.SetActive(false);
             box.transform.Find("ButtonOK").GetComponent<Button>().onClick.AddListener(() => box.SetActive(false));
-            appText(box, "ButtonOK/Text", 109);
-        }
-
-        // A label at `path` under `root` showing message `id` of Message_Message in the current language (AppText on a Text).
-        static void appText(GameObject root, string path, int id)
-        {
-            var at = root.transform.Find(path);
-            if (at == null)
-            {
-                int slash = path.LastIndexOf('/');
-                at = new GameObject(path.Substring(slash + 1)).transform;
-                at.SetParent(root.transform.Find(path.Substring(0, slash)), false);
-            }
-            if (at.GetComponent<Text>() == null) at.gameObject.AddComponent<Text>();
-            at.gameObject.AddComponent(type("AppText"));
-            set(at.gameObject, "AppText", "Category", "Message");
-            set(at.gameObject, "AppText", "MessageID", id);
-            set(at.gameObject, "AppText", "CheckUpdate", true);
+            label(box, "ButtonOK/Text", 109);
         }
     }
 }
