@@ -24,7 +24,12 @@ namespace Host
                 new Root("GameManager", new[] { "GameManager" }, g => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
                     "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
                     "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=")),
-                new Root("HUDContoller", new[] { "HUDContoller" }, g => children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5)),
+                new Root("HUD", new[] { "HUDContoller" }, g => { children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
+                    into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
+                    into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText"); g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
+                    canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel"); into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
+                    var log = part(g, "BattleLog", "GUIBattleLog"); for (int i = 0; i < 3; i++) part(part(log, "Line" + i), "Text", "Text");
+                    labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text"); labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity"); }),
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
                 root("DebugManager") },
         };
@@ -123,6 +128,49 @@ namespace Host
             var a = Array.CreateInstance(f.FieldType.GetElementType(), n);
             for (int i = 0; i < n; i++) a.SetValue(Activator.CreateInstance(f.FieldType.GetElementType()), i);
             f.SetValue(go.GetComponent(type(typeName)), a);
+        }
+
+        // Children of `go` that the scene keeps inside another object: `parent` (a child of go, made when missing; a
+        // path such as "../Panel" climbs first). Code shows/hides such groups through `X.transform.parent` or the parent.
+        static void into(GameObject go, string parent, params string[] names)
+        {
+            var t = go.transform;
+            var path = parent;
+            while (path.StartsWith("../")) { t = t.parent; path = path.Substring(3); }
+            var p = t.Find(path);
+            if (p == null) { p = new GameObject(path).transform; p.SetParent(t, false); }
+            foreach (var n in names)
+            {
+                var c = go.transform.Find(n);
+                if (c == null) { report($"host: {go.name} has no child {n}"); continue; }
+                c.SetParent(p, false);
+            }
+        }
+
+        // A new child `name` of `go` holding the components `types` (classes of the game or UnityEngine.UI).
+        static GameObject part(GameObject go, string name, params string[] types)
+        {
+            var c = new GameObject(name);
+            c.transform.SetParent(go.transform, false);
+            foreach (var t in types) c.AddComponent(type(t) ?? typeof(UnityEngine.UI.Text).Assembly.GetType("UnityEngine.UI." + t));
+            return c;
+        }
+
+        // The Text field `member` of the component `typeName` on `go`: a child "Text" holding it.
+        static void labelled(GameObject go, string typeName, string member) => set(go, typeName, member, part(go, "Text", "Text").GetComponent<UnityEngine.UI.Text>());
+
+        // The root goes inside a new root `name` (a UI canvas), and its children `names` beside it: panels that stay
+        // when the root hides itself (a HUD hidden while its result screen shows).
+        static void canvas(GameObject go, string name, params string[] names)
+        {
+            var root = new GameObject(name);
+            go.transform.SetParent(root.transform, false);
+            foreach (var n in names)
+            {
+                var c = go.transform.Find(n);
+                if (c == null) { report($"host: {go.name} has no child {n}"); continue; }
+                c.SetParent(root.transform, false);
+            }
         }
 
         // Engine.sceneLoader: builds the roots of scene `name`.
