@@ -55,6 +55,7 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        internal static void reset() { width = 1920; height = 1080; fullScreen = true; }   // a new launch
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }

@@ -304,7 +304,7 @@ namespace UnityEngine
             onUpdate = onLateUpdate = onEndOfFrame = null;
             pendingScene = null; pendingOp = null; inFrame = loading = false;
             SceneManagement.SceneManager.active = "";
-            Time.reset(); Input.reset(); Resources.reset();
+            Time.reset(); Input.reset(); Resources.reset(); Screen.reset();
             Application.openedUrls.Clear();
             Social.reset(); GooglePlayGames.PlayGamesPlatform.reset(); Advertisements.Advertisement.reset(); AndroidJavaObject.reset();
         }
