@@ -115,5 +115,25 @@ namespace Tests
             Assert.NotNull(GameManager.player);
             Assert.NotEqual(exit, Object.FindObjectsOfType<Exit>().Single());
         }
+
+        [Fact]
+        public void aSuspendedRunResumesFromTheTitle()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            Singleton<SystemManager>.Instance.scenario.addSenario(Scenario.ScenarioFlag.Tutorial);   // the tutorial was played
+            GameManager.Instance.hasExitKey = true;
+            GameManager.player.warp(Object.FindObjectsOfType<Exit>().Single().transform.position);
+            s.run("wait 160");   // floor 2: the game and Suspend.json saved
+            Assert.Equal(2, GameManager.floor);
+            var floor2 = floorPrint();
+
+            var screen = Harness.run("wait 5\nclick GUITitle/StartButton\nwait 21\nshow GUITitle/MBSuspend\nclick GUITitle/MBSuspend/ButtonYes\nwait 5", save);
+            Assert.Contains("MBSuspend", screen);
+            Assert.Equal("MainScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(2, GameManager.floor);
+            Assert.Equal(floor2.Split('|')[0], floorPrint().Split('|')[0]);   // the same world seed: the same floor
+            Assert.True(GameManager.player.hp > 0);
+        }
     }
 }
