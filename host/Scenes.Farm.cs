@@ -11,7 +11,7 @@ namespace Host
         // The player starts at (232, -57) (GameManager, Mode Farm); the farmer stands 64 units left of it, the way back 64 right.
         static Root[] farmScene() => new[]
         {
-            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Farm"); prefabs(g, "GameManager", "PlayerPrefab=Player"); hide(g, clonedOnly); field(g); }),
+            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Farm"); prefabs(g, "GameManager", "PlayerPrefab=Player"); hide(g, clonedOnly); floor(g, 4, 10, -4, 0); }),
             new Root("FarmController", new[] { "FarmController" }, farmController),
             new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, g => { set(g, "GUIBaseHUD", "HUDMode", "Farm"); prefabs(g, "GUIBaseHUD", "PetText=PetText"); }),
             root("ButtonInteractableManager"), root("AppInput"), root("BgmManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
@@ -24,13 +24,14 @@ namespace Host
             }),
         };
 
-        // The farm's field: floor cells 4..10 x -4..0 of the map (32 units a cell), where the pets walk.
-        static void field(GameObject g)
+        // GameManager's own map (the farm's field, the arena): floor cells x0..x1, y0..y1 (32 units a cell), where
+        // the characters walk and the pets and enemies find safe places.
+        static void floor(GameObject g, int x0, int x1, int y0, int y1)
         {
             var map = g.transform.Find("CustomAStar/BaseMap").GetComponent<UnityEngine.Tilemaps.Tilemap>();
-            var floor = Resources.Load<UnityEngine.Tilemaps.TileBase>("Tiles/Floor");
-            for (int x = 4; x <= 10; x++)
-                for (int y = -4; y <= 0; y++) map.SetTile(new Vector3Int(x, y, 0), floor);
+            var tile = Resources.Load<UnityEngine.Tilemaps.TileBase>("Tiles/Floor");
+            for (int x = x0; x <= x1; x++)
+                for (int y = y0; y <= y1; y++) map.SetTile(new Vector3Int(x, y, 0), tile);
         }
 
         static void farmController(GameObject g)

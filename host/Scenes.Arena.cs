@@ -1,0 +1,32 @@
+// The arena (Arena scene): the dungeon's GameManager and HUD in Arena mode, and ArenaActivator, which loads the
+// waves of Arena/<difficulty> (Unity scenes are not here).
+using System.Linq;
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static Root[] arenaScene() => new[]
+        {
+            new Root("GameManager", new[] { "GameManager" }, g =>
+            {
+                set(g, "GameManager", "Mode", "Arena");
+                prefabs(g, "GameManager", "PlayerPrefab=Player", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
+                floor(g, -5, 5, -5, 5);
+            }),
+            new Root("HUD", new[] { "HUDContoller" }, g =>
+            {
+                table["MainScene"].First(r => r.name == "HUD").setup(g);    // the dungeon's HUD
+                var result = g.transform.parent.Find("Result").gameObject;
+                set(result, "GUIResult", "IsArenaMode", true);
+                label(result, "ButtonRegister/Text", 281);
+                label(result, "ButtonLeaderboard/Text", 282);
+                label(result, "MBLeaderboard/ButtonOK/Text", 109);
+            }),
+            root("ArenaActivator"), root("AppInput"), root("EnemyManager"), root("FadeManager"),
+            new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
+        };
+    }
+}
