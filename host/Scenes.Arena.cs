@@ -21,6 +21,7 @@ namespace Host
                 table["MainScene"].First(r => r.name == "HUD").setup(g);    // the dungeon's HUD
                 var result = g.transform.parent.Find("Result").gameObject;
                 set(result, "GUIResult", "IsArenaMode", true);
+                result.transform.Find("ButtonRetry").gameObject.SetActive(true);    // the arena's result offers a retry
                 label(result, "ButtonRegister/Text", 281);
                 label(result, "ButtonLeaderboard/Text", 282);
                 label(result, "MBLeaderboard/ButtonOK/Text", 109);

@@ -1,0 +1,58 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+using app;
+
+namespace Tests
+{
+    // The arena (Arena scene): waves of enemies, then the result's reward, score and high score.
+    public class ArenaTests
+    {
+        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
+            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
+        const string attack = "key D down\nwait 1\nkey D up\nwait 20\n";
+
+        // Normal's arena: a 3-count, wave 1 (a slime), a 3-count, wave 2 (two slimes), the clear; the slimes come to the player.
+        static readonly string waves = "wait 220\n" + string.Concat(Enumerable.Repeat(attack, 5)) + "wait 200\n" +
+            string.Concat(Enumerable.Repeat(attack, 14)) + "wait 260\n";
+
+        // From the village: the stage select's arena row, Normal, Yes (GUIStageSelectWindow.onArenaStart). The row opens
+        // with the Ruin's scenario and the village with the tutorial, which a test doesn't play through: the test calls
+        // what the title's Start and that Yes call (SystemManager.startGame, startArena).
+        static Host.Session arena(string save)
+        {
+            var s = new Host.Session(save);
+            s.run(firstLaunch);
+            Singleton<SystemManager>.Instance.startGame();
+            s.run("wait 30\n");
+            Singleton<SystemManager>.Instance.startArena(MasterTable.settings[MasterTable.settings.GetLength(0) - 1, 0]);
+            return s;
+        }
+
+        [Fact]
+        public void clearedArenaPaysScoresAndKeepsTheHighScore()
+        {
+            var save = Harness.newSave();
+            var s = arena(save);
+            var screen = s.run(waves + "show Canvas/Result\nclick Canvas/Result/ButtonRegister\nwait 2\nshow Canvas/Result/MBLeaderboard/Message\n");
+            Assert.Contains("ArenaFloor \"2F\"", screen);
+            Assert.Contains("Coin \"+200(500)\"", screen);                       // arenaReward[Normal, 2 waves]
+            var score = System.Text.RegularExpressions.Regex.Match(screen, @"スコア\[(\d+)\] NEW!").Groups[1].Value;
+            Assert.Contains("◆討伐数×10[+30]", screen);                           // 3 kills
+            Assert.Contains("記録を登録しました！", screen);
+            Assert.Contains(score, File.ReadAllText(UnityEngine.SocialPlatforms.Local.scoresFile));
+
+            // Retry, slower: a lower score leaves the high score.
+            screen = s.run("click Canvas/Result/ButtonRetry\nwait 300\n" + waves + "show Canvas/Result/TextHighScore\nclick Canvas/Result/VillageButton\nwait 30\n");
+            Assert.DoesNotContain("NEW!", screen);
+            Assert.Contains($"ハイスコア[{score}]", screen);
+            Assert.Equal("Base", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+            new Host.Session(save).run("wait 5\n");                                  // the next launch reads them back
+            var sm = Singleton<SystemManager>.Instance;
+            Assert.Equal(700, sm.userData.coins);
+            Assert.Equal(int.Parse(score), sm.userData.arenaHighScore);
+            Assert.True(sm.achievement.checkFlag(Achievement.Flag.ArenaNormal));
+        }
+    }
+}
