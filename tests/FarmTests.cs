@@ -1,5 +1,6 @@
 using Xunit;
 using app;
+using UnityEngine;
 
 namespace Tests
 {
@@ -102,6 +103,25 @@ namespace Tests
             var screen = village(Harness.newSave()).run(adopt(false) + petList + $"show {element}/LevelText\nwait 3400\nshow {element}/LevelText\n");
             Assert.Contains("LevelText \"Lv.1\\nExp.0/100\"", screen);
             Assert.Contains("LevelText \"Lv.1\\nExp.1/100\"", screen);   // a minute
+        }
+
+        // Pochi (the first search's slime: defence support and find materials) taken along into the first dungeon.
+        [Fact]
+        public void takenPetFollowsThePlayerInARunAndSupports()
+        {
+            var s = village(Harness.newSave());
+            s.run(adopt(true) + "click FarmController/Shop/ExitButton\nwait 21\nclick FarmController/Farmer/ButtonOK\nwait 2\n" +
+                "key RightArrow down\nwait 60\nkey RightArrow up\nclick GUIInteractableManager/GUIInteractable(Clone)/Button\nwait 40\n");
+            var setting = MasterTable.settings[0, 0];                     // the stage select's Cave (GUIStageSelectElement.onGameStarted)
+            Singleton<SystemManager>.Instance.setupStage(setting);
+            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            Singleton<SystemManager>.Instance.gameSeed = 12345;             // one floor layout
+            var screen = s.run("wait 20\nkey RightArrow down\nwait 30\nkey RightArrow up\nwait 60\nshow Player(Clone)\n");
+            var pet = app.manager.GameManager.Instance.petI;
+            Assert.Equal("Pochi", pet.petWork.name);
+            Assert.NotNull(pet.transform.Find("PetIcon(Clone)"));
+            Assert.True(Vector3.Distance(pet.transform.position, app.manager.GameManager.player.transform.position) < 2f * 32f);   // it came along
+            Assert.Contains("PetSupportIcon(Clone)", screen);               // defence support near the player
         }
     }
 }
