@@ -13,8 +13,9 @@ namespace Tests
         const string attack = "key D down\nwait 1\nkey D up\nwait 20\n";
 
         // Normal's arena: a 3-count, wave 1 (a slime), a 3-count, wave 2 (two slimes), the clear; the slimes come to the player.
-        static readonly string waves = "wait 220\n" + string.Concat(Enumerable.Repeat(attack, 5)) + "wait 200\n" +
+        static readonly string fight = string.Concat(Enumerable.Repeat(attack, 5)) + "wait 200\n" +
             string.Concat(Enumerable.Repeat(attack, 14)) + "wait 260\n";
+        static readonly string waves = "wait 220\n" + fight;
 
         // From the village: the stage select's arena row, Normal, Yes (GUIStageSelectWindow.onArenaStart). The row opens
         // with the Ruin's scenario and the village with the tutorial, which a test doesn't play through: the test calls
@@ -34,7 +35,10 @@ namespace Tests
         {
             var save = Harness.newSave();
             var s = arena(save);
-            var screen = s.run(waves + "show Canvas/Result\nclick Canvas/Result/ButtonRegister\nwait 2\nshow Canvas/Result/MBLeaderboard/Message\n");
+            var screen = s.run("wait 30\nshow ArenaActivator/CountDown\nwait 60\nshow ArenaActivator/CountDown\n");
+            Assert.Contains("CountDown \"3\"", screen);
+            Assert.Contains("CountDown \"2\"", screen);
+            screen = s.run("wait 130\n" + fight + "show Canvas/Result\nclick Canvas/Result/ButtonRegister\nwait 2\nshow Canvas/Result/MBLeaderboard/Message\n");
             Assert.Contains("ArenaFloor \"2F\"", screen);
             Assert.Contains("Coin \"+200(500)\"", screen);                       // arenaReward[Normal, 2 waves]
             var score = System.Text.RegularExpressions.Regex.Match(screen, @"スコア\[(\d+)\] NEW!").Groups[1].Value;
