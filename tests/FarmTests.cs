@@ -68,6 +68,22 @@ namespace Tests
         }
 
         [Fact]
+        public void fullFarmRefusesSearches()
+        {
+            var s = village(Harness.newSave());
+            s.run(adopt(false) + "click FarmController/Shop/ExitButton\nwait 21\n");
+            app.manager.GameManager.inventory.addMaterial(Inventory.Material.OldCoin, 10);
+            var screen = s.run("click FarmController/Farmer/ButtonYes\nwait 25\nclick FarmController/Shop/SearchCoin\nwait 21\n" +
+                "text FarmController/Shop/Field Tama\nclick FarmController/Shop/Purchase\nwait 21\nclick FarmController/Shop/JoinMessageBox/ButtonNo\nwait 25\n" +
+                "show FarmController/Shop\n");
+            Assert.Contains("FarmCapacityText \"2/2\"", screen);
+            Assert.Contains("Message \"牧場がいっぱいです\"", screen);
+            Assert.Contains("SearchCoin (disabled)", screen);                  // 5 old coins left
+            Assert.Contains("Purchase (disabled)", screen);
+            Assert.Equal(5, app.manager.GameManager.inventory.oldCoin);
+        }
+
+        [Fact]
         public void farmIsEnlargedForCoins()
         {
             var s = village(Harness.newSave());
