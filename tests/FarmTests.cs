@@ -30,7 +30,8 @@ namespace Tests
             "text FarmController/Shop/Field Pochi\nclick FarmController/Shop/Purchase\nwait 21\n" +
             $"click FarmController/Shop/JoinMessageBox/{(take ? "ButtonYes" : "ButtonNo")}\nwait 2\nshow FarmController/Shop/FarmCapacityText\n";
 
-        const string petList = "click FarmController/Shop/ExitButton\nwait 21\nclick FarmController/Farmer/ButtonNo\nwait 2\n";
+        const string managePets = "click FarmController/Farmer/ButtonNo\nwait 2\n";
+        const string petList = "click FarmController/Shop/ExitButton\nwait 21\n" + managePets;
         const string element = "FarmController/PetList/Content/GUIPetSelectElement(Clone)";
 
         [Fact]
@@ -41,7 +42,7 @@ namespace Tests
             Assert.Contains("Input \"スライム\"", screen);
             Assert.Contains("FarmCapacityText \"1/2\"", screen);
 
-            screen = village(save, false).run(toFarmer + "click FarmController/Farmer/ButtonNo\nwait 2\nshow FarmController/PetList\nshow GameManager/TempParent\n");
+            screen = village(save, false).run(toFarmer + managePets + "show FarmController/PetList\nshow GameManager/TempParent\n");
             Assert.Contains("Name \"Pochi\"", screen);
             Assert.Contains("TakeText \"預ける\"", screen);   // taken along: the button leaves it
             Assert.Contains("EnemySlime(Clone)", screen);    // it walks in the farm
@@ -138,6 +139,21 @@ namespace Tests
             Assert.NotNull(pet.transform.Find("PetIcon(Clone)"));
             Assert.True(Vector3.Distance(pet.transform.position, app.manager.GameManager.player.transform.position) < 2f * 32f);   // it came along
             Assert.Contains("PetSupportIcon(Clone)", screen);               // defence support near the player
+        }
+
+        // The farm's time (NTP): a launch adds a point of exp for each minute since the pets' last time.
+        [Fact]
+        public void petsGainExpWhileTheGameIsClosed()
+        {
+            var save = Harness.newSave();
+            village(save).run(adopt(false));
+            try
+            {
+                NTP.ahead = System.TimeSpan.FromMinutes(150.5);            // the first launch played some seconds of game time
+                var screen = village(save, false).run(toFarmer + managePets + $"show {element}/LevelText\n");
+                Assert.Contains("LevelText \"Lv.2\\nExp.150/200\"", screen);
+            }
+            finally { NTP.ahead = System.TimeSpan.Zero; }
         }
     }
 }
