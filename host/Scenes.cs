@@ -160,6 +160,8 @@ namespace Host
             label(canvasRoot, "MBContinuePanel/MBContinue/ButtonYes/Text", 0);   // HUDContoller writes it (System2 49/50)
             label(canvasRoot, "MBContinuePanel/MBContinue/ButtonNo/Text", 241);
             label(canvasRoot, "MBContinuePanel/MBContinue/Message", 240);
+            foreach (var (button, id) in new[] { ("VillageButton", 242), ("ButtonRetry", 243), ("WorldMapButton", 244), ("ButtonRegister", 245), ("ButtonLeaderboard", 246) })
+                label(canvasRoot, "Result/" + button + "/Text", id);
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
         }

@@ -135,5 +135,29 @@ namespace Tests
             Assert.Equal(floor2.Split('|')[0], floorPrint().Split('|')[0]);   // the same world seed: the same floor
             Assert.True(GameManager.player.hp > 0);
         }
+
+        [Fact]
+        public void dyingOffersTheContinueThenTheResultRetriesTheDungeon()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            GameManager.parameter.hp = 1;   // worn down to the last point
+            foreach (var e in Object.FindObjectsOfType<Enemy>()) e.warp(GameManager.player.position + new Vector3(16, 0, 0));
+            for (int i = 0; i < 20 && !GameManager.Instance.isGameOver; i++) s.run("wait 30");
+            var screen = s.run("wait 21\nshow Canvas\nclick Canvas/MBContinuePanel/MBContinue/ButtonYes\nwait 2");
+            Assert.Contains("力尽きた…復活しますか？", screen);
+            Assert.Contains("広告を見て復活", screen);   // unpaid: the rewarded video
+            Assert.Equal(new[] { "PlayerRelive" }, AndroidJavaObject.rewardVideosShown);
+            Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));   // a game over is not resumed
+
+            screen = s.run("click Canvas/MBContinuePanel/MBContinue/ButtonNo\nwait 70\nshow Canvas");
+            Assert.Contains("ゲームオーバー", screen);
+            Assert.Contains("もう一度挑戦", screen);
+            Assert.DoesNotContain("HUD", screen);
+            s.run("click Canvas/Result/ButtonRetry\nwait 5");
+            Assert.Equal(1, GameManager.floor);
+            Assert.Equal(GameManager.player.maxHP, GameManager.player.hp);
+            Assert.False(GameManager.Instance.isGameOver);
+        }
     }
 }
