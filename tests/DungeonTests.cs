@@ -159,5 +159,35 @@ namespace Tests
             Assert.Equal(GameManager.player.maxHP, GameManager.player.hp);
             Assert.False(GameManager.Instance.isGameOver);
         }
+
+        [Fact]
+        public void treasureBoxesDropCoinsAndItemsAndAFullBagRefusesAWeapon()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var inventory = InventoryManager.inventory;
+            var coins = Singleton<SystemManager>.Instance.userData.coins;
+            var items = inventory.items.Count;
+            var boxes = Object.FindObjectsOfType<TreasureBox>().Where(b => b.gameObject.activeInHierarchy).ToList();
+            var screen = "";
+            foreach (var box in boxes)
+            {
+                box.warp(GameManager.player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 150");
+                screen += s.run("show Canvas/HUD/BattleLog");
+            }
+            Assert.All(boxes, b => Assert.False(b));   // opened, emptied and gone
+            Assert.True(Singleton<SystemManager>.Instance.userData.coins > coins);
+            Assert.True(inventory.items.Count > items);
+            Assert.Contains("コイン", screen);
+            Assert.Contains("Text \"" + inventory.items.Count + "/10", s.run("show Canvas/HUD/Bag"));
+
+            while (!inventory.isFull) inventory.addItem(new WeaponData());
+            var sword = new WeaponData { category = WeaponData.Category.Sword };
+            GameManager.Instance.createDropItem(sword, GameManager.player.position);
+            screen = s.run("wait 60\nshow Canvas/HUD/CommonMessage");
+            Assert.DoesNotContain(sword, inventory.items);
+            Assert.Contains(Object.FindObjectsOfType<DropWeapon>(), d => d.itemData == sword);   // left on the floor
+            Assert.Contains("CommonMessage \"持ち物がいっぱい 剣(★)攻撃力 10", screen);
+        }
     }
 }
