@@ -22,7 +22,7 @@ namespace Host
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
             ["MainScene"] = new[] { root("GameManager") with { setup = gameManager }, new Root("HUD", new[] { "HUDContoller" }, hud), root("AppInput"),
                 root("EnemyManager"), root("FadeManager"), root("SEManager") with { setup = g => filled(g, "SEManager", "AudioResources", 17) },
-                root("BgmManager"), root("CollisionSystem"), root("DebugManager") },
+                root("BgmManager"), root("CollisionSystem"), root("DebugManager"), root("TouchEventHandler") },
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language
@@ -138,9 +138,14 @@ namespace Host
         }
 
         // MainScene's GameManager (Mode Normal): its prefabs; no TempParent, so a floor's objects live under the stage.
-        static void gameManager(GameObject g) => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
-            "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
-            "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
+        // The camera's screen filter has its materials (Filter.Materials[StageProfile.FilterIndex]).
+        static void gameManager(GameObject g)
+        {
+            prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
+                "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+                "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
+            filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
+        }
 
         // MainScene's HUD (HUDContoller's children are named after its fields) inside a Canvas that also holds the panels
         // the HUD shows while it hides itself (result, inventory, shop, map, continue); the battle log, coins and bag count.
@@ -157,6 +162,8 @@ namespace Host
             labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text");
             labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity");
             var canvasRoot = g.transform.parent.gameObject;
+            var map = canvasRoot.transform.Find("Map").gameObject;   // room images per RoomType, connectors, icons per IconData.Type
+            filled(map, "GUIMap", "MapImages", 4); filled(map, "GUIMap", "MapConnectors", 2); filled(map, "GUIMap", "MapIcons", 12);
             label(canvasRoot, "MBContinuePanel/MBContinue/ButtonYes/Text", 0);   // HUDContoller writes it (System2 49/50)
             label(canvasRoot, "MBContinuePanel/MBContinue/ButtonNo/Text", 241);
             label(canvasRoot, "MBContinuePanel/MBContinue/Message", 240);
