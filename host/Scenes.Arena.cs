@@ -1,6 +1,5 @@
 // The arena (Arena scene): the dungeon's GameManager and HUD in Arena mode, and ArenaActivator, which loads the
 // waves of Arena/<difficulty> (Unity scenes are not here).
-using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -15,19 +14,19 @@ namespace Host
                 prefabs(g, "GameManager", "PlayerPrefab=Player", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
                     "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
                 floor(g, -5, 5, -5, 5);
+                filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
             }),
             new Root("HUD", new[] { "HUDContoller" }, g =>
             {
-                table["MainScene"].First(r => r.name == "HUD").setup(g);    // the dungeon's HUD
+                hud(g);                                                     // the dungeon's HUD
                 var result = g.transform.parent.Find("Result").gameObject;
                 set(result, "GUIResult", "IsArenaMode", true);
                 result.transform.Find("ButtonRetry").gameObject.SetActive(true);    // the arena's result offers a retry
-                label(result, "ButtonRegister/Text", 281);
-                label(result, "ButtonLeaderboard/Text", 282);
                 label(result, "MBLeaderboard/ButtonOK/Text", 109);
             }),
             root("ArenaActivator"), root("AppInput"), root("EnemyManager"), root("FadeManager"),
             new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
+            root("TouchEventHandler"),
         };
     }
 }
