@@ -20,13 +20,13 @@ namespace Tests
         // From the village: the stage select's arena row, Normal, Yes (GUIStageSelectWindow.onArenaStart). The row opens
         // with the Ruin's scenario and the village with the tutorial, which a test doesn't play through: the test calls
         // what the title's Start and that Yes call (SystemManager.startGame, startArena).
-        static Host.Session arena(string save)
+        static Host.Session arena(string save, int difficulty = 0)
         {
             var s = new Host.Session(save);
             s.run(firstLaunch);
             Singleton<SystemManager>.Instance.startGame();
             s.run("wait 30\n");
-            Singleton<SystemManager>.Instance.startArena(MasterTable.settings[MasterTable.settings.GetLength(0) - 1, 0]);
+            Singleton<SystemManager>.Instance.startArena(MasterTable.settings[MasterTable.settings.GetLength(0) - 1, difficulty]);
             return s;
         }
 
@@ -57,6 +57,19 @@ namespace Tests
             Assert.Equal(700, sm.userData.coins);
             Assert.Equal(int.Parse(score), sm.userData.arenaHighScore);
             Assert.True(sm.achievement.checkFlag(Achievement.Flag.ArenaNormal));
+        }
+
+        // Very Hard's first slime (level 60) beats a new player: the continue box, give up, the result without a reward
+        // nor the time bonus.
+        [Fact]
+        public void lostArenaScoresWithoutTimeOrReward()
+        {
+            var screen = arena(Harness.newSave(), 2).run("wait 600\nclick Canvas/MBContinuePanel/MBContinue/ButtonNo\nwait 30\nshow Canvas/Result\n");
+            Assert.Contains("Title \"ゲームオーバー\"", screen);
+            Assert.Contains("ArenaFloor \"0F\"", screen);
+            Assert.DoesNotContain("Coin ", screen);
+            Assert.Contains("TextHighScore \"今回の記録\\n◆討伐数×10[+0]\\n◆難易度補正[×1]\\n\\nスコア[0]\\nハイスコア[0]\"", screen);
+            Assert.Equal(300, Singleton<SystemManager>.Instance.userData.coins);
         }
     }
 }
