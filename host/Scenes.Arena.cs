@@ -11,8 +11,7 @@ namespace Host
             new Root("GameManager", new[] { "GameManager" }, g =>
             {
                 set(g, "GameManager", "Mode", "Arena");
-                prefabs(g, "GameManager", "PlayerPrefab=Player", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
-                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
+                prefabs(g, "GameManager", clonedByGameManager);
                 floor(g, -5, 5, -5, 5);
                 filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
             }),

@@ -1,6 +1,5 @@
 // The pet farm (Farm scene): FarmController and its screens, as the scene would hold them (Unity scenes are not here).
 using System.Collections;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,7 +10,12 @@ namespace Host
         // The player starts at (232, -57) (GameManager, Mode Farm); the farmer stands 64 units left of it, the way back 64 right.
         static Root[] farmScene() => new[]
         {
-            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Farm"); prefabs(g, "GameManager", "PlayerPrefab=Player"); hide(g, clonedOnly); floor(g, 4, 10, -4, 0); }),
+            new Root("GameManager", new[] { "GameManager" }, g =>
+            {
+                set(g, "GameManager", "Mode", "Farm");
+                prefabs(g, "GameManager", clonedByGameManager);
+                floor(g, 4, 10, -4, 0);
+            }),
             new Root("FarmController", new[] { "FarmController" }, farmController),
             new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, g => { set(g, "GUIBaseHUD", "HUDMode", "Farm"); prefabs(g, "GUIBaseHUD", "PetText=PetText"); }),
             root("ButtonInteractableManager"), root("AppInput"), root("BgmManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
@@ -23,6 +27,10 @@ namespace Host
                 set(g, "ButtonInteractable", "Type", "ReturnToBase");
             }),
         };
+
+        // GameManager's prefabs (the player; drops, effects and markers it clones) in the farm and the arena.
+        static readonly string[] clonedByGameManager = { "PlayerPrefab=Player", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+            "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon" };
 
         // GameManager's own map (the farm's field, the arena): floor cells x0..x1, y0..y1 (32 units a cell), where
         // the characters walk and the pets and enemies find safe places.
@@ -54,7 +62,6 @@ namespace Host
 
             var shop = panel(g, "FarmController", "Shop", "GUIPetShop");
             shop.transform.Find("JoinMessageBox").gameObject.SetActive(false);
-            shop.transform.Find("MBoxError").gameObject.SetActive(false);
             foreach (var b in new[] { "MBoxError", "ButtonA/MessageBox", "ButtonB/MessageBox" }) closedByOK(shop, b);
             wire(part(shop, "ExitButton", true, typeof(Button)), fc, "disableShop");
 
@@ -69,7 +76,7 @@ namespace Host
                 ("Farmer/Message", 270), ("Farmer/ButtonYes/Text", 271), ("Farmer/ButtonNo/Text", 272), ("Farmer/ButtonOK/Text", 273),
                 ("Shop/Purchase/Text", 274), ("Shop/SearchCoin/Text", 275), ("Shop/FarmCapacityButton/Text", 276), ("Shop/ExitButton/Text", 273),
                 ("Shop/JoinMessageBox/Message", 277), ("Shop/JoinMessageBox/ButtonYes/Text", 107), ("Shop/JoinMessageBox/ButtonNo/Text", 108),
-                ("Shop/MBoxError/Message", 280), ("PetList/ExitButton/Text", 273),
+                ("PetList/ExitButton/Text", 273),
                 ("PetList/BreakupMessageBox/Message", 278), ("PetList/BreakupMessageBox/ButtonYes/Text", 107),
                 ("PetList/BreakupMessageBox/ButtonNo/Text", 108) })
                 label(g, path, id);
