@@ -20,6 +20,8 @@ namespace Host
             ["Title"] = new[] { root("GUITitle"), root("AppInput") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { root("FatalErrorHandler") },
+            ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
+            ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
         };
 
         // The project's script execution order (Unity keeps it in the project settings): lower runs first, others 0.

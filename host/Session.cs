@@ -182,6 +182,7 @@ namespace Host
             sb.Append(' ', depth * 2).Append(go.name);
             if (go.GetComponent<InputField>() is InputField f && f) sb.Append(" [").Append(f.text).Append(']');
             else if (go.GetComponent<Text>() is Text t && t && !string.IsNullOrEmpty(t.text)) sb.Append(" \"").Append((t.text ?? "").Replace("\n", "\\n")).Append('"');
+            if (go.GetComponent<Text>() is Text tx && tx && !string.IsNullOrEmpty(tx.text) && tx.color.a == 0) sb.Append(" (transparent)");
             if (go.GetComponent<Toggle>() is Toggle tg && tg) sb.Append(tg.isOn ? " (on)" : " (off)");
             if (go.GetComponent<Slider>() is Slider s && s) sb.Append(" =").Append(s.value.ToString(CultureInfo.InvariantCulture));
             if (go.GetComponent<Dropdown>() is Dropdown d && d) sb.Append(" =").Append(d.value);
