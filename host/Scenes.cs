@@ -21,6 +21,9 @@ namespace Host
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { root("FatalErrorHandler") },
             ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
+            ["Tutorial"] = new[] { new Root("GameManager", new[] { "GameManager" }, Story.tutorialGame),
+                new Root("HUD", new[] { "HUDContoller" }, Story.hud), new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, Story.tutorial),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), root("SEManager"), root("BgmManager"), root("CollisionSystem") },
             ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
         };
 

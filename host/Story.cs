@@ -1,5 +1,6 @@
 // The values the Opening, Ending and Tutorial scenes set before Awake (rows of Scenes.table).
 // Labels show Message_Message ids of issue 8's range (180-199).
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,6 +18,62 @@ namespace Host
             text(go, "TitleText", 184);
             foreach (var path in new[] { "TheEnd", "TitleText" })   // faded in by the code
                 go.transform.Find(path).GetComponent<Text>().color = new Color(1, 1, 1, 0);
+        }
+
+        public static void tutorialGame(GameObject go)
+        {
+            Scenes.set(go, "GameManager", "Mode", "Tutorial");
+            prefabs(go, "GameManager", "PlayerPrefab=Player", "Key=ExitKey", "TreasureBoxPrefab=TreasureBox", "TBox", "Lighting", "PetIcon", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+                "DieEffect", "Coin", "Weapon", "Portion", "Heal", "Orb");
+            Scenes.set(go.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", new[] { new Material() });   // the camera's filter
+        }
+
+        public static void hud(GameObject go)
+        {
+            children<Image>(go, "HUDContoller", "MP", 5);
+            nest(go, "ItemText", "ItemInfo");                 // the code shows/hides the label's parent
+            nest(go, "BulletTimeGauge", "BulletTimeFrame");
+        }
+
+        // Moves child `name` of `go` into a new child `parent` (a panel of the scene's layout).
+        static void nest(GameObject go, string name, string parent)
+        {
+            var p = new GameObject(parent);
+            p.transform.SetParent(go.transform, false);
+            go.transform.Find(name).SetParent(p.transform, false);
+        }
+
+        public static void tutorial(GameObject go)
+        {
+            prefabs(go, "GUITutorial", "Slime=Enemies/EnemySlime");
+        }
+
+        // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
+        // "Field=Path" = Resources/Path (a data file, or the template of the class the last segment names).
+        static void prefabs(GameObject go, string typeName, params string[] members)
+        {
+            var t = Scenes.type(typeName);
+            foreach (var m in members)
+            {
+                var (name, path) = m.Contains('=') ? (m.Split('=')[0], m.Split('=')[1]) : (m, null);
+                var f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                var target = go.GetComponent(t);
+                if (f.GetValue(target) is Object old && old != null) Object.Destroy(old is Component c ? c.gameObject : old);
+                f.SetValue(target, Resources.Load(path ?? f.FieldType.Name, f.FieldType));
+            }
+        }
+
+        // An array field of `n` children named after it (Field0, Field1 ...) holding a T each.
+        static void children<T>(GameObject go, string typeName, string member, int n) where T : Component
+        {
+            var a = new T[n];
+            for (int i = 0; i < n; i++)
+            {
+                var c = new GameObject(member + i);
+                c.transform.SetParent(go.transform, false);
+                a[i] = c.AddComponent<T>();
+            }
+            Scenes.set(go, typeName, member, a);
         }
 
         static void story(GameObject go, int message)
