@@ -23,7 +23,8 @@ namespace Host
             ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
             ["Tutorial"] = new[] { new Root("GameManager", new[] { "GameManager" }, Story.tutorialGame),
                 new Root("HUD", new[] { "HUDContoller" }, Story.hud), new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, Story.tutorial),
-                root("AppInput"), root("EnemyManager"), root("FadeManager"), root("SEManager"), root("BgmManager"), root("CollisionSystem") },
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, Story.sounds),
+                root("BgmManager"), root("CollisionSystem") },
             ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
         };
 

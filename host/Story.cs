@@ -23,7 +23,7 @@ namespace Host
         public static void tutorialGame(GameObject go)
         {
             Scenes.set(go, "GameManager", "Mode", "Tutorial");
-            prefabs(go, "GameManager", "PlayerPrefab=Player", "Key=ExitKey", "TreasureBoxPrefab=TreasureBox", "TBox", "Lighting", "PetIcon", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+            prefabs(go, "GameManager", "PlayerPrefab=Player", "Key=ExitKey", "TreasureBoxPrefab=TreasureBox", "TBox", "Lighting", "PetIcon", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow", "Warning", "Arrow",
                 "DieEffect", "Coin", "Weapon", "Portion", "Heal", "Orb");
             Scenes.set(go.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", new[] { new Material() });   // the camera's filter
         }
@@ -33,6 +33,16 @@ namespace Host
             children<Image>(go, "HUDContoller", "MP", 5);
             nest(go, "ItemText", "ItemInfo");                 // the code shows/hides the label's parent
             nest(go, "BulletTimeGauge", "BulletTimeFrame");
+        }
+
+        // The sound effects by SEType (blank clips).
+        public static void sounds(GameObject go)
+        {
+            var work = Scenes.type("SEManager").GetNestedType("SEWork");
+            var a = System.Array.CreateInstance(work, 17);
+            for (int i = 0; i < a.Length; i++) a.SetValue(System.Activator.CreateInstance(work), i);
+            Scenes.set(go, "SEManager", "AudioResources", a);
+            Scenes.set(go, "SEManager", "Resource", Resources.Load("Sounds/SE"));
         }
 
         // Moves child `name` of `go` into a new child `parent` (a panel of the scene's layout).
