@@ -145,7 +145,8 @@ namespace Host
             return true;
         }
 
-        // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name.
+        // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name;
+        // "Name#N" picks the N-th child of that name (list items made from one prefab).
         GameObject find(string path)
         {
             var parts = (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
@@ -153,7 +154,9 @@ namespace Host
             GameObject found = null;
             foreach (var p in parts)
             {
-                found = level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
+                var (name, nth) = p.LastIndexOf('#') is int h && h > 0 && int.TryParse(p.Substring(h + 1), out var n) ? (p.Substring(0, h), n) : (p, 0);
+                found = nth > 0 ? level.Where(g => g.name == name).ElementAtOrDefault(nth - 1)   // "Name#2": the second child of that name
+                    : level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
                 if (found == null) { error($"unknown path: {path}"); return null; }
                 level = children(found).ToList();
             }

@@ -1,8 +1,10 @@
 // The values the Opening, Ending and Tutorial scenes set before Awake (rows of Scenes.table).
 // Labels show Message_Message ids of issue 8's range (180-199).
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 namespace Host
 {
@@ -33,7 +35,34 @@ namespace Host
             children<Image>(go, "HUDContoller", "MP", 5);
             nest(go, "ItemText", "ItemInfo");                 // the code shows/hides the label's parent
             nest(go, "BulletTimeGauge", "BulletTimeFrame");
+            inventory(go);
         }
+
+        // The pause menu: its own canvas (the HUD hides itself while it is open), eight equipment slots, the item
+        // slot of its list, and the buttons' wiring of the scene (slot -> GuiItem.onClicked, exit -> HUD.onInventoryExit).
+        static void inventory(GameObject hud)
+        {
+            var inv = hud.transform.Find("Inventory").gameObject;
+            inv.transform.SetParent(null, false);
+            var slot = (GameObject)Resources.Load("GUI/ItemSlot", typeof(GameObject));
+            clicks(slot);
+            var item = Scenes.type("GuiItem");
+            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(item));
+            for (int i = 0; i < 8; i++)
+            {
+                var s = (GameObject)Object.Instantiate(slot, inv.transform);
+                s.name = "Equipment" + i;
+                list.Add(s.GetComponent(item));
+            }
+            Scenes.set(inv, "GuiInventory", "Equipment", list);
+            prefabs(inv.transform.Find("ItemInfoWindow").gameObject, "GUIItemInfoWindow", "ItemInfo");
+            Object.Destroy(inv.transform.Find("ItemData").gameObject);   // the list's slot is the prefab
+            Scenes.set(inv, "GuiInventory", "ItemData", slot.GetComponent(item));
+            inv.transform.Find("ExitButton").GetComponent<Button>().onClick.AddPersistentListener(hud.GetComponent(Scenes.type("HUDContoller")), "onInventoryExit");
+        }
+
+        // Button.onClick -> GuiItem.onClicked on the item slot (the slot prefab's wiring).
+        static void clicks(GameObject slot) => slot.GetComponent<Button>().onClick.AddPersistentListener(slot.GetComponent(Scenes.type("GuiItem")), "onClicked");
 
         // The sound effects by SEType (blank clips).
         public static void sounds(GameObject go)
@@ -56,6 +85,15 @@ namespace Host
         public static void tutorial(GameObject go)
         {
             prefabs(go, "GUITutorial", "Slime=Enemies/EnemySlime");
+            // the tutorial points at the HUD's pause button and the pause menu's list, slots and buttons
+            var hud = Object.FindObjectOfType(Scenes.type("HUDContoller")) as Component;
+            var inv = Engine.roots().First(r => r.name == "Inventory").GetComponent(Scenes.type("GuiInventory"));
+            Component field(Component c, string name) => (Component)c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+            Scenes.set(go, "GUITutorial", "ButtonPause", field(hud, "PauseButton"));
+            Scenes.set(go, "GUITutorial", "EquipmentParent", field(inv, "ScrollViewContent"));
+            var slots = (System.Collections.IList)inv.GetType().GetField("Equipment", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inv);
+            Scenes.set(go, "GUITutorial", "EquipmentButtons", slots.Cast<Component>().Select(c => c.GetComponent<Button>()).ToArray());
+            Scenes.set(go, "GUITutorial", "InventoryButtons", new[] { "ExitButton", "TrushBoxButton", "LockButton" }.Select(n => (Button)field(inv, n)).ToArray());
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,

@@ -389,7 +389,13 @@ namespace UnityEngine
                 case string _: case Delegate _: return v;
             }
             var t = v.GetType();
-            if (isEvent(t) && t.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(t);   // runtime listeners are not copied
+            if (isEvent(t) && t.GetConstructor(Type.EmptyTypes) != null)
+            {   // runtime listeners are not copied; persistent ones are, with targets inside the clone remapped
+                var fresh = Activator.CreateInstance(t);
+                if (v is Events.UnityEvent ue) ((Events.UnityEvent)fresh).persistent = ue.persistent
+                    .Select(p => (p.target != null && map.TryGetValue(p.target, out var m) ? m : p.target, p.method)).ToList();
+                return fresh;
+            }
             if (depth > 6) return v;
             if (v is Array arr)
             {
