@@ -24,7 +24,7 @@ namespace Host
             ["Tutorial"] = new[] { new Root("GameManager", new[] { "GameManager" }, Story.tutorialGame),
                 new Root("HUD", new[] { "HUDContoller" }, Story.hud), new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, Story.tutorial),
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, Story.sounds),
-                root("BgmManager"), root("CollisionSystem") },
+                root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
             ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
         };
 

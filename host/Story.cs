@@ -89,11 +89,21 @@ namespace Host
             var hud = Object.FindObjectOfType(Scenes.type("HUDContoller")) as Component;
             var inv = Engine.roots().First(r => r.name == "Inventory").GetComponent(Scenes.type("GuiInventory"));
             Component field(Component c, string name) => (Component)c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+            Object.Destroy(go.transform.Find("ButtonPause").gameObject);
+            Object.Destroy(go.transform.Find("EquipmentParent").gameObject);
             Scenes.set(go, "GUITutorial", "ButtonPause", field(hud, "PauseButton"));
             Scenes.set(go, "GUITutorial", "EquipmentParent", field(inv, "ScrollViewContent"));
             var slots = (System.Collections.IList)inv.GetType().GetField("Equipment", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inv);
             Scenes.set(go, "GUITutorial", "EquipmentButtons", slots.Cast<Component>().Select(c => c.GetComponent<Button>()).ToArray());
             Scenes.set(go, "GUITutorial", "InventoryButtons", new[] { "ExitButton", "TrushBoxButton", "LockButton" }.Select(n => (Button)field(inv, n)).ToArray());
+        }
+
+        // The tutorial room's exit, eight blocks above the start (the key opens it).
+        public static void exit(GameObject go)
+        {
+            go.transform.position = new Vector3(0, 128, 0);
+            var sprite = go.transform.Find("Sprite").gameObject;
+            Scenes.set(sprite, "SpriteAnimation", "Sprites", new[] { new Sprite() });
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
