@@ -20,10 +20,26 @@ namespace Host
             ["Title"] = new[] { root("GUITitle") with { setup = g => { title(g); configPanel(g); } }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
+            ["MainScene"] = new[] {
+                new Root("GameManager", new[] { "GameManager" }, g => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
+                    "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=")),
+                new Root("HUD", new[] { "HUDContoller" }, g => { children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
+                    into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
+                    into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText"); g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
+                    canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel"); into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
+                    var log = part(g, "BattleLog", "GUIBattleLog"); for (int i = 0; i < 3; i++) part(part(log, "Line" + i), "Text", "Text");
+                    labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text"); labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity"); }),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
+                root("DebugManager") },
             ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
-            ["Tutorial"] = new[] { new Root("GameManager", new[] { "GameManager" }, Story.tutorialGame),
-                new Root("HUD", new[] { "HUDContoller" }, Story.hud), new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, Story.tutorial),
-                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, Story.sounds),
+            ["Tutorial"] = new[] {
+                new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Tutorial"); Story.camera(g);
+                    prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
+                        "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
+                new Root("HUD", new[] { "HUDContoller" }, g => { table["MainScene"].First(r => r.name == "HUD").setup(g); Story.inventory(g); }),
+                new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, g => { prefabs(g, "GUITutorial", "Slime=Enemies/EnemySlime"); Story.tutorial(g); }),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
                 root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
             ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
         };
@@ -138,6 +154,90 @@ namespace Host
             if (mt == null) { report($"host: no member {typeName}.{member}"); return; }
             if (mt.IsEnum && value is string s) value = Enum.Parse(mt, s);
             if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
+        }
+
+        // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
+        // "Field=Path" = Resources/Path (a data file, or the template of the class the last segment names), "Field=" = none.
+        static void prefabs(GameObject go, string typeName, params string[] members)
+        {
+            var t = type(typeName);
+            foreach (var m in members)
+            {
+                var (name, path) = m.Contains('=') ? (m.Split('=')[0], m.Split('=')[1]) : (m, null);
+                var f = t?.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                if (f == null) { report($"host: no member {typeName}.{name}"); continue; }
+                var target = go.GetComponent(t);
+                if (f.GetValue(target) is UnityEngine.Object old && old != null)
+                    UnityEngine.Object.Destroy(old is Component c ? c.gameObject : old);
+                var want = f.FieldType == typeof(GameObject) ? typeof(GameObject) : f.FieldType;
+                f.SetValue(target, path == "" ? null : Resources.Load(path ?? f.FieldType.Name, want));
+            }
+        }
+
+        // An array field of `n` children named after it (Field0, Field1 ...) holding a T each.
+        static void children<T>(GameObject go, string typeName, string member, int n) where T : Component
+        {
+            var a = new T[n];
+            for (int i = 0; i < n; i++)
+            {
+                var c = new GameObject(member + i);
+                c.transform.SetParent(go.transform, false);
+                a[i] = c.AddComponent<T>();
+            }
+            set(go, typeName, member, a);
+        }
+
+        // An array field of `n` fresh elements (a [Serializable] class with its initialisers), e.g. one per value of an enum.
+        static void filled(GameObject go, string typeName, string member, int n)
+        {
+            var f = type(typeName)?.GetField(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            if (f == null) { report($"host: no member {typeName}.{member}"); return; }
+            var a = Array.CreateInstance(f.FieldType.GetElementType(), n);
+            for (int i = 0; i < n; i++) a.SetValue(Activator.CreateInstance(f.FieldType.GetElementType()), i);
+            f.SetValue(go.GetComponent(type(typeName)), a);
+        }
+
+        // Children of `go` that the scene keeps inside another object: `parent` (a child of go, made when missing; a
+        // path such as "../Panel" climbs first). Code shows/hides such groups through `X.transform.parent` or the parent.
+        static void into(GameObject go, string parent, params string[] names)
+        {
+            var t = go.transform;
+            var path = parent;
+            while (path.StartsWith("../")) { t = t.parent; path = path.Substring(3); }
+            var p = t.Find(path);
+            if (p == null) { p = new GameObject(path).transform; p.SetParent(t, false); }
+            foreach (var n in names)
+            {
+                var c = go.transform.Find(n);
+                if (c == null) { report($"host: {go.name} has no child {n}"); continue; }
+                c.SetParent(p, false);
+            }
+        }
+
+        // A new child `name` of `go` holding the components `types` (classes of the game or UnityEngine.UI).
+        static GameObject part(GameObject go, string name, params string[] types)
+        {
+            var c = new GameObject(name);
+            c.transform.SetParent(go.transform, false);
+            foreach (var t in types) c.AddComponent(type(t) ?? typeof(UnityEngine.UI.Text).Assembly.GetType("UnityEngine.UI." + t));
+            return c;
+        }
+
+        // The Text field `member` of the component `typeName` on `go`: a child "Text" holding it.
+        static void labelled(GameObject go, string typeName, string member) => set(go, typeName, member, part(go, "Text", "Text").GetComponent<UnityEngine.UI.Text>());
+
+        // The root goes inside a new root `name` (a UI canvas), and its children `names` beside it: panels that stay
+        // when the root hides itself (a HUD hidden while its result screen shows).
+        static void canvas(GameObject go, string name, params string[] names)
+        {
+            var root = new GameObject(name);
+            go.transform.SetParent(root.transform, false);
+            foreach (var n in names)
+            {
+                var c = go.transform.Find(n);
+                if (c == null) { report($"host: {go.name} has no child {n}"); continue; }
+                c.SetParent(root.transform, false);
+            }
         }
 
         // Engine.sceneLoader: builds the roots of scene `name`.
