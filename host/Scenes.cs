@@ -20,18 +20,9 @@ namespace Host
             ["Title"] = new[] { root("GUITitle") with { setup = g => { title(g); configPanel(g); } }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
-            ["MainScene"] = new[] {
-                new Root("GameManager", new[] { "GameManager" }, g => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
-                    "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
-                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=")),
-                new Root("HUD", new[] { "HUDContoller" }, g => { children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
-                    into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
-                    into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText"); g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
-                    canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel"); into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
-                    var log = part(g, "BattleLog", "GUIBattleLog"); for (int i = 0; i < 3; i++) part(part(log, "Line" + i), "Text", "Text");
-                    labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text"); labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity"); }),
-                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
-                root("DebugManager") },
+            ["MainScene"] = new[] { root("GameManager") with { setup = gameManager }, new Root("HUD", new[] { "HUDContoller" }, hud), root("AppInput"),
+                root("EnemyManager"), root("FadeManager"), root("SEManager") with { setup = g => filled(g, "SEManager", "AudioResources", 17) },
+                root("BgmManager"), root("CollisionSystem"), root("DebugManager") },
             ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
             ["Tutorial"] = new[] {
                 new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Tutorial"); Story.camera(g);
@@ -156,6 +147,35 @@ namespace Host
             if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
         }
 
+        // MainScene's GameManager (Mode Normal): its prefabs; no TempParent, so a floor's objects live under the stage.
+        static void gameManager(GameObject g) => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
+            "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+            "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
+
+        // MainScene's HUD (HUDContoller's children are named after its fields) inside a Canvas that also holds the panels
+        // the HUD shows while it hides itself (result, inventory, shop, map, continue); the battle log, coins and bag count.
+        static void hud(GameObject g)
+        {
+            children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
+            into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
+            into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText");
+            g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
+            canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel");
+            into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
+            var log = part(g, "BattleLog", "GUIBattleLog");
+            for (int i = 0; i < 3; i++) part(part(log, "Line" + i), "Text", "Text");
+            labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text");
+            labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity");
+            var canvasRoot = g.transform.parent.gameObject;
+            label(canvasRoot, "MBContinuePanel/MBContinue/ButtonYes/Text", 0);   // HUDContoller writes it (System2 49/50)
+            label(canvasRoot, "MBContinuePanel/MBContinue/ButtonNo/Text", 241);
+            label(canvasRoot, "MBContinuePanel/MBContinue/Message", 240);
+            foreach (var (button, id) in new[] { ("VillageButton", 242), ("ButtonRetry", 243), ("WorldMapButton", 244), ("ButtonRegister", 245), ("ButtonLeaderboard", 246) })
+                label(canvasRoot, "Result/" + button + "/Text", id);
+            onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
+            onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
+        }
+
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
         // "Field=Path" = Resources/Path (a data file, or the template of the class the last segment names), "Field=" = none.
         static void prefabs(GameObject go, string typeName, params string[] members)
@@ -225,6 +245,19 @@ namespace Host
 
         // The Text field `member` of the component `typeName` on `go`: a child "Text" holding it.
         static void labelled(GameObject go, string typeName, string member) => set(go, typeName, member, part(go, "Text", "Text").GetComponent<UnityEngine.UI.Text>());
+
+        // A button's On Click () list in the scene: the Button at `path` (fields from the component `typeName` on go,
+        // e.g. "MBContinue.ButtonYes") calls the public method `method` of that component.
+        static void onClick(GameObject go, string typeName, string path, string method)
+        {
+            var c = go.GetComponent(type(typeName));
+            object v = c;
+            foreach (var n in path.Split('.'))
+                v = v?.GetType().GetField(n, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(v);
+            var m = type(typeName).GetMethod(method, Type.EmptyTypes);
+            if (!(v is UnityEngine.UI.Button b) || m == null) { report($"host: no button {typeName}.{path} or method {method}"); return; }
+            b.onClick.AddListener(() => m.Invoke(c, null));
+        }
 
         // The root goes inside a new root `name` (a UI canvas), and its children `names` beside it: panels that stay
         // when the root hides itself (a HUD hidden while its result screen shows).

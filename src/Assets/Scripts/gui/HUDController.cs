@@ -471,13 +471,13 @@ namespace app
             // ここでコンティニューとギブアップのチェックを行う            
             onPause();
             MBContinuePanel.gameObject.SetActive(true);
-            MBContinue.ButtonYes.GetComponentInChildren<Text>().text = TextManager.getText(TextManager.Category.System2, Singleton<SystemManager>.Instance.purchased ? 49 : 50);
+            MBContinue.ButtonYes.GetComponentInChildren<Text>(true).text = TextManager.getText(TextManager.Category.System2, Singleton<SystemManager>.Instance.purchased ? 49 : 50);
             MBContinue.enableYesNo();
             MBContinue.buttonYesEnabled = true;
         }
         void doErrorContinue()
         {
-            MBContinue.ButtonYes.GetComponentInChildren<Text>().text = TextManager.getText(TextManager.Category.System2, Singleton<SystemManager>.Instance.purchased ? 49 : 50);
+            MBContinue.ButtonYes.GetComponentInChildren<Text>(true).text = TextManager.getText(TextManager.Category.System2, Singleton<SystemManager>.Instance.purchased ? 49 : 50);
             MBContinueFail.gameObject.SetActive(false);
             MBContinue.enableYesNo();
         }
