@@ -38,6 +38,7 @@ namespace Host
             var window = stageSelect.transform.Find("Window").gameObject;
             set(window, "GUIStageSelectWindow", "Buttons", new[] { "Normal", "Hard", "VeryHard", "SuperHard" }
                 .Select(n => part(window, n, true, typeof(Button)).GetComponent<Button>()).ToArray());
+            into(window, "MBArena", "MBArenaReward");
             var element = window.transform.Find("Element").gameObject;
             element.SetActive(false);
             wire(element, element.GetComponent(type("GUIStageSelectElement")), "onButtonClicked");

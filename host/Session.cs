@@ -153,14 +153,16 @@ namespace Host
         }
 
         // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name.
+        // "Name#N": the N-th (from 1) of the children so named, in the order `show` prints them (a list's rows).
         GameObject find(string path)
         {
             var parts = (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
             var level = Engine.roots().Where(g => g).ToList();
             GameObject found = null;
-            foreach (var p in parts)
+            foreach (var part in parts)
             {
-                found = level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
+                var (p, nth) = part.LastIndexOf('#') is int h && h > 0 && int.TryParse(part[(h + 1)..], out var n) ? (part[..h], n) : (part, 1);
+                found = level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).Skip(nth - 1).FirstOrDefault();
                 if (found == null) { error($"unknown path: {path}"); return null; }
                 level = children(found).ToList();
             }

@@ -63,5 +63,29 @@ namespace Tests
             Assert.Equal(SystemManager.PlayMode.Game, SystemManager.Instance.playMode);
             Assert.Equal("MainScene", SystemManager.Instance.nextSceneName);
         }
+    
+        [Fact]
+        public void aBossStageAsksForItsBossSceneAndTheArenaAsksBeforeItStarts()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 1);   // the cave's boss
+                sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin);      // the arena with it
+            });
+            const string select = "BaseManager/StageSelect";
+            Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) +
+                $"click {select}/Stage0\nwait 1\nclick {select}/Window/Content/Element(Clone)#2\nwait 2\n", save);
+            Assert.Equal("CaveBoss", SystemManager.Instance.nextSceneName);
+            Assert.Equal(5, SystemManager.Instance.bossLevel);
+
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) +
+                $"click {select}/Stage9\nwait 1\nclick {select}/Window/Content/Element(Clone)\nwait 21\nshow {select}/Window/MBArena\n" +
+                $"click {select}/Window/MBArena/ButtonYes\nwait 2\n", save);
+            Assert.Contains("アリーナに挑戦しますか？", screen);
+            Assert.Contains("★10F\\nコイン[1000] 古代のコイン[5]", screen);
+            Assert.Equal("Arena", SystemManager.Instance.nextSceneName);
+            Assert.Equal(SystemManager.PlayMode.Arena, SystemManager.Instance.playMode);
+            Assert.Equal(GameDef.Difficulty.Normal, SystemManager.Instance.setting.difficulty);
+        }
     }
 }
