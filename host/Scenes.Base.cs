@@ -16,7 +16,8 @@ namespace Host
             root("ButtonInteractableManager"), root("GUIBaseHUD"), root("AppInput"), root("BgmManager"), root("SEManager"),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
             new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable", "GUIInteractable")),
-            spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0),
+            spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
+            spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0),
         };
 
         // GameManager's children that the code only clones (drops, effects, pooled objects): prefabs, not in the scene.
@@ -55,6 +56,42 @@ namespace Host
             wire(item, item.GetComponent(type("GuiItem")), "onClicked");
             wire(shop.transform.Find("ExitButton").gameObject, g.GetComponent(type("BaseManager")), "onWeaponShopExit");
             wire(shop.transform.Find("InventoryWindow/SellAllButton").gameObject, shop.GetComponent(type("GUIShop")), "onSellAll");
+            baseShops(g);
+        }
+
+        // The storage chest, the material exchange, the skill tree (the variety store) and the costume shop.
+        static void baseShops(GameObject g)
+        {
+            var baseManager = g.GetComponent(type("BaseManager"));
+            var chest = panel(g, "BaseManager", "Chestbox", "GUIStorage");
+            var item = chest.transform.Find("Item").gameObject;
+            item.SetActive(false);
+            wire(item, item.GetComponent(type("GuiItem")), "onClicked");
+            wire(part(chest, "ExitButton", true, typeof(Button)), chest.GetComponent(type("GUIStorage")), "finalize");
+
+            var exchange = panel(g, "BaseManager", "ExchangeShop", "GUIExchange");
+            into(exchange, "ExchangeWindow", "ExchangeText");
+            wire(exchange.transform.Find("ExchangeWindow/ButtonYes").gameObject, exchange.GetComponent(type("GUIExchange")), "executeExchange");
+            wire(part(exchange, "ExitButton", true, typeof(Button)), baseManager, "onExchangeShopExit");
+
+            var skills = panel(g, "BaseManager", "VarietyStore", "GUISkillTree");
+            into(skills, "MessageBox", "PriceText");
+            foreach (var (id, max) in new[] { (0, 5), (13, 5) })   // luck, storage (MasterTable.skillList)
+            {
+                var b = part(skills, "Skill" + id, true, "GUISkillTreeButton");
+                set(b, "GUISkillTreeButton", "SkillID", id);
+                set(b, "GUISkillTreeButton", "MaxLevel", max);
+                hide(b, "SelectCursor");
+            }
+
+            var costume = panel(g, "BaseManager", "CustomizeShop", "GUICustomizeShop");
+            into(costume, "MessageBox", "PriceText");
+            foreach (var id in new[] { 0, 1, 2 })
+            {
+                var e = part(costume, "Skin" + id, true, "GUICustomizeElement");
+                set(e, "GUICustomizeElement", "ID", id);
+                hide(e, "SelectCursor", "Equip");
+            }
         }
 
         // A panel that BaseManager shows itself: a child of `owner` with `types` (and their default references), inactive,
