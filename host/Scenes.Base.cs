@@ -11,11 +11,11 @@ namespace Host
         // Spots lie 96, 192 and 288 units away along the four arrows.
         static Root[] baseScene() => new[]
         {
-            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Base"); hide(g, clonedOnly); }),
+            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Base"); foreach (var f in clonedOnly) prefab(g, "GameManager", f); }),
             new Root("BaseManager", new[] { "BaseManager" }, baseManager),
             root("ButtonInteractableManager"), root("GUIBaseHUD"), root("AppInput"), root("BgmManager"), root("SEManager"),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
-            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable", "GUIInteractable")),
+            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable")),
             spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
             spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0),
         };
@@ -114,12 +114,15 @@ namespace Host
             return p;
         }
 
-        // A prefab field that the code only clones: the default child of that name goes, a template holding `cls` comes.
-        static void prefab(GameObject g, string ownerType, string field, string cls)
+        // A prefab field that the code only clones: the default child of that name goes, a template holding the field's
+        // component comes (a GameObject field: the child stays, inactive).
+        static void prefab(GameObject g, string ownerType, string field)
         {
+            var ft = type(ownerType).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.FieldType;
             var old = g.transform.Find(field);
+            if (ft == typeof(GameObject) || ft == null) { old?.gameObject.SetActive(false); return; }
             if (old != null) Object.DestroyImmediate(old.gameObject);
-            set(g, ownerType, field, Resources.Load(cls, type(cls)));
+            set(g, ownerType, field, Resources.Load(ft.FullName, ft));
         }
 
         // Moves the named children of `g` into its child `parent` (the screen's layout: what shows and hides together).
