@@ -16,6 +16,8 @@ namespace Host
             root("ButtonInteractableManager"), root("GUIBaseHUD"), root("AppInput"), root("BgmManager"), root("SEManager"),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
             new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable")),
+            new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => at(g, 0, 96)),   // before the spots: its own Interactable
+            new Root("Miner", new[] { "Miner" }, g => { at(g, 0, 288); into(g, "Message", "ButtonText"); }),
             spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
             spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0),
         };
@@ -27,12 +29,20 @@ namespace Host
         // A ButtonInteractable of the village (a shop's door, an NPC) of type `type`, (dx, dy) from the player's start.
         static Root spot(string type, float dx, float dy) => new Root(type, new[] { "ButtonInteractable" }, g =>
         {
-            g.transform.position = new Vector3(8.8f + dx, 22f + dy, 0f);
+            at(g, dx, dy);
             set(g, "ButtonInteractable", "Type", type);
         });
 
+        // Places `g` (dx, dy) from the player's start.
+        static void at(GameObject g, float dx, float dy) => g.transform.position = new Vector3(8.8f + dx, 22f + dy, 0f);
+
         static void baseManager(GameObject g)
         {
+            var mine = g.transform.Find("Mine").gameObject;
+            at(mine, 0, 192);
+            into(mine, "Information", "InformationText");
+            wire(part(mine.transform.Find("Information").gameObject, "CloseButton", true, typeof(Button)), mine.GetComponent(type("Mine")), "onClose");
+
             var stageSelect = panel(g, "BaseManager", "StageSelect", "GUIStageSelect");
             set(stageSelect, "GUIStageSelect", "Buttons", Enumerable.Range(0, 10)
                 .Select(i => part(stageSelect, "Stage" + i, true, typeof(Button), "GUIButtonStageSelect").GetComponent<Button>()).ToArray());
