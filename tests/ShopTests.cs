@@ -19,7 +19,7 @@ namespace Tests
         {
             var save = Village.newPlayer();
             var store = prices(Harness.run(openShop + $"show {shop}/StoreWindow\n", save));
-            var screen = Harness.run(openShop +
+            var screen = Village.play(openShop +
                 $"click {shop}/StoreWindow/Store/Item(Clone)\nclick {shop}/ExecuteButton\nwait 21\nshow {shop}/BuyWindow\n" +
                 $"click {shop}/BuyWindow/ButtonYes\nwait 1\n" +
                 $"click {shop}/SellPageButton\nwait 1\nshow {shop}/InventoryWindow\n" +

@@ -19,6 +19,17 @@ namespace Tests
         public static string walkAndSubmit(string arrow, int frames) =>
             $"key {arrow}Arrow down\nwait {frames}\nkey {arrow}Arrow up\nkey Submit down\nkey Submit up\nwait 2\n";
 
+        // Runs `commands` as a launch on `save`, then lets a save that the game writes on a worker thread (requestSave()
+        // without isImmediate) land and be swapped in by SystemManager.LateUpdate, as the next frames on a device would.
+        public static string play(string commands, string save)
+        {
+            var session = new Host.Session(save);
+            var screen = session.run(commands);
+            System.Threading.Thread.Sleep(100);
+            session.run("wait 2");
+            return screen;
+        }
+
         // A new player's save folder (the first launch done), with `progress` made by the game's code and saved by it.
         public static string newPlayer(System.Action<SystemManager> progress = null)
         {

@@ -1,0 +1,45 @@
+// The village treasure chest (BaseTreasureBox: once in 10 minutes by the NTP time, after an ad), the mine (Mine: collect,
+// an ad doubles) and the miner (Miner: opens the mine after an ad, widens it for coins), from the program's start.
+using app;
+using Xunit;
+
+namespace Tests
+{
+    public class TreasureTests
+    {
+        [Fact]
+        public void theChestGivesTreasureAfterAnAdAndThenWaitsTenMinutes()
+        {
+            var save = Village.newPlayer();
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 44) + "wait 19\nclick BaseTreasureBox/MBox/ButtonYes\nwait 2\n" +
+                "show GameManager/TempParent\nshow GUIInteractableManager\n", save);
+
+            Assert.Contains("Drop", screen);                                  // the treasure lies there
+            Assert.DoesNotContain("Text \"BaseTreasureBox\"", screen);        // closed now
+            long opened = SystemManager.Instance.userData.treasureBoxTime;
+            Assert.InRange(SystemManager.Instance.currentTime - opened, 0, 5);
+
+            screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 44) + "wait 19\nshow BaseTreasureBox\n", save);
+            Assert.Equal(opened, SystemManager.Instance.userData.treasureBoxTime);   // kept in the save
+            Assert.DoesNotContain("MBox", screen);                            // still closed on the next launch
+        }
+
+        [Fact]
+        public void theMinerOpensTheMineAfterAnAdAndWidensItForCoinsAndTheMineGivesOresDoubledByAnAd()
+        {
+            var save = Village.newPlayer(sm => sm.userData.addCoin(3000));
+            Village.play(Village.enter + Village.walkAndSubmit("Up", 131) + "wait 19\nclick Miner/Message/ButtonOK\nwait 2\n", save);
+            Assert.Equal(1, SystemManager.Instance.userData.mineLevel);      // the ad opened the mine
+
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 131) + "wait 19\nshow Miner/Message/ButtonText\n" +
+                "click Miner/Message/ButtonYes\nwait 1\n" + Village.walkAndSubmit("Down", 44) + "wait 19\n" +
+                "click BaseManager/Mine/MBox/ButtonYes\nwait 3\nshow BaseManager/Mine/Information\n", save);
+            Assert.Contains("ButtonText \"3000コインで鉱山を広げる\"", screen);
+            Assert.Equal(2, SystemManager.Instance.userData.mineLevel);
+            Assert.Equal(300, SystemManager.Instance.userData.coins);
+            Assert.Contains("InformationText \"鉱石を手に入れました\\n鉱石 30\"", screen);   // a full mine of level 2 (15), doubled by the ad
+            Assert.Equal(30, InventoryManager.inventory.getMaterialNum(Inventory.Material.Material1));
+
+        }
+    }
+}
