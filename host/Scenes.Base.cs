@@ -19,7 +19,7 @@ namespace Host
             new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => at(g, 0, 96)),   // before the spots: its own Interactable
             new Root("Miner", new[] { "Miner" }, g => { at(g, 0, 288); into(g, "Message", "ButtonText"); }),
             spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
-            spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0),
+            spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0), spot("EnemyLibrary", 0, -192), spot("TimeGate", 0, -288),
         };
 
         // GameManager's children that the code only clones (drops, effects, pooled objects): prefabs, not in the scene.
@@ -67,6 +67,17 @@ namespace Host
             wire(shop.transform.Find("ExitButton").gameObject, g.GetComponent(type("BaseManager")), "onWeaponShopExit");
             wire(shop.transform.Find("InventoryWindow/SellAllButton").gameObject, shop.GetComponent(type("GUIShop")), "onSellAll");
             baseShops(g);
+
+            var bm = g.GetComponent(type("BaseManager"));
+            Transform child(string path) => g.transform.Find(path);
+            wire(child("TimeGate/ButtonYes").gameObject, bm, "onTimeGateConfirm", false);    // the second run
+            wire(child("TimeGate/ButtonNo").gameObject, bm, "onTimeGateConfirm", true);      // maniac (shown once opened)
+            wire(part(child("TimeGate").gameObject, "CloseButton", true, typeof(Button)), bm, "onTimeGateCanceled");
+            into(g, "TimeGate", "TimeGateText");
+            wire(child("TimeGateConfirm/ButtonYes").gameObject, bm, "onTimeGateExecuted");
+            wire(child("TimeGateConfirm/ButtonNo").gameObject, bm, "onTimeGateCanceled");
+            wire(child("EnemyLibraryWindow/ButtonYes").gameObject, bm, "gotoEnemyLibrary");
+            wire(child("EnemyLibraryWindow/ButtonNo").gameObject, bm, "closeEnemyLibraryWindow");
         }
 
         // The storage chest, the material exchange, the skill tree (the variety store) and the costume shop.
@@ -102,6 +113,23 @@ namespace Host
                 set(e, "GUICustomizeElement", "ID", id);
                 hide(e, "SelectCursor", "Equip");
             }
+        }
+
+        // The enemy library's entries (its Data, as the scene held them; StreamingAssets/EnemyLibrary.dat says where each
+        // appears): 0 a cave monster, 1 the cave's boss, 2 a monster of the cave's Hard; and the way back to the village.
+        static void enemyLibrary(GameObject g)
+        {
+            var dataType = type("GUIEnemyLibrary").GetNestedType("EnemyData", System.Reflection.BindingFlags.NonPublic);
+            var data = System.Array.CreateInstance(dataType, 3);
+            for (int i = 0; i < 3; i++)
+            {
+                var d = System.Activator.CreateInstance(dataType, true);
+                dataType.GetField("Image").SetValue(d, new Sprite { name = "Enemy" + i });
+                dataType.GetField("IsBoss").SetValue(d, i == 1);
+                data.SetValue(d, i);
+            }
+            set(g, "GUIEnemyLibrary", "Data", data);
+            wire(part(g, "BackButton", true, typeof(Button)), g.GetComponent(type("GUIEnemyLibrary")), "gotoBase");
         }
 
         // A panel that BaseManager shows itself: a child of `owner` with `types` (and their default references), inactive,
@@ -149,10 +177,10 @@ namespace Host
         }
 
         // The inspector's On Click wiring: the Button on `button` calls `method` of `target`.
-        static void wire(GameObject button, Component target, string method)
+        static void wire(GameObject button, Component target, string method, object arg = null)
         {
             var b = button.GetComponent<Button>() ?? button.AddComponent<Button>();
-            b.onClick.addPersistentListener(target, method);
+            b.onClick.addPersistentListener(target, method, arg);
         }
     }
 }

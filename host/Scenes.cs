@@ -21,6 +21,7 @@ namespace Host
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
             ["Base"] = baseScene(),
+            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, enemyLibrary), root("AppInput") },
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

@@ -11,24 +11,28 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         UnityAction calls;
-        internal System.Collections.Generic.List<(Object target, string method)> persistent;
+        internal System.Collections.Generic.List<(Object target, string method, object arg)> persistent;
         public void AddListener(UnityAction call) => calls += call;
         public void RemoveListener(UnityAction call) => calls -= call;
         public void RemoveAllListeners() => calls = null;
         public void Invoke()
         {
             if (persistent != null)
-                foreach (var (target, method) in persistent.ToArray())
+                foreach (var (target, method, arg) in persistent.ToArray())
                     if (Object.alive(target))
-                        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(target, null);
+                    {
+                        var args = arg == null ? System.Type.EmptyTypes : new[] { arg.GetType() };
+                        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, args, null)
+                            ?.Invoke(target, arg == null ? null : new[] { arg });
+                    }
             calls?.Invoke();
         }
-        /// <summary>Host only (scene table): wires `method` of `target` as the inspector would.</summary>
-        public void addPersistentListener(Object target, string method) => (persistent ??= new System.Collections.Generic.List<(Object, string)>()).Add((target, method));
+        /// <summary>Host only (scene table): wires `method` of `target` (with the inspector's argument, if any) as the inspector would.</summary>
+        public void addPersistentListener(Object target, string method, object arg = null) => (persistent ??= new System.Collections.Generic.List<(Object, string, object)>()).Add((target, method, arg));
         internal UnityEvent cloneFor(System.Collections.Generic.Dictionary<Object, Object> map)
         {
             var e = (UnityEvent)System.Activator.CreateInstance(GetType());
-            if (persistent != null) e.persistent = persistent.ConvertAll(p => (map.TryGetValue(p.target, out var m) ? m : p.target, p.method));
+            if (persistent != null) e.persistent = persistent.ConvertAll(p => (map.TryGetValue(p.target, out var m) ? m : p.target, p.method, p.arg));
             return e;
         }
     }
