@@ -76,6 +76,21 @@ namespace Host
             into(g, "TimeGate", "TimeGateText");
             wire(child("TimeGateConfirm/ButtonYes").gameObject, bm, "onTimeGateExecuted");
             wire(child("TimeGateConfirm/ButtonNo").gameObject, bm, "onTimeGateCanceled");
+            child("PauseButton").gameObject.SetActive(true);   // shown from the start (pause() hides it, resume() shows it)
+            wire(child("PauseButton").gameObject, bm, "onInventoryRequested");
+            var bag = child("Inventory").gameObject;   // GuiInventory
+            foreach (var t in new[] { "ItemData", "MaterialInfo" }) bag.transform.Find(t).gameObject.SetActive(false);
+            wire(bag.transform.Find("ItemData").gameObject, bag.transform.Find("ItemData").GetComponent(type("GuiItem")), "onClicked");
+            var equipment = (System.Collections.IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type("app.gui.GuiItem")));
+            for (int i = 0; i < 8; i++)
+            {
+                var e = part(bag, "Equipment" + i, true, "app.gui.GuiItem");
+                wire(e, e.GetComponent(type("app.gui.GuiItem")), "onClicked");
+                equipment.Add(e.GetComponent(type("app.gui.GuiItem")));
+            }
+            set(bag, "GuiInventory", "Equipment", equipment);
+            wire(bag.transform.Find("ExitButton").gameObject, bm, "onInventoryExit");
+            wire(part(child("StageSelect").gameObject, "ExitButton", true, typeof(Button)), bm, "onDungeonExit");
             wire(child("EnemyLibraryWindow/ButtonYes").gameObject, bm, "gotoEnemyLibrary");
             wire(child("EnemyLibraryWindow/ButtonNo").gameObject, bm, "closeEnemyLibraryWindow");
         }

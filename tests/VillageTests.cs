@@ -98,5 +98,36 @@ namespace Tests
             Assert.Equal(SystemManager.PlayMode.Arena, SystemManager.Instance.playMode);
             Assert.Equal(GameDef.Difficulty.Normal, SystemManager.Instance.setting.difficulty);
         }
+    
+        [Fact]
+        public void thePauseButtonOpensTheInventoryAndItsExitGoesBackToTheVillage()
+        {
+            var save = Village.newPlayer();
+            var screen = Harness.run(Village.enter + "click BaseManager/PauseButton\nwait 1\nshow BaseManager/Inventory\n" +
+                "click BaseManager/Inventory/ExitButton\nwait 1\nshow BaseManager\n", save);
+
+            Assert.Contains("StatusText \"Lv.1\\nHP15/15 MP50/50\"", screen);
+            Assert.Contains("Equipment2\n", screen);                       // the worn armour among the equipment
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(screen, "ItemData\\(Clone\\)").Count);   // the bag
+            var after = screen.Substring(screen.LastIndexOf("BaseManager\n"));
+            Assert.DoesNotContain("Inventory", after);
+            Assert.Contains("PauseButton", after);
+        }
+
+        [Fact]
+        public void theWorldMapAskedForByARunsResultOpensOnArrivalWithCloudsOverUnreachedLandsAndLeavesToTheVillage()
+        {
+            var save = Village.newPlayer();
+            var session = new Host.Session(save);
+            session.run("wait 3\n");
+            SystemManager.Instance.showWorldMap = true;                      // as the result screen's world map button does
+            var screen = session.run("key Submit down\nwait 2\nkey Submit up\nwait 3\nshow BaseManager/StageSelect\n" +
+                "click BaseManager/StageSelect/ExitButton\nwait 1\nshow BaseManager/StageSelect\nshow BaseManager/Village\n");
+
+            Assert.Contains("StageSelect\n  CloudRuin\n  CloudVolcano\n  CloudCastle\n  Stage0\n", screen);
+            Assert.False(SystemManager.Instance.showWorldMap);
+            Assert.Contains("(nothing on the screen)", screen);               // the map closed
+            Assert.Contains("Village\n", screen);                            // the village shows again
+        }
     }
 }
