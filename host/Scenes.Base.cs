@@ -11,9 +11,12 @@ namespace Host
         // Spots lie 96, 192 and 288 units away along the four arrows.
         static Root[] baseScene() => new[]
         {
-            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Base"); foreach (var f in clonedOnly) prefab(g, "GameManager", f); }),
+            new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Base"); Story.camera(g);
+                prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
+                    "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
             new Root("BaseManager", new[] { "BaseManager" }, baseManager),
-            root("ButtonInteractableManager"), root("GUIBaseHUD"), root("AppInput"), root("BgmManager"), root("SEManager"),
+            root("ButtonInteractableManager"), root("GUIBaseHUD"), root("AppInput"), root("BgmManager"),
+            new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
             new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable")),
             new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => at(g, 0, 96)),   // before the spots: its own Interactable
@@ -21,10 +24,6 @@ namespace Host
             spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
             spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0), spot("EnemyLibrary", 0, -192), spot("TimeGate", 0, -288),
         };
-
-        // GameManager's children that the code only clones (drops, effects, pooled objects): prefabs, not in the scene.
-        static readonly string[] clonedOnly = { "TBox", "Weapon", "Portion", "Heal", "Orb", "Coin", "Key", "EliteStar", "PetIcon",
-            "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow", "DieEffect", "Lighting" };
 
         // A ButtonInteractable of the village (a shop's door, an NPC) of type `type`, (dx, dy) from the player's start.
         static Root spot(string type, float dx, float dy) => new Root(type, new[] { "ButtonInteractable" }, g =>
@@ -41,14 +40,14 @@ namespace Host
             var mine = g.transform.Find("Mine").gameObject;
             at(mine, 0, 192);
             into(mine, "Information", "InformationText");
-            wire(part(mine.transform.Find("Information").gameObject, "CloseButton", true, typeof(Button)), mine.GetComponent(type("Mine")), "onClose");
+            wire(piece(mine.transform.Find("Information").gameObject, "CloseButton", true, typeof(Button)), mine.GetComponent(type("Mine")), "onClose");
 
             var stageSelect = panel(g, "BaseManager", "StageSelect", "GUIStageSelect");
             set(stageSelect, "GUIStageSelect", "Buttons", Enumerable.Range(0, 10)
-                .Select(i => part(stageSelect, "Stage" + i, true, typeof(Button), "GUIButtonStageSelect").GetComponent<Button>()).ToArray());
+                .Select(i => piece(stageSelect, "Stage" + i, true, typeof(Button), "GUIButtonStageSelect").GetComponent<Button>()).ToArray());
             var window = stageSelect.transform.Find("Window").gameObject;
             set(window, "GUIStageSelectWindow", "Buttons", new[] { "Normal", "Hard", "VeryHard", "SuperHard" }
-                .Select(n => part(window, n, true, typeof(Button)).GetComponent<Button>()).ToArray());
+                .Select(n => piece(window, n, true, typeof(Button)).GetComponent<Button>()).ToArray());
             into(window, "MBArena", "MBArenaReward");
             var element = window.transform.Find("Element").gameObject;
             element.SetActive(false);
@@ -72,7 +71,7 @@ namespace Host
             Transform child(string path) => g.transform.Find(path);
             wire(child("TimeGate/ButtonYes").gameObject, bm, "onTimeGateConfirm", false);    // the second run
             wire(child("TimeGate/ButtonNo").gameObject, bm, "onTimeGateConfirm", true);      // maniac (shown once opened)
-            wire(part(child("TimeGate").gameObject, "CloseButton", true, typeof(Button)), bm, "onTimeGateCanceled");
+            wire(piece(child("TimeGate").gameObject, "CloseButton", true, typeof(Button)), bm, "onTimeGateCanceled");
             into(g, "TimeGate", "TimeGateText");
             wire(child("TimeGateConfirm/ButtonYes").gameObject, bm, "onTimeGateExecuted");
             wire(child("TimeGateConfirm/ButtonNo").gameObject, bm, "onTimeGateCanceled");
@@ -84,13 +83,13 @@ namespace Host
             var equipment = (System.Collections.IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type("app.gui.GuiItem")));
             for (int i = 0; i < 8; i++)
             {
-                var e = part(bag, "Equipment" + i, true, "app.gui.GuiItem");
+                var e = piece(bag, "Equipment" + i, true, "app.gui.GuiItem");
                 wire(e, e.GetComponent(type("app.gui.GuiItem")), "onClicked");
                 equipment.Add(e.GetComponent(type("app.gui.GuiItem")));
             }
             set(bag, "GuiInventory", "Equipment", equipment);
             wire(bag.transform.Find("ExitButton").gameObject, bm, "onInventoryExit");
-            wire(part(child("StageSelect").gameObject, "ExitButton", true, typeof(Button)), bm, "onDungeonExit");
+            wire(piece(child("StageSelect").gameObject, "ExitButton", true, typeof(Button)), bm, "onDungeonExit");
             wire(child("EnemyLibraryWindow/ButtonYes").gameObject, bm, "gotoEnemyLibrary");
             wire(child("EnemyLibraryWindow/ButtonNo").gameObject, bm, "closeEnemyLibraryWindow");
         }
@@ -103,18 +102,18 @@ namespace Host
             var item = chest.transform.Find("Item").gameObject;
             item.SetActive(false);
             wire(item, item.GetComponent(type("GuiItem")), "onClicked");
-            wire(part(chest, "ExitButton", true, typeof(Button)), chest.GetComponent(type("GUIStorage")), "finalize");
+            wire(piece(chest, "ExitButton", true, typeof(Button)), chest.GetComponent(type("GUIStorage")), "finalize");
 
             var exchange = panel(g, "BaseManager", "ExchangeShop", "GUIExchange");
             into(exchange, "ExchangeWindow", "ExchangeText");
             wire(exchange.transform.Find("ExchangeWindow/ButtonYes").gameObject, exchange.GetComponent(type("GUIExchange")), "executeExchange");
-            wire(part(exchange, "ExitButton", true, typeof(Button)), baseManager, "onExchangeShopExit");
+            wire(piece(exchange, "ExitButton", true, typeof(Button)), baseManager, "onExchangeShopExit");
 
             var skills = panel(g, "BaseManager", "VarietyStore", "GUISkillTree");
             into(skills, "MessageBox", "PriceText");
             foreach (var (id, max) in new[] { (0, 5), (13, 5) })   // luck, storage (MasterTable.skillList)
             {
-                var b = part(skills, "Skill" + id, true, "GUISkillTreeButton");
+                var b = piece(skills, "Skill" + id, true, "GUISkillTreeButton");
                 set(b, "GUISkillTreeButton", "SkillID", id);
                 set(b, "GUISkillTreeButton", "MaxLevel", max);
                 hide(b, "SelectCursor");
@@ -124,14 +123,14 @@ namespace Host
             into(costume, "MessageBox", "PriceText");
             foreach (var id in new[] { 0, 1, 2 })
             {
-                var e = part(costume, "Skin" + id, true, "GUICustomizeElement");
+                var e = piece(costume, "Skin" + id, true, "GUICustomizeElement");
                 set(e, "GUICustomizeElement", "ID", id);
                 hide(e, "SelectCursor", "Equip");
             }
         }
 
         // The enemy library's entries (its Data, as the scene held them; StreamingAssets/EnemyLibrary.dat says where each
-        // appears): 0 a cave monster, 1 the cave's boss, 2 a monster of the cave's Hard; and the way back to the village.
+        // appears): 0 the cave's boss, 1 a cave monster (the slime), 2 a monster of the cave's Hard; and the way back to the village.
         static void enemyLibrary(GameObject g)
         {
             var dataType = type("GUIEnemyLibrary").GetNestedType("EnemyData", System.Reflection.BindingFlags.NonPublic);
@@ -140,25 +139,25 @@ namespace Host
             {
                 var d = System.Activator.CreateInstance(dataType, true);
                 dataType.GetField("Image").SetValue(d, new Sprite { name = "Enemy" + i });
-                dataType.GetField("IsBoss").SetValue(d, i == 1);
+                dataType.GetField("IsBoss").SetValue(d, i == 0);
                 data.SetValue(d, i);
             }
             set(g, "GUIEnemyLibrary", "Data", data);
-            wire(part(g, "BackButton", true, typeof(Button)), g.GetComponent(type("GUIEnemyLibrary")), "gotoBase");
+            wire(piece(g, "BackButton", true, typeof(Button)), g.GetComponent(type("GUIEnemyLibrary")), "gotoBase");
         }
 
         // A panel that BaseManager shows itself: a child of `owner` with `types` (and their default references), inactive,
         // set into the owner's GameObject field of the same name.
         static GameObject panel(GameObject owner, string ownerType, string name, params string[] types)
         {
-            var p = part(owner, name, false, types);
+            var p = piece(owner, name, false, types);
             set(owner, ownerType, name, p);
             return p;
         }
 
         // A child of `parent` built like a scene root (its components with their default references), in place of a
         // default child of the same name. Only while `parent` is not yet active (a root's setup).
-        static GameObject part(GameObject parent, string name, bool active, params object[] types)
+        static GameObject piece(GameObject parent, string name, bool active, params object[] types)
         {
             var old = parent.transform.Find(name);
             if (old != null) Object.DestroyImmediate(old.gameObject);
@@ -178,24 +177,19 @@ namespace Host
             set(g, ownerType, field, Resources.Load(ft.FullName, ft));
         }
 
-        // Moves the named children of `g` into its child `parent` (the screen's layout: what shows and hides together).
-        static void into(GameObject g, string parent, params string[] children)
-        {
-            var p = g.transform.Find(parent);
-            foreach (var n in children) g.transform.Find(n)?.SetParent(p, false);
-        }
-
         // Sets the named children of `g` inactive.
         static void hide(GameObject g, params string[] children)
         {
             foreach (var n in children) g.transform.Find(n)?.gameObject.SetActive(false);
         }
 
-        // The inspector's On Click wiring: the Button on `button` calls `method` of `target`.
+        // The inspector's On Click wiring: the Button on `button` calls `method` of `target` (with the inspector's argument:
+        // as a listener, on buttons that are never cloned).
         static void wire(GameObject button, Component target, string method, object arg = null)
         {
             var b = button.GetComponent<Button>() ?? button.AddComponent<Button>();
-            b.onClick.addPersistentListener(target, method, arg);
+            if (arg == null) b.onClick.AddPersistentListener(target, method);
+            else b.onClick.AddListener(() => target.GetType().GetMethod(method, new[] { arg.GetType() }).Invoke(target, new[] { arg }));
         }
     }
 }

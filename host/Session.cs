@@ -152,17 +152,18 @@ namespace Host
             return true;
         }
 
-        // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name.
-        // "Name#N": the N-th (from 1) of the children so named, in the order `show` prints them (a list's rows).
+        // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name;
+        // "Name#N" picks the N-th child of that name (list items made from one prefab).
         GameObject find(string path)
         {
             var parts = (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
             var level = Engine.roots().Where(g => g).ToList();
             GameObject found = null;
-            foreach (var part in parts)
+            foreach (var p in parts)
             {
-                var (p, nth) = part.LastIndexOf('#') is int h && h > 0 && int.TryParse(part[(h + 1)..], out var n) ? (part[..h], n) : (part, 1);
-                found = level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).Skip(nth - 1).FirstOrDefault();
+                var (name, nth) = p.LastIndexOf('#') is int h && h > 0 && int.TryParse(p.Substring(h + 1), out var n) ? (p.Substring(0, h), n) : (p, 0);
+                found = nth > 0 ? level.Where(g => g.name == name).ElementAtOrDefault(nth - 1)   // "Name#2": the second child of that name
+                    : level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
                 if (found == null) { error($"unknown path: {path}"); return null; }
                 level = children(found).ToList();
             }
@@ -191,6 +192,7 @@ namespace Host
             sb.Append(' ', depth * 2).Append(go.name);
             if (go.GetComponent<InputField>() is InputField f && f) sb.Append(" [").Append(f.text).Append(']');
             else if (go.GetComponent<Text>() is Text t && t && !string.IsNullOrEmpty(t.text)) sb.Append(" \"").Append((t.text ?? "").Replace("\n", "\\n")).Append('"');
+            if (go.GetComponent<Text>() is Text tx && tx && !string.IsNullOrEmpty(tx.text) && tx.color.a == 0) sb.Append(" (transparent)");
             if (go.GetComponent<Toggle>() is Toggle tg && tg) sb.Append(tg.isOn ? " (on)" : " (off)");
             if (go.GetComponent<Slider>() is Slider s && s) sb.Append(" =").Append(s.value.ToString(CultureInfo.InvariantCulture));
             if (go.GetComponent<Dropdown>() is Dropdown d && d) sb.Append(" =").Append(d.value);
