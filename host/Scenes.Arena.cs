@@ -13,7 +13,7 @@ namespace Host
                 set(g, "GameManager", "Mode", "Arena");
                 prefabs(g, "GameManager", clonedByGameManager);
                 floor(g, -5, 5, -5, 5);
-                filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
+                Story.camera(g);
             }),
             new Root("HUD", new[] { "HUDContoller" }, g =>
             {

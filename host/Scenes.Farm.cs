@@ -13,6 +13,7 @@ namespace Host
             new Root("GameManager", new[] { "GameManager" }, g =>
             {
                 set(g, "GameManager", "Mode", "Farm");
+                Story.camera(g);
                 prefabs(g, "GameManager", clonedByGameManager);
                 floor(g, 4, 10, -4, 0);
             }),
@@ -20,7 +21,7 @@ namespace Host
             new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, g => { set(g, "GUIBaseHUD", "HUDMode", "Farm"); prefabs(g, "GUIBaseHUD", "PetText=PetText"); }),
             root("ButtonInteractableManager"), root("AppInput"), root("BgmManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
-            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable", "GUIInteractable")),
+            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable")),
             new Root("ReturnToBase", new[] { "ButtonInteractable" }, g =>
             {
                 g.transform.position = new Vector3(232f + 64f, -57f, 0f);
@@ -29,7 +30,7 @@ namespace Host
         };
 
         // GameManager's prefabs (the player; drops, effects and markers it clones) in the farm and the arena.
-        static readonly string[] clonedByGameManager = { "PlayerPrefab=Player", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+        static readonly string[] clonedByGameManager = { "PlayerPrefab=Player", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow", "Warning", "Arrow",
             "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon" };
 
         // GameManager's own map (the farm's field, the arena): floor cells x0..x1, y0..y1 (32 units a cell), where
@@ -63,13 +64,13 @@ namespace Host
             var shop = panel(g, "FarmController", "Shop", "GUIPetShop");
             shop.transform.Find("JoinMessageBox").gameObject.SetActive(false);
             foreach (var b in new[] { "MBoxError", "ButtonA/MessageBox", "ButtonB/MessageBox" }) closedByOK(shop, b);
-            wire(part(shop, "ExitButton", true, typeof(Button)), fc, "disableShop");
+            wire(piece(shop, "ExitButton", true, typeof(Button)), fc, "disableShop");
 
             var list = panel(g, "FarmController", "PetList", "GUIPetSelect");
-            prefab(list, "GUIPetSelect", "Element", "GUIPetSelectElement");
+            prefabs(list, "GUIPetSelect", "Element=GUIPetSelectElement");
             closedByOK(list, "SkillMessageBox");
             list.transform.Find("BreakupMessageBox").gameObject.SetActive(false);
-            wire(part(list, "ExitButton", true, typeof(Button)), fc, "disablePetList");
+            wire(piece(list, "ExitButton", true, typeof(Button)), fc, "disablePetList");
             g.transform.Find("Inventory").gameObject.SetActive(false);
 
             foreach (var (path, id) in new[] {

@@ -20,12 +20,23 @@ namespace Host
             ["Title"] = new[] { root("GUITitle") with { setup = g => { title(g); configPanel(g); } }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
-            ["Base"] = baseScene(),
-            ["Farm"] = farmScene(),
-            ["Arena"] = arenaScene(),
             ["MainScene"] = new[] { root("GameManager") with { setup = gameManager }, new Root("HUD", new[] { "HUDContoller" }, hud), root("AppInput"),
                 root("EnemyManager"), root("FadeManager"), root("SEManager") with { setup = g => filled(g, "SEManager", "AudioResources", 17) },
                 root("BgmManager"), root("CollisionSystem"), root("DebugManager"), root("TouchEventHandler") },
+            ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
+            ["Tutorial"] = new[] {
+                new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Tutorial"); Story.camera(g);
+                    prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
+                        "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
+                new Root("HUD", new[] { "HUDContoller" }, g => { table["MainScene"].First(r => r.name == "HUD").setup(g); Story.inventory(g); }),
+                new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, g => { prefabs(g, "GUITutorial", "Slime=Enemies/EnemySlime"); Story.tutorial(g); }),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
+                root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
+            ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
+            ["Base"] = baseScene(),
+            ["Farm"] = farmScene(),
+            ["Arena"] = arenaScene(),
+            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, enemyLibrary), root("AppInput") },
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

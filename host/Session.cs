@@ -152,7 +152,8 @@ namespace Host
             return true;
         }
 
-        // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name.
+        // "Root/Child/Grandchild" among the live roots; an active object wins over an inactive one of the same name;
+        // "Name#N" picks the N-th child of that name (list items made from one prefab).
         GameObject find(string path)
         {
             var parts = (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
@@ -160,7 +161,9 @@ namespace Host
             GameObject found = null;
             foreach (var p in parts)
             {
-                found = level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
+                var (name, nth) = p.LastIndexOf('#') is int h && h > 0 && int.TryParse(p.Substring(h + 1), out var n) ? (p.Substring(0, h), n) : (p, 0);
+                found = nth > 0 ? level.Where(g => g.name == name).ElementAtOrDefault(nth - 1)   // "Name#2": the second child of that name
+                    : level.Where(g => g.name == p).OrderBy(g => g.activeSelf ? 0 : 1).FirstOrDefault();
                 if (found == null) { error($"unknown path: {path}"); return null; }
                 level = children(found).ToList();
             }
@@ -189,6 +192,7 @@ namespace Host
             sb.Append(' ', depth * 2).Append(go.name);
             if (go.GetComponent<InputField>() is InputField f && f) sb.Append(" [").Append(f.text).Append(']');
             else if (go.GetComponent<Text>() is Text t && t && !string.IsNullOrEmpty(t.text)) sb.Append(" \"").Append((t.text ?? "").Replace("\n", "\\n")).Append('"');
+            if (go.GetComponent<Text>() is Text tx && tx && !string.IsNullOrEmpty(tx.text) && tx.color.a == 0) sb.Append(" (transparent)");
             if (go.GetComponent<Toggle>() is Toggle tg && tg) sb.Append(tg.isOn ? " (on)" : " (off)");
             if (go.GetComponent<Slider>() is Slider s && s) sb.Append(" =").Append(s.value.ToString(CultureInfo.InvariantCulture));
             if (go.GetComponent<Dropdown>() is Dropdown d && d) sb.Append(" =").Append(d.value);

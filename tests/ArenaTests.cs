@@ -8,8 +8,6 @@ namespace Tests
     // The arena (Arena scene): waves of enemies, then the result's reward, score and high score.
     public class ArenaTests
     {
-        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
-            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
         const string attack = "key D down\nwait 1\nkey D up\nwait 20\n";
 
         // Normal's arena: a 3-count, wave 1 (a slime), a 3-count, wave 2 (two slimes), the clear; the slimes come to the player.
@@ -17,15 +15,13 @@ namespace Tests
             string.Concat(Enumerable.Repeat(attack, 14)) + "wait 260\n";
         static readonly string waves = "wait 220\n" + fight;
 
-        // From the village: the stage select's arena row, Normal, Yes (GUIStageSelectWindow.onArenaStart). The row opens
-        // with the Ruin's scenario and the village with the tutorial, which a test doesn't play through: the test calls
-        // what the title's Start and that Yes call (SystemManager.startGame, startArena).
+        // From the village (a first launch, the title's Submit): the stage select's arena row, Yes
+        // (GUIStageSelectWindow.onArenaStart). The row opens with the Ruin's scenario, which a test doesn't play
+        // through: the test calls what that Yes calls (SystemManager.startArena).
         static Host.Session arena(string save, int difficulty = 0)
         {
             var s = new Host.Session(save);
-            s.run(firstLaunch);
-            Singleton<SystemManager>.Instance.startGame();
-            s.run("wait 30\n");
+            s.run(Village.firstLaunch + Village.enter + "wait 30\n");
             Singleton<SystemManager>.Instance.startArena(MasterTable.settings[MasterTable.settings.GetLength(0) - 1, difficulty]);
             return s;
         }

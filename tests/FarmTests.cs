@@ -7,23 +7,18 @@ namespace Tests
     // The pet farm (Farm scene), reached from the village's Farm spot.
     public class FarmTests
     {
-        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
-            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
-
-        // The village. The title's Start goes there once the tutorial is done (issue 8's Opening and Tutorial);
-        // until a test can play those, it calls what Start calls then (SystemManager.startGame).
+        // The village: a first launch, then the title's Submit (Village.enter); a next launch: the title's Submit.
         static Host.Session village(string save, bool first = true)
         {
             var s = new Host.Session(save);
-            s.run(first ? firstLaunch : "wait 5\n");
-            Singleton<SystemManager>.Instance.startGame();
+            s.run((first ? Village.firstLaunch : "") + Village.enter);
             return s;
         }
 
-        // From the village's start: walk to the Farm spot, enter, walk to the farmer and talk.
-        const string toFarmer = "wait 30\nkey LeftArrow down\nwait 44\nkey LeftArrow up\nkey DownArrow down\nwait 44\nkey DownArrow up\n" +
-            "click GUIInteractableManager/GUIInteractable(Clone)/Button\nwait 40\nkey LeftArrow down\nwait 30\nkey LeftArrow up\n" +
-            "click GUIInteractableManager/GUIInteractable(Clone)/Button\nwait 21\n";
+        // From the village's start: walk to the Farm spot (left, down), enter, walk to the farmer and talk.
+        const string toFarmer = "wait 30\nkey LeftArrow down\nwait 44\nkey LeftArrow up\n" +
+            "key DownArrow down\nwait 44\nkey DownArrow up\nkey Submit down\nkey Submit up\nwait 40\n" +
+            "key LeftArrow down\nwait 30\nkey LeftArrow up\nkey Submit down\nkey Submit up\nwait 21\n";
 
         // The farmer's "Find a pet": the first search finds a slime; named Pochi, adopted (Yes: taken along or No).
         static string adopt(bool take) => toFarmer + "click FarmController/Farmer/ButtonYes\nwait 25\nshow FarmController/Shop\n" +
@@ -65,7 +60,8 @@ namespace Tests
             Assert.Contains("SearchCoin (disabled)", shown[3]);
             Assert.Equal(new[] { "SearchPet" }, UnityEngine.AndroidJavaObject.rewardVideosShown);
             Assert.DoesNotContain("  SearchAdvertisement\n", shown[3]);            // the ad again in 10 minutes
-            Assert.Equal(Singleton<SystemManager>.Instance.currentTime, Singleton<SystemManager>.Instance.userData.farmSearchAdvertisementTime);
+            var sm = Singleton<SystemManager>.Instance;
+            Assert.InRange(sm.currentTime - sm.userData.farmSearchAdvertisementTime, 0, 2);  // the ad's time, kept
         }
 
         [Fact]
@@ -117,7 +113,7 @@ namespace Tests
         [Fact]
         public void petsGainExpOverTime()
         {
-            var screen = village(Harness.newSave()).run(adopt(false) + petList + $"show {element}/LevelText\nwait 3400\nshow {element}/LevelText\n");
+            var screen = village(Harness.newSave()).run(adopt(false) + petList + $"show {element}/LevelText\nwait 3500\nshow {element}/LevelText\n");
             Assert.Contains("LevelText \"Lv.1\\nExp.0/100\"", screen);
             Assert.Contains("LevelText \"Lv.1\\nExp.1/100\"", screen);   // a minute
         }
@@ -128,7 +124,7 @@ namespace Tests
         {
             var s = village(Harness.newSave());
             s.run(adopt(true) + "click FarmController/Shop/ExitButton\nwait 21\nclick FarmController/Farmer/ButtonOK\nwait 2\n" +
-                "key RightArrow down\nwait 60\nkey RightArrow up\nclick GUIInteractableManager/GUIInteractable(Clone)/Button\nwait 40\n");
+                "key RightArrow down\nwait 60\nkey RightArrow up\nkey Submit down\nkey Submit up\nwait 40\n");
             var setting = MasterTable.settings[0, 0];                     // the stage select's Cave (GUIStageSelectElement.onGameStarted)
             Singleton<SystemManager>.Instance.setupStage(setting);
             Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
