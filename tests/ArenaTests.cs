@@ -15,21 +15,27 @@ namespace Tests
             string.Concat(Enumerable.Repeat(attack, 14)) + "wait 260\n";
         static readonly string waves = "wait 220\n" + fight;
 
-        // From the village (a first launch, the title's Submit): the stage select's arena row, Yes
-        // (GUIStageSelectWindow.onArenaStart). The row opens with the Ruin's scenario, which a test doesn't play
-        // through: the test calls what that Yes calls (SystemManager.startArena).
-        static Host.Session arena(string save, int difficulty = 0)
+        // From the village: the stage select's arena row (open with the Ruin's scenario; Very Hard with the main story's
+        // end), its first element (the highest tab opens first), Yes.
+        static Host.Session arena(string save)
         {
             var s = new Host.Session(save);
-            s.run(Village.firstLaunch + Village.enter + "wait 30\n");
-            Singleton<SystemManager>.Instance.startArena(MasterTable.settings[MasterTable.settings.GetLength(0) - 1, difficulty]);
+            const string select = "BaseManager/StageSelect";
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click {select}/Stage9\nwait 1\n" +
+                $"click {select}/Window/Content/Element(Clone)\nwait 21\nclick {select}/Window/MBArena/ButtonYes\nwait 2\n");
             return s;
         }
+
+        static string player(bool veryHard = false) => Village.newPlayer(sm =>
+        {
+            sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin);
+            if (veryHard) sm.scenario.addSenario(Scenario.ScenarioFlag.MainSenarioEnd);
+        });
 
         [Fact]
         public void clearedArenaPaysScoresAndKeepsTheHighScore()
         {
-            var save = Harness.newSave();
+            var save = player();
             var s = arena(save);
             var screen = s.run("wait 30\nshow ArenaActivator/CountDown\nwait 60\nshow ArenaActivator/CountDown\n");
             Assert.Contains("CountDown \"3\"", screen);
@@ -60,7 +66,7 @@ namespace Tests
         [Fact]
         public void lostArenaScoresWithoutTimeOrReward()
         {
-            var screen = arena(Harness.newSave(), 2).run("wait 600\nclick Canvas/MBContinuePanel/MBContinue/ButtonNo\nwait 30\nshow Canvas/Result\n");
+            var screen = arena(player(true)).run("wait 600\nclick Canvas/MBContinuePanel/MBContinue/ButtonNo\nwait 30\nshow Canvas/Result\n");
             Assert.Contains("Title \"ゲームオーバー\"", screen);
             Assert.Contains("ArenaFloor \"0F\"", screen);
             Assert.DoesNotContain("Coin ", screen);

@@ -125,15 +125,15 @@ namespace Tests
             var s = village(Harness.newSave());
             s.run(adopt(true) + "click FarmController/Shop/ExitButton\nwait 21\nclick FarmController/Farmer/ButtonOK\nwait 2\n" +
                 "key RightArrow down\nwait 60\nkey RightArrow up\nkey Submit down\nkey Submit up\nwait 40\n");
-            var setting = MasterTable.settings[0, 0];                     // the stage select's Cave (GUIStageSelectElement.onGameStarted)
-            Singleton<SystemManager>.Instance.setupStage(setting);
-            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            const string select = "BaseManager/StageSelect";                // the village's stage select: the Cave, Normal
+            s.run(Village.walkAndSubmit("Down", 44) + $"click {select}/Stage0\nwait 1\nclick {select}/Window/Content/Element(Clone)\n");
             Singleton<SystemManager>.Instance.gameSeed = 12345;             // one floor layout
             var screen = s.run("wait 20\nkey RightArrow down\nwait 30\nkey RightArrow up\nwait 60\nshow Player(Clone)\n");
             var pet = app.manager.GameManager.Instance.petI;
             Assert.Equal("Pochi", pet.petWork.name);
             Assert.NotNull(pet.transform.Find("PetIcon(Clone)"));
-            Assert.True(Vector3.Distance(pet.transform.position, app.manager.GameManager.player.transform.position) < 2f * 32f);   // it came along
+            var distance = Vector3.Distance(pet.transform.position, app.manager.GameManager.player.transform.position);
+            Assert.True(distance < 2f * 32f, $"{distance}");                // it came along
             Assert.Contains("PetSupportIcon(Clone)", screen);               // defence support near the player
         }
 
