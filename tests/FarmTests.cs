@@ -15,6 +15,9 @@ namespace Tests
             return s;
         }
 
+        // A new player with old coins (found in dungeons).
+        static string oldCoins(int n) => Village.newPlayer(_ => app.manager.GameManager.inventory.addMaterial(Inventory.Material.OldCoin, n));
+
         // From the village's start: walk to the Farm spot (left, down), enter, walk to the farmer and talk.
         const string toFarmer = "wait 30\nkey LeftArrow down\nwait 44\nkey LeftArrow up\n" +
             "key DownArrow down\nwait 44\nkey DownArrow up\nkey Submit down\nkey Submit up\nwait 40\n" +
@@ -47,10 +50,9 @@ namespace Tests
         [Fact]
         public void searchWithOldCoinsOrAnAd()
         {
-            var s = village(Harness.newSave());
+            var s = village(oldCoins(5), false);
             s.run(adopt(false) + "click FarmController/Shop/ExitButton\nwait 21\n");
             var inventory = app.manager.GameManager.inventory;
-            inventory.addMaterial(Inventory.Material.OldCoin, 5);   // old coins found in a dungeon
             var screen = s.run("click FarmController/Farmer/ButtonYes\nwait 25\nshow FarmController/Shop\nclick FarmController/Shop/SearchCoin\nwait 2\n" +
                 "show FarmController/Shop\nwait 21\nclick FarmController/Shop/SearchAdvertisement\nwait 3\nshow FarmController/Shop\n");
             var shown = screen.Split("Shop\n");
@@ -67,9 +69,8 @@ namespace Tests
         [Fact]
         public void fullFarmRefusesSearches()
         {
-            var s = village(Harness.newSave());
+            var s = village(oldCoins(10), false);
             s.run(adopt(false) + "click FarmController/Shop/ExitButton\nwait 21\n");
-            app.manager.GameManager.inventory.addMaterial(Inventory.Material.OldCoin, 10);
             var screen = s.run("click FarmController/Farmer/ButtonYes\nwait 25\nclick FarmController/Shop/SearchCoin\nwait 21\n" +
                 "text FarmController/Shop/Field Tama\nclick FarmController/Shop/Purchase\nwait 21\nclick FarmController/Shop/JoinMessageBox/ButtonNo\nwait 25\n" +
                 "show FarmController/Shop\n");
@@ -83,14 +84,14 @@ namespace Tests
         [Fact]
         public void farmIsEnlargedForCoins()
         {
-            var s = village(Harness.newSave());
-            var screen = s.run(toFarmer + "click FarmController/Farmer/ButtonYes\nwait 25\nshow FarmController/Shop/FarmCapacityButton\n");
-            Assert.Contains("FarmCapacityButton (disabled)", screen);               // 300 coins, 1000 asked
-            Singleton<SystemManager>.Instance.userData.addCoin(1000);              // coins earned in dungeons
-            screen = s.run("wait 2\nclick FarmController/Shop/FarmCapacityButton\nwait 2\nshow FarmController/Shop\n");
+            var save = Village.newPlayer(sm => sm.userData.addCoin(1000));    // 1300 coins (dungeon earnings)
+            var screen = village(save, false).run(toFarmer + "click FarmController/Farmer/ButtonYes\nwait 25\n" +
+                "click FarmController/Shop/FarmCapacityButton\nwait 2\nshow FarmController/Shop\n");
             Assert.Contains("FarmCapacityText \"0/3\"", screen);
             Assert.Contains("FarmCapacityPrice \"2000\"", screen);
+            Assert.Contains("FarmCapacityButton (disabled)", screen);           // 300 coins left, 2000 asked
             Assert.Equal(1, Singleton<SystemManager>.Instance.userData.farmLevel);
+            Assert.Equal(300, Singleton<SystemManager>.Instance.userData.coins);
         }
 
         [Fact]
