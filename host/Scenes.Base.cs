@@ -15,10 +15,10 @@ namespace Host
                 prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
                     "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
             new Root("BaseManager", new[] { "BaseManager" }, baseManager),
-            root("ButtonInteractableManager"), root("GUIBaseHUD"), root("AppInput"), root("BgmManager"),
+            root("ButtonInteractableManager"), new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, hud), root("AppInput"), root("BgmManager"),
             new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
-            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefab(g, "GUIInteractableManager", "Interactable")),
+            new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefabs(g, "GUIInteractableManager", "Interactable")),
             new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => at(g, 0, 96)),   // before the spots: its own Interactable
             new Root("Miner", new[] { "Miner" }, g => { at(g, 0, 288); into(g, "Message", "ButtonText"); }),
             spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
@@ -31,6 +31,14 @@ namespace Host
             at(g, dx, dy);
             set(g, "ButtonInteractable", "Type", type);
         });
+
+        // The HUD's attack buttons (a submit beside something to interact with).
+        static void hud(GameObject g)
+        {
+            hide(g, "PetText");   // the farm's pet label, only cloned
+            foreach (var b in new[] { "AttackA", "AttackB", "AttackX", "AttackY" })
+                wire(piece(g, b, true, typeof(Button)), g.GetComponent(type("GUIBaseHUD")), "on" + b);
+        }
 
         // Places `g` (dx, dy) from the player's start.
         static void at(GameObject g, float dx, float dy) => g.transform.position = new Vector3(8.8f + dx, 22f + dy, 0f);
@@ -164,17 +172,6 @@ namespace Host
             var p = Engine.buildRoot(name, types.Select(t => t as System.Type ?? type((string)t)).ToArray(), x => x.transform.SetParent(parent.transform, false));
             if (!active) p.SetActive(false);
             return p;
-        }
-
-        // A prefab field that the code only clones: the default child of that name goes, a template holding the field's
-        // component comes (a GameObject field: the child stays, inactive).
-        static void prefab(GameObject g, string ownerType, string field)
-        {
-            var ft = type(ownerType).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.FieldType;
-            var old = g.transform.Find(field);
-            if (ft == typeof(GameObject) || ft == null) { old?.gameObject.SetActive(false); return; }
-            if (old != null) Object.DestroyImmediate(old.gameObject);
-            set(g, ownerType, field, Resources.Load(ft.FullName, ft));
         }
 
         // Sets the named children of `g` inactive.

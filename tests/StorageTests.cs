@@ -11,7 +11,7 @@ namespace Tests
         {
             var save = Village.newPlayer();
             const string chest = "BaseManager/Chestbox";
-            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Left", 44) +
+            var screen = Harness.run(Village.enter + "key LeftArrow down\nwait 44\nkey LeftArrow up\nclick GUIBaseHUD/AttackA\nwait 2\n" +   // the HUD's button
                 $"click {chest}/InventoryContent/Item(Clone)#3\nclick {chest}/ToStorage\nwait 1\nshow {chest}/StorageCapacity\n" +
                 $"click {chest}/SortWeapon\nwait 1\nshow {chest}/StorageContent\nclick {chest}/SortWeapon\nclick {chest}/SortCategory\nwait 1\n" +
                 $"click {chest}/InventoryContent/Item(Clone)#2\nclick {chest}/TrashBox\nwait 1\nshow {chest}/InventoryCapacity\n" +
