@@ -19,8 +19,9 @@ namespace Host
             new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
             root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
             new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefabs(g, "GUIInteractableManager", "Interactable")),
-            new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => at(g, 0, 96)),   // before the spots: its own Interactable
-            new Root("Miner", new[] { "Miner" }, g => { at(g, 0, 288); into(g, "Message", "ButtonText"); }),
+            new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => { at(g, 0, 96); label(g, "MBox/Message", 224); label(g, "MBox/ButtonYes/Text", 107);
+                label(g, "MBox/ButtonNo/Text", 108); }),   // before the spots: its own Interactable
+            new Root("Miner", new[] { "Miner" }, g => { at(g, 0, 288); into(g, "Message", "ButtonText"); label(g, "Message/Message", 223); label(g, "Message/ButtonNo/Text", 108); }),
             spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
             spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0), spot("EnemyLibrary", 0, -192), spot("TimeGate", 0, -288),
         };
@@ -100,6 +101,31 @@ namespace Host
             wire(piece(child("StageSelect").gameObject, "ExitButton", true, typeof(Button)), bm, "onDungeonExit");
             wire(child("EnemyLibraryWindow/ButtonYes").gameObject, bm, "gotoEnemyLibrary");
             wire(child("EnemyLibraryWindow/ButtonNo").gameObject, bm, "closeEnemyLibraryWindow");
+            labels(g);
+        }
+
+        // The labels of the village's screens (Message_Message 200-227 on AppText; 107/108 the boxes' yes/no).
+        static void labels(GameObject g)
+        {
+            foreach (var (path, id) in new[] {
+                ("WeaponShop/ExitButton/Text", 200), ("Chestbox/ExitButton/Text", 200), ("ExchangeShop/ExitButton/Text", 200),
+                ("VarietyStore/ExitButton/Text", 200), ("CustomizeShop/ExitButton/Text", 200), ("StageSelect/ExitButton/Text", 200),
+                ("Inventory/ExitButton/Text", 200), ("Mine/Information/CloseButton/Text", 227), ("TimeGate/CloseButton/Text", 200),
+                ("WeaponShop/BuyPageButton/Text", 201), ("WeaponShop/SellPageButton/Text", 202), ("WeaponShop/ForgePageButton/Text", 203),
+                ("WeaponShop/ExecuteButton/Text", 204), ("WeaponShop/InventoryWindow/SellAllButton/Text", 205),
+                ("StageSelect/Window/Normal/Text", 206), ("StageSelect/Window/Hard/Text", 207), ("StageSelect/Window/VeryHard/Text", 208),
+                ("StageSelect/Window/SuperHard/Text", 209), ("ExchangeShop/ExchangeButton/Text", 210), ("Chestbox/ToStorage/Text", 211),
+                ("Chestbox/ToInventory/Text", 212), ("Chestbox/TrashBox/Text", 213), ("Chestbox/SortWeapon/Text", 214), ("Chestbox/SortArmor/Text", 215),
+                ("Chestbox/SortHelm/Text", 216), ("Chestbox/SortBoots/Text", 217), ("Chestbox/SortAccessory/Text", 218), ("Chestbox/SortCategory/Text", 219),
+                ("TimeGate/Message", 220), ("TimeGate/ButtonNo/Text", 225), ("TimeGateConfirm/Message", 221), ("EnemyLibraryWindow/Message", 222),
+                ("VarietyStore/PurchaseButton/Text", 226) })
+                if (g.transform.Find(path) != null || g.transform.Find(path.Substring(0, path.LastIndexOf('/'))) != null) label(g, path, id);
+            foreach (var box in new[] { "WeaponShop/BuyWindow", "WeaponShop/SellWindow", "WeaponShop/SellAllWindow", "ExchangeShop/ExchangeWindow",
+                         "VarietyStore/MessageBox", "CustomizeShop/MessageBox", "TimeGate", "TimeGateConfirm", "EnemyLibraryWindow", "Mine/MBox" })
+            {
+                label(g, box + "/ButtonYes/Text", 107);
+                if (box != "TimeGate") label(g, box + "/ButtonNo/Text", 108);
+            }
         }
 
         // The storage chest, the material exchange, the skill tree (the variety store) and the costume shop.
@@ -152,6 +178,7 @@ namespace Host
             }
             set(g, "GUIEnemyLibrary", "Data", data);
             wire(piece(g, "BackButton", true, typeof(Button)), g.GetComponent(type("GUIEnemyLibrary")), "gotoBase");
+            label(g, "BackButton/Text", 200);
         }
 
         // A panel that BaseManager shows itself: a child of `owner` with `types` (and their default references), inactive,
