@@ -33,8 +33,8 @@ namespace Host
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
                 root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
             ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
-            ["Base"] = baseScene(),
-            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, enemyLibrary), root("AppInput") },
+            ["Base"] = Village.scene(),
+            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, Village.enemyLibrary), root("AppInput") },
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language
