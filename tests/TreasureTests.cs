@@ -8,7 +8,7 @@ namespace Tests
     public class TreasureTests
     {
         [Fact]
-        public void theChestGivesTreasureAfterAnAdAndThenWaitsTenMinutes()
+        public void theChestGivesTreasureAfterAnAdAndOpensAgainTenMinutesLater()
         {
             var save = Village.newPlayer();
             var screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 44) + "wait 19\nclick BaseTreasureBox/MBox/ButtonYes\nwait 2\n" +
@@ -22,6 +22,10 @@ namespace Tests
             screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 44) + "wait 19\nshow BaseTreasureBox\n", save);
             Assert.Equal(opened, SystemManager.Instance.userData.treasureBoxTime);   // kept in the save
             Assert.DoesNotContain("MBox", screen);                            // still closed on the next launch
+
+            Village.change(save, sm => sm.userData.treasureBoxTime = sm.currentTime - 601);   // as if opened ten minutes ago
+            screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 44) + "wait 19\nshow BaseTreasureBox\n", save);
+            Assert.Contains("MBox", screen);                                  // open again
         }
 
         [Fact]

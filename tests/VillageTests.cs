@@ -36,13 +36,23 @@ namespace Tests
             var save = Harness.newSave();
             var session = new Host.Session(save);
             session.run(firstLaunch);
-            if (progress != null)
-            {
-                progress(SystemManager.Instance);
-                SystemManager.Instance.requestSave(true);
-                session.run("wait 2");
-            }
+            if (progress != null) saveWith(session, progress);
             return save;
+        }
+
+        // A launch on `save` (on the title) that changes the player's data by the game's code and saves it by the game's save.
+        public static void change(string save, System.Action<SystemManager> progress)
+        {
+            var session = new Host.Session(save);
+            session.run("wait 3");
+            saveWith(session, progress);
+        }
+
+        static void saveWith(Host.Session session, System.Action<SystemManager> progress)
+        {
+            progress(SystemManager.Instance);
+            SystemManager.Instance.requestSave(true);
+            session.run("wait 2");
         }
     }
 
