@@ -1,0 +1,133 @@
+// The village (Base scene) from the program's start: the title's Submit goes to the village, the player walks to a
+// spot and submits there; the stage select.
+using System.IO;
+using app;
+using Xunit;
+
+namespace Tests
+{
+    // The ways in: a first launch (name given), the title's Submit to the village, walking, submitting at a spot.
+    public static class Village
+    {
+        public const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
+            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 3\n";
+
+        // A next launch: the title, then its Submit (the pad's A) goes to the village.
+        public const string enter = "wait 3\nkey Submit down\nwait 2\nkey Submit up\nwait 3\n";
+
+        // Walks with an arrow key (Up/Down/Left/Right) for `frames` frames (2.2 units a frame), then submits at the spot there.
+        public static string walkAndSubmit(string arrow, int frames) =>
+            $"key {arrow}Arrow down\nwait {frames}\nkey {arrow}Arrow up\nkey Submit down\nkey Submit up\nwait 2\n";
+
+        // Runs `commands` as a launch on `save`, then lets a save that the game writes on a worker thread (requestSave()
+        // without isImmediate) land and be swapped in by SystemManager.LateUpdate, as the next frames on a device would.
+        public static string play(string commands, string save)
+        {
+            var session = new Host.Session(save);
+            var screen = session.run(commands);
+            System.Threading.Thread.Sleep(100);
+            session.run("wait 2");
+            return screen;
+        }
+
+        // A new player's save folder (the first launch done), with `progress` made by the game's code and saved by it.
+        public static string newPlayer(System.Action<SystemManager> progress = null)
+        {
+            var save = Harness.newSave();
+            var session = new Host.Session(save);
+            session.run(firstLaunch);
+            if (progress != null)
+            {
+                progress(SystemManager.Instance);
+                SystemManager.Instance.requestSave(true);
+                session.run("wait 2");
+            }
+            return save;
+        }
+    }
+
+    public class VillageTests
+    {
+        [Fact]
+        public void theStageSelectShowsTheDungeonsOfTheProgressAndAStageAsksForItsRun()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 4);   // the cave's Normal and Hard
+                sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin);
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario03_Ruin, 2);   // Hard opens
+            });
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) + "show BaseManager/StageSelect\n" +
+                "click BaseManager/StageSelect/Stage0\nwait 1\nshow BaseManager/StageSelect/Window\n" +
+                "click BaseManager/StageSelect/Window/Normal\nwait 1\nshow BaseManager/StageSelect/Window/Content\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)\nwait 3\n", save);
+
+            Assert.Contains("  Stage3\n", screen);             // the ruin's row, the forest's not yet
+            Assert.DoesNotContain("  Stage1\n", screen);
+            Assert.Contains("DungeonName \"洞窟\"", screen);
+            Assert.Contains("Hard (disabled)", screen);          // the highest tab opens first
+            Assert.Contains("Depth \"推奨Lv26\"", screen);       // the cave's Hard dungeon
+            Assert.Contains("Depth \"推奨Lv1\"", screen);        // the Normal tab: dungeon, boss (Lv5), other side
+            Assert.DoesNotContain("unknown path", screen);
+            Assert.Equal(GameDef.StageName.Cave, SystemManager.Instance.setting.stageName);
+            Assert.Equal(GameDef.Difficulty.Normal, SystemManager.Instance.setting.difficulty);
+            Assert.Equal(SystemManager.PlayMode.Game, SystemManager.Instance.playMode);
+            Assert.Equal("MainScene", SystemManager.Instance.nextSceneName);
+        }
+    
+        [Fact]
+        public void aBossStageAsksForItsBossSceneAndTheArenaAsksBeforeItStarts()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 1);   // the cave's boss
+                sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin);      // the arena with it
+            });
+            const string select = "BaseManager/StageSelect";
+            Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) +
+                $"click {select}/Stage0\nwait 1\nclick {select}/Window/Content/Element(Clone)#2\nwait 2\n", save);
+            Assert.Equal("CaveBoss", SystemManager.Instance.nextSceneName);
+            Assert.Equal(5, SystemManager.Instance.bossLevel);
+
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) +
+                $"click {select}/Stage9\nwait 1\nclick {select}/Window/Content/Element(Clone)\nwait 21\nshow {select}/Window/MBArena\n" +
+                $"click {select}/Window/MBArena/ButtonYes\nwait 2\n", save);
+            Assert.Contains("アリーナに挑戦しますか？", screen);
+            Assert.Contains("★10F\\nコイン[1000] 古代のコイン[5]", screen);
+            Assert.Equal("Arena", SystemManager.Instance.nextSceneName);
+            Assert.Equal(SystemManager.PlayMode.Arena, SystemManager.Instance.playMode);
+            Assert.Equal(GameDef.Difficulty.Normal, SystemManager.Instance.setting.difficulty);
+        }
+    
+        [Fact]
+        public void thePauseButtonOpensTheInventoryAndItsExitGoesBackToTheVillage()
+        {
+            var save = Village.newPlayer();
+            var screen = Harness.run(Village.enter + "click BaseManager/PauseButton\nwait 1\nshow BaseManager/Inventory\n" +
+                "click BaseManager/Inventory/ExitButton\nwait 1\nshow BaseManager\n", save);
+
+            Assert.Contains("StatusText \"Lv.1\\nHP15/15 MP50/50\"", screen);
+            Assert.Contains("Equipment2\n", screen);                       // the worn armour among the equipment
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(screen, "ItemData\\(Clone\\)").Count);   // the bag
+            var after = screen.Substring(screen.LastIndexOf("BaseManager\n"));
+            Assert.DoesNotContain("Inventory", after);
+            Assert.Contains("PauseButton", after);
+        }
+
+        [Fact]
+        public void theWorldMapAskedForByARunsResultOpensOnArrivalWithCloudsOverUnreachedLandsAndLeavesToTheVillage()
+        {
+            var save = Village.newPlayer();
+            var session = new Host.Session(save);
+            session.run("wait 3\n");
+            SystemManager.Instance.showWorldMap = true;                      // as the result screen's world map button does
+            var screen = session.run("key Submit down\nwait 2\nkey Submit up\nwait 3\nshow BaseManager/StageSelect\n" +
+                "click BaseManager/StageSelect/ExitButton\nwait 1\nshow BaseManager/StageSelect\nshow BaseManager/Village\n");
+
+            Assert.Contains("StageSelect\n  CloudRuin\n  CloudVolcano\n  CloudCastle\n  Stage0\n", screen);
+            Assert.False(SystemManager.Instance.showWorldMap);
+            Assert.Contains("(nothing on the screen)", screen);               // the map closed
+            Assert.Contains("Village\n", screen);                            // the village shows again
+        }
+    }
+}
