@@ -10,23 +10,17 @@ namespace Tests
 {
     public class DungeonTests
     {
-        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
-            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
-
-        // From the program's start to floor 1 of the first dungeon (Cave, Normal = stage settings row 0). Until the village
-        // (Base) is in, the test makes the stage select's call (GUIStageSelectElement.onGameStarted) and the village
-        // GameManager's resetPlayerParameter (Mode Base does it when the village starts) itself.
+        // From the program's start to floor 1 of the first dungeon (Cave, Normal): the first launch, the title's Submit to the
+        // village, the stage select (Stage0, its first element). A seed given replaces the world seed that the stage
+        // select's startGame drew, before MainScene is built.
         static Host.Session startCave(string save, int seed = 0)
         {
+            save = Village.newPlayer(null, save);
             var s = new Host.Session(save);
-            s.run(firstLaunch);
-            var setting = MasterTable.settings[0, 0];
-            Singleton<SystemManager>.Instance.setupStage(setting);
-            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)");
             if (seed != 0) Singleton<SystemManager>.Instance.gameSeed = seed;
-            s.run("wait 3");
-            GameManager.Instance.resetPlayerParameter();
-            s.run("wait 2");
+            s.run("wait 5");
             return s;
         }
 

@@ -31,9 +31,9 @@ namespace Tests
         }
 
         // A new player's save folder (the first launch done), with `progress` made by the game's code and saved by it.
-        public static string newPlayer(System.Action<SystemManager> progress = null)
+        public static string newPlayer(System.Action<SystemManager> progress = null, string save = null)
         {
-            var save = Harness.newSave();
+            save ??= Harness.newSave();
             var session = new Host.Session(save);
             session.run(firstLaunch);
             if (progress != null)
