@@ -154,7 +154,7 @@ namespace Host
         static void gameManager(GameObject g)
         {
             prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
-                "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+                "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow", "Warning", "Arrow",
                 "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
             filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
         }
