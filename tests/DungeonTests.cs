@@ -183,5 +183,53 @@ namespace Tests
             Assert.Contains(Object.FindObjectsOfType<DropWeapon>(), d => d.itemData == sword);   // left on the floor
             Assert.Contains("CommonMessage \"持ち物がいっぱい 剣(★)攻撃力 10", screen);
         }
+
+        [Fact]
+        public void thePlayerUsesTheStickGuardsDrinksAPotionAndKillsTheKeyHolderForExpAndTheKey()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var player = GameManager.player;
+            var start = player.position;
+            s.run("mouse 100 100\nstick 1 1\nwait 8");   // the on-screen stick held up-right (the wall above lets it slide right)
+            Assert.Equal(Mathf.PI / 4, player.moveDirection, 3);
+            Assert.True(player.position.x > start.x + 8);
+            s.run("stick 0 0\nmouse up\nwait 1");
+
+            s.run("key LeftShift down\nwait 3");
+            Assert.True(player.isState(Player.State.Guard));
+            s.run("key LeftShift up\nwait 3");
+
+            GameManager.parameter.hp = 3;   // hurt
+            var screen = s.run("key E down\nwait 1\nkey E up\nwait 30\nshow Canvas/HUD");
+            Assert.True(player.hp > 3);
+            Assert.Contains("Portion \"0/1\"", screen);
+
+            var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
+            var exp = Singleton<SystemManager>.Instance.exp;
+            for (int i = 0; i < 30 && holder; i++)
+            {
+                holder.warp(player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 25");
+            }
+            screen = s.run("wait 30\nshow Canvas/HUD");
+            Assert.False(holder);
+            Assert.True(Singleton<SystemManager>.Instance.exp > exp);
+            Assert.True(GameManager.Instance.hasExitKey);
+            Assert.Contains("  ExitKey\n", screen);
+            Assert.Contains("Exp\"", screen);   // the battle log
+        }
+
+        [Fact]
+        public void enoughExpRaisesTheLevelAndTheMaxHp()
+        {
+            var s = startCave(Harness.newSave());
+            var player = GameManager.player;
+            var maxHP = player.maxHP;
+            player.addExp(GameManager.table.getExp(1));
+            var screen = s.run("wait 2\nshow Canvas/HUD/FloorInformation");
+            Assert.Equal(2, Singleton<SystemManager>.Instance.level);
+            Assert.True(player.maxHP > maxHP);
+            Assert.Contains("\"Lv.2 1F\"", screen);
+        }
     }
 }
