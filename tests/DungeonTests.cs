@@ -10,23 +10,17 @@ namespace Tests
 {
     public class DungeonTests
     {
-        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
-            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
-
-        // From the program's start to floor 1 of the first dungeon (Cave, Normal = stage settings row 0). Until the village
-        // (Base) is in, the test makes the stage select's call (GUIStageSelectElement.onGameStarted) and the village
-        // GameManager's resetPlayerParameter (Mode Base does it when the village starts) itself.
+        // From the program's start to floor 1 of the first dungeon (Cave, Normal): the first launch, the title's Submit to the
+        // village, the stage select (Stage0, its first element). A seed given replaces the world seed that the stage
+        // select's startGame drew, before MainScene is built.
         static Host.Session startCave(string save, int seed = 0)
         {
+            save = Village.newPlayer(null, save);
             var s = new Host.Session(save);
-            s.run(firstLaunch);
-            var setting = MasterTable.settings[0, 0];
-            Singleton<SystemManager>.Instance.setupStage(setting);
-            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)");
             if (seed != 0) Singleton<SystemManager>.Instance.gameSeed = seed;
-            s.run("wait 3");
-            GameManager.Instance.resetPlayerParameter();
-            s.run("wait 2");
+            s.run("wait 5");
             return s;
         }
 
@@ -158,6 +152,84 @@ namespace Tests
             Assert.Equal(1, GameManager.floor);
             Assert.Equal(GameManager.player.maxHP, GameManager.player.hp);
             Assert.False(GameManager.Instance.isGameOver);
+        }
+
+        [Fact]
+        public void treasureBoxesDropCoinsAndItemsAndAFullBagRefusesAWeapon()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var inventory = InventoryManager.inventory;
+            var coins = Singleton<SystemManager>.Instance.userData.coins;
+            var items = inventory.items.Count;
+            var boxes = Object.FindObjectsOfType<TreasureBox>().Where(b => b.gameObject.activeInHierarchy).ToList();
+            var screen = "";
+            foreach (var box in boxes)
+            {
+                box.warp(GameManager.player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 150");
+                screen += s.run("show Canvas/HUD/BattleLog");
+            }
+            Assert.All(boxes, b => Assert.False(b));   // opened, emptied and gone
+            Assert.True(Singleton<SystemManager>.Instance.userData.coins > coins);
+            Assert.True(inventory.items.Count > items);
+            Assert.Contains("コイン", screen);
+            Assert.Contains("Text \"" + inventory.items.Count + "/10", s.run("show Canvas/HUD/Bag"));
+
+            while (!inventory.isFull) inventory.addItem(new WeaponData());
+            var sword = new WeaponData { category = WeaponData.Category.Sword };
+            GameManager.Instance.createDropItem(sword, GameManager.player.position);
+            screen = s.run("wait 60\nshow Canvas/HUD/CommonMessage");
+            Assert.DoesNotContain(sword, inventory.items);
+            Assert.Contains(Object.FindObjectsOfType<DropWeapon>(), d => d.itemData == sword);   // left on the floor
+            Assert.Contains("CommonMessage \"持ち物がいっぱい 剣(★)攻撃力 10", screen);
+        }
+
+        [Fact]
+        public void thePlayerUsesTheStickGuardsDrinksAPotionAndKillsTheKeyHolderForExpAndTheKey()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var player = GameManager.player;
+            var start = player.position;
+            s.run("mouse 100 100\nstick 1 1\nwait 8");   // the on-screen stick held up-right (the wall above lets it slide right)
+            Assert.Equal(Mathf.PI / 4, player.moveDirection, 3);
+            Assert.True(player.position.x > start.x + 8);
+            s.run("stick 0 0\nmouse up\nwait 1");
+
+            s.run("key LeftShift down\nwait 3");
+            Assert.True(player.isState(Player.State.Guard));
+            s.run("key LeftShift up\nwait 3");
+
+            GameManager.parameter.hp = 3;   // hurt
+            var screen = s.run("key E down\nwait 1\nkey E up\nwait 30\nshow Canvas/HUD");
+            Assert.True(player.hp > 3);
+            Assert.Contains("Portion \"0/1\"", screen);
+
+            var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
+            var exp = Singleton<SystemManager>.Instance.exp;
+            for (int i = 0; i < 30 && holder; i++)
+            {
+                holder.warp(player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 25");
+            }
+            screen = s.run("wait 30\nshow Canvas/HUD");
+            Assert.False(holder);
+            Assert.True(Singleton<SystemManager>.Instance.exp > exp);
+            Assert.True(GameManager.Instance.hasExitKey);
+            Assert.Contains("  ExitKey\n", screen);
+            Assert.Contains("Exp\"", screen);   // the battle log
+        }
+
+        [Fact]
+        public void enoughExpRaisesTheLevelAndTheMaxHp()
+        {
+            var s = startCave(Harness.newSave());
+            var player = GameManager.player;
+            var maxHP = player.maxHP;
+            player.addExp(GameManager.table.getExp(1));
+            var screen = s.run("wait 2\nshow Canvas/HUD/FloorInformation");
+            Assert.Equal(2, Singleton<SystemManager>.Instance.level);
+            Assert.True(player.maxHP > maxHP);
+            Assert.Contains("\"Lv.2 1F\"", screen);
         }
     }
 }
