@@ -33,10 +33,10 @@ namespace Host
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
                 root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
             ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
-            ["Base"] = baseScene(),
-            ["Farm"] = farmScene(),
-            ["Arena"] = arenaScene(),
-            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, enemyLibrary), root("AppInput") },
+            ["Base"] = Village.scene(),
+            ["Farm"] = Farm.scene(),
+            ["Arena"] = Arena.scene(),
+            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, Village.enemyLibrary), root("AppInput") },
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language
@@ -156,7 +156,7 @@ namespace Host
         static void gameManager(GameObject g)
         {
             prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
-                "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+                "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow", "Warning", "Arrow",
                 "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
             filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
         }

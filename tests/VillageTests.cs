@@ -31,18 +31,28 @@ namespace Tests
         }
 
         // A new player's save folder (the first launch done), with `progress` made by the game's code and saved by it.
-        public static string newPlayer(System.Action<SystemManager> progress = null)
+        public static string newPlayer(System.Action<SystemManager> progress = null, string save = null)
         {
-            var save = Harness.newSave();
+            save ??= Harness.newSave();
             var session = new Host.Session(save);
             session.run(firstLaunch);
-            if (progress != null)
-            {
-                progress(SystemManager.Instance);
-                SystemManager.Instance.requestSave(true);
-                session.run("wait 2");
-            }
+            if (progress != null) saveWith(session, progress);
             return save;
+        }
+
+        // A launch on `save` (on the title) that changes the player's data by the game's code and saves it by the game's save.
+        public static void change(string save, System.Action<SystemManager> progress)
+        {
+            var session = new Host.Session(save);
+            session.run("wait 3");
+            saveWith(session, progress);
+        }
+
+        static void saveWith(Host.Session session, System.Action<SystemManager> progress)
+        {
+            progress(SystemManager.Instance);
+            SystemManager.Instance.requestSave(true);
+            session.run("wait 2");
         }
     }
 
