@@ -55,7 +55,7 @@ namespace UnityEngine
         }
 
         // As Unity's UnitySendMessage: the active GameObject of that name (here also: the one holding a script of
-        // that class) gets SendMessage(method, message) — every script on it with that method, taking the string or nothing.
+        // that class, active or not) gets SendMessage(method, message) — every script on it with that method, taking the string or nothing.
         static void UnitySendMessage(string gameObjectName, string methodName, string message)
         {
             var target = GameObject.Find(gameObjectName);
@@ -65,6 +65,12 @@ namespace UnityEngine
                 {
                     if (c.GetType().Name == gameObjectName && c.gameObject.activeInHierarchy) { target = c.gameObject; break; }
                 }
+            }
+            if (target == null)   // the game's receiver may be hidden while the video plays (the HUD pauses itself)
+            {
+                foreach (var root in Engine.roots())
+                    foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true))
+                        if (target == null && c.GetType().Name == gameObjectName) target = c.gameObject;
             }
             if (target == null)
             {
