@@ -183,6 +183,7 @@ namespace Host
                 label(canvasRoot, "Result/" + button + "/Text", id);
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
+            onClick(g, "HUDContoller", "Inventory.ExitButton", "onInventoryExit");
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,

@@ -231,5 +231,32 @@ namespace Tests
             Assert.True(player.maxHP > maxHP);
             Assert.Contains("\"Lv.2 1F\"", screen);
         }
+
+        [Fact]
+        public void theHudShowsTheStatusTheMapOpensAndPauseOpensTheInventory()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var screen = s.run("show Canvas/HUD");
+            foreach (var t in new[] { "FloorInformation \"Lv.1 1F\"", "HP \"15/15\"", "Portion \"1/1\"", "Text \"300\"", "Text \"3/10\"", "MP0" })
+                Assert.Contains(t, screen);
+            Assert.DoesNotContain("ExitKey", screen);   // no key yet
+
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  Map\n", screen);
+            Assert.Contains("RoomPrefab(Clone)", screen);
+            Assert.Contains("PlayerIcon", screen);
+            Assert.DoesNotContain("  HUD\n", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  HUD\n", screen);
+            Assert.False(GameManager.Instance.isPaused);
+
+            screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nshow Canvas/Inventory");
+            Assert.Contains("ItemData(Clone)", screen);   // the bag's items
+            Assert.Contains("WepTextA \"10\"", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            s.run("click Canvas/Inventory/ExitButton\nwait 3");
+            Assert.False(GameManager.Instance.isPaused);
+        }
     }
 }
