@@ -258,5 +258,26 @@ namespace Tests
             s.run("click Canvas/Inventory/ExitButton\nwait 3");
             Assert.False(GameManager.Instance.isPaused);
         }
+
+        [Fact]
+        public void theLastFloorsExitClearsTheDungeonAndTheResultGoesBackToTheVillage()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            for (int floor = 1; floor <= 5; floor++)   // Cave Normal: 5 floors, then NextArea End
+            {
+                GameManager.Instance.hasExitKey = true;   // each floor's key holder beaten
+                GameManager.player.warp(Object.FindObjectsOfType<Exit>().Single().transform.position);
+                s.run("wait 160");
+            }
+            var screen = s.run("wait 70\nshow Canvas");
+            Assert.True(GameManager.Instance.isCleared);
+            Assert.Contains("Title \"ダンジョン踏破！\"", screen);
+            Assert.Contains("村へ戻る", screen);
+            Assert.True(Singleton<SystemManager>.Instance.scenario.isProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 1));   // the cave's boss opens
+            Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));
+            s.run("click Canvas/Result/VillageButton\nwait 5");
+            Assert.Equal("Base", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
     }
 }
