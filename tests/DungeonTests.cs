@@ -13,9 +13,9 @@ namespace Tests
         // From the program's start to floor 1 of the first dungeon (Cave, Normal): the first launch, the title's Submit to the
         // village, the stage select (Stage0, its first element). A seed given replaces the world seed that the stage
         // select's startGame drew, before MainScene is built.
-        static Host.Session startCave(string save, int seed = 0)
+        static Host.Session startCave(string save, int seed = 0, System.Action<SystemManager> progress = null)
         {
-            save = Village.newPlayer(null, save);
+            save = Village.newPlayer(progress, save);
             var s = new Host.Session(save);
             s.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
                 "click BaseManager/StageSelect/Window/Content/Element(Clone)");
@@ -278,6 +278,27 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));
             s.run("click Canvas/Result/VillageButton\nwait 5");
             Assert.Equal("Base", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void aLearntArtCostsMp()
+        {
+            var s = startCave(Harness.newSave(), 12345, sm =>
+            {
+                sm.userData.setSkill(System.Array.FindIndex(MasterTable.skillList, k => k.type == MasterTable.SkillType.SwordArts));
+                sm.applySkill();
+            });
+            var player = GameManager.player;
+            Assert.Equal(WeaponData.Category.Sword, InventoryManager.inventory.weapons[0].category);
+            var mp = player.mp;
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.Equal(mp - Player.MPBlock, player.mp);
+            Assert.True(player.getCurrentStateID() >= (int)Player.State.ArtsStart);
+            s.run("wait 90");
+            player.mp = 10;   // less than an art's block
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.True(player.getCurrentStateID() < (int)Player.State.ArtsStart);
+            Assert.True(player.mp >= 10);
         }
     }
 }
