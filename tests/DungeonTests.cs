@@ -72,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void thePlayerMovesWallsStopItAndAnAttackHurtsAnEnemy()
+        public void thePlayerMovesWallsStopItAndAnAttackLocksOnAndHurtsAnEnemy()
         {
             var s = startCave(Harness.newSave(), 12345);
             var player = GameManager.player;
@@ -86,9 +86,11 @@ namespace Tests
             Assert.False(GameManager.Instance.stagegenerator.isWall(player.position));
 
             var enemy = Object.FindObjectsOfType<Enemy>().First();
-            enemy.warp(player.position + new Vector3(20, 0, 0));
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
+            enemy.warp(player.position + new Vector3(0, -24, 0));   // below
             var hp = enemy.hp;
-            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 10");
+            s.run("key D down\nwait 1\nkey D up\nwait 10");
+            Assert.Equal(-Mathf.PI / 2, player.moveDirection, 2);   // auto aim (on by default) turned the swing to it
             Assert.True(enemy.hp < hp);
         }
 
