@@ -302,5 +302,22 @@ namespace Tests
             Assert.True(player.getCurrentStateID() < (int)Player.State.ArtsStart);
             Assert.True(player.mp >= 10);
         }
+
+        [Fact]
+        public void aFountainRefillsThePotionHeldToUse()
+        {
+            var s = startCave(Harness.newSave(), 1);   // world seed 1: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
+            var player = GameManager.player;
+            GameManager.parameter.hp = 3;
+            s.run("key E down\nwait 1\nkey E up\nwait 5");   // the potion drunk
+            Assert.Equal(0, player.portionNum);
+            var fountain = Object.FindObjectsOfType<Fountain>().First();
+            player.warp(fountain.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 30\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しで泉の水を汲む", screen);
+            screen = s.run("wait 80\nshow Canvas/HUD");
+            Assert.Equal(1, player.portionNum);
+            Assert.Contains("Portion \"1/1\"", screen);
+        }
     }
 }
