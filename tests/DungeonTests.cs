@@ -74,7 +74,7 @@ namespace Tests
         [Fact]
         public void thePlayerMovesWallsStopItAndAnAttackLocksOnAndHurtsAnEnemy()
         {
-            var s = startCave(Harness.newSave(), 12345);
+            var s = startCave(Harness.newSave(), 777);
             var player = GameManager.player;
             var start = player.transform.position;
             s.run("key RightArrow down\nwait 10\nkey RightArrow up\nwait 1");
@@ -189,7 +189,7 @@ namespace Tests
         [Fact]
         public void thePlayerUsesTheStickGuardsDrinksAPotionAndKillsTheKeyHolderForExpAndTheKey()
         {
-            var s = startCave(Harness.newSave(), 12345);
+            var s = startCave(Harness.newSave(), 777);
             var player = GameManager.player;
             var start = player.position;
             s.run("mouse 100 100\nstick 1 1\nwait 8");   // the on-screen stick held up-right (the wall above lets it slide right)
