@@ -319,5 +319,19 @@ namespace Tests
             Assert.Equal(1, player.portionNum);
             Assert.Contains("Portion \"1/1\"", screen);
         }
+
+        [Fact]
+        public void aTreasureShrineTakesItsPriceInCoins()
+        {
+            var s = startCave(Harness.newSave(), 11, sm => sm.userData.setCoin(1000));   // world seed 11: a shrine on floor 1
+            var shrine = Object.FindObjectsOfType<Treasure>().First();
+            var price = 500 + GameManager.Instance.baseLevel * 200;
+            GameManager.player.warp(shrine.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 20\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しでコインを捧げる", screen);
+            s.run("wait 130");
+            Assert.Contains(1000 - Singleton<SystemManager>.Instance.userData.coins, new[] { price, price / 2, price * 3 / 2 });   // by the item's rarity
+            Assert.False(shrine.isActive && !shrine.isDisposed);
+        }
     }
 }
