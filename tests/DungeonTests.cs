@@ -1,3 +1,6 @@
+// A dungeon run (MainScene) from the program's start: title -> village -> stage select -> Cave. One test a job (floor,
+// player, interactables, boxes and drops, HUD/map/inventory, next floor, dying/continue/result, clear, resume), and the
+// rules they rest on (same seed -> same floor, level up, MP for arts). Seeds are chosen for what a floor holds.
 using System.IO;
 using System.Linq;
 using app;
