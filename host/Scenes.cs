@@ -186,6 +186,13 @@ namespace Host
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
             onClick(g, "HUDContoller", "Inventory.ExitButton", "onInventoryExit");
+            var shop = canvasRoot.transform.Find("Shop").gameObject;   // the dungeon shop: the village shop's layout
+            var item = shop.transform.Find("Item").gameObject;
+            item.SetActive(false);
+            (item.GetComponent<UnityEngine.UI.Button>() ?? item.AddComponent<UnityEngine.UI.Button>()).onClick.AddPersistentListener(item.GetComponent(type("GuiItem")), "onClicked");
+            into(shop, "StoreWindow", "Store"); into(shop, "InventoryWindow", "Player", "SellAllButton");
+            into(shop, "BuyWindow", "BuyText", "BuyMessage"); into(shop, "SellWindow", "SellText"); into(shop, "SellAllWindow", "SellAllText");
+            onClick(g, "HUDContoller", "Shop.ExitButton", "onShopExit");
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,

@@ -336,5 +336,19 @@ namespace Tests
             Assert.Contains(1000 - Singleton<SystemManager>.Instance.userData.coins, new[] { price, price / 2, price * 3 / 2 });   // by the item's rarity
             Assert.False(shrine.isActive && !shrine.isDisposed);
         }
+
+        [Fact]
+        public void theDungeonShopOpensHeldToUseAndItsExitResumes()
+        {
+            var s = startCave(Harness.newSave(), 26);   // world seed 26: a shop on floor 1
+            var shop = Object.FindObjectsOfType<Shop>().First();
+            GameManager.player.warp(shop.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 100\nshow Canvas/Shop/StoreWindow");
+            Assert.True(GameManager.Instance.isPaused);
+            Assert.Contains("Item(Clone)", screen);
+            screen = s.run("click Canvas/Shop/ExitButton\nwait 2\nshow Canvas");
+            Assert.False(GameManager.Instance.isPaused);
+            Assert.Contains("  HUD\n", screen);
+        }
     }
 }
