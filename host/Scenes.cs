@@ -169,6 +169,10 @@ namespace Host
             into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
             into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText");
             g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
+            UnityEngine.Object.DestroyImmediate(g.transform.Find("Shop").gameObject);   // built afresh: its windows lie deeper than defaults reach
+            var shopPanel = Engine.buildRoot("Shop", new[] { type("GUIShop") }, x => x.transform.SetParent(g.transform, false));
+            shopPanel.SetActive(false);
+            set(g, "HUDContoller", "Shop", shopPanel.GetComponent(type("GUIShop")));
             canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel");
             into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
             var log = part(g, "BattleLog", "GUIBattleLog");

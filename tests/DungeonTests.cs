@@ -338,14 +338,18 @@ namespace Tests
         }
 
         [Fact]
-        public void theDungeonShopOpensHeldToUseAndItsExitResumes()
+        public void theDungeonShopHeldToUseSellsForCoins()
         {
-            var s = startCave(Harness.newSave(), 26);   // world seed 26: a shop on floor 1
+            var s = startCave(Harness.newSave(), 26, sm => sm.userData.setCoin(5000));   // world seed 26: a shop on floor 1
             var shop = Object.FindObjectsOfType<Shop>().First();
             GameManager.player.warp(shop.transform.position + new Vector3(0, -24, 0));
             var screen = s.run("wait 100\nshow Canvas/Shop/StoreWindow");
             Assert.True(GameManager.Instance.isPaused);
             Assert.Contains("Item(Clone)", screen);
+            var items = InventoryManager.inventory.items.Count;
+            s.run("click Canvas/Shop/StoreWindow/Store/Item(Clone)\nclick Canvas/Shop/ExecuteButton\nwait 21\nclick Canvas/Shop/BuyWindow/ButtonYes\nwait 2");
+            Assert.True(Singleton<SystemManager>.Instance.userData.coins < 5000);
+            Assert.Equal(items + 1, InventoryManager.inventory.items.Count);
             screen = s.run("click Canvas/Shop/ExitButton\nwait 2\nshow Canvas");
             Assert.False(GameManager.Instance.isPaused);
             Assert.Contains("  HUD\n", screen);
