@@ -169,6 +169,10 @@ namespace Host
             into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
             into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText");
             g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
+            UnityEngine.Object.DestroyImmediate(g.transform.Find("Shop").gameObject);   // built afresh: its windows lie deeper than defaults reach
+            var shopPanel = Engine.buildRoot("Shop", new[] { type("GUIShop") }, x => x.transform.SetParent(g.transform, false));
+            shopPanel.SetActive(false);
+            set(g, "HUDContoller", "Shop", shopPanel.GetComponent(type("GUIShop")));
             canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel");
             into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
             var log = part(g, "BattleLog", "GUIBattleLog");
@@ -185,6 +189,14 @@ namespace Host
                 label(canvasRoot, "Result/" + button + "/Text", id);
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
+            onClick(g, "HUDContoller", "Inventory.ExitButton", "onInventoryExit");
+            var shop = canvasRoot.transform.Find("Shop").gameObject;   // the dungeon shop: the village shop's layout
+            var item = shop.transform.Find("Item").gameObject;
+            item.SetActive(false);
+            (item.GetComponent<UnityEngine.UI.Button>() ?? item.AddComponent<UnityEngine.UI.Button>()).onClick.AddPersistentListener(item.GetComponent(type("GuiItem")), "onClicked");
+            into(shop, "StoreWindow", "Store"); into(shop, "InventoryWindow", "Player", "SellAllButton");
+            into(shop, "BuyWindow", "BuyText", "BuyMessage"); into(shop, "SellWindow", "SellText"); into(shop, "SellAllWindow", "SellAllText");
+            onClick(g, "HUDContoller", "Shop.ExitButton", "onShopExit");
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,

@@ -1,3 +1,6 @@
+// A dungeon run (MainScene) from the program's start: title -> village -> stage select -> Cave. One test a job (floor,
+// player, interactables, boxes and drops, HUD/map/inventory, next floor, dying/continue/result, clear, resume), and the
+// rules they rest on (same seed -> same floor, level up, MP for arts). Seeds are chosen for what a floor holds.
 using System.IO;
 using System.Linq;
 using app;
@@ -13,9 +16,9 @@ namespace Tests
         // From the program's start to floor 1 of the first dungeon (Cave, Normal): the first launch, the title's Submit to the
         // village, the stage select (Stage0, its first element). A seed given replaces the world seed that the stage
         // select's startGame drew, before MainScene is built.
-        static Host.Session startCave(string save, int seed = 0)
+        static Host.Session startCave(string save, int seed = 0, System.Action<SystemManager> progress = null)
         {
-            save = Village.newPlayer(null, save);
+            save = Village.newPlayer(progress, save);
             var s = new Host.Session(save);
             s.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
                 "click BaseManager/StageSelect/Window/Content/Element(Clone)");
@@ -72,9 +75,9 @@ namespace Tests
         }
 
         [Fact]
-        public void thePlayerMovesWallsStopItAndAnAttackHurtsAnEnemy()
+        public void thePlayerMovesWallsStopItAndAnAttackLocksOnAndHurtsAnEnemy()
         {
-            var s = startCave(Harness.newSave(), 12345);
+            var s = startCave(Harness.newSave(), 777);
             var player = GameManager.player;
             var start = player.transform.position;
             s.run("key RightArrow down\nwait 10\nkey RightArrow up\nwait 1");
@@ -86,9 +89,11 @@ namespace Tests
             Assert.False(GameManager.Instance.stagegenerator.isWall(player.position));
 
             var enemy = Object.FindObjectsOfType<Enemy>().First();
-            enemy.warp(player.position + new Vector3(20, 0, 0));
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
+            enemy.warp(player.position + new Vector3(0, -24, 0));   // below
             var hp = enemy.hp;
-            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 10");
+            s.run("key D down\nwait 1\nkey D up\nwait 10");
+            Assert.Equal(-Mathf.PI / 2, player.moveDirection, 2);   // auto aim (on by default) turned the swing to it
             Assert.True(enemy.hp < hp);
         }
 
@@ -187,7 +192,7 @@ namespace Tests
         [Fact]
         public void thePlayerUsesTheStickGuardsDrinksAPotionAndKillsTheKeyHolderForExpAndTheKey()
         {
-            var s = startCave(Harness.newSave(), 12345);
+            var s = startCave(Harness.newSave(), 777);
             var player = GameManager.player;
             var start = player.position;
             s.run("mouse 100 100\nstick 1 1\nwait 8");   // the on-screen stick held up-right (the wall above lets it slide right)
@@ -230,6 +235,124 @@ namespace Tests
             Assert.Equal(2, Singleton<SystemManager>.Instance.level);
             Assert.True(player.maxHP > maxHP);
             Assert.Contains("\"Lv.2 1F\"", screen);
+        }
+
+        [Fact]
+        public void theHudShowsTheStatusTheMapOpensAndPauseOpensTheInventory()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var screen = s.run("show Canvas/HUD");
+            foreach (var t in new[] { "FloorInformation \"Lv.1 1F\"", "HP \"15/15\"", "Portion \"1/1\"", "Text \"300\"", "Text \"3/10\"", "MP0" })
+                Assert.Contains(t, screen);
+            Assert.DoesNotContain("ExitKey", screen);   // no key yet
+
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  Map\n", screen);
+            Assert.Contains("RoomPrefab(Clone)", screen);
+            Assert.Contains("PlayerIcon", screen);
+            Assert.DoesNotContain("  HUD\n", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  HUD\n", screen);
+            Assert.False(GameManager.Instance.isPaused);
+
+            screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nshow Canvas/Inventory");
+            Assert.Contains("ItemData(Clone)", screen);   // the bag's items
+            Assert.Contains("WepTextA \"10\"", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            s.run("click Canvas/Inventory/ExitButton\nwait 3");
+            Assert.False(GameManager.Instance.isPaused);
+        }
+
+        [Fact]
+        public void theLastFloorsExitClearsTheDungeonAndTheResultGoesBackToTheVillage()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            for (int floor = 1; floor <= 5; floor++)   // Cave Normal: 5 floors, then NextArea End
+            {
+                GameManager.Instance.hasExitKey = true;   // each floor's key holder beaten
+                GameManager.player.warp(Object.FindObjectsOfType<Exit>().Single().transform.position);
+                s.run("wait 160");
+            }
+            var screen = s.run("wait 70\nshow Canvas");
+            Assert.True(GameManager.Instance.isCleared);
+            Assert.Contains("Title \"ダンジョン踏破！\"", screen);
+            Assert.Contains("村へ戻る", screen);
+            Assert.True(Singleton<SystemManager>.Instance.scenario.isProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 1));   // the cave's boss opens
+            Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));
+            s.run("click Canvas/Result/VillageButton\nwait 5");
+            Assert.Equal("Base", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void aLearntArtCostsMp()
+        {
+            var s = startCave(Harness.newSave(), 12345, sm =>
+            {
+                sm.userData.setSkill(System.Array.FindIndex(MasterTable.skillList, k => k.type == MasterTable.SkillType.SwordArts));
+                sm.applySkill();
+            });
+            var player = GameManager.player;
+            Assert.Equal(WeaponData.Category.Sword, InventoryManager.inventory.weapons[0].category);
+            var mp = player.mp;
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.Equal(mp - Player.MPBlock, player.mp);
+            Assert.True(player.getCurrentStateID() >= (int)Player.State.ArtsStart);
+            s.run("wait 90");
+            player.mp = 10;   // less than an art's block
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.True(player.getCurrentStateID() < (int)Player.State.ArtsStart);
+            Assert.True(player.mp >= 10);
+        }
+
+        [Fact]
+        public void aFountainRefillsThePotionHeldToUse()
+        {
+            var s = startCave(Harness.newSave(), 1);   // world seed 1: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
+            var player = GameManager.player;
+            GameManager.parameter.hp = 3;
+            s.run("key E down\nwait 1\nkey E up\nwait 5");   // the potion drunk
+            Assert.Equal(0, player.portionNum);
+            var fountain = Object.FindObjectsOfType<Fountain>().First();
+            player.warp(fountain.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 30\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しで泉の水を汲む", screen);
+            screen = s.run("wait 80\nshow Canvas/HUD");
+            Assert.Equal(1, player.portionNum);
+            Assert.Contains("Portion \"1/1\"", screen);
+        }
+
+        [Fact]
+        public void aTreasureShrineTakesItsPriceInCoins()
+        {
+            var s = startCave(Harness.newSave(), 11, sm => sm.userData.setCoin(1000));   // world seed 11: a shrine on floor 1
+            var shrine = Object.FindObjectsOfType<Treasure>().First();
+            var price = 500 + GameManager.Instance.baseLevel * 200;
+            GameManager.player.warp(shrine.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 20\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しでコインを捧げる", screen);
+            s.run("wait 130");
+            Assert.Contains(1000 - Singleton<SystemManager>.Instance.userData.coins, new[] { price, price / 2, price * 3 / 2 });   // by the item's rarity
+            Assert.False(shrine.isActive && !shrine.isDisposed);
+        }
+
+        [Fact]
+        public void theDungeonShopHeldToUseSellsForCoins()
+        {
+            var s = startCave(Harness.newSave(), 26, sm => sm.userData.setCoin(5000));   // world seed 26: a shop on floor 1
+            var shop = Object.FindObjectsOfType<Shop>().First();
+            GameManager.player.warp(shop.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 100\nshow Canvas/Shop/StoreWindow");
+            Assert.True(GameManager.Instance.isPaused);
+            Assert.Contains("Item(Clone)", screen);
+            var items = InventoryManager.inventory.items.Count;
+            s.run("click Canvas/Shop/StoreWindow/Store/Item(Clone)\nclick Canvas/Shop/ExecuteButton\nwait 21\nclick Canvas/Shop/BuyWindow/ButtonYes\nwait 2");
+            Assert.True(Singleton<SystemManager>.Instance.userData.coins < 5000);
+            Assert.Equal(items + 1, InventoryManager.inventory.items.Count);
+            screen = s.run("click Canvas/Shop/ExitButton\nwait 2\nshow Canvas");
+            Assert.False(GameManager.Instance.isPaused);
+            Assert.Contains("  HUD\n", screen);
         }
     }
 }
