@@ -17,22 +17,70 @@ namespace Host
 
         public static readonly Dictionary<string, Root[]> table = new Dictionary<string, Root[]>
         {
-            ["Title"] = new[] { root("GUITitle") with { setup = configPanel }, root("AppInput"), root("HeavyProcess") },
+            ["Title"] = new[] { root("GUITitle") with { setup = g => { title(g); configPanel(g); } }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
-            ["FatalError"] = new[] { root("FatalErrorHandler") },
-            ["MainScene"] = new[] {
-                new Root("GameManager", new[] { "GameManager" }, g => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
-                    "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
-                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=")),
-                new Root("HUD", new[] { "HUDContoller" }, g => { children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
-                    into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
-                    into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText"); g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
-                    canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel"); into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
-                    var log = part(g, "BattleLog", "GUIBattleLog"); for (int i = 0; i < 3; i++) part(part(log, "Line" + i), "Text", "Text");
-                    labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text"); labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity"); }),
-                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
-                root("DebugManager") },
+            ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
+            ["MainScene"] = new[] { root("GameManager") with { setup = gameManager }, new Root("HUD", new[] { "HUDContoller" }, hud), root("AppInput"),
+                root("EnemyManager"), root("FadeManager"), root("SEManager") with { setup = g => filled(g, "SEManager", "AudioResources", 17) },
+                root("BgmManager"), root("CollisionSystem"), root("DebugManager") },
         };
+
+        // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language
+        // options, and the labels' message ids (Message_Message) on AppText.
+        static void title(GameObject g)
+        {
+            Transform at(string path) => g.transform.Find(path);
+            at("Language").SetParent(at("LanguageObj"));
+            at("ExitConfig").SetParent(at("Config"));
+            replace(g, "ExitNotice", at("MBNotice/ButtonOK").GetComponent<UnityEngine.UI.Button>());
+            replace(g, "NoticeButtonText", label(g, "NoticeButton/Text", 0));
+            at("LanguageObj/Language").GetComponent<UnityEngine.UI.Dropdown>().options =
+                new List<UnityEngine.UI.Dropdown.OptionData> { new("日本語"), new("English") };
+            foreach (var (path, id) in new[] {
+                ("StartButton/Text", 98), ("NewGameButton/Text", 99), ("RankingButton/Text", 100), ("ButtonPrivacyPolicy/Text", 101),
+                ("ConfigButton/Text", 103), ("PrivacyPolicy/Message", 104), ("NameInputText", 105),
+                ("Submit/Text", 106), ("MBSuspend/Message", 110), ("MBNotice/Message", 111), ("MBNotice/ButtonOK/Text", 113),
+                ("Config/ExitConfig/Text", 113), ("CloudSaveButton/Text", 124), ("MBSaveDataBroken", 125) })
+                label(g, path, id);
+            foreach (var box in new[] { "PrivacyPolicy", "NameConfirm", "MBSuspend", "CloudSave", "MessageBox" })
+            {
+                label(g, box + "/ButtonYes/Text", 107);
+                label(g, box + "/ButtonNo/Text", 108);
+            }
+            foreach (var box in new[] { "Ranking", "CloudSave", "MessageBox" }) label(g, box + "/ButtonOK/Text", 109);
+        }
+
+        // A label at `path` whose text is message `id` of Message_Message in the current language (AppText on a Text);
+        // id 0: a plain Text. A missing last segment (a button's "Text") is made here, as the scene held it.
+        static UnityEngine.UI.Text label(GameObject root, string path, int id)
+        {
+            var at = root.transform.Find(path);
+            if (at == null)
+            {
+                int slash = path.LastIndexOf('/');
+                at = new GameObject(path.Substring(slash + 1)).transform;
+                at.SetParent(root.transform.Find(path.Substring(0, slash)));
+            }
+            var go = at.gameObject;
+            var text = go.GetComponent<UnityEngine.UI.Text>() ?? go.AddComponent<UnityEngine.UI.Text>();
+            if (id == 0) return text;
+            if (type("AppText") is not Type t) { report("host: no class AppText"); return text; }
+            go.AddComponent(t);
+            set(go, "AppText", "Category", "Message");
+            set(go, "AppText", "MessageID", id);
+            set(go, "AppText", "CheckUpdate", true);
+            return text;
+        }
+
+        // The root's field `field` refers to `to` (an object elsewhere in the scene) instead of its default child.
+        static void replace(GameObject root, string field, Component to)
+        {
+            var t = type(root.name);
+            var f = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            var owner = root.GetComponent(t);
+            if (f.GetValue(owner) is Component old) UnityEngine.Object.DestroyImmediate(old.gameObject);
+            f.SetValue(owner, to);
+        }
 
         // GUITitle's Config panel holds the config screen (the GUIConfig prefab, Resources/GUIConfig.json), shown with it.
         static void configPanel(GameObject title) =>
@@ -87,6 +135,35 @@ namespace Host
             if (mt == null) { report($"host: no member {typeName}.{member}"); return; }
             if (mt.IsEnum && value is string s) value = Enum.Parse(mt, s);
             if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
+        }
+
+        // MainScene's GameManager (Mode Normal): its prefabs; no TempParent, so a floor's objects live under the stage.
+        static void gameManager(GameObject g) => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
+            "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
+            "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
+
+        // MainScene's HUD (HUDContoller's children are named after its fields) inside a Canvas that also holds the panels
+        // the HUD shows while it hides itself (result, inventory, shop, map, continue); the battle log, coins and bag count.
+        static void hud(GameObject g)
+        {
+            children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
+            into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
+            into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText");
+            g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
+            canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel");
+            into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
+            var log = part(g, "BattleLog", "GUIBattleLog");
+            for (int i = 0; i < 3; i++) part(part(log, "Line" + i), "Text", "Text");
+            labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text");
+            labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity");
+            var canvasRoot = g.transform.parent.gameObject;
+            label(canvasRoot, "MBContinuePanel/MBContinue/ButtonYes/Text", 0);   // HUDContoller writes it (System2 49/50)
+            label(canvasRoot, "MBContinuePanel/MBContinue/ButtonNo/Text", 241);
+            label(canvasRoot, "MBContinuePanel/MBContinue/Message", 240);
+            foreach (var (button, id) in new[] { ("VillageButton", 242), ("ButtonRetry", 243), ("WorldMapButton", 244), ("ButtonRegister", 245), ("ButtonLeaderboard", 246) })
+                label(canvasRoot, "Result/" + button + "/Text", id);
+            onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
+            onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
@@ -158,6 +235,19 @@ namespace Host
 
         // The Text field `member` of the component `typeName` on `go`: a child "Text" holding it.
         static void labelled(GameObject go, string typeName, string member) => set(go, typeName, member, part(go, "Text", "Text").GetComponent<UnityEngine.UI.Text>());
+
+        // A button's On Click () list in the scene: the Button at `path` (fields from the component `typeName` on go,
+        // e.g. "MBContinue.ButtonYes") calls the public method `method` of that component.
+        static void onClick(GameObject go, string typeName, string path, string method)
+        {
+            var c = go.GetComponent(type(typeName));
+            object v = c;
+            foreach (var n in path.Split('.'))
+                v = v?.GetType().GetField(n, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(v);
+            var m = type(typeName).GetMethod(method, Type.EmptyTypes);
+            if (!(v is UnityEngine.UI.Button b) || m == null) { report($"host: no button {typeName}.{path} or method {method}"); return; }
+            b.onClick.AddListener(() => m.Invoke(c, null));
+        }
 
         // The root goes inside a new root `name` (a UI canvas), and its children `names` beside it: panels that stay
         // when the root hides itself (a HUD hidden while its result screen shows).

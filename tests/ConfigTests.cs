@@ -45,7 +45,7 @@ namespace Tests
         public void volumeSlidersReachTheMixerAndAreKeptOverARestart()
         {
             var s = save();
-            config($"select {Panel}/BGMVolume -0.5\nselect {Panel}/SEVolume 0.25\nclick GUITitle/ExitConfig\n", s);
+            config($"select {Panel}/BGMVolume -0.5\nselect {Panel}/SEVolume 0.25\nclick GUITitle/Config/ExitConfig\n", s);
             Assert.Equal(-40f, mixer("BGMVolume"));
             Assert.Equal(2f, mixer("SEVolume"));
 
@@ -61,7 +61,7 @@ namespace Tests
             var s = save();
             var screen = config($"select {Panel}/GuardType 0\nselect {Panel}/GuardArea 0.5\nselect {Panel}/AutoAim 1\n" +
                                 $"click {Panel}/HidePad\nclick {Panel}/LiteMode\nclick {Panel}/CameraShakeOff\nclick {Panel}/AutoAttack\n" +
-                                $"click {Panel}/FPS60\nwait 2\nshow {Panel}\nshow HeavyProcess\nclick GUITitle/ExitConfig\n", s);
+                                $"click {Panel}/FPS60\nwait 2\nshow {Panel}\nshow HeavyProcess\nclick GUITitle/Config/ExitConfig\n", s);
             Assert.Contains("GuardArea =0.5", screen);
             Assert.Contains("\"セミオート\"", screen);
             Assert.Contains("(nothing on the screen)", screen);   // lite mode hides the heavy process
@@ -72,7 +72,7 @@ namespace Tests
             Assert.False(c.isFlag(Configuration.Flag.FPS60));
             Assert.Equal(30, Application.targetFrameRate);
 
-            screen = config($"click {Panel}/ResetToDefault\nwait 2\nshow {Panel}\nshow HeavyProcess\nclick GUITitle/ExitConfig\n", s);
+            screen = config($"click {Panel}/ResetToDefault\nwait 2\nshow {Panel}\nshow HeavyProcess\nclick GUITitle/Config/ExitConfig\n", s);
             Assert.Contains("HeavyProcess", screen);
             Assert.Contains("LiteMode (off)", screen);
             Assert.DoesNotContain("GuardArea =0.5", screen);
@@ -85,7 +85,7 @@ namespace Tests
         public void hiResToggleTurnsOff()
         {
             var s = save();
-            config($"click {Panel}/HiRes\nclick GUITitle/ExitConfig\n", s);
+            config($"click {Panel}/HiRes\nclick GUITitle/Config/ExitConfig\n", s);
             Assert.False(configuration.isFlag(Configuration.Flag.HiRes));
             Assert.Contains("HiRes (off)", config($"show {Panel}\n", s));
         }
@@ -100,7 +100,7 @@ namespace Tests
                         $"click {Panel}/Layout/Button1\nclick {Panel}/Layout/ReverseButton\nclick {Panel}/Layout/SwapButton\n");
             int announced = 0;
             SystemManager.Instance.onPadLayoutChanged += () => announced++;
-            var screen = session.run($"click {Panel}/Layout/ExitButton\nshow {Panel}/Layout\nclick GUITitle/ExitConfig\n");
+            var screen = session.run($"click {Panel}/Layout/ExitButton\nshow {Panel}/Layout\nclick GUITitle/Config/ExitConfig\n");
             Assert.Equal(1, announced);
             Assert.Contains("(nothing on the screen)", screen);
 
@@ -117,7 +117,7 @@ namespace Tests
         public void renameIsKeptInPlayerPrefs()
         {
             var s = save();
-            config($"text {Panel}/Name Jiro\nclick GUITitle/ExitConfig\n", s);
+            config($"text {Panel}/Name Jiro\nclick GUITitle/Config/ExitConfig\n", s);
             Assert.Contains("\"Jiro\"", File.ReadAllText(Path.Combine(s, "PlayerPrefs.json")));
             Assert.Contains("Name [Jiro]", config($"show {Panel}/Name\n", s));
         }

@@ -115,5 +115,79 @@ namespace Tests
             Assert.NotNull(GameManager.player);
             Assert.NotEqual(exit, Object.FindObjectsOfType<Exit>().Single());
         }
+
+        [Fact]
+        public void aSuspendedRunResumesFromTheTitle()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            Singleton<SystemManager>.Instance.scenario.addSenario(Scenario.ScenarioFlag.Tutorial);   // the tutorial was played
+            GameManager.Instance.hasExitKey = true;
+            GameManager.player.warp(Object.FindObjectsOfType<Exit>().Single().transform.position);
+            s.run("wait 160");   // floor 2: the game and Suspend.json saved
+            Assert.Equal(2, GameManager.floor);
+            var floor2 = floorPrint();
+
+            var screen = Harness.run("wait 5\nclick GUITitle/StartButton\nwait 21\nshow GUITitle/MBSuspend\nclick GUITitle/MBSuspend/ButtonYes\nwait 5", save);
+            Assert.Contains("MBSuspend", screen);
+            Assert.Equal("MainScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(2, GameManager.floor);
+            Assert.Equal(floor2.Split('|')[0], floorPrint().Split('|')[0]);   // the same world seed: the same floor
+            Assert.True(GameManager.player.hp > 0);
+        }
+
+        [Fact]
+        public void dyingOffersTheContinueThenTheResultRetriesTheDungeon()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            GameManager.parameter.hp = 1;   // worn down to the last point
+            foreach (var e in Object.FindObjectsOfType<Enemy>()) e.warp(GameManager.player.position + new Vector3(16, 0, 0));
+            for (int i = 0; i < 20 && !GameManager.Instance.isGameOver; i++) s.run("wait 30");
+            var screen = s.run("wait 21\nshow Canvas\nclick Canvas/MBContinuePanel/MBContinue/ButtonYes\nwait 2");
+            Assert.Contains("力尽きた…復活しますか？", screen);
+            Assert.Contains("広告を見て復活", screen);   // unpaid: the rewarded video
+            Assert.Equal(new[] { "PlayerRelive" }, AndroidJavaObject.rewardVideosShown);
+            Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));   // a game over is not resumed
+
+            screen = s.run("click Canvas/MBContinuePanel/MBContinue/ButtonNo\nwait 70\nshow Canvas");
+            Assert.Contains("ゲームオーバー", screen);
+            Assert.Contains("もう一度挑戦", screen);
+            Assert.DoesNotContain("HUD", screen);
+            s.run("click Canvas/Result/ButtonRetry\nwait 5");
+            Assert.Equal(1, GameManager.floor);
+            Assert.Equal(GameManager.player.maxHP, GameManager.player.hp);
+            Assert.False(GameManager.Instance.isGameOver);
+        }
+
+        [Fact]
+        public void treasureBoxesDropCoinsAndItemsAndAFullBagRefusesAWeapon()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var inventory = InventoryManager.inventory;
+            var coins = Singleton<SystemManager>.Instance.userData.coins;
+            var items = inventory.items.Count;
+            var boxes = Object.FindObjectsOfType<TreasureBox>().Where(b => b.gameObject.activeInHierarchy).ToList();
+            var screen = "";
+            foreach (var box in boxes)
+            {
+                box.warp(GameManager.player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 150");
+                screen += s.run("show Canvas/HUD/BattleLog");
+            }
+            Assert.All(boxes, b => Assert.False(b));   // opened, emptied and gone
+            Assert.True(Singleton<SystemManager>.Instance.userData.coins > coins);
+            Assert.True(inventory.items.Count > items);
+            Assert.Contains("コイン", screen);
+            Assert.Contains("Text \"" + inventory.items.Count + "/10", s.run("show Canvas/HUD/Bag"));
+
+            while (!inventory.isFull) inventory.addItem(new WeaponData());
+            var sword = new WeaponData { category = WeaponData.Category.Sword };
+            GameManager.Instance.createDropItem(sword, GameManager.player.position);
+            screen = s.run("wait 60\nshow Canvas/HUD/CommonMessage");
+            Assert.DoesNotContain(sword, inventory.items);
+            Assert.Contains(Object.FindObjectsOfType<DropWeapon>(), d => d.itemData == sword);   // left on the floor
+            Assert.Contains("CommonMessage \"持ち物がいっぱい 剣(★)攻撃力 10", screen);
+        }
     }
 }
