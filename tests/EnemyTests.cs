@@ -17,6 +17,7 @@ namespace Tests
         {
             var s = new Host.Session(Harness.newSave());
             s.run(firstLaunch);
+            AppRandom.freeRandom = new System.Random(seed);   // the enemies' free choices too, so that a run repeats
             var setting = MasterTable.settings[row, 0];
             Singleton<SystemManager>.Instance.setupStage(setting);
             Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
@@ -27,10 +28,14 @@ namespace Tests
             return s;
         }
 
-        // The player walks into the room of `e` (where the floor generator put it), on its row about `distance` from it.
-        static void enterRoomOf(Enemy e, float distance)
+        // The player walks into the room of `e` (where the floor generator put it), on its row about `distance` from it;
+        // the rest of the room is already beaten.
+        static void enterRoomOf(Host.Session s, Enemy e, float distance)
         {
             var room = GameManager.Instance.stagegenerator.getRoom(e.position);
+            foreach (var other in Object.FindObjectsOfType<Enemy>().Where(o => o != e && GameManager.Instance.stagegenerator.getRoom(o.position) == room))
+                Object.Destroy(other.gameObject);
+            s.run("wait 1");
             GameManager.player.warp(room.safeArea.OrderBy(p => System.Math.Abs(p.y - e.position.y) * 10 + System.Math.Abs((p - e.position).magnitude - distance)).First());
         }
 
@@ -59,24 +64,91 @@ namespace Tests
             var s = startDungeon(0);
             var player = GameManager.player;
             var slime = Object.FindObjectsOfType<EnemySlime>().First(e => !e.hasKey);
-            enterRoomOf(slime, 100);
+            enterRoomOf(s, slime, 100);
             int hp = player.hp;
             var seen = runUntil(s, slime, () => player.hp < hp);
-            Assert.True(player.hp < hp, string.Join(",", seen) + " d " + (slime.position - player.position).magnitude + " " + slime.position + " " + player.position);   // its tackle hurt the player
+            Assert.True(player.hp < hp);   // its tackle hurt the player
             var order = new[] { Enemy.State.Run, Enemy.State.AttackWait, Enemy.State.Attack }.Select(x => System.Array.IndexOf(seen, (int)x)).ToArray();
             Assert.True(order[0] >= 0 && order[0] < order[1] && order[1] < order[2], string.Join(",", seen));   // found it, chased, wound up, attacked
 
-            int drops = Object.FindObjectsOfType<DropItem>().Length, kills = GameManager.inventory.killCount;
+            var before = Object.FindObjectsOfType<DropItem>().ToHashSet();
+            int kills = GameManager.inventory.killCount;
             var at = slime.position; int ehp = slime.hp;
             strike(s, slime);
             Assert.True(slime.hp < ehp);
             Assert.NotEqual(at.x, slime.position.x, 0);   // knocked back
-            for (int i = 0; i < 10 && slime != null; i++) strike(s, slime);
-            s.run("wait 30");
+            bool dropped = false;
+            for (int i = 0; i < 10 && slime != null; i++)
+            {
+                GameManager.player.warp(slime.position - new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
+                for (int f = 0; f < 12; f++) { s.run("wait 1"); dropped |= Object.FindObjectsOfType<DropItem>().Any(d => !before.Contains(d)); }
+            }
             Assert.True(slime == null);   // died and went
             Assert.Equal(kills + 1, GameManager.inventory.killCount);
-            Assert.True(Object.FindObjectsOfType<DropItem>().Length > drops);
+            Assert.True(dropped);   // what it dropped (coins, a potion...) lay on the floor
             Assert.Contains("Exp", s.run("show"));   // the battle log: the experience it gave
+        }
+    
+        [Fact]
+        public void theKeyHolderLeavesTheExitKeyWhenItDies()
+        {
+            var s = startDungeon(0);
+            var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
+            Assert.False(GameManager.Instance.hasExitKey);
+            for (int i = 0; i < 10 && holder != null; i++) strike(s, holder);
+            Assert.True(holder == null);
+            Assert.True(GameManager.Instance.hasExitKey);
+            Assert.Contains("出口の鍵を手に入れた", s.run("show"));
+        }
+
+        // Swamp: a ghost keeps its distance and shoots (Bullets[0], a homing shot); the shot, not the ghost, hurts the player.
+        [Fact]
+        public void aGhostsShotFliesToThePlayerAndHurtsIt()
+        {
+            var s = startDungeon(2);
+            var player = GameManager.player;
+            var ghost = Object.FindObjectsOfType<EnemyGhost>().First(e => !e.hasKey);
+            enterRoomOf(s, ghost, 100);
+            int hp = player.hp;
+            app.bullet.Bullet shot = null;
+            runUntil(s, ghost, () => (shot = Object.FindObjectsOfType<app.bullet.BulletHoming>().FirstOrDefault(b => b.owner == ghost)) != null);
+            Assert.NotNull(shot);
+            Assert.Equal(hp, player.hp);
+            runUntil(s, ghost, () => player.hp < hp, 240);
+            Assert.True(player.hp < hp);
+            Assert.True(shot == null);   // spent on the hit
+        }
+
+        // Forest: a spike trap (MapChipResource.Traps, set in the floor's ground) rises every few seconds and hurts whoever
+        // stands on it; the player's blows don't break it.
+        [Fact]
+        public void aSpikeTrapHurtsThePlayerOnItAndCannotBeBroken()
+        {
+            var s = startDungeon(1);
+            var player = GameManager.player;
+            var trap = Object.FindObjectsOfType<TrapSpike>().First();
+            player.warp(trap.position);
+            int hp = player.hp;
+            runUntil(s, trap, () => player.hp < hp, 200);
+            Assert.True(player.hp < hp);
+            strike(s, trap);
+            Assert.True(trap != null && !trap.isDead);
+        }
+
+        // Forest: a barrel (StageProfileResource.AdditionalObjects) struck by the player swells, blows up and hurts the enemies near it.
+        [Fact]
+        public void aBarrelStruckByThePlayerBlowsUpItsNeighbours()
+        {
+            var s = startDungeon(1);
+            var barrel = Object.FindObjectsOfType<app.bullet.BulletTaruBomb>().First();
+            var enemy = Object.FindObjectsOfType<EnemyFrog>().First(e => !e.hasKey);
+            enemy.warp(barrel.position + new Vector3(0, 36, 0));   // out of the player's reach, inside the blast
+            int hp = enemy.hp;
+            GameManager.player.warp(barrel.position - new Vector3(20, 0, 0));
+            s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
+            runUntil(s, enemy, () => barrel == null || enemy == null || enemy.hp < hp, 120);
+            Assert.True(enemy == null || enemy.hp < hp);
         }
     }
 }
