@@ -51,6 +51,14 @@ namespace Tests
             return seen.ToArray();
         }
 
+        static bool carries(Enemy e)
+        {
+            var drops = new System.Collections.Generic.List<DropData>();
+            GameManager.table.generateTreasureEnemy(drops, e.level, e.randomSeed, GameManager.Instance.dropLevel, e.Resource.UniqueDrop, false,
+                InventoryManager.inventory.orbDropRate);
+            return drops.Count > 0;
+        }
+
         // The player strikes (D) from the left of `e`.
         static void strike(Host.Session s, Enemy e)
         {
@@ -63,7 +71,8 @@ namespace Tests
         {
             var s = startDungeon(0);
             var player = GameManager.player;
-            var slime = Object.FindObjectsOfType<EnemySlime>().First(e => !e.hasKey);
+            // A slime that carries something (the item seed changes every new game, so the test asks the table what each carries).
+            var slime = Object.FindObjectsOfType<EnemySlime>().First(e => !e.hasKey && carries(e));
             enterRoomOf(s, slime, 100);
             int hp = player.hp;
             var seen = runUntil(s, slime, () => player.hp < hp);
@@ -86,7 +95,7 @@ namespace Tests
             }
             Assert.True(slime == null);   // died and went
             Assert.Equal(kills + 1, GameManager.inventory.killCount);
-            Assert.True(dropped);   // what it dropped (coins, a potion...) lay on the floor
+            Assert.True(dropped);   // what it carried (coins, a potion...) lay on the floor
             Assert.Contains("Exp", s.run("show"));   // the battle log: the experience it gave
         }
     
