@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         // One root object of a scene: its name, its components (class names), values the scene sets before Awake.
         public record Root(string name, string[] types, Action<GameObject> setup = null);
@@ -22,7 +22,19 @@ namespace Host
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
             ["MainScene"] = new[] { root("GameManager") with { setup = gameManager }, new Root("HUD", new[] { "HUDContoller" }, hud), root("AppInput"),
                 root("EnemyManager"), root("FadeManager"), root("SEManager") with { setup = g => filled(g, "SEManager", "AudioResources", 17) },
-                root("BgmManager"), root("CollisionSystem"), root("DebugManager") },
+                root("BgmManager"), root("CollisionSystem"), root("DebugManager"), root("TouchEventHandler") },
+            ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
+            ["Tutorial"] = new[] {
+                new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Tutorial"); Story.camera(g);
+                    prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
+                        "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
+                new Root("HUD", new[] { "HUDContoller" }, g => { table["MainScene"].First(r => r.name == "HUD").setup(g); Story.inventory(g); }),
+                new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, g => { prefabs(g, "GUITutorial", "Slime=Enemies/EnemySlime"); Story.tutorial(g); }),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
+                root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
+            ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
+            ["Base"] = baseScene(),
+            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, enemyLibrary), root("AppInput") },
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language
@@ -138,9 +150,14 @@ namespace Host
         }
 
         // MainScene's GameManager (Mode Normal): its prefabs; no TempParent, so a floor's objects live under the stage.
-        static void gameManager(GameObject g) => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
-            "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
-            "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
+        // The camera's screen filter has its materials (Filter.Materials[StageProfile.FilterIndex]).
+        static void gameManager(GameObject g)
+        {
+            prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
+                "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow", "Warning", "Arrow",
+                "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
+            filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
+        }
 
         // MainScene's HUD (HUDContoller's children are named after its fields) inside a Canvas that also holds the panels
         // the HUD shows while it hides itself (result, inventory, shop, map, continue); the battle log, coins and bag count.
@@ -157,6 +174,8 @@ namespace Host
             labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text");
             labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity");
             var canvasRoot = g.transform.parent.gameObject;
+            var map = canvasRoot.transform.Find("Map").gameObject;   // room images per RoomType, connectors, icons per IconData.Type
+            filled(map, "GUIMap", "MapImages", 4); filled(map, "GUIMap", "MapConnectors", 2); filled(map, "GUIMap", "MapIcons", 12);
             label(canvasRoot, "MBContinuePanel/MBContinue/ButtonYes/Text", 0);   // HUDContoller writes it (System2 49/50)
             label(canvasRoot, "MBContinuePanel/MBContinue/ButtonNo/Text", 241);
             label(canvasRoot, "MBContinuePanel/MBContinue/Message", 240);
@@ -164,6 +183,7 @@ namespace Host
                 label(canvasRoot, "Result/" + button + "/Text", id);
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
+            onClick(g, "HUDContoller", "Inventory.ExitButton", "onInventoryExit");
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,

@@ -10,23 +10,17 @@ namespace Tests
 {
     public class DungeonTests
     {
-        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
-            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
-
-        // From the program's start to floor 1 of the first dungeon (Cave, Normal = stage settings row 0). Until the village
-        // (Base) is in, the test makes the stage select's call (GUIStageSelectElement.onGameStarted) and the village
-        // GameManager's resetPlayerParameter (Mode Base does it when the village starts) itself.
-        static Host.Session startCave(string save, int seed = 0)
+        // From the program's start to floor 1 of the first dungeon (Cave, Normal): the first launch, the title's Submit to the
+        // village, the stage select (Stage0, its first element). A seed given replaces the world seed that the stage
+        // select's startGame drew, before MainScene is built.
+        static Host.Session startCave(string save, int seed = 0, System.Action<SystemManager> progress = null)
         {
+            save = Village.newPlayer(progress, save);
             var s = new Host.Session(save);
-            s.run(firstLaunch);
-            var setting = MasterTable.settings[0, 0];
-            Singleton<SystemManager>.Instance.setupStage(setting);
-            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)");
             if (seed != 0) Singleton<SystemManager>.Instance.gameSeed = seed;
-            s.run("wait 3");
-            GameManager.Instance.resetPlayerParameter();
-            s.run("wait 2");
+            s.run("wait 5");
             return s;
         }
 
@@ -78,9 +72,9 @@ namespace Tests
         }
 
         [Fact]
-        public void thePlayerMovesWallsStopItAndAnAttackHurtsAnEnemy()
+        public void thePlayerMovesWallsStopItAndAnAttackLocksOnAndHurtsAnEnemy()
         {
-            var s = startCave(Harness.newSave(), 12345);
+            var s = startCave(Harness.newSave(), 777);
             var player = GameManager.player;
             var start = player.transform.position;
             s.run("key RightArrow down\nwait 10\nkey RightArrow up\nwait 1");
@@ -92,9 +86,11 @@ namespace Tests
             Assert.False(GameManager.Instance.stagegenerator.isWall(player.position));
 
             var enemy = Object.FindObjectsOfType<Enemy>().First();
-            enemy.warp(player.position + new Vector3(20, 0, 0));
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
+            enemy.warp(player.position + new Vector3(0, -24, 0));   // below
             var hp = enemy.hp;
-            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 10");
+            s.run("key D down\nwait 1\nkey D up\nwait 10");
+            Assert.Equal(-Mathf.PI / 2, player.moveDirection, 2);   // auto aim (on by default) turned the swing to it
             Assert.True(enemy.hp < hp);
         }
 
@@ -188,6 +184,140 @@ namespace Tests
             Assert.DoesNotContain(sword, inventory.items);
             Assert.Contains(Object.FindObjectsOfType<DropWeapon>(), d => d.itemData == sword);   // left on the floor
             Assert.Contains("CommonMessage \"持ち物がいっぱい 剣(★)攻撃力 10", screen);
+        }
+
+        [Fact]
+        public void thePlayerUsesTheStickGuardsDrinksAPotionAndKillsTheKeyHolderForExpAndTheKey()
+        {
+            var s = startCave(Harness.newSave(), 777);
+            var player = GameManager.player;
+            var start = player.position;
+            s.run("mouse 100 100\nstick 1 1\nwait 8");   // the on-screen stick held up-right (the wall above lets it slide right)
+            Assert.Equal(Mathf.PI / 4, player.moveDirection, 3);
+            Assert.True(player.position.x > start.x + 8);
+            s.run("stick 0 0\nmouse up\nwait 1");
+
+            s.run("key LeftShift down\nwait 3");
+            Assert.True(player.isState(Player.State.Guard));
+            s.run("key LeftShift up\nwait 3");
+
+            GameManager.parameter.hp = 3;   // hurt
+            var screen = s.run("key E down\nwait 1\nkey E up\nwait 30\nshow Canvas/HUD");
+            Assert.True(player.hp > 3);
+            Assert.Contains("Portion \"0/1\"", screen);
+
+            var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
+            var exp = Singleton<SystemManager>.Instance.exp;
+            for (int i = 0; i < 30 && holder; i++)
+            {
+                holder.warp(player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 25");
+            }
+            screen = s.run("wait 30\nshow Canvas/HUD");
+            Assert.False(holder);
+            Assert.True(Singleton<SystemManager>.Instance.exp > exp);
+            Assert.True(GameManager.Instance.hasExitKey);
+            Assert.Contains("  ExitKey\n", screen);
+            Assert.Contains("Exp\"", screen);   // the battle log
+        }
+
+        [Fact]
+        public void enoughExpRaisesTheLevelAndTheMaxHp()
+        {
+            var s = startCave(Harness.newSave());
+            var player = GameManager.player;
+            var maxHP = player.maxHP;
+            player.addExp(GameManager.table.getExp(1));
+            var screen = s.run("wait 2\nshow Canvas/HUD/FloorInformation");
+            Assert.Equal(2, Singleton<SystemManager>.Instance.level);
+            Assert.True(player.maxHP > maxHP);
+            Assert.Contains("\"Lv.2 1F\"", screen);
+        }
+
+        [Fact]
+        public void theHudShowsTheStatusTheMapOpensAndPauseOpensTheInventory()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var screen = s.run("show Canvas/HUD");
+            foreach (var t in new[] { "FloorInformation \"Lv.1 1F\"", "HP \"15/15\"", "Portion \"1/1\"", "Text \"300\"", "Text \"3/10\"", "MP0" })
+                Assert.Contains(t, screen);
+            Assert.DoesNotContain("ExitKey", screen);   // no key yet
+
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  Map\n", screen);
+            Assert.Contains("RoomPrefab(Clone)", screen);
+            Assert.Contains("PlayerIcon", screen);
+            Assert.DoesNotContain("  HUD\n", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  HUD\n", screen);
+            Assert.False(GameManager.Instance.isPaused);
+
+            screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nshow Canvas/Inventory");
+            Assert.Contains("ItemData(Clone)", screen);   // the bag's items
+            Assert.Contains("WepTextA \"10\"", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            s.run("click Canvas/Inventory/ExitButton\nwait 3");
+            Assert.False(GameManager.Instance.isPaused);
+        }
+
+        [Fact]
+        public void theLastFloorsExitClearsTheDungeonAndTheResultGoesBackToTheVillage()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            for (int floor = 1; floor <= 5; floor++)   // Cave Normal: 5 floors, then NextArea End
+            {
+                GameManager.Instance.hasExitKey = true;   // each floor's key holder beaten
+                GameManager.player.warp(Object.FindObjectsOfType<Exit>().Single().transform.position);
+                s.run("wait 160");
+            }
+            var screen = s.run("wait 70\nshow Canvas");
+            Assert.True(GameManager.Instance.isCleared);
+            Assert.Contains("Title \"ダンジョン踏破！\"", screen);
+            Assert.Contains("村へ戻る", screen);
+            Assert.True(Singleton<SystemManager>.Instance.scenario.isProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 1));   // the cave's boss opens
+            Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));
+            s.run("click Canvas/Result/VillageButton\nwait 5");
+            Assert.Equal("Base", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void aLearntArtCostsMp()
+        {
+            var s = startCave(Harness.newSave(), 12345, sm =>
+            {
+                sm.userData.setSkill(System.Array.FindIndex(MasterTable.skillList, k => k.type == MasterTable.SkillType.SwordArts));
+                sm.applySkill();
+            });
+            var player = GameManager.player;
+            Assert.Equal(WeaponData.Category.Sword, InventoryManager.inventory.weapons[0].category);
+            var mp = player.mp;
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.Equal(mp - Player.MPBlock, player.mp);
+            Assert.True(player.getCurrentStateID() >= (int)Player.State.ArtsStart);
+            s.run("wait 90");
+            player.mp = 10;   // less than an art's block
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.True(player.getCurrentStateID() < (int)Player.State.ArtsStart);
+            Assert.True(player.mp >= 10);
+        }
+
+        [Fact]
+        public void aFountainRefillsThePotionHeldToUse()
+        {
+            var s = startCave(Harness.newSave(), 1);   // world seed 1: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
+            var player = GameManager.player;
+            GameManager.parameter.hp = 3;
+            s.run("key E down\nwait 1\nkey E up\nwait 5");   // the potion drunk
+            Assert.Equal(0, player.portionNum);
+            var fountain = Object.FindObjectsOfType<Fountain>().First();
+            player.warp(fountain.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 30\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しで泉の水を汲む", screen);
+            screen = s.run("wait 80\nshow Canvas/HUD");
+            Assert.Equal(1, player.portionNum);
+            Assert.Contains("Portion \"1/1\"", screen);
         }
     }
 }
