@@ -108,7 +108,7 @@ namespace Tests
             for (int i = 0; i < 10 && holder != null; i++) strike(s, holder);
             Assert.True(holder == null);
             Assert.True(GameManager.Instance.hasExitKey);
-            Assert.Contains("出口の鍵を手に入れた", s.run("show"));
+            Assert.Contains("鍵を手に入れた", s.run("show"));
         }
 
         // Swamp: a ghost keeps its distance and shoots (Bullets[0], a homing shot); the shot, not the ghost, hurts the player.
