@@ -8,23 +8,20 @@ namespace Tests
 {
     public class EnemyTests
     {
-        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
-            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
-
-        // From the program's start to floor 1 of dungeon `row` (MasterTable.settings, Normal). As in DungeonTests, the test
-        // makes the village's stage select call and the village GameManager's resetPlayerParameter itself until Base is in.
+        // From the program's start to floor 1 of dungeon `row` (MasterTable.settings, its Normal): a new player with that
+        // dungeon opened, the village, its stage select (Stage<row>, the first element). The seed replaces the world seed
+        // that the stage select drew, and seeds the enemies' free choices, before MainScene is built.
         static Host.Session startDungeon(int row, int seed = 12345)
         {
-            var s = new Host.Session(Harness.newSave());
-            s.run(firstLaunch);
-            AppRandom.freeRandom = new System.Random(seed);   // the enemies' free choices too, so that a run repeats
-            var setting = MasterTable.settings[row, 0];
-            Singleton<SystemManager>.Instance.setupStage(setting);
-            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            var flag = MasterTable.settings[row, 0].activeSenario;
+            var save = Village.newPlayer(row == 0 ? null : sm => sm.scenario.addSenario(flag));
+            var s = new Host.Session(save);
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click BaseManager/StageSelect/Stage{row}\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)");
             Singleton<SystemManager>.Instance.gameSeed = seed;
-            s.run("wait 3");
-            GameManager.Instance.resetPlayerParameter();
-            s.run("wait 2");
+            AppRandom.freeRandom = new System.Random(seed);
+            s.run("wait 5");
+            Assert.Equal(MasterTable.settings[row, 0].stageName, Singleton<SystemManager>.Instance.setting.stageName);
             return s;
         }
 
