@@ -34,6 +34,8 @@ namespace Host
                 root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
             ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
             ["Base"] = Village.scene(),
+            ["Farm"] = Farm.scene(),
+            ["Arena"] = Arena.scene(),
             ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, Village.enemyLibrary), root("AppInput") },
         };
 
@@ -184,6 +186,13 @@ namespace Host
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
             onClick(g, "HUDContoller", "Inventory.ExitButton", "onInventoryExit");
+            var shop = canvasRoot.transform.Find("Shop").gameObject;   // the dungeon shop: the village shop's layout
+            var item = shop.transform.Find("Item").gameObject;
+            item.SetActive(false);
+            (item.GetComponent<UnityEngine.UI.Button>() ?? item.AddComponent<UnityEngine.UI.Button>()).onClick.AddPersistentListener(item.GetComponent(type("GuiItem")), "onClicked");
+            into(shop, "StoreWindow", "Store"); into(shop, "InventoryWindow", "Player", "SellAllButton");
+            into(shop, "BuyWindow", "BuyText", "BuyMessage"); into(shop, "SellWindow", "SellText"); into(shop, "SellAllWindow", "SellAllText");
+            onClick(g, "HUDContoller", "Shop.ExitButton", "onShopExit");
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,

@@ -1,3 +1,6 @@
+// A dungeon run (MainScene) from the program's start: title -> village -> stage select -> Cave. One test a job (floor,
+// player, interactables, boxes and drops, HUD/map/inventory, next floor, dying/continue/result, clear, resume), and the
+// rules they rest on (same seed -> same floor, level up, MP for arts). Seeds are chosen for what a floor holds.
 using System.IO;
 using System.Linq;
 using app;
@@ -318,6 +321,34 @@ namespace Tests
             screen = s.run("wait 80\nshow Canvas/HUD");
             Assert.Equal(1, player.portionNum);
             Assert.Contains("Portion \"1/1\"", screen);
+        }
+
+        [Fact]
+        public void aTreasureShrineTakesItsPriceInCoins()
+        {
+            var s = startCave(Harness.newSave(), 11, sm => sm.userData.setCoin(1000));   // world seed 11: a shrine on floor 1
+            var shrine = Object.FindObjectsOfType<Treasure>().First();
+            var price = 500 + GameManager.Instance.baseLevel * 200;
+            GameManager.player.warp(shrine.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 20\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しでコインを捧げる", screen);
+            s.run("wait 130");
+            Assert.Contains(1000 - Singleton<SystemManager>.Instance.userData.coins, new[] { price, price / 2, price * 3 / 2 });   // by the item's rarity
+            Assert.False(shrine.isActive && !shrine.isDisposed);
+        }
+
+        [Fact]
+        public void theDungeonShopOpensHeldToUseAndItsExitResumes()
+        {
+            var s = startCave(Harness.newSave(), 26);   // world seed 26: a shop on floor 1
+            var shop = Object.FindObjectsOfType<Shop>().First();
+            GameManager.player.warp(shop.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 100\nshow Canvas/Shop/StoreWindow");
+            Assert.True(GameManager.Instance.isPaused);
+            Assert.Contains("Item(Clone)", screen);
+            screen = s.run("click Canvas/Shop/ExitButton\nwait 2\nshow Canvas");
+            Assert.False(GameManager.Instance.isPaused);
+            Assert.Contains("  HUD\n", screen);
         }
     }
 }
