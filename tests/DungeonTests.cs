@@ -136,20 +136,28 @@ namespace Tests
         }
 
         [Fact]
-        public void dyingOffersTheContinueThenTheResultRetriesTheDungeon()
+        public void dyingContinuesOnceThroughTheVideoThenTheResultRetriesTheDungeon()
         {
             var save = Harness.newSave();
             var s = startCave(save, 12345);
-            GameManager.parameter.hp = 1;   // worn down to the last point
-            foreach (var e in Object.FindObjectsOfType<Enemy>()) e.warp(GameManager.player.position + new Vector3(16, 0, 0));
-            for (int i = 0; i < 20 && !GameManager.Instance.isGameOver; i++) s.run("wait 30");
-            var screen = s.run("wait 21\nshow Canvas\nclick Canvas/MBContinuePanel/MBContinue/ButtonYes\nwait 2");
+            void die()
+            {
+                GameManager.parameter.hp = 1;   // worn down to the last point
+                foreach (var e in Object.FindObjectsOfType<Enemy>()) e.warp(GameManager.player.position + new Vector3(16, 0, 0));
+                for (int i = 0; i < 20 && !GameManager.Instance.isGameOver; i++) s.run("wait 30");
+            }
+            die();
+            var screen = s.run("wait 21\nshow Canvas");
             Assert.Contains("力尽きた…復活しますか？", screen);
             Assert.Contains("広告を見て復活", screen);   // unpaid: the rewarded video
-            Assert.Equal(new[] { "PlayerRelive" }, AndroidJavaObject.rewardVideosShown);
             Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));   // a game over is not resumed
+            s.run("click Canvas/MBContinuePanel/MBContinue/ButtonYes\nwait 2");
+            Assert.Equal(new[] { "PlayerRelive" }, AndroidJavaObject.rewardVideosShown);
+            Assert.False(GameManager.Instance.isGameOver);                   // the video's end revived the player
+            Assert.True(GameManager.player.hp > 0);
 
-            screen = s.run("click Canvas/MBContinuePanel/MBContinue/ButtonNo\nwait 70\nshow Canvas");
+            die();                                                           // the second time: no continue
+            screen = s.run("wait 70\nshow Canvas");
             Assert.Contains("ゲームオーバー", screen);
             Assert.Contains("もう一度挑戦", screen);
             Assert.DoesNotContain("HUD", screen);
