@@ -68,8 +68,8 @@ namespace Host
             gate.name = "Gate";
             gate.SetActive(false);
             set(g, "BossArea", "Gate", gate);
-            prefab(g, "BossArea", "RIP", "RIP");
-            hide(g, "Message", "BOSSVideoMessage");
+            prefabs(g, "BossArea", "RIP");
+            foreach (var box in new[] { "Message", "BOSSVideoMessage" }) g.transform.Find(box).gameObject.SetActive(false);
             foreach (var (path, id) in new[] { ("Message/Message", 299), ("Message/ButtonOK/Text", 109), ("BOSSVideoMessage/Message", 300),
                 ("BOSSVideoMessage/ButtonYes/Text", 107), ("BOSSVideoMessage/ButtonNo/Text", 108) })
                 label(g, path, id);

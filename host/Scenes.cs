@@ -20,14 +20,23 @@ namespace Host
             ["Title"] = new[] { root("GUITitle") with { setup = g => { title(g); configPanel(g); } }, root("AppInput"), root("HeavyProcess") },
             ["Loading"] = new[] { root("LoadingManager") },
             ["FatalError"] = new[] { new Root("FatalErrorHandler", new[] { "FatalErrorHandler" }, g => label(g, "MessageBox/ButtonOK/Text", 109)) },
-            ["MainScene"] = new[] {
-                new Root("GameManager", new[] { "GameManager" }, g => prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
-                    "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect", "Shadow", "Warning", "Arrow",
-                    "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=")),
-                new Root("HUDContoller", new[] { "HUDContoller" }, g => children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5)),
-                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)), root("BgmManager"), root("CollisionSystem"),
-                root("DebugManager") },
-            ["Base"] = baseScene(),
+            ["MainScene"] = new[] { root("GameManager") with { setup = gameManager }, new Root("HUD", new[] { "HUDContoller" }, hud), root("AppInput"),
+                root("EnemyManager"), root("FadeManager"), root("SEManager") with { setup = g => filled(g, "SEManager", "AudioResources", 17) },
+                root("BgmManager"), root("CollisionSystem"), root("DebugManager"), root("TouchEventHandler") },
+            ["Opening"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.opening), root("AppInput") },
+            ["Tutorial"] = new[] {
+                new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Tutorial"); Story.camera(g);
+                    prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
+                        "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
+                new Root("HUD", new[] { "HUDContoller" }, g => { table["MainScene"].First(r => r.name == "HUD").setup(g); Story.inventory(g); }),
+                new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, g => { prefabs(g, "GUITutorial", "Slime=Enemies/EnemySlime"); Story.tutorial(g); }),
+                root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
+                root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
+            ["Ending"] = new[] { new Root("GUIOpening", new[] { "GUIOpening" }, Story.ending), root("AppInput") },
+            ["Base"] = Village.scene(),
+            ["Farm"] = Farm.scene(),
+            ["Arena"] = Arena.scene(),
+            ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, Village.enemyLibrary), root("AppInput") },
             ["CaveBoss"] = bossScene("EnemyAttackerKing", "CaveBoss", "MainScenario01_Forest"),
             ["ForestBoss"] = bossScene("EnemyForestBoss", "ForestBoss", "MainScenario02_Swamp"),
             ["SwampBoss"] = bossScene("EnemyGhostKing", "MarbleBoss", "MainScenario03_Ruin"),
@@ -149,6 +158,54 @@ namespace Host
             if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
         }
 
+        // MainScene's GameManager (Mode Normal): its prefabs; no TempParent, so a floor's objects live under the stage.
+        // The camera's screen filter has its materials (Filter.Materials[StageProfile.FilterIndex]).
+        static void gameManager(GameObject g)
+        {
+            prefabs(g, "GameManager", "StagePrefab=Stages/Stage", "PlayerPrefab=Player",
+                "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "EliteStar=Elite/Star", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow", "Warning", "Arrow",
+                "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon", "TempParent=");
+            filled(g.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", 1);
+        }
+
+        // MainScene's HUD (HUDContoller's children are named after its fields) inside a Canvas that also holds the panels
+        // the HUD shows while it hides itself (result, inventory, shop, map, continue); the battle log, coins and bag count.
+        static void hud(GameObject g)
+        {
+            children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
+            into(g, "ItemTextFrame", "ItemText"); into(g, "BulletTimeGaugeFrame", "BulletTimeGauge"); into(g, "MBReviewFrame", "MBReview");
+            into(g, "BossLifeBar", "BossLifeBarUpper", "BossLifeBarUnder", "BossLifeBarText");
+            g.transform.Find("MBReviewFrame").gameObject.SetActive(false);
+            UnityEngine.Object.DestroyImmediate(g.transform.Find("Shop").gameObject);   // built afresh: its windows lie deeper than defaults reach
+            var shopPanel = Engine.buildRoot("Shop", new[] { type("GUIShop") }, x => x.transform.SetParent(g.transform, false));
+            shopPanel.SetActive(false);
+            set(g, "HUDContoller", "Shop", shopPanel.GetComponent(type("GUIShop")));
+            canvas(g, "Canvas", "Result", "Inventory", "Shop", "Map", "MBContinuePanel");
+            into(g, "../MBContinuePanel", "MBContinue", "MBContinueFail");
+            var log = part(g, "BattleLog", "GUIBattleLog");
+            for (int i = 0; i < 3; i++) part(part(log, "Line" + i), "Text", "Text");
+            labelled(part(g, "Coins", "GUIPlayerCoin"), "GUIPlayerCoin", "Text");
+            labelled(part(g, "Bag", "GUIInventoryCapacity"), "GUIInventoryCapacity", "Capacity");
+            var canvasRoot = g.transform.parent.gameObject;
+            var map = canvasRoot.transform.Find("Map").gameObject;   // room images per RoomType, connectors, icons per IconData.Type
+            filled(map, "GUIMap", "MapImages", 4); filled(map, "GUIMap", "MapConnectors", 2); filled(map, "GUIMap", "MapIcons", 12);
+            label(canvasRoot, "MBContinuePanel/MBContinue/ButtonYes/Text", 0);   // HUDContoller writes it (System2 49/50)
+            label(canvasRoot, "MBContinuePanel/MBContinue/ButtonNo/Text", 241);
+            label(canvasRoot, "MBContinuePanel/MBContinue/Message", 240);
+            foreach (var (button, id) in new[] { ("VillageButton", 242), ("ButtonRetry", 243), ("WorldMapButton", 244), ("ButtonRegister", 245), ("ButtonLeaderboard", 246) })
+                label(canvasRoot, "Result/" + button + "/Text", id);
+            onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
+            onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
+            onClick(g, "HUDContoller", "Inventory.ExitButton", "onInventoryExit");
+            var shop = canvasRoot.transform.Find("Shop").gameObject;   // the dungeon shop: the village shop's layout
+            var item = shop.transform.Find("Item").gameObject;
+            item.SetActive(false);
+            (item.GetComponent<UnityEngine.UI.Button>() ?? item.AddComponent<UnityEngine.UI.Button>()).onClick.AddPersistentListener(item.GetComponent(type("GuiItem")), "onClicked");
+            into(shop, "StoreWindow", "Store"); into(shop, "InventoryWindow", "Player", "SellAllButton");
+            into(shop, "BuyWindow", "BuyText", "BuyMessage"); into(shop, "SellWindow", "SellText"); into(shop, "SellAllWindow", "SellAllText");
+            onClick(g, "HUDContoller", "Shop.ExitButton", "onShopExit");
+        }
+
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,
         // "Field=Path" = Resources/Path (a data file, or the template of the class the last segment names), "Field=" = none.
         static void prefabs(GameObject go, string typeName, params string[] members)
@@ -188,6 +245,62 @@ namespace Host
             var a = Array.CreateInstance(f.FieldType.GetElementType(), n);
             for (int i = 0; i < n; i++) a.SetValue(Activator.CreateInstance(f.FieldType.GetElementType()), i);
             f.SetValue(go.GetComponent(type(typeName)), a);
+        }
+
+        // Children of `go` that the scene keeps inside another object: `parent` (a child of go, made when missing; a
+        // path such as "../Panel" climbs first). Code shows/hides such groups through `X.transform.parent` or the parent.
+        static void into(GameObject go, string parent, params string[] names)
+        {
+            var t = go.transform;
+            var path = parent;
+            while (path.StartsWith("../")) { t = t.parent; path = path.Substring(3); }
+            var p = t.Find(path);
+            if (p == null) { p = new GameObject(path).transform; p.SetParent(t, false); }
+            foreach (var n in names)
+            {
+                var c = go.transform.Find(n);
+                if (c == null) { report($"host: {go.name} has no child {n}"); continue; }
+                c.SetParent(p, false);
+            }
+        }
+
+        // A new child `name` of `go` holding the components `types` (classes of the game or UnityEngine.UI).
+        static GameObject part(GameObject go, string name, params string[] types)
+        {
+            var c = new GameObject(name);
+            c.transform.SetParent(go.transform, false);
+            foreach (var t in types) c.AddComponent(type(t) ?? typeof(UnityEngine.UI.Text).Assembly.GetType("UnityEngine.UI." + t));
+            return c;
+        }
+
+        // The Text field `member` of the component `typeName` on `go`: a child "Text" holding it.
+        static void labelled(GameObject go, string typeName, string member) => set(go, typeName, member, part(go, "Text", "Text").GetComponent<UnityEngine.UI.Text>());
+
+        // A button's On Click () list in the scene: the Button at `path` (fields from the component `typeName` on go,
+        // e.g. "MBContinue.ButtonYes") calls the public method `method` of that component.
+        static void onClick(GameObject go, string typeName, string path, string method)
+        {
+            var c = go.GetComponent(type(typeName));
+            object v = c;
+            foreach (var n in path.Split('.'))
+                v = v?.GetType().GetField(n, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(v);
+            var m = type(typeName).GetMethod(method, Type.EmptyTypes);
+            if (!(v is UnityEngine.UI.Button b) || m == null) { report($"host: no button {typeName}.{path} or method {method}"); return; }
+            b.onClick.AddListener(() => m.Invoke(c, null));
+        }
+
+        // The root goes inside a new root `name` (a UI canvas), and its children `names` beside it: panels that stay
+        // when the root hides itself (a HUD hidden while its result screen shows).
+        static void canvas(GameObject go, string name, params string[] names)
+        {
+            var root = new GameObject(name);
+            go.transform.SetParent(root.transform, false);
+            foreach (var n in names)
+            {
+                var c = go.transform.Find(n);
+                if (c == null) { report($"host: {go.name} has no child {n}"); continue; }
+                c.SetParent(root.transform, false);
+            }
         }
 
         // Engine.sceneLoader: builds the roots of scene `name`.

@@ -18,7 +18,7 @@ namespace Tests
             save = Village.newPlayer(sm => { sm.scenario.addSenario(flag); sm.scenario.setProgress(flag, 2); sm.userData.level = 10 + 5 * stage; });
             var session = new Host.Session(save);
             screen = session.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click BaseManager/StageSelect/Stage{stage}\nwait 1\n" +
-                "show BaseManager/StageSelect/Window/Content/Element(Clone)#1\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#1\nwait 3\n");
+                "show BaseManager/StageSelect/Window/Content/Element(Clone)#2\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#2\nwait 3\n");
             return session;
         }
 
@@ -71,7 +71,7 @@ namespace Tests
             // Through the gate: the result.
             player.warp(UnityEngine.GameObject.Find("BossArea").transform.Find("Gate").position);
             screen = session.run("wait 160\nshow GUIResult\n");
-            Assert.Contains("Title \"クリア！\"", screen);
+            Assert.Contains("Title \"ダンジョン踏破！\"", screen);
 
             // A next launch reads the win back: the forest is open, the achievement and the coins are kept.
             Harness.run("wait 5\n", save);

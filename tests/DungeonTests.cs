@@ -1,3 +1,6 @@
+// A dungeon run (MainScene) from the program's start: title -> village -> stage select -> Cave. One test a job (floor,
+// player, interactables, boxes and drops, HUD/map/inventory, next floor, dying/continue/result, clear, resume), and the
+// rules they rest on (same seed -> same floor, level up, MP for arts). Seeds are chosen for what a floor holds.
 using System.IO;
 using System.Linq;
 using app;
@@ -10,23 +13,17 @@ namespace Tests
 {
     public class DungeonTests
     {
-        const string firstLaunch = "wait 5\nclick GUITitle/NewGameButton\nwait 21\nclick GUITitle/PrivacyPolicy/ButtonYes\nwait 5\n" +
-            "text GUITitle/Registration Tarou\nclick GUITitle/Submit\nwait 21\nclick GUITitle/NameConfirm/ButtonYes\nwait 30\n";
-
-        // From the program's start to floor 1 of the first dungeon (Cave, Normal = stage settings row 0). Until the village
-        // (Base) is in, the test makes the stage select's call (GUIStageSelectElement.onGameStarted) and the village
-        // GameManager's resetPlayerParameter (Mode Base does it when the village starts) itself.
-        static Host.Session startCave(string save, int seed = 0)
+        // From the program's start to floor 1 of the first dungeon (Cave, Normal): the first launch, the title's Submit to the
+        // village, the stage select (Stage0, its first element). A seed given replaces the world seed that the stage
+        // select's startGame drew, before MainScene is built.
+        static Host.Session startCave(string save, int seed = 0, System.Action<SystemManager> progress = null)
         {
+            save = Village.newPlayer(progress, save);
             var s = new Host.Session(save);
-            s.run(firstLaunch);
-            var setting = MasterTable.settings[0, 0];
-            Singleton<SystemManager>.Instance.setupStage(setting);
-            Singleton<SystemManager>.Instance.startGame(setting.bossLevel);
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)");
             if (seed != 0) Singleton<SystemManager>.Instance.gameSeed = seed;
-            s.run("wait 3");
-            GameManager.Instance.resetPlayerParameter();
-            s.run("wait 2");
+            s.run("wait 5");
             return s;
         }
 
@@ -78,9 +75,9 @@ namespace Tests
         }
 
         [Fact]
-        public void thePlayerMovesWallsStopItAndAnAttackHurtsAnEnemy()
+        public void thePlayerMovesWallsStopItAndAnAttackLocksOnAndHurtsAnEnemy()
         {
-            var s = startCave(Harness.newSave(), 12345);
+            var s = startCave(Harness.newSave(), 777);
             var player = GameManager.player;
             var start = player.transform.position;
             s.run("key RightArrow down\nwait 10\nkey RightArrow up\nwait 1");
@@ -92,9 +89,11 @@ namespace Tests
             Assert.False(GameManager.Instance.stagegenerator.isWall(player.position));
 
             var enemy = Object.FindObjectsOfType<Enemy>().First();
-            enemy.warp(player.position + new Vector3(20, 0, 0));
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
+            enemy.warp(player.position + new Vector3(0, -24, 0));   // below
             var hp = enemy.hp;
-            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 10");
+            s.run("key D down\nwait 1\nkey D up\nwait 10");
+            Assert.Equal(-Mathf.PI / 2, player.moveDirection, 2);   // auto aim (on by default) turned the swing to it
             Assert.True(enemy.hp < hp);
         }
 
@@ -114,6 +113,254 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(save, "Suspend.json")));
             Assert.NotNull(GameManager.player);
             Assert.NotEqual(exit, Object.FindObjectsOfType<Exit>().Single());
+        }
+
+        [Fact]
+        public void aSuspendedRunResumesFromTheTitle()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            Singleton<SystemManager>.Instance.scenario.addSenario(Scenario.ScenarioFlag.Tutorial);   // the tutorial was played
+            GameManager.Instance.hasExitKey = true;
+            GameManager.player.warp(Object.FindObjectsOfType<Exit>().Single().transform.position);
+            s.run("wait 160");   // floor 2: the game and Suspend.json saved
+            Assert.Equal(2, GameManager.floor);
+            var floor2 = floorPrint();
+
+            var screen = Harness.run("wait 5\nclick GUITitle/StartButton\nwait 21\nshow GUITitle/MBSuspend\nclick GUITitle/MBSuspend/ButtonYes\nwait 5", save);
+            Assert.Contains("MBSuspend", screen);
+            Assert.Equal("MainScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(2, GameManager.floor);
+            Assert.Equal(floor2.Split('|')[0], floorPrint().Split('|')[0]);   // the same world seed: the same floor
+            Assert.True(GameManager.player.hp > 0);
+        }
+
+        [Fact]
+        public void dyingContinuesOnceThroughTheVideoThenTheResultRetriesTheDungeon()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            void die()
+            {
+                GameManager.parameter.hp = 1;   // worn down to the last point
+                foreach (var e in Object.FindObjectsOfType<Enemy>()) e.warp(GameManager.player.position + new Vector3(16, 0, 0));
+                for (int i = 0; i < 20 && !GameManager.Instance.isGameOver; i++) s.run("wait 30");
+            }
+            die();
+            var screen = s.run("wait 21\nshow Canvas");
+            Assert.Contains("力尽きた…復活しますか？", screen);
+            Assert.Contains("広告を見て復活", screen);   // unpaid: the rewarded video
+            Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));   // a game over is not resumed
+            s.run("click Canvas/MBContinuePanel/MBContinue/ButtonYes\nwait 2");
+            Assert.Equal(new[] { "PlayerRelive" }, AndroidJavaObject.rewardVideosShown);
+            Assert.False(GameManager.Instance.isGameOver);                   // the video's end revived the player
+            Assert.True(GameManager.player.hp > 0);
+
+            die();                                                           // the second time: no continue
+            screen = s.run("wait 70\nshow Canvas");
+            Assert.Contains("ゲームオーバー", screen);
+            Assert.Contains("もう一度挑戦", screen);
+            Assert.DoesNotContain("HUD", screen);
+            s.run("click Canvas/Result/ButtonRetry\nwait 5");
+            Assert.Equal(1, GameManager.floor);
+            Assert.Equal(GameManager.player.maxHP, GameManager.player.hp);
+            Assert.False(GameManager.Instance.isGameOver);
+        }
+
+        [Fact]
+        public void treasureBoxesDropCoinsAndItemsAndAFullBagRefusesAWeapon()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var inventory = InventoryManager.inventory;
+            var coins = Singleton<SystemManager>.Instance.userData.coins;
+            var items = inventory.items.Count;
+            var boxes = Object.FindObjectsOfType<TreasureBox>().Where(b => b.gameObject.activeInHierarchy).ToList();
+            var screen = "";
+            foreach (var box in boxes)
+            {
+                box.warp(GameManager.player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 150");
+                screen += s.run("show Canvas/HUD/BattleLog");
+            }
+            Assert.All(boxes, b => Assert.False(b));   // opened, emptied and gone
+            Assert.True(Singleton<SystemManager>.Instance.userData.coins > coins);
+            Assert.True(inventory.items.Count > items);
+            Assert.Contains("コイン", screen);
+            Assert.Contains("Text \"" + inventory.items.Count + "/10", s.run("show Canvas/HUD/Bag"));
+
+            while (!inventory.isFull) inventory.addItem(new WeaponData());
+            var sword = new WeaponData { category = WeaponData.Category.Sword };
+            GameManager.Instance.createDropItem(sword, GameManager.player.position);
+            screen = s.run("wait 60\nshow Canvas/HUD/CommonMessage");
+            Assert.DoesNotContain(sword, inventory.items);
+            Assert.Contains(Object.FindObjectsOfType<DropWeapon>(), d => d.itemData == sword);   // left on the floor
+            Assert.Contains("CommonMessage \"持ち物がいっぱい 剣(★)攻撃力 10", screen);
+        }
+
+        [Fact]
+        public void thePlayerUsesTheStickGuardsDrinksAPotionAndKillsTheKeyHolderForExpAndTheKey()
+        {
+            var s = startCave(Harness.newSave(), 777);
+            var player = GameManager.player;
+            var start = player.position;
+            s.run("mouse 100 100\nstick 1 1\nwait 8");   // the on-screen stick held up-right (the wall above lets it slide right)
+            Assert.Equal(Mathf.PI / 4, player.moveDirection, 3);
+            Assert.True(player.position.x > start.x + 8);
+            s.run("stick 0 0\nmouse up\nwait 1");
+
+            s.run("key LeftShift down\nwait 3");
+            Assert.True(player.isState(Player.State.Guard));
+            s.run("key LeftShift up\nwait 3");
+
+            GameManager.parameter.hp = 3;   // hurt
+            var screen = s.run("key E down\nwait 1\nkey E up\nwait 30\nshow Canvas/HUD");
+            Assert.True(player.hp > 3);
+            Assert.Contains("Portion \"0/1\"", screen);
+
+            var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
+            var exp = Singleton<SystemManager>.Instance.exp;
+            for (int i = 0; i < 30 && holder; i++)
+            {
+                holder.warp(player.position + new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 25");
+            }
+            screen = s.run("wait 30\nshow Canvas/HUD");
+            Assert.False(holder);
+            Assert.True(Singleton<SystemManager>.Instance.exp > exp);
+            Assert.True(GameManager.Instance.hasExitKey);
+            Assert.Contains("  ExitKey\n", screen);
+            Assert.Contains("Exp\"", screen);   // the battle log
+        }
+
+        [Fact]
+        public void enoughExpRaisesTheLevelAndTheMaxHp()
+        {
+            var s = startCave(Harness.newSave());
+            var player = GameManager.player;
+            var maxHP = player.maxHP;
+            player.addExp(GameManager.table.getExp(1));
+            var screen = s.run("wait 2\nshow Canvas/HUD/FloorInformation");
+            Assert.Equal(2, Singleton<SystemManager>.Instance.level);
+            Assert.True(player.maxHP > maxHP);
+            Assert.Contains("\"Lv.2 1F\"", screen);
+        }
+
+        [Fact]
+        public void theHudShowsTheStatusTheMapOpensAndPauseOpensTheInventory()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var screen = s.run("show Canvas/HUD");
+            foreach (var t in new[] { "FloorInformation \"Lv.1 1F\"", "HP \"15/15\"", "Portion \"1/1\"", "Text \"300\"", "Text \"3/10\"", "MP0" })
+                Assert.Contains(t, screen);
+            Assert.DoesNotContain("ExitKey", screen);   // no key yet
+
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  Map\n", screen);
+            Assert.Contains("RoomPrefab(Clone)", screen);
+            Assert.Contains("PlayerIcon", screen);
+            Assert.DoesNotContain("  HUD\n", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
+            Assert.Contains("  HUD\n", screen);
+            Assert.False(GameManager.Instance.isPaused);
+
+            screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nshow Canvas/Inventory");
+            Assert.Contains("ItemData(Clone)", screen);   // the bag's items
+            Assert.Contains("WepTextA \"10\"", screen);
+            Assert.True(GameManager.Instance.isPaused);
+            s.run("click Canvas/Inventory/ExitButton\nwait 3");
+            Assert.False(GameManager.Instance.isPaused);
+        }
+
+        [Fact]
+        public void theLastFloorsExitClearsTheDungeonAndTheResultGoesBackToTheVillage()
+        {
+            var save = Harness.newSave();
+            var s = startCave(save, 12345);
+            for (int floor = 1; floor <= 5; floor++)   // Cave Normal: 5 floors, then NextArea End
+            {
+                GameManager.Instance.hasExitKey = true;   // each floor's key holder beaten
+                GameManager.player.warp(Object.FindObjectsOfType<Exit>().Single().transform.position);
+                s.run("wait 160");
+            }
+            var screen = s.run("wait 70\nshow Canvas");
+            Assert.True(GameManager.Instance.isCleared);
+            Assert.Contains("Title \"ダンジョン踏破！\"", screen);
+            Assert.Contains("村へ戻る", screen);
+            Assert.True(Singleton<SystemManager>.Instance.scenario.isProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 1));   // the cave's boss opens
+            Assert.False(File.Exists(Path.Combine(save, "Suspend.json")));
+            s.run("click Canvas/Result/VillageButton\nwait 5");
+            Assert.Equal("Base", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void aLearntArtCostsMp()
+        {
+            var s = startCave(Harness.newSave(), 12345, sm =>
+            {
+                sm.userData.setSkill(System.Array.FindIndex(MasterTable.skillList, k => k.type == MasterTable.SkillType.SwordArts));
+                sm.applySkill();
+            });
+            var player = GameManager.player;
+            Assert.Equal(WeaponData.Category.Sword, InventoryManager.inventory.weapons[0].category);
+            var mp = player.mp;
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.Equal(mp - Player.MPBlock, player.mp);
+            Assert.True(player.getCurrentStateID() >= (int)Player.State.ArtsStart);
+            s.run("wait 90");
+            player.mp = 10;   // less than an art's block
+            s.run("key W down\nwait 1\nkey W up");
+            Assert.True(player.getCurrentStateID() < (int)Player.State.ArtsStart);
+            Assert.True(player.mp >= 10);
+        }
+
+        [Fact]
+        public void aFountainRefillsThePotionHeldToUse()
+        {
+            var s = startCave(Harness.newSave(), 1);   // world seed 1: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
+            var player = GameManager.player;
+            GameManager.parameter.hp = 3;
+            s.run("key E down\nwait 1\nkey E up\nwait 5");   // the potion drunk
+            Assert.Equal(0, player.portionNum);
+            var fountain = Object.FindObjectsOfType<Fountain>().First();
+            player.warp(fountain.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 30\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しで泉の水を汲む", screen);
+            screen = s.run("wait 80\nshow Canvas/HUD");
+            Assert.Equal(1, player.portionNum);
+            Assert.Contains("Portion \"1/1\"", screen);
+        }
+
+        [Fact]
+        public void aTreasureShrineTakesItsPriceInCoins()
+        {
+            var s = startCave(Harness.newSave(), 11, sm => sm.userData.setCoin(1000));   // world seed 11: a shrine on floor 1
+            var shrine = Object.FindObjectsOfType<Treasure>().First();
+            var price = 500 + GameManager.Instance.baseLevel * 200;
+            GameManager.player.warp(shrine.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 20\nshow Canvas/HUD/ItemTextFrame");
+            Assert.Contains("長押しでコインを捧げる", screen);
+            s.run("wait 130");
+            Assert.Contains(1000 - Singleton<SystemManager>.Instance.userData.coins, new[] { price, price / 2, price * 3 / 2 });   // by the item's rarity
+            Assert.False(shrine.isActive && !shrine.isDisposed);
+        }
+
+        [Fact]
+        public void theDungeonShopHeldToUseSellsForCoins()
+        {
+            var s = startCave(Harness.newSave(), 26, sm => sm.userData.setCoin(5000));   // world seed 26: a shop on floor 1
+            var shop = Object.FindObjectsOfType<Shop>().First();
+            GameManager.player.warp(shop.transform.position + new Vector3(0, -24, 0));
+            var screen = s.run("wait 100\nshow Canvas/Shop/StoreWindow");
+            Assert.True(GameManager.Instance.isPaused);
+            Assert.Contains("Item(Clone)", screen);
+            var items = InventoryManager.inventory.items.Count;
+            s.run("click Canvas/Shop/StoreWindow/Store/Item(Clone)\nclick Canvas/Shop/ExecuteButton\nwait 21\nclick Canvas/Shop/BuyWindow/ButtonYes\nwait 2");
+            Assert.True(Singleton<SystemManager>.Instance.userData.coins < 5000);
+            Assert.Equal(items + 1, InventoryManager.inventory.items.Count);
+            screen = s.run("click Canvas/Shop/ExitButton\nwait 2\nshow Canvas");
+            Assert.False(GameManager.Instance.isPaused);
+            Assert.Contains("  HUD\n", screen);
         }
     }
 }

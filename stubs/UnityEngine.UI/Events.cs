@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.Events (Unity engine): UnityEvent, UnityEvent<T>, UnityAction.
 // Listeners are held as one immutable delegate: Invoke calls those present when it starts, and a
-// cloned object's event never shares a list with the original's. Persistent calls (the inspector's wiring, set by the
-// host's scene table: a component and a method name) are called before the runtime listeners; Instantiate carries them
-// to the clone, pointed at the clone's component.
+// cloned object's event never shares a list with the original's.
+// Persistent listeners (a scene's or prefab's wiring, e.g. Button.onClick -> GuiItem.onClicked: an object and a method
+// name) are called first, as Unity does; Instantiate keeps them, with targets inside the clone pointing at the clone.
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
@@ -11,25 +11,21 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         UnityAction calls;
-        internal System.Collections.Generic.List<(Object target, string method)> persistent;
+        internal System.Collections.Generic.List<(Object target, string method)> persistent = new System.Collections.Generic.List<(Object, string)>();
+        /// <summary>The host's scene data: wires the event to target's method (no arguments).</summary>
+        public void AddPersistentListener(Object target, string method)
+        {
+            if (!persistent.Contains((target, method))) persistent.Add((target, method));
+        }
         public void AddListener(UnityAction call) => calls += call;
         public void RemoveListener(UnityAction call) => calls -= call;
         public void RemoveAllListeners() => calls = null;
         public void Invoke()
         {
-            if (persistent != null)
-                foreach (var (target, method) in persistent.ToArray())
-                    if (Object.alive(target))
-                        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(target, null);
+            foreach (var (target, method) in persistent.ToArray())
+                if (target) target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                    | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(target, null);
             calls?.Invoke();
-        }
-        /// <summary>Host only (scene table): wires `method` of `target` as the inspector would.</summary>
-        public void addPersistentListener(Object target, string method) => (persistent ??= new System.Collections.Generic.List<(Object, string)>()).Add((target, method));
-        internal UnityEvent cloneFor(System.Collections.Generic.Dictionary<Object, Object> map)
-        {
-            var e = (UnityEvent)System.Activator.CreateInstance(GetType());
-            if (persistent != null) e.persistent = persistent.ConvertAll(p => (map.TryGetValue(p.target, out var m) ? m : p.target, p.method));
-            return e;
         }
     }
 

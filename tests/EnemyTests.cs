@@ -1,0 +1,160 @@
+using System.Linq;
+using app;
+using app.manager;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class EnemyTests
+    {
+        // From the program's start to floor 1 of dungeon `row` (MasterTable.settings, its Normal): a new player with that
+        // dungeon opened, the village, its stage select (Stage<row>, the first element). The seed replaces the world seed
+        // that the stage select drew, and seeds the enemies' free choices, before MainScene is built.
+        static Host.Session startDungeon(int row, int seed = 12345)
+        {
+            var flag = MasterTable.settings[row, 0].activeSenario;
+            var save = Village.newPlayer(row == 0 ? null : sm => sm.scenario.addSenario(flag));
+            var s = new Host.Session(save);
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click BaseManager/StageSelect/Stage{row}\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)");
+            Singleton<SystemManager>.Instance.gameSeed = seed;
+            AppRandom.freeRandom = new System.Random(seed);
+            s.run("wait 5");
+            Assert.Equal(MasterTable.settings[row, 0].stageName, Singleton<SystemManager>.Instance.setting.stageName);
+            return s;
+        }
+
+        // The player walks into the room of `e` (where the floor generator put it), on its row about `distance` from it;
+        // the rest of the room is already beaten.
+        static void enterRoomOf(Host.Session s, Enemy e, float distance)
+        {
+            var room = GameManager.Instance.stagegenerator.getRoom(e.position);
+            foreach (var other in Object.FindObjectsOfType<Enemy>().Where(o => o != e && GameManager.Instance.stagegenerator.getRoom(o.position) == room))
+                Object.Destroy(other.gameObject);
+            s.run("wait 1");
+            GameManager.player.warp(room.safeArea.OrderBy(p => System.Math.Abs(p.y - e.position.y) * 10 + System.Math.Abs((p - e.position).magnitude - distance)).First());
+        }
+
+        // One frame at a time until `done` or `frames` ran out; returns the enemy states seen (Enemy.State ids).
+        static int[] runUntil(Host.Session s, Enemy e, System.Func<bool> done, int frames = 600)
+        {
+            var seen = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < frames && !done(); i++)
+            {
+                s.run("wait 1");
+                if (e != null && !seen.Contains(e.getCurrentStateID())) seen.Add(e.getCurrentStateID());
+            }
+            return seen.ToArray();
+        }
+
+        static bool carries(Enemy e)
+        {
+            var drops = new System.Collections.Generic.List<DropData>();
+            GameManager.table.generateTreasureEnemy(drops, e.level, e.randomSeed, GameManager.Instance.dropLevel, e.Resource.UniqueDrop, false,
+                InventoryManager.inventory.orbDropRate);
+            return drops.Count > 0;
+        }
+
+        // The player strikes (D) from the left of `e`.
+        static void strike(Host.Session s, Enemy e)
+        {
+            GameManager.player.warp(e.position - new Vector3(20, 0, 0));
+            s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 12");
+        }
+
+        [Fact]
+        public void aSlimeFindsChasesAndHitsThePlayerThenTakesBlowsDiesAndDrops()
+        {
+            var s = startDungeon(0);
+            var player = GameManager.player;
+            // A slime that carries something (the item seed changes every new game, so the test asks the table what each carries).
+            var slime = Object.FindObjectsOfType<EnemySlime>().First(e => !e.hasKey && carries(e));
+            enterRoomOf(s, slime, 100);
+            int hp = player.hp;
+            var seen = runUntil(s, slime, () => player.hp < hp);
+            Assert.True(player.hp < hp);   // its tackle hurt the player
+            var order = new[] { Enemy.State.Run, Enemy.State.AttackWait, Enemy.State.Attack }.Select(x => System.Array.IndexOf(seen, (int)x)).ToArray();
+            Assert.True(order[0] >= 0 && order[0] < order[1] && order[1] < order[2], string.Join(",", seen));   // found it, chased, wound up, attacked
+
+            var before = Object.FindObjectsOfType<DropItem>().ToHashSet();
+            int kills = GameManager.inventory.killCount;
+            var at = slime.position; int ehp = slime.hp;
+            strike(s, slime);
+            Assert.True(slime.hp < ehp);
+            Assert.NotEqual(at.x, slime.position.x, 0);   // knocked back
+            bool dropped = false;
+            for (int i = 0; i < 10 && slime != null; i++)
+            {
+                GameManager.player.warp(slime.position - new Vector3(20, 0, 0));
+                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
+                for (int f = 0; f < 12; f++) { s.run("wait 1"); dropped |= Object.FindObjectsOfType<DropItem>().Any(d => !before.Contains(d)); }
+            }
+            Assert.True(slime == null);   // died and went
+            Assert.Equal(kills + 1, GameManager.inventory.killCount);
+            Assert.True(dropped);   // what it carried (coins, a potion...) lay on the floor
+            Assert.Contains("Exp", s.run("show"));   // the battle log: the experience it gave
+        }
+    
+        [Fact]
+        public void theKeyHolderLeavesTheExitKeyWhenItDies()
+        {
+            var s = startDungeon(0);
+            var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
+            Assert.False(GameManager.Instance.hasExitKey);
+            for (int i = 0; i < 10 && holder != null; i++) strike(s, holder);
+            Assert.True(holder == null);
+            Assert.True(GameManager.Instance.hasExitKey);
+            Assert.Contains("鍵を手に入れた", s.run("show"));
+        }
+
+        // Swamp: a ghost keeps its distance and shoots (Bullets[0], a homing shot); the shot, not the ghost, hurts the player.
+        [Fact]
+        public void aGhostsShotFliesToThePlayerAndHurtsIt()
+        {
+            var s = startDungeon(2);
+            var player = GameManager.player;
+            var ghost = Object.FindObjectsOfType<EnemyGhost>().First(e => !e.hasKey);
+            enterRoomOf(s, ghost, 100);
+            int hp = player.hp;
+            app.bullet.Bullet shot = null;
+            runUntil(s, ghost, () => (shot = Object.FindObjectsOfType<app.bullet.BulletHoming>().FirstOrDefault(b => b.owner == ghost)) != null);
+            Assert.NotNull(shot);
+            Assert.Equal(hp, player.hp);
+            runUntil(s, ghost, () => player.hp < hp, 240);
+            Assert.True(player.hp < hp);
+            Assert.True(shot == null);   // spent on the hit
+        }
+
+        // Forest: a spike trap (MapChipResource.Traps, set in the floor's ground) rises every few seconds and hurts whoever
+        // stands on it; the player's blows don't break it.
+        [Fact]
+        public void aSpikeTrapHurtsThePlayerOnItAndCannotBeBroken()
+        {
+            var s = startDungeon(1);
+            var player = GameManager.player;
+            var trap = Object.FindObjectsOfType<TrapSpike>().First();
+            player.warp(trap.position);
+            int hp = player.hp;
+            runUntil(s, trap, () => player.hp < hp, 200);
+            Assert.True(player.hp < hp);
+            strike(s, trap);
+            Assert.True(trap != null && !trap.isDead);
+        }
+
+        // Forest: a barrel (StageProfileResource.AdditionalObjects) struck by the player swells, blows up and hurts the enemies near it.
+        [Fact]
+        public void aBarrelStruckByThePlayerBlowsUpItsNeighbours()
+        {
+            var s = startDungeon(1);
+            var barrel = Object.FindObjectsOfType<app.bullet.BulletTaruBomb>().First();
+            var enemy = Object.FindObjectsOfType<EnemyFrog>().First(e => !e.hasKey);
+            enemy.warp(barrel.position + new Vector3(0, 36, 0));   // out of the player's reach, inside the blast
+            int hp = enemy.hp;
+            GameManager.player.warp(barrel.position - new Vector3(20, 0, 0));
+            s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
+            runUntil(s, enemy, () => barrel == null || enemy == null || enemy.hp < hp, 120);
+            Assert.True(enemy == null || enemy.hp < hp);
+        }
+    }
+}
