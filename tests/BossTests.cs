@@ -168,6 +168,18 @@ namespace Tests
         }
 
         [Fact]
+        public void theIceCaveBossSmashesTacklesThrowsIciclesAndFalls()
+        {
+            var session = atBossStage(7, Scenario.ScenarioFlag.MainScenario07_IceCave, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyIce>();
+            var seen = watch(session, boss, 1500, x => x.Contains("BulletStraight") && x.Overlaps(new[] { "AttackB", "AttackC" }));
+            Assert.Contains("BulletStraight", seen);   // the icicles of AttackA
+            Assert.True(seen.Overlaps(new[] { "AttackB", "AttackC" }), string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.IceCaveBoss));
+        }
+
+        [Fact]
         public void theRuinBossAppearsThroughTheFilterAttacksAndFalls()
         {
             var session = atBossStage(3, Scenario.ScenarioFlag.MainScenario03_Ruin, out _, out _);
