@@ -1,5 +1,6 @@
 // The boss stages (CaveBoss, ForestBoss, ...): what each boss scene holds, as the scene would (Unity scenes are not here).
 // GameManager in BossBattle mode, the HUD, and BossArea with the boss (Resources/Enemies/<boss>), its gate and its messages.
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -26,7 +27,7 @@ namespace Host
                 resultPanel(g);
                 set(g, "HUDContoller", "Boss", Object.FindObjectOfType(type("BossArea")) is Component a ? a.transform.Find("Boss").GetComponent(type("Enemy")) : null);
             }),
-            root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"),
+            root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"), root("DebugManager"),
             new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
         };
 
@@ -63,7 +64,8 @@ namespace Host
             var b = (GameObject)Object.Instantiate(Resources.Load("Enemies/" + boss, typeof(GameObject)), g.transform);
             b.name = "Boss";
             b.transform.position = new Vector3(0f, 96f, 0f);
-            set(g, "BossArea", "Boss", b.GetComponent(type("Enemy")));
+            // the battle is won when the last form falls (the Old God: EnemyOldGodA, then the EnemyOldGodB it wakes)
+            set(g, "BossArea", "Boss", b.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.GetType().Name == "EnemyOldGodB") ?? b.GetComponent(type("Enemy")));
             var gate = (GameObject)Object.Instantiate(Resources.Load("BossGate", typeof(GameObject)), g.transform);
             gate.name = "Gate";
             gate.SetActive(false);

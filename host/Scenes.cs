@@ -45,6 +45,7 @@ namespace Host
             ["VolcanoBoss"] = bossScene("EnemyDragon", "DarkOneBoss", "MainScenario06_Castle"),
             ["CastleBoss"] = bossScene("EnemyQueen", "ColossBoss", "MainScenario07_IceCave"),
             ["IceCaveBoss"] = bossScene("EnemyIce", "SandBossManiac", "MainScenario08_Sanctuary"),
+            ["SanctuaryBoss"] = bossScene("EnemyOldGodA", "SanctuaryBoss", "MainScenario08_Sanctuary"),
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language

@@ -15,7 +15,13 @@ namespace Tests
         // select's boss of that dungeon (its second element), with the level its dungeons gave.
         static Host.Session atBossStage(int stage, Scenario.ScenarioFlag flag, out string save, out string screen)
         {
-            save = Village.newPlayer(sm => { sm.scenario.addSenario(flag); sm.scenario.setProgress(flag, 2); sm.userData.level = 10 + 5 * stage; });
+            save = Village.newPlayer(sm =>
+            {
+                sm.scenario.addSenario(flag);
+                sm.scenario.setProgress(flag, 2);
+                sm.userData.level = 10 + 5 * stage;
+                if (flag == Scenario.ScenarioFlag.MainScenario08_Sanctuary) sm.scenario.addSenario(Scenario.ScenarioFlag.MainSenarioEnd);   // after the ending
+            });
             var session = new Host.Session(save);
             screen = session.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click BaseManager/StageSelect/Stage{stage}\nwait 1\n" +
                 "show BaseManager/StageSelect/Window/Content/Element(Clone)#2\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#2\nwait 3\n");
@@ -177,6 +183,19 @@ namespace Tests
             Assert.True(seen.Overlaps(new[] { "AttackB", "AttackC" }), string.Join(",", seen));
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.IceCaveBoss));
+        }
+
+        // The Old God's first form only: when it falls, the second (EnemyOldGodB) wakes, and the battle ends there (the gate
+        // opens) instead of going on against it - not found yet why, see the closing note of issue 12.
+        [Fact]
+        public void theOldGodsFirstFormFiresHomingBulletsLaylinesAndBeams()
+        {
+            var session = atBossStage(8, Scenario.ScenarioFlag.MainScenario08_Sanctuary, out _, out _);
+            Assert.Equal("SanctuaryBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyOldGodA>();
+            var seen = watch(session, boss, 1500, x => x.Count(n => n.StartsWith("Attack") && !n.Contains("Start") && n != "AttackEnd") >= 3);
+            Assert.True(seen.Count(n => n.StartsWith("Attack") && !n.Contains("Start") && n != "AttackEnd") >= 3, string.Join(",", seen));
+            Assert.True(seen.Overlaps(new[] { "BulletOldGodHoming", "BulletBeam", "BulletSinCurve", "BulletOldGodCyclone" }), string.Join(",", seen));
         }
 
         [Fact]
