@@ -64,8 +64,11 @@ namespace Host
             var b = (GameObject)Object.Instantiate(Resources.Load("Enemies/" + boss, typeof(GameObject)), g.transform);
             b.name = "Boss";
             b.transform.position = new Vector3(0f, 96f, 0f);
-            // the battle is won when the last form falls (the Old God: EnemyOldGodA, then the EnemyOldGodB it wakes)
-            set(g, "BossArea", "Boss", b.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.GetType().Name == "EnemyOldGodB") ?? b.GetComponent(type("Enemy")));
+            // the battle is won when the last form falls (the Old God: EnemyOldGodA, then the EnemyOldGodB it wakes); the
+            // last form stands beside the first in the scene (the first one goes when it dies)
+            var last = b.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.GetType().Name == "EnemyOldGodB");
+            last?.transform.SetParent(g.transform, true);
+            set(g, "BossArea", "Boss", last ?? b.GetComponent(type("Enemy")));
             var gate = (GameObject)Object.Instantiate(Resources.Load("BossGate", typeof(GameObject)), g.transform);
             gate.name = "Gate";
             gate.SetActive(false);

@@ -185,17 +185,25 @@ namespace Tests
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.IceCaveBoss));
         }
 
-        // The Old God's first form only: when it falls, the second (EnemyOldGodB) wakes, and the battle ends there (the gate
-        // opens) instead of going on against it - not found yet why, see the closing note of issue 12.
         [Fact]
-        public void theOldGodsFirstFormFiresHomingBulletsLaylinesAndBeams()
+        public void theOldGodFallsThenRisesInItsSecondFormAndFallsAgain()
         {
             var session = atBossStage(8, Scenario.ScenarioFlag.MainScenario08_Sanctuary, out _, out _);
             Assert.Equal("SanctuaryBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            var boss = UnityEngine.Object.FindObjectOfType<EnemyOldGodA>();
-            var seen = watch(session, boss, 1500, x => x.Count(n => n.StartsWith("Attack") && !n.Contains("Start") && n != "AttackEnd") >= 3);
-            Assert.True(seen.Count(n => n.StartsWith("Attack") && !n.Contains("Start") && n != "AttackEnd") >= 3, string.Join(",", seen));
+            var first = UnityEngine.Object.FindObjectOfType<EnemyOldGodA>();
+            static int attacks(HashSet<string> x) => x.Count(n => n.StartsWith("Attack") && !n.Contains("Start") && n != "AttackEnd");
+            var seen = watch(session, first, 1500, x => attacks(x) >= 3);
+            Assert.True(attacks(seen) >= 3, string.Join(",", seen));
             Assert.True(seen.Overlaps(new[] { "BulletOldGodHoming", "BulletBeam", "BulletSinCurve", "BulletOldGodCyclone" }), string.Join(",", seen));
+
+            var screen = lastBlow(session, first);
+            Assert.DoesNotContain("  Gate\n", screen);                    // the second form wakes: the battle goes on
+            var second = UnityEngine.Object.FindObjectOfType<EnemyOldGodB>();
+            seen = watch(session, second, 1500, x => attacks(x) >= 1);
+            Assert.Contains("Appear0", seen);
+            Assert.True(attacks(seen) >= 1, string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, second));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.OldGod));
         }
 
         [Fact]
