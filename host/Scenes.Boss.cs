@@ -20,11 +20,10 @@ namespace Host
                 set(g, "GameManager", "StageColor", Resources.Load("BossStageColor", type("StageColor")));
             }),
             new Root("BossArea", new[] { "BossArea" }, g => bossArea(g, boss, category, scenario)),
-            root("GUIResult"),
-            new Root("HUDContoller", new[] { "HUDContoller" }, g =>
+            // the dungeon's HUD (MainScene's), with the boss's life bar on the boss
+            new Root("HUD", new[] { "HUDContoller" }, g =>
             {
-                children<UnityEngine.UI.Image>(g, "HUDContoller", "MP", 5);
-                resultPanel(g);
+                hud(g);
                 set(g, "HUDContoller", "Boss", Object.FindObjectOfType(type("BossArea")) is Component a ? a.transform.Find("Boss").GetComponent(type("Enemy")) : null);
             }),
             root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"), root("DebugManager"),
@@ -41,16 +40,6 @@ namespace Host
             set(camera, "Filter", "MaterialIndex", 0);
             set(camera, "Filter", "ColorIndex", 0);
             set(camera, "GameCamera", "Filter", filter);
-        }
-
-        // The result panel sits beside the HUD (the HUD hides itself, then shows it), hidden until the result.
-        static void resultPanel(GameObject hud)
-        {
-            var old = hud.transform.Find("Result");
-            if (old != null) Object.DestroyImmediate(old.gameObject);
-            var result = GameObject.Find("GUIResult");
-            result.SetActive(false);
-            set(hud, "HUDContoller", "Result", result.GetComponent(type("GUIResult")));
         }
 
         // BossArea: the boss (its prefab, in the scene), the gate (an area end: an Exit that clears the stage, shown on the

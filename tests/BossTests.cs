@@ -76,7 +76,7 @@ namespace Tests
 
             // Through the gate: the result.
             player.warp(UnityEngine.GameObject.Find("BossArea").transform.Find("Gate").position);
-            screen = session.run("wait 160\nshow GUIResult\n");
+            screen = session.run("wait 160\nshow Canvas/Result\n");
             Assert.Contains("Title \"ダンジョン踏破！\"", screen);
 
             // A next launch reads the win back: the forest is open, the achievement and the coins are kept.
