@@ -362,5 +362,44 @@ namespace Tests
             Assert.False(GameManager.Instance.isPaused);
             Assert.Contains("  HUD\n", screen);
         }
+
+        [Fact]
+        public void eachWeaponCategoryHitsAWeaponSkillWorksOnHitAndGuardingJustInTimeIsAJustGuard()
+        {
+            var s = startCave(Harness.newSave(), 777);
+            var player = GameManager.player;
+            var inventory = InventoryManager.inventory;
+            void equip(WeaponData w) { inventory.addItem(w); inventory.weapons[0] = w; }   // as the inventory's equip slot does
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
+            foreach (var c in new[] { WeaponData.Category.Sword, WeaponData.Category.Spear, WeaponData.Category.Dagger,
+                WeaponData.Category.Whip, WeaponData.Category.Bow, WeaponData.Category.Hammer })
+            {
+                equip(GameManager.table.createWeapon(c, 1, ItemData.Rarity.Common));
+                var enemy = Object.FindObjectsOfType<Enemy>().First();
+                enemy.warp(player.position + new Vector3(30, 0, 0));
+                var hp = enemy.hp;
+                s.run("key D down\nwait 1\nkey D up\nwait 40");
+                Assert.True(!enemy || enemy.hp < hp, c.ToString());   // the bow's arrow too (Player.json Bullets[8])
+            }
+
+            var absorb = GameManager.table.createWeapon(WeaponData.Category.Sword, 1, ItemData.Rarity.Common);
+            absorb.skills = WeaponData.Skills.Absorb;
+            equip(absorb);
+            GameManager.parameter.hp = 5;
+            var target = Object.FindObjectsOfType<Enemy>().First();
+            target.warp(player.position + new Vector3(30, 0, 0));
+            s.run("key D down\nwait 1\nkey D up\nwait 5");
+            Assert.True(player.hp > 5);   // the hit gave back life
+
+            var justGuard = false;
+            for (int i = 0; i < 40 && !justGuard; i++)   // guard pressed just before the slime's touch
+            {
+                Object.FindObjectsOfType<Enemy>().First().warp(player.position + new Vector3(16, 0, 0));
+                s.run("key LeftShift down");
+                for (int k = 0; k < 10 && !justGuard; k++) { s.run("wait 1"); justGuard = player.isState(Player.State.JustGuard); }
+                s.run("key LeftShift up\nwait 12");
+            }
+            Assert.True(justGuard);
+        }
     }
 }
