@@ -28,7 +28,7 @@ namespace Host
                 new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Tutorial"); Story.camera(g);
                     prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
                         "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
-                new Root("HUD", new[] { "HUDContoller" }, g => { table["MainScene"].First(r => r.name == "HUD").setup(g); Story.inventory(g); }),
+                new Root("HUD", new[] { "HUDContoller" }, g => table["MainScene"].First(r => r.name == "HUD").setup(g)),
                 new Root("GUITutorial", new[] { "GUITutorial", "TutorialSetup" }, g => { prefabs(g, "GUITutorial", "Slime=Enemies/EnemySlime"); Story.tutorial(g); }),
                 root("AppInput"), root("EnemyManager"), root("FadeManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
                 root("BgmManager"), root("CollisionSystem"), new Root("Exit", new[] { "Exit" }, Story.exit) },
@@ -189,7 +189,15 @@ namespace Host
                 label(canvasRoot, "Result/" + button + "/Text", id);
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
-            onClick(g, "HUDContoller", "Inventory.ExitButton", "onInventoryExit");
+            Story.inventory(g);   // the pause menu: equipment slots, item slot, exit; its trash, lock and sort buttons
+            var bag = canvasRoot.transform.Find("Inventory").gameObject;
+            onClick(bag, "GuiInventory", "TrushBoxButton", "onTrushBoxClicked");
+            onClick(bag, "GuiInventory", "LockButton", "onLockButtonClicked");
+            var sorts = new List<UnityEngine.UI.Button>();   // SortMode Power, Rarity, Newest
+            foreach (var n in new[] { "SortPower", "SortRarity", "SortNewest" }) sorts.Add(part(bag, n).AddComponent<UnityEngine.UI.Button>());
+            set(bag, "GuiInventory", "SelectionButtons", sorts);
+            foreach (var (button, id) in new[] { ("ExitButton", 200), ("TrushBoxButton", 213), ("LockButton", 247), ("SortPower", 248), ("SortRarity", 249), ("SortNewest", 250) })
+                label(canvasRoot, "Inventory/" + button + "/Text", id);
             var shop = canvasRoot.transform.Find("Shop").gameObject;   // the dungeon shop: the village shop's layout
             var item = shop.transform.Find("Item").gameObject;
             item.SetActive(false);

@@ -265,7 +265,7 @@ namespace Tests
             Assert.False(GameManager.Instance.isPaused);
 
             screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nshow Canvas/Inventory");
-            Assert.Contains("ItemData(Clone)", screen);   // the bag's items
+            Assert.Contains("ItemSlot(Clone)", screen);   // the bag's items
             Assert.Contains("WepTextA \"10\"", screen);
             Assert.True(GameManager.Instance.isPaused);
             s.run("click Canvas/Inventory/ExitButton\nwait 3");
@@ -400,6 +400,42 @@ namespace Tests
                 s.run("key LeftShift up\nwait 12");
             }
             Assert.True(justGuard);
+        }
+
+        [Fact]
+        public void theInventoryFromPauseEquipsSwapsSortsInspectsLocksAndDiscards()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var inventory = InventoryManager.inventory;
+            var spear = GameManager.table.createWeapon(WeaponData.Category.Spear, 3, ItemData.Rarity.Rare);
+            inventory.addItem(spear);   // picked up: the bag holds the sword, the bow, the armour and the spear
+            const string bag = "Canvas/Inventory/", slot = bag + "ScrollViewContent/ItemSlot(Clone)#";
+            string attacks(string screen) => string.Join(",", screen.Split('\n').Where(l => l.Contains("WepTextA")).Select(l => l.Trim()));
+            var screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nclick " + slot + "4\nwait 1\nclick " + bag + "Equipment0\nwait 1\nshow " + bag + "Equipment0");
+            Assert.Same(spear, inventory.weapons[0]);   // the spear into weapon A
+            Assert.Contains("WepTextA \"20\"", screen);
+            s.run("click " + bag + "Equipment0\nwait 1\nclick " + bag + "Equipment1\nwait 1");
+            Assert.Same(spear, inventory.weapons[1]);   // A and B swapped
+            Assert.Equal(WeaponData.Category.Bow, inventory.weapons[0].category);
+
+            Assert.Equal("WepTextA \"10\",WepTextA \"9\",WepTextA \"5\",WepTextA \"20\"", attacks(s.run("show " + bag + "ScrollViewContent")));
+            screen = s.run("click " + bag + "SortPower\nwait 1\nshow " + bag + "ScrollViewContent");
+            Assert.Equal("WepTextA \"10\",WepTextA \"20\",WepTextA \"9\",WepTextA \"5\"", attacks(screen));   // ItemData.power, strongest first
+
+            screen = s.run("click " + slot + "1\nwait 1\nshow " + bag + "ItemInfoWindow");   // the sword
+            foreach (var t in new[] { "TextLeft \"剣\"", "TextLeft \"攻撃力\"", "TextRight \"10\"", "TextLeft \"強化\"", "TextRight \"(0/5)\"" })
+                Assert.Contains(t, screen);
+            var sword = inventory.items[0];
+            screen = s.run("click " + bag + "LockButton\nwait 1\nclick " + bag + "TrushBoxButton\nwait 1");
+            Assert.True(sword.isLocked);
+            Assert.Contains("TrushBoxButton: not clickable", screen);   // a locked item stays
+            Assert.Contains(sword, inventory.items);
+
+            var armour = inventory.armor;
+            s.run("click " + slot + "4\nwait 1\nclick " + bag + "TrushBoxButton\nwait 1");   // the armour, last after the sort
+            Assert.DoesNotContain(armour, inventory.items);
+            Assert.Null(inventory.armor);   // discarding it took it off
+            Assert.Equal(3, inventory.count);
         }
     }
 }
