@@ -265,7 +265,7 @@ namespace Tests
             Assert.False(GameManager.Instance.isPaused);
 
             screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nshow Canvas/Inventory");
-            Assert.Contains("ItemData(Clone)", screen);   // the bag's items
+            Assert.Contains("ItemSlot(Clone)", screen);   // the bag's items
             Assert.Contains("WepTextA \"10\"", screen);
             Assert.True(GameManager.Instance.isPaused);
             s.run("click Canvas/Inventory/ExitButton\nwait 3");
@@ -361,6 +361,81 @@ namespace Tests
             screen = s.run("click Canvas/Shop/ExitButton\nwait 2\nshow Canvas");
             Assert.False(GameManager.Instance.isPaused);
             Assert.Contains("  HUD\n", screen);
+        }
+
+        [Fact]
+        public void eachWeaponCategoryHitsAWeaponSkillWorksOnHitAndGuardingJustInTimeIsAJustGuard()
+        {
+            var s = startCave(Harness.newSave(), 777);
+            var player = GameManager.player;
+            var inventory = InventoryManager.inventory;
+            void equip(WeaponData w) { inventory.addItem(w); inventory.weapons[0] = w; }   // as the inventory's equip slot does
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
+            foreach (var c in new[] { WeaponData.Category.Sword, WeaponData.Category.Spear, WeaponData.Category.Dagger,
+                WeaponData.Category.Whip, WeaponData.Category.Bow, WeaponData.Category.Hammer })
+            {
+                equip(GameManager.table.createWeapon(c, 1, ItemData.Rarity.Common));
+                var enemy = Object.FindObjectsOfType<Enemy>().First();
+                enemy.warp(player.position + new Vector3(30, 0, 0));
+                var hp = enemy.hp;
+                s.run("key D down\nwait 1\nkey D up\nwait 40");
+                Assert.True(!enemy || enemy.hp < hp, c.ToString());   // the bow's arrow too (Player.json Bullets[8])
+            }
+
+            var absorb = GameManager.table.createWeapon(WeaponData.Category.Sword, 1, ItemData.Rarity.Common);
+            absorb.skills = WeaponData.Skills.Absorb;
+            equip(absorb);
+            GameManager.parameter.hp = 5;
+            var target = Object.FindObjectsOfType<Enemy>().First();
+            target.warp(player.position + new Vector3(30, 0, 0));
+            s.run("key D down\nwait 1\nkey D up\nwait 5");
+            Assert.True(player.hp > 5);   // the hit gave back life
+
+            var justGuard = false;
+            for (int i = 0; i < 40 && !justGuard; i++)   // guard pressed just before the slime's touch
+            {
+                Object.FindObjectsOfType<Enemy>().First().warp(player.position + new Vector3(16, 0, 0));
+                s.run("key LeftShift down");
+                for (int k = 0; k < 10 && !justGuard; k++) { s.run("wait 1"); justGuard = player.isState(Player.State.JustGuard); }
+                s.run("key LeftShift up\nwait 12");
+            }
+            Assert.True(justGuard);
+        }
+
+        [Fact]
+        public void theInventoryFromPauseEquipsSwapsSortsInspectsLocksAndDiscards()
+        {
+            var s = startCave(Harness.newSave(), 12345);
+            var inventory = InventoryManager.inventory;
+            var spear = GameManager.table.createWeapon(WeaponData.Category.Spear, 3, ItemData.Rarity.Rare);
+            inventory.addItem(spear);   // picked up: the bag holds the sword, the bow, the armour and the spear
+            const string bag = "Canvas/Inventory/", slot = bag + "ScrollViewContent/ItemSlot(Clone)#";
+            string attacks(string screen) => string.Join(",", screen.Split('\n').Where(l => l.Contains("WepTextA")).Select(l => l.Trim()));
+            var screen = s.run("click Canvas/HUD/PauseButton\nwait 3\nclick " + slot + "4\nwait 1\nclick " + bag + "Equipment0\nwait 1\nshow " + bag + "Equipment0");
+            Assert.Same(spear, inventory.weapons[0]);   // the spear into weapon A
+            Assert.Contains("WepTextA \"20\"", screen);
+            s.run("click " + bag + "Equipment0\nwait 1\nclick " + bag + "Equipment1\nwait 1");
+            Assert.Same(spear, inventory.weapons[1]);   // A and B swapped
+            Assert.Equal(WeaponData.Category.Bow, inventory.weapons[0].category);
+
+            Assert.Equal("WepTextA \"10\",WepTextA \"9\",WepTextA \"5\",WepTextA \"20\"", attacks(s.run("show " + bag + "ScrollViewContent")));
+            screen = s.run("click " + bag + "SortPower\nwait 1\nshow " + bag + "ScrollViewContent");
+            Assert.Equal("WepTextA \"10\",WepTextA \"20\",WepTextA \"9\",WepTextA \"5\"", attacks(screen));   // ItemData.power, strongest first
+
+            screen = s.run("click " + slot + "1\nwait 1\nshow " + bag + "ItemInfoWindow");   // the sword
+            foreach (var t in new[] { "TextLeft \"剣\"", "TextLeft \"攻撃力\"", "TextRight \"10\"", "TextLeft \"強化\"", "TextRight \"(0/5)\"" })
+                Assert.Contains(t, screen);
+            var sword = inventory.items[0];
+            screen = s.run("click " + bag + "LockButton\nwait 1\nclick " + bag + "TrushBoxButton\nwait 1");
+            Assert.True(sword.isLocked);
+            Assert.Contains("TrushBoxButton: not clickable", screen);   // a locked item stays
+            Assert.Contains(sword, inventory.items);
+
+            var armour = inventory.armor;
+            s.run("click " + slot + "4\nwait 1\nclick " + bag + "TrushBoxButton\nwait 1");   // the armour, last after the sort
+            Assert.DoesNotContain(armour, inventory.items);
+            Assert.Null(inventory.armor);   // discarding it took it off
+            Assert.Equal(3, inventory.count);
         }
     }
 }
