@@ -121,7 +121,7 @@ namespace Host
                     ("StageSelect/Window/SuperHard/Text", 209), ("ExchangeShop/ExchangeButton/Text", 210), ("Chestbox/ToStorage/Text", 211),
                     ("Chestbox/ToInventory/Text", 212), ("Chestbox/TrashBox/Text", 213), ("Chestbox/SortWeapon/Text", 214), ("Chestbox/SortArmor/Text", 215),
                     ("Chestbox/SortHelm/Text", 216), ("Chestbox/SortBoots/Text", 217), ("Chestbox/SortAccessory/Text", 218), ("Chestbox/SortCategory/Text", 219),
-                    ("TimeGate/Message", 220), ("TimeGate/ButtonNo/Text", 225), ("TimeGateConfirm/Message", 221), ("EnemyLibraryWindow/Message", 222),
+                    ("TimeGate/Message", 220), ("TimeGate/ButtonNo/Text", 225), ("TimeGate/TimeGateText", 228), ("TimeGateConfirm/Message", 221), ("EnemyLibraryWindow/Message", 222),
                     ("VarietyStore/PurchaseButton/Text", 226) })
                     if (g.transform.Find(path) != null || g.transform.Find(path.Substring(0, path.LastIndexOf('/'))) != null) label(g, path, id);
                 foreach (var box in new[] { "WeaponShop/BuyWindow", "WeaponShop/SellWindow", "WeaponShop/SellAllWindow", "ExchangeShop/ExchangeWindow",

@@ -139,5 +139,20 @@ namespace Tests
             Assert.Contains("(nothing on the screen)", screen);               // the map closed
             Assert.Contains("Village\n", screen);                            // the village shows again
         }
+
+        // The time gate once the sand boss's maniac way is open (BossArea adds ManiacOpened): its No button takes the maniac way.
+        [Fact]
+        public void theOpenedManiacWayStartsAManiacSecondRun()
+        {
+            var save = Village.newPlayer(sm => sm.scenario.addSenario(Scenario.ScenarioFlag.ManiacOpened));
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 131) + "wait 19\nshow BaseManager/TimeGate\n" +
+                "click BaseManager/TimeGate/ButtonNo\nwait 21\nclick BaseManager/TimeGateConfirm/ButtonYes\nwait 10\n", save);
+            Assert.Contains("TimeGateText \"マニアックの道が開かれています\"", screen);
+            Assert.Contains("ButtonNo\n    Text \"マニアック\"", screen);
+
+            Harness.run("wait 3\n", save);                                   // the next launch reads the save
+            Assert.True(SystemManager.Instance.isManiacMode);
+            Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.ManiacOpened));   // kept by the reset
+        }
     }
 }
