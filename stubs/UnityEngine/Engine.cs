@@ -321,7 +321,7 @@ namespace UnityEngine
             onUpdate = onLateUpdate = onEndOfFrame = null;
             pendingScene = null; pendingOp = null; inFrame = loading = false;
             SceneManagement.SceneManager.active = "";
-            Time.reset(); Input.reset(); Resources.reset(); Screen.reset();
+            Time.reset(); Input.reset(); Resources.reset(); Screen.reset(); Random.InitState(0);   // every launch alike
             Application.openedUrls.Clear();
             Social.reset(); GooglePlayGames.PlayGamesPlatform.reset(); Advertisements.Advertisement.reset(); AndroidJavaObject.reset();
         }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading.Tasks;
 
 namespace app
 {
@@ -25,7 +24,6 @@ namespace app
         public bool fatalError { get; set; }
         public string errorLog { get; set; } = string.Empty;
 
-        Task writing { get; set; }
         //一時ファイルの書き込みが終わり、正規ファイルへの移動待ち
         bool pendingSwap { get; set; }
         //一時ファイルを残す(SaveOption.Normal: ファイルコピーあり)
@@ -39,15 +37,8 @@ namespace app
             bufferI = new byte[size];
         }
 
-        bool isWriting => writing != null && !writing.IsCompleted;
-
         public bool save(bool immediate, SaveData data, int saveOption)
         {
-            if (isWriting)
-            {
-                return false;
-            }
-            finishWrite();
 
             byte[] image;
             try
@@ -66,15 +57,8 @@ namespace app
             }
 
             keepCopy = !discardable && (saveOption == 0 || (saveOption & (int)AppSaveData.SaveOption.Normal) != 0);
-            if (immediate)
-            {
-                write(image);
-                finishWrite();
-            }
-            else
-            {
-                writing = Task.Run(() => write(image));
-            }
+            // 書き込みはその場で行う（非同期の指定でもフレーム内に終わる大きさ）。正規ファイルへの移動は swap で。
+            write(image);
             return true;
         }
 
@@ -93,15 +77,6 @@ namespace app
             }
         }
 
-        void finishWrite()
-        {
-            if (writing != null)
-            {
-                writing.Wait();
-                writing = null;
-            }
-        }
-
         void setError(Exception e)
         {
             fatalError = true;
@@ -111,11 +86,10 @@ namespace app
         //一時ファイルを正規ファイルにする(書き込み中なら次の機会に)
         public void swap()
         {
-            if (isWriting || !pendingSwap)
+            if (!pendingSwap)
             {
                 return;
             }
-            finishWrite();
             pendingSwap = false;
             try
             {
@@ -137,7 +111,6 @@ namespace app
         //読み込み。ファイルがなければ false、壊れていれば例外
         public bool load(SaveData data)
         {
-            finishWrite();
             swap();
             if (!File.Exists(path))
             {
@@ -165,7 +138,6 @@ namespace app
         //一時ファイルから正規ファイルを戻す
         public bool recovery()
         {
-            finishWrite();
             if (!File.Exists(tempPath) || !isValid(File.ReadAllBytes(tempPath)))
             {
                 return false;
@@ -176,7 +148,6 @@ namespace app
 
         public void delete()
         {
-            finishWrite();
             pendingSwap = false;
             fatalError = false;
             errorLog = string.Empty;
@@ -188,7 +159,6 @@ namespace app
         //外から受け取った中身(クラウドのデータ)で上書きして読み込む
         public void overwrite(byte[] image, SaveData data)
         {
-            finishWrite();
             var buffer = new byte[size];
             Array.Copy(image, buffer, System.Math.Min(size, image.Length));
             var file = withChecksum(buffer);
