@@ -39,7 +39,6 @@ namespace app
 
         public bool save(bool immediate, SaveData data, int saveOption)
         {
-
             byte[] image;
             try
             {
