@@ -16,7 +16,8 @@ namespace Host
             {
                 new Root("GameManager", new[] { "GameManager" }, g => { set(g, "GameManager", "Mode", "Base"); Story.camera(g);
                     prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "Key=ExitKey", "DamageNumber", "HitEffect=Effects/HitEffect",
-                        "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon"); }),
+                        "Shadow", "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
+                    Farm.floor(g, -9, 9, -9, 9); }),   // the village's ground: a taken pet looks for safe places on it
                 new Root("BaseManager", new[] { "BaseManager" }, baseManager),
                 root("ButtonInteractableManager"), new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, baseHud), root("AppInput"), root("BgmManager"),
                 new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),

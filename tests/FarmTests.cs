@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using app;
 using UnityEngine;
@@ -136,6 +137,75 @@ namespace Tests
             var distance = Vector3.Distance(pet.transform.position, app.manager.GameManager.player.transform.position);
             Assert.True(distance < 2f * 32f, $"{distance}");                // it came along
             Assert.Contains("PetSupportIcon(Clone)", screen);               // defence support near the player
+        }
+
+        // A new player with a taken pet Pochi of the given skills (rank 3), as the farm's search, adoption and Take do it.
+        static string petWith(params MasterTable.PetSkills[] skills) => Village.newPlayer(sm =>
+        {
+            var pet = new PetData.Work { name = "Pochi", category = app.manager.EnemyManager.EnemyCategory.Slime, uniqueID = ++sm.userData.uniqIDs };
+            foreach (var skill in skills) pet.setupSkill(skill, 3);
+            sm.petData.works.Add(pet);
+            sm.takePet(pet);
+        });
+
+        // From the village: the stage select's first dungeon (the Cave, Normal) on the layout of `gameSeed`.
+        static Host.Session intoTheCave(string save, int gameSeed, int itemSeed = 0)
+        {
+            var s = village(save, false);
+            const string select = "BaseManager/StageSelect";
+            s.run(Village.walkAndSubmit("Down", 44) + $"click {select}/Stage0\nwait 1\nclick {select}/Window/Content/Element(Clone)\n");
+            var sm = Singleton<SystemManager>.Instance;
+            if (itemSeed != 0) sm.suspendData = new SystemManager.SuspendData(sm.setting, 1, 0, gameSeed, itemSeed, 15, 1, false);   // the drops' seed, as a resumed run keeps it
+            sm.gameSeed = gameSeed;
+            s.run("wait 20\n");
+            return s;
+        }
+
+        // Near a hurt player the pet heals HP and MP once a run (HP 3/15 + 30.5%, MP 10/50 + 30.5%) and raises the attack.
+        [Fact]
+        public void takenPetRecoversHPAndMPOnceAndSupportsTheAttack()
+        {
+            var s = intoTheCave(petWith(MasterTable.PetSkills.RecoveryHP, MasterTable.PetSkills.RecoveryMP, MasterTable.PetSkills.AttackSupport), 12345);
+            var player = app.manager.GameManager.player;
+            app.manager.GameManager.parameter.hp = 3;
+            player.mp = 10;
+            var screen = s.run("wait 120\nshow Canvas/HUD\nshow Player(Clone)\n");   // the pet comes near from its place in the room
+            Assert.Contains("HP \"7/15\"", screen);
+            Assert.Equal(25.25f, player.mp, 2);
+            Assert.Contains("Text \"ペットがHPを回復してくれた\"", screen);
+            Assert.Contains("Text \"ペットがMPを回復してくれた\"", screen);
+            Assert.Equal(0, player.transform.Find("PetSupportIcon(Clone)").GetComponent<SpriteSelector>().index);   // the attack's icon
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "PetSupportIcon\\(Clone\\)"));
+
+            app.manager.GameManager.parameter.hp = 3;
+            s.run("wait 30\n");
+            Assert.Equal(3, player.hp);                                     // used for this run
+        }
+
+        // In a room where the floor's item seed hid something, the pet fetches it: coins, a material, a piece of equipment.
+        [Fact]
+        public void takenPetFindsCoinsMaterialsAndEquipment()
+        {
+            var s = intoTheCave(petWith(MasterTable.PetSkills.FindCoin, MasterTable.PetSkills.FindMaterial, MasterTable.PetSkills.FindEquipment), 11, 1);
+            var gm = app.manager.GameManager.Instance;
+            var inventory = app.manager.GameManager.inventory;
+            foreach (var e in Object.FindObjectsOfType<Enemy>()) if (!e.isPet) Object.Destroy(e.gameObject);   // the floor without its monsters
+            int materials() => System.Linq.Enumerable.Range(0, (int)Inventory.Material.Max).Sum(m => inventory.getMaterialNum((Inventory.Material)m));
+            var screen = "";
+            foreach (var room in new[] { 2, 4, 3 })                         // a room each: coins, a material, equipment
+            {
+                var safe = gm.stagegenerator.roomList[room].safeArea;
+                app.manager.GameManager.player.warp(safe[0]);
+                gm.petI.warp(safe[1]);
+                for (int i = 0; i < 4; i++) screen += s.run("wait 202\nshow Canvas/HUD/BattleLog\n");
+            }
+            Assert.Contains("Text \"ペットがコインを見つけてきた\"", screen);
+            Assert.Contains("Text \"ペットが素材を見つけてきた\"", screen);
+            Assert.Contains("Text \"ペットが装備を見つけてきた\"", screen);
+            Assert.Contains("Text \"軽い兜(★★)防御力 2\"", screen);
+            Assert.Equal(322, Singleton<SystemManager>.Instance.userData.coins);
+            Assert.Equal(1, materials());
+            Assert.Equal(4, inventory.items.Count);
         }
 
         // The farm's time (NTP): a launch adds a point of exp for each minute since the pets' last time.
