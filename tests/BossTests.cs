@@ -1,0 +1,294 @@
+// The boss battles from the program's start (the village's stage select -> the boss stage), and the boss AI table
+// (app.think) that the bosses' attack patterns rest on.
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using app;
+using app.manager;
+using Xunit;
+
+namespace Tests
+{
+    public class BossTests
+    {
+        // A player whose dungeon `stage` (0 the cave, 1 the forest ...) is done (the progress its run gives), at the stage
+        // select's boss of that dungeon (its second element), with the level its dungeons gave.
+        static Host.Session atBossStage(int stage, Scenario.ScenarioFlag flag, out string save, out string screen)
+        {
+            save = Village.newPlayer(sm =>
+            {
+                sm.scenario.addSenario(flag);
+                sm.scenario.setProgress(flag, 2);
+                sm.userData.level = 10 + 5 * stage;
+                if (flag == Scenario.ScenarioFlag.MainScenario08_Sanctuary) sm.scenario.addSenario(Scenario.ScenarioFlag.MainSenarioEnd);   // after the ending
+            });
+            var session = new Host.Session(save);
+            screen = session.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click BaseManager/StageSelect/Stage{stage}\nwait 1\n" +
+                "show BaseManager/StageSelect/Window/Content/Element(Clone)#2\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#2\nwait 3\n");
+            return session;
+        }
+
+        // The boss's states and the classes of the bullets out, seen over at most `frames` frames (sampled every 5),
+        // until `enough` holds.
+        static HashSet<string> watch(Host.Session session, Enemy boss, int frames, System.Func<HashSet<string>, bool> enough)
+        {
+            var names = boss.GetType().GetNestedTypes(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).First(t => t.IsEnum && t.Name.EndsWith("State"));
+            var seen = new HashSet<string>();
+            for (int i = 0; i < frames && !enough(seen); i += 5)
+            {
+                session.run("wait 5\n");
+                seen.Add(System.Enum.GetName(names, boss.getCurrentStateID()));
+                foreach (var b in UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>()) seen.Add(b.GetType().Name);
+            }
+            return seen;
+        }
+
+        // The player's strike: it stands left of the boss and attacks (the D key) facing right.
+        const string strike = "key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 2\nkey D up\n";
+
+        [Fact]
+        public void theCaveBossFallsTheGateOpensAndTheWinIsSaved()
+        {
+            var session = atBossStage(0, Scenario.ScenarioFlag.MainScenario00_Cave, out var save, out var screen);
+            Assert.Contains("PlaceName \"ボス\"", screen);
+            Assert.Equal("CaveBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyAttackerKing>();
+            var player = GameManager.player;
+            Assert.Equal(GameManager.GameMode.BossBattle, GameManager.Instance.Mode);
+            Assert.True(player.hp > 0);
+
+            // The boss acts by its table: it leaves its wait (a chase, a thrown rock or a ground attack).
+            var seen = watch(session, boss, 120, _ => false);
+            Assert.True(seen.Count >= 2, string.Join(",", seen));
+
+            // The last blow (a test's shortcut: the boss is at 1 HP), then its death (120 frames) and the win.
+            typeof(Character).GetProperty("hp").SetValue(boss, 1);
+            player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
+            int coins = SystemManager.Instance.userData.coins;
+            screen = session.run(strike + "wait 150\nshow BossArea\nwait 21\nclick BossArea/BOSSVideoMessage/ButtonYes\nwait 2\n" +
+                "click BossArea/Message/ButtonOK\nwait 1\n");
+            Assert.Contains("Message \"ボスを倒した！新しいエリアへの道が開かれた\"", screen);
+            Assert.Contains("Message \"動画を見てコイン300枚を受け取りますか？\"", screen);
+            Assert.Contains("  Gate\n", screen);
+            Assert.Equal(coins + 300, SystemManager.Instance.userData.coins);
+            Assert.Contains("BOSS", UnityEngine.AndroidJavaObject.rewardVideosShown);
+            Assert.False(GameManager.Instance.isPaused);
+
+            // Through the gate: the result.
+            player.warp(UnityEngine.GameObject.Find("BossArea").transform.Find("Gate").position);
+            screen = session.run("wait 160\nshow Canvas/Result\n");
+            Assert.Contains("Title \"ダンジョン踏破！\"", screen);
+
+            // A next launch reads the win back: the forest is open, the achievement and the coins are kept.
+            Harness.run("wait 5\n", save);
+            Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainScenario01_Forest));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.CaveBoss));
+            Assert.Equal(coins + 300, SystemManager.Instance.userData.coins);
+        }
+
+        [Fact]
+        public void theForestBossSowsSeedsRaisesRootsAndFallsToTheLastBlow()
+        {
+            var session = atBossStage(1, Scenario.ScenarioFlag.MainScenario01_Forest, out var save, out var screen);
+            Assert.Equal("ForestBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyForestBoss>();
+            var seen = watch(session, boss, 3000, x => x.Contains("ForestBossRoot") && x.Contains("BulletStraight"));
+            Assert.Contains("ForestBossRoot", seen);   // CreateRootEasy
+            Assert.Contains("BulletStraight", seen);   // the seeds of SeedLR / SeedRL
+
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.ForestBoss));
+            Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainScenario02_Swamp));
+        }
+
+        // The player's last blow on the boss while it waits (a test's shortcut: the boss is at 1 HP), its death and the
+        // win: the screen then.
+        static string lastBlow(Host.Session session, Enemy boss)
+        {
+            typeof(Character).GetProperty("hp").SetValue(boss, 1);
+            for (int i = 0; i < 5 && !boss.isDead; i++)   // again if a bullet held the player or the blow fell in a guard
+            {
+                for (int j = 0; j < 120 && boss.getCurrentStateID() != 0; j++) session.run("wait 5\n");
+                GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
+                session.run(strike + "wait 20\n");
+            }
+            for (int j = 0; j < 200 && boss && !boss.isDeadEnd; j++) session.run("wait 5\n");   // its death (2-12 s)
+            var screen = session.run("wait 5\nshow BossArea\n");
+            return $"boss hp {boss?.hp} state {boss?.getCurrentStateID()}, player hp {GameManager.player.hp} held {GameManager.player.isTempStatus(Character.CharacterTempStatus.Detention)} nodmg {boss?.isTempStatus(Character.CharacterTempStatus.NoDamage)} pstate {GameManager.player.getCurrentStateID()}\n" + screen;
+        }
+
+        [Fact]
+        public void theSwampBossThrowsSwordsAndFalls()
+        {
+            var session = atBossStage(2, Scenario.ScenarioFlag.MainScenario02_Swamp, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyGhostKing>();
+            var seen = watch(session, boss, 1200, x => x.Contains("Bullet"));
+            Assert.Contains("Bullet", seen);   // the swords of AttackA
+            Assert.True(seen.Contains("AttackA_EasyPatternA") || seen.Contains("AttackA_EasyPatternB"), string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SwampBoss));
+        }
+
+        [Fact]
+        public void theSeaBossRaisesItsTentaclesShootsStingersAndBubblesAndFalls()
+        {
+            var session = atBossStage(4, Scenario.ScenarioFlag.MainScenario04_Sea, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemySquid>();
+            var seen = watch(session, boss, 1500, x => x.Contains("BulletStinger") && x.Contains("BulletBubble"));
+            Assert.Contains("Appear", seen);
+            Assert.Contains("BulletStinger", seen);
+            Assert.Contains("BulletBubble", seen);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyTentacle>().Length);
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SeaBoss));
+        }
+
+        [Fact]
+        public void theVolcanoBossBreathesFlamesDropsMeteorsAndFalls()
+        {
+            var session = atBossStage(5, Scenario.ScenarioFlag.MainScenario05_Volcano, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyDragon>();
+            var seen = watch(session, boss, 2400, x => x.Contains("BulletFlameBall") && x.Contains("BulletMeteor"));
+            Assert.Contains("BulletFlameBall", seen);   // AttackFlameL / AttackFlameR
+            Assert.Contains("BulletMeteor", seen);      // the meteors
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyDragonHand>().Length);
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.VolcanoBoss));
+        }
+
+        [Fact]
+        public void theCastleBossWakesWhenThePlayerComesUpAttacksWithHerShurikensAndEndsAsAHuman()
+        {
+            var session = atBossStage(6, Scenario.ScenarioFlag.MainScenario06_Castle, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<app.enemy.EnemyQueen>();
+            session.run("wait 60\n");
+            Assert.Equal("Setup", watch(session, boss, 5, _ => false).First());   // asleep until the player comes up
+            session.run("key UpArrow down\nwait 240\nkey UpArrow up\n");
+            var seen = watch(session, boss, 1500, x => x.Count > 4);
+            Assert.Contains("Idle", seen);
+            Assert.True(seen.Overlaps(new[] { "ElectricA", "ElectricB", "ElectricC", "ElectricD", "ElectricE", "AttackHomingBulletA", "AttackHomingBulletB",
+                "RotateA", "RotateB", "StraightA", "StraightB", "StraightC", "Barrier", "Beam", "Homing", "DelayExplosion" }), string.Join(",", seen));
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<app.enemy.EnemyShuriken>().Length);
+            Assert.Contains("  Gate\n", lastBlow(session, boss));   // after the queen's human form fades (EnemyQueenHuman)
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.CastleBoss));
+        }
+
+        [Fact]
+        public void theIceCaveBossSmashesTacklesThrowsIciclesAndFalls()
+        {
+            var session = atBossStage(7, Scenario.ScenarioFlag.MainScenario07_IceCave, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyIce>();
+            var seen = watch(session, boss, 1500, x => x.Contains("BulletStraight") && x.Overlaps(new[] { "AttackB", "AttackC" }));
+            Assert.Contains("BulletStraight", seen);   // the icicles of AttackA
+            Assert.True(seen.Overlaps(new[] { "AttackB", "AttackC" }), string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.IceCaveBoss));
+        }
+
+        [Fact]
+        public void theOldGodFallsThenRisesInItsSecondFormAndFallsAgain()
+        {
+            var session = atBossStage(8, Scenario.ScenarioFlag.MainScenario08_Sanctuary, out _, out _);
+            Assert.Equal("SanctuaryBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            var first = UnityEngine.Object.FindObjectOfType<EnemyOldGodA>();
+            static int attacks(HashSet<string> x) => x.Count(n => n.StartsWith("Attack") && !n.Contains("Start") && n != "AttackEnd");
+            var seen = watch(session, first, 1500, x => attacks(x) >= 3);
+            Assert.True(attacks(seen) >= 3, string.Join(",", seen));
+            Assert.True(seen.Overlaps(new[] { "BulletOldGodHoming", "BulletBeam", "BulletSinCurve", "BulletOldGodCyclone" }), string.Join(",", seen));
+
+            var screen = lastBlow(session, first);
+            Assert.DoesNotContain("  Gate\n", screen);                    // the second form wakes: the battle goes on
+            var second = UnityEngine.Object.FindObjectOfType<EnemyOldGodB>();
+            seen = watch(session, second, 1500, x => attacks(x) >= 1);
+            Assert.Contains("Appear0", seen);
+            Assert.True(attacks(seen) >= 1, string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, second));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.OldGod));
+        }
+
+        [Fact]
+        public void theRuinBossAppearsThroughTheFilterAttacksAndFalls()
+        {
+            var session = atBossStage(3, Scenario.ScenarioFlag.MainScenario03_Ruin, out _, out _);
+            var boss = UnityEngine.Object.FindObjectOfType<EnemyBall>();
+            var seen = watch(session, boss, 1200, x => x.Count > 3);
+            Assert.Contains("Appear", seen);
+            Assert.True(seen.Overlaps(new[] { "Stomp", "BoundEasyA", "BoundEasyB", "BoundEasyC", "BoundEasyD", "CreateBulletStraight", "CreateBulletHoming", "CreateBulletCircle" }), string.Join(",", seen));
+            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.RuinBoss));
+        }
+    }
+}
+
+namespace Tests
+{
+    // The boss AI table (app.think): which state a boss takes next. The owner only records the states it is set to.
+    public class ThinkTests
+    {
+        public class Probe : Character
+        {
+            public readonly List<int> states = new List<int>();
+            protected override CharacterParameterResource characterParameter => null;
+            protected override app.gamemodel.action.State initalizeState(int stateID) { states.Add(stateID); return null; }
+        }
+
+        static (app.think.Manager, Probe) manager()
+        {
+            var probe = new UnityEngine.GameObject("probe").AddComponent<Probe>();
+            return (new app.think.Manager(probe), probe);
+        }
+
+        [Fact]
+        public void aTableOfAHigherLevelIsSkippedAndTheNextTableAnswers()
+        {
+            // As EnemyAttackerKing: level 0 while its HP is above half, level 1 below; each table takes its level.
+            var (man, probe) = manager();
+            var low = new app.think.Random().level(0).add(new app.think.State(1), 1f);
+            low.next(new app.think.Random().level(1).add(new app.think.State(2), 1f));
+            man.add(low);
+            man.execute();
+            man.level = 1;
+            man.execute();
+            Assert.Equal(new[] { 1, 2 }, probe.states);
+        }
+
+        [Fact]
+        public void aSequenceRunsItsNextStepThenTheTableStartsOver()
+        {
+            var (man, probe) = manager();
+            var first = new app.think.State(1);
+            first.sequence(new app.think.State(2)).sequence(new app.think.State(3));
+            man.add(first);
+            for (int i = 0; i < 4; i++) man.execute();
+            Assert.Equal(new[] { 1, 2, 3, 1 }, probe.states);
+        }
+
+        [Fact]
+        public void aOnceStateWaitsForAnotherGroupAndADistanceRuleChoosesByTheTargetsDistance()
+        {
+            var (man, probe) = manager();
+            var once = new app.think.State(1).once(2);
+            once.next(new app.think.State(2).once(1).distance(d => d >= 64f)).next(new app.think.State(3));
+            man.add(once);
+            man.targetDistance = 100f;
+            man.execute();   // once: 1
+            man.execute();   // 1 again is refused; far: 2
+            man.targetDistance = 10f;
+            man.execute();   // another group ran since: 1
+            man.execute();   // near: 3
+            Assert.Equal(new[] { 1, 2, 1, 3 }, probe.states);
+        }
+
+        [Fact]
+        public void aSelectTakesTheFirstStateWhoseConditionHolds()
+        {
+            var (man, probe) = manager();
+            bool right = false;
+            man.add(new app.think.Select().add(new app.think.State(1).conditional(() => right)).add(new app.think.State(2)));
+            man.execute();
+            right = true;
+            man.execute();
+            Assert.Equal(new[] { 2, 1 }, probe.states);
+        }
+    }
+}
