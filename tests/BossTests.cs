@@ -47,6 +47,21 @@ namespace Tests
         const string strike = "key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 2\nkey D up\n";
 
         [Fact]
+        public void theSecondCaveRunsLastExitLeadsToTheCaveBoss()
+        {
+            var save = Village.newPlayer(sm => sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 2));   // the first run and its boss done
+            var session = new Host.Session(save);
+            session.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)#3\nwait 5\n");   // the cave's second run (Cave1: one floor)
+            Assert.Equal("MainScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            GameManager.Instance.hasExitKey = true;
+            GameManager.player.warp(UnityEngine.Object.FindObjectsOfType<Exit>().Single().transform.position);
+            session.run("wait 160\n");
+            Assert.Equal("CaveBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);   // NextArea CaveBoss
+            Assert.True(SystemManager.Instance.scenario.isProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 3));
+        }
+
+        [Fact]
         public void theCaveBossFallsTheGateOpensAndTheWinIsSaved()
         {
             var session = atBossStage(0, Scenario.ScenarioFlag.MainScenario00_Cave, out var save, out var screen);
