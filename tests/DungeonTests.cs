@@ -317,7 +317,7 @@ namespace Tests
         [Fact]
         public void aFountainRefillsThePotionHeldToUse()
         {
-            var s = startCave(Harness.newSave(), 1);   // world seed 1: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
+            var s = startCave(Harness.newSave(), 4);   // world seed 4: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
             var player = GameManager.player;
             GameManager.parameter.hp = 3;
             s.run("key E down\nwait 1\nkey E up\nwait 5");   // the potion drunk
@@ -334,7 +334,7 @@ namespace Tests
         [Fact]
         public void aTreasureShrineTakesItsPriceInCoins()
         {
-            var s = startCave(Harness.newSave(), 11, sm => sm.userData.setCoin(1000));   // world seed 11: a shrine on floor 1
+            var s = startCave(Harness.newSave(), 1, sm => sm.userData.setCoin(1000));   // world seed 1: a shrine on floor 1
             var shrine = Object.FindObjectsOfType<Treasure>().First();
             var price = 500 + GameManager.Instance.baseLevel * 200;
             GameManager.player.warp(shrine.position + new Vector3(0, -24, 0));
@@ -348,7 +348,7 @@ namespace Tests
         [Fact]
         public void theDungeonShopHeldToUseSellsForCoins()
         {
-            var s = startCave(Harness.newSave(), 26, sm => sm.userData.setCoin(5000));   // world seed 26: a shop on floor 1
+            var s = startCave(Harness.newSave(), 3, sm => sm.userData.setCoin(5000));   // world seed 3: a shop on floor 1
             var shop = Object.FindObjectsOfType<Shop>().First();
             GameManager.player.warp(shop.transform.position + new Vector3(0, -24, 0));
             var screen = s.run("wait 100\nshow Canvas/Shop/StoreWindow");
@@ -437,5 +437,29 @@ namespace Tests
             Assert.Null(inventory.armor);   // discarding it took it off
             Assert.Equal(3, inventory.count);
         }
+
+        [Fact]
+        public void anEnemysAttackCutsTheGrassAndAHitHealTreeDropsHeals()
+        {
+            var s = startCave(Harness.newSave(), 2);   // world seed 2: grass (Cave's Ground.Ornament) and a heal tree on floor 1
+            var player = GameManager.player;
+            var room = Object.FindObjectsOfType<AStarController>().First(a => a.CharacterMap != null && grass(a) > 0);
+            var tuft = room.CharacterMap.cellBounds.allPositionsWithin.First(p => room.CharacterMap.GetTile<CustomTile>(p)?.isReapable == true);
+            var before = grass(room);
+            player.warp(room.tileToWorldCharacter(tuft) + new Vector3(16, 0, 0));
+            var slime = Object.FindObjectsOfType<Enemy>().First();
+            for (int i = 0; i < 20 && grass(room) == before; i++) { slime.warp(room.tileToWorldCharacter(tuft)); s.run("wait 30"); }
+            Assert.True(grass(room) < before);   // the slime's swing reaped the tufts around it (AStarController.reaping)
+
+            var tree = Object.FindObjectsOfType<HealTree>().Single();
+            GameManager.parameter.hp = 3;
+            player.warp(tree.position + new Vector3(-20, 0, 0));
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 60");
+            Assert.False(tree);           // felled by one hit
+            Assert.True(player.hp > 3);   // its heals picked up
+        }
+
+        static int grass(AStarController room) =>
+            room.CharacterMap.cellBounds.allPositionsWithin.Count(p => room.CharacterMap.GetTile<CustomTile>(p)?.isReapable == true);
     }
 }
