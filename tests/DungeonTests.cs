@@ -253,6 +253,7 @@ namespace Tests
             foreach (var t in new[] { "FloorInformation \"Lv.1 1F\"", "HP \"15/15\"", "Portion \"1/1\"", "Text \"300\"", "Text \"3/10\"", "MP0" })
                 Assert.Contains(t, screen);
             Assert.DoesNotContain("ExitKey", screen);   // no key yet
+            Assert.DoesNotContain("BulletTimeGaugeFrame", screen);   // before the Ruin: no bullet time
 
             screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
             Assert.Contains("  Map\n", screen);
@@ -461,5 +462,25 @@ namespace Tests
 
         static int grass(AStarController room) =>
             room.CharacterMap.cellBounds.allPositionsWithin.Count(p => room.CharacterMap.GetTile<CustomTile>(p)?.isReapable == true);
+
+        [Fact]
+        public void onceTheRuinIsClearedJustGuardsFillTheGaugeAndBulletTimeSlowsTheEnemies()
+        {
+            var s = startCave(Harness.newSave(), 777, sm => sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin));
+            var player = GameManager.player;
+            Assert.Contains("BulletTimeGaugeFrame", s.run("show Canvas/HUD"));
+            for (int i = 0; i < 100 && !player.isBulletTime; i++)   // just guards (30 each) against a slime
+            {
+                Object.FindObjectsOfType<Enemy>().First().warp(player.position + new Vector3(16, 0, 0));
+                s.run("key LeftShift down");
+                for (int k = 0; k < 10 && !player.isState(Player.State.JustGuard); k++) s.run("wait 1");
+                s.run("key LeftShift up\nwait 12");
+            }
+            Assert.True(player.isBulletTime);
+            Assert.Equal(0.2f, DeltaTimeController.getDeltaTime(DeltaTimeController.Type.ENEMY_ATTACK), 3);   // the enemies at a fifth of the speed
+            Assert.True(Object.FindObjectsOfType<UnityEngine.UI.Image>().Single(g => g.name == "BulletTimeGauge").fillAmount > 0.5f);
+            s.run("wait 200");   // the gauge runs down
+            Assert.False(player.isBulletTime);
+        }
     }
 }
