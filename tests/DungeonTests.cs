@@ -373,14 +373,15 @@ namespace Tests
             void equip(WeaponData w) { inventory.addItem(w); inventory.weapons[0] = w; }   // as the inventory's equip slot does
             s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
             foreach (var c in new[] { WeaponData.Category.Sword, WeaponData.Category.Spear, WeaponData.Category.Dagger,
-                WeaponData.Category.Whip, WeaponData.Category.Bow, WeaponData.Category.Hammer })
+                WeaponData.Category.Whip, WeaponData.Category.Bow, WeaponData.Category.Hammer, WeaponData.Category.FireRune,
+                WeaponData.Category.ThunderRune, WeaponData.Category.IceRune, WeaponData.Category.Boomerang })
             {
                 equip(GameManager.table.createWeapon(c, 1, ItemData.Rarity.Common));
                 var enemy = Object.FindObjectsOfType<Enemy>().First();
                 enemy.warp(player.position + new Vector3(30, 0, 0));
                 var hp = enemy.hp;
                 s.run("key D down\nwait 1\nkey D up\nwait 40");
-                Assert.True(!enemy || enemy.hp < hp, c.ToString());   // the bow's arrow too (Player.json Bullets[8])
+                Assert.True(!enemy || enemy.hp < hp, c.ToString());   // the arrow, the runes' shots and the boomerang too (Player.json Bullets)
             }
 
             var absorb = GameManager.table.createWeapon(WeaponData.Category.Sword, 1, ItemData.Rarity.Common);
