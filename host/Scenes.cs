@@ -37,6 +37,15 @@ namespace Host
             ["Farm"] = Farm.scene(),
             ["Arena"] = Arena.scene(),
             ["EnemyLibrary"] = new[] { new Root("GUIEnemyLibrary", new[] { "GUIEnemyLibrary" }, Village.enemyLibrary), root("AppInput") },
+            ["CaveBoss"] = bossScene("EnemyAttackerKing", "CaveBoss", "MainScenario01_Forest"),
+            ["ForestBoss"] = bossScene("EnemyForestBoss", "ForestBoss", "MainScenario02_Swamp"),
+            ["SwampBoss"] = bossScene("EnemyGhostKing", "MarbleBoss", "MainScenario03_Ruin"),
+            ["RuinBoss"] = bossScene("EnemyBall", "MaskarianBoss", "MainScenario04_Sea"),
+            ["SeaBoss"] = bossScene("EnemySquid", "MysteryBoss", "MainScenario05_Volcano"),
+            ["VolcanoBoss"] = bossScene("EnemyDragon", "DarkOneBoss", "MainScenario06_Castle"),
+            ["CastleBoss"] = bossScene("EnemyQueen", "ColossBoss", "MainScenario07_IceCave"),
+            ["IceCaveBoss"] = bossScene("EnemyIce", "SandBossManiac", "MainScenario08_Sanctuary"),
+            ["SanctuaryBoss"] = bossScene("EnemyOldGodA", "SanctuaryBoss", "MainScenario08_Sanctuary"),
         };
 
         // The Title scene (GUITitle's children are named after its fields): the layout the code assumes, the language
