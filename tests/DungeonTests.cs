@@ -434,7 +434,10 @@ namespace Tests
             Assert.Contains(sword, inventory.items);
 
             var armour = inventory.armor;
-            s.run("click " + slot + "4\nwait 1\nclick " + bag + "TrushBoxButton\nwait 1");   // the armour, last after the sort
+            screen = s.run("click " + slot + "4\nwait 1\nshow " + bag + "ItemInfoWindow");   // the armour, last after the sort
+            foreach (var t in new[] { "TextLeft \"鎧\"", "TextLeft \"防御力\"", "TextLeft \"魔力\"", "TextLeft \"移動速度\"" })
+                Assert.Contains(t, screen);
+            s.run("click " + bag + "TrushBoxButton\nwait 1");
             Assert.DoesNotContain(armour, inventory.items);
             Assert.Null(inventory.armor);   // discarding it took it off
             Assert.Equal(3, inventory.count);
