@@ -253,6 +253,7 @@ namespace Tests
             foreach (var t in new[] { "FloorInformation \"Lv.1 1F\"", "HP \"15/15\"", "Portion \"1/1\"", "Text \"300\"", "Text \"3/10\"", "MP0" })
                 Assert.Contains(t, screen);
             Assert.DoesNotContain("ExitKey", screen);   // no key yet
+            Assert.DoesNotContain("BulletTimeGaugeFrame", screen);   // before the Ruin: no bullet time
 
             screen = s.run("key Q down\nwait 1\nkey Q up\nwait 2\nshow Canvas");
             Assert.Contains("  Map\n", screen);
@@ -317,7 +318,7 @@ namespace Tests
         [Fact]
         public void aFountainRefillsThePotionHeldToUse()
         {
-            var s = startCave(Harness.newSave(), 1);   // world seed 1: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
+            var s = startCave(Harness.newSave(), 4);   // world seed 4: Cave's floor 1 has a fountain (StageProfile.AdditionalObjects)
             var player = GameManager.player;
             GameManager.parameter.hp = 3;
             s.run("key E down\nwait 1\nkey E up\nwait 5");   // the potion drunk
@@ -334,7 +335,7 @@ namespace Tests
         [Fact]
         public void aTreasureShrineTakesItsPriceInCoins()
         {
-            var s = startCave(Harness.newSave(), 11, sm => sm.userData.setCoin(1000));   // world seed 11: a shrine on floor 1
+            var s = startCave(Harness.newSave(), 1, sm => sm.userData.setCoin(1000));   // world seed 1: a shrine on floor 1
             var shrine = Object.FindObjectsOfType<Treasure>().First();
             var price = 500 + GameManager.Instance.baseLevel * 200;
             GameManager.player.warp(shrine.position + new Vector3(0, -24, 0));
@@ -348,7 +349,7 @@ namespace Tests
         [Fact]
         public void theDungeonShopHeldToUseSellsForCoins()
         {
-            var s = startCave(Harness.newSave(), 26, sm => sm.userData.setCoin(5000));   // world seed 26: a shop on floor 1
+            var s = startCave(Harness.newSave(), 3, sm => sm.userData.setCoin(5000));   // world seed 3: a shop on floor 1
             var shop = Object.FindObjectsOfType<Shop>().First();
             GameManager.player.warp(shop.transform.position + new Vector3(0, -24, 0));
             var screen = s.run("wait 100\nshow Canvas/Shop/StoreWindow");
@@ -372,14 +373,15 @@ namespace Tests
             void equip(WeaponData w) { inventory.addItem(w); inventory.weapons[0] = w; }   // as the inventory's equip slot does
             s.run("key RightArrow down\nwait 2\nkey RightArrow up\nwait 1");   // facing right
             foreach (var c in new[] { WeaponData.Category.Sword, WeaponData.Category.Spear, WeaponData.Category.Dagger,
-                WeaponData.Category.Whip, WeaponData.Category.Bow, WeaponData.Category.Hammer })
+                WeaponData.Category.Whip, WeaponData.Category.Bow, WeaponData.Category.Hammer, WeaponData.Category.FireRune,
+                WeaponData.Category.ThunderRune, WeaponData.Category.IceRune, WeaponData.Category.Boomerang })
             {
                 equip(GameManager.table.createWeapon(c, 1, ItemData.Rarity.Common));
                 var enemy = Object.FindObjectsOfType<Enemy>().First();
                 enemy.warp(player.position + new Vector3(30, 0, 0));
                 var hp = enemy.hp;
                 s.run("key D down\nwait 1\nkey D up\nwait 40");
-                Assert.True(!enemy || enemy.hp < hp, c.ToString());   // the bow's arrow too (Player.json Bullets[8])
+                Assert.True(!enemy || enemy.hp < hp, c.ToString());   // the arrow, the runes' shots and the boomerang too (Player.json Bullets)
             }
 
             var absorb = GameManager.table.createWeapon(WeaponData.Category.Sword, 1, ItemData.Rarity.Common);
@@ -432,10 +434,57 @@ namespace Tests
             Assert.Contains(sword, inventory.items);
 
             var armour = inventory.armor;
-            s.run("click " + slot + "4\nwait 1\nclick " + bag + "TrushBoxButton\nwait 1");   // the armour, last after the sort
+            screen = s.run("click " + slot + "4\nwait 1\nshow " + bag + "ItemInfoWindow");   // the armour, last after the sort
+            foreach (var t in new[] { "TextLeft \"鎧\"", "TextLeft \"防御力\"", "TextLeft \"魔力\"", "TextLeft \"移動速度\"" })
+                Assert.Contains(t, screen);
+            s.run("click " + bag + "TrushBoxButton\nwait 1");
             Assert.DoesNotContain(armour, inventory.items);
             Assert.Null(inventory.armor);   // discarding it took it off
             Assert.Equal(3, inventory.count);
+        }
+
+        [Fact]
+        public void anEnemysAttackCutsTheGrassAndAHitHealTreeDropsHeals()
+        {
+            var s = startCave(Harness.newSave(), 2);   // world seed 2: grass (Cave's Ground.Ornament) and a heal tree on floor 1
+            var player = GameManager.player;
+            var room = Object.FindObjectsOfType<AStarController>().First(a => a.CharacterMap != null && grass(a) > 0);
+            var tuft = room.CharacterMap.cellBounds.allPositionsWithin.First(p => room.CharacterMap.GetTile<CustomTile>(p)?.isReapable == true);
+            var before = grass(room);
+            player.warp(room.tileToWorldCharacter(tuft) + new Vector3(16, 0, 0));
+            var slime = Object.FindObjectsOfType<Enemy>().First();
+            for (int i = 0; i < 20 && grass(room) == before; i++) { slime.warp(room.tileToWorldCharacter(tuft)); s.run("wait 30"); }
+            Assert.True(grass(room) < before);   // the slime's swing reaped the tufts around it (AStarController.reaping)
+
+            var tree = Object.FindObjectsOfType<HealTree>().Single();
+            GameManager.parameter.hp = 3;
+            player.warp(tree.position + new Vector3(-20, 0, 0));
+            s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 60");
+            Assert.False(tree);           // felled by one hit
+            Assert.True(player.hp > 3);   // its heals picked up
+        }
+
+        static int grass(AStarController room) =>
+            room.CharacterMap.cellBounds.allPositionsWithin.Count(p => room.CharacterMap.GetTile<CustomTile>(p)?.isReapable == true);
+
+        [Fact]
+        public void onceTheRuinIsClearedJustGuardsFillTheGaugeAndBulletTimeSlowsTheEnemies()
+        {
+            var s = startCave(Harness.newSave(), 777, sm => sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin));
+            var player = GameManager.player;
+            Assert.Contains("BulletTimeGaugeFrame", s.run("show Canvas/HUD"));
+            for (int i = 0; i < 100 && !player.isBulletTime; i++)   // just guards (30 each) against a slime
+            {
+                Object.FindObjectsOfType<Enemy>().First().warp(player.position + new Vector3(16, 0, 0));
+                s.run("key LeftShift down");
+                for (int k = 0; k < 10 && !player.isState(Player.State.JustGuard); k++) s.run("wait 1");
+                s.run("key LeftShift up\nwait 12");
+            }
+            Assert.True(player.isBulletTime);
+            Assert.Equal(0.2f, DeltaTimeController.getDeltaTime(DeltaTimeController.Type.ENEMY_ATTACK), 3);   // the enemies at a fifth of the speed
+            Assert.True(Object.FindObjectsOfType<UnityEngine.UI.Image>().Single(g => g.name == "BulletTimeGauge").fillAmount > 0.5f);
+            s.run("wait 200");   // the gauge runs down
+            Assert.False(player.isBulletTime);
         }
     }
 }
