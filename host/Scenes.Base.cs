@@ -186,9 +186,9 @@ namespace Host
                 label(g, "BackButton/Text", 200);
             }
 
-            // A panel that BaseManager shows itself: a child of `owner` with `types` (and their default references), inactive,
+            // A panel that its owner (BaseManager, FarmController) shows itself: a child of `owner` with `types` (and their default references), inactive,
             // set into the owner's GameObject field of the same name.
-            static GameObject panel(GameObject owner, string ownerType, string name, params string[] types)
+            internal static GameObject panel(GameObject owner, string ownerType, string name, params string[] types)
             {
                 var p = piece(owner, name, false, types);
                 set(owner, ownerType, name, p);
@@ -197,7 +197,7 @@ namespace Host
 
             // A child of `parent` built like a scene root (its components with their default references), in place of a
             // default child of the same name. Only while `parent` is not yet active (a root's setup).
-            static GameObject piece(GameObject parent, string name, bool active, params object[] types)
+            internal static GameObject piece(GameObject parent, string name, bool active, params object[] types)
             {
                 var old = parent.transform.Find(name);
                 if (old != null) Object.DestroyImmediate(old.gameObject);
@@ -214,7 +214,7 @@ namespace Host
 
             // The inspector's On Click wiring: the Button on `button` calls `method` of `target` (with the inspector's argument:
             // as a listener, on buttons that are never cloned).
-            static void wire(GameObject button, Component target, string method, object arg = null)
+            internal static void wire(GameObject button, Component target, string method, object arg = null)
             {
                 var b = button.GetComponent<Button>() ?? button.AddComponent<Button>();
                 if (arg == null) b.onClick.AddPersistentListener(target, method);

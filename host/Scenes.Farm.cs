@@ -61,20 +61,20 @@ namespace Host
                 var fc = g.GetComponent(type("FarmController"));
                 var box = g.transform.Find("Farmer").gameObject;
                 box.SetActive(false);
-                wire(box.transform.Find("ButtonYes").gameObject, fc, "enableShop");
-                wire(box.transform.Find("ButtonNo").gameObject, fc, "enablePetList");
-                wire(box.transform.Find("ButtonOK").gameObject, fc, "disableFarmar");
+                Village.wire(box.transform.Find("ButtonYes").gameObject, fc, "enableShop");
+                Village.wire(box.transform.Find("ButtonNo").gameObject, fc, "enablePetList");
+                Village.wire(box.transform.Find("ButtonOK").gameObject, fc, "disableFarmar");
 
-                var shop = panel(g, "FarmController", "Shop", "GUIPetShop");
+                var shop = Village.panel(g, "FarmController", "Shop", "GUIPetShop");
                 shop.transform.Find("JoinMessageBox").gameObject.SetActive(false);
                 foreach (var b in new[] { "MBoxError", "ButtonA/MessageBox", "ButtonB/MessageBox" }) closedByOK(shop, b);
-                wire(piece(shop, "ExitButton", true, typeof(Button)), fc, "disableShop");
+                Village.wire(Village.piece(shop, "ExitButton", true, typeof(Button)), fc, "disableShop");
 
-                var list = panel(g, "FarmController", "PetList", "GUIPetSelect");
+                var list = Village.panel(g, "FarmController", "PetList", "GUIPetSelect");
                 prefabs(list, "GUIPetSelect", "Element=GUIPetSelectElement");
                 closedByOK(list, "SkillMessageBox");
                 list.transform.Find("BreakupMessageBox").gameObject.SetActive(false);
-                wire(piece(list, "ExitButton", true, typeof(Button)), fc, "disablePetList");
+                Village.wire(Village.piece(list, "ExitButton", true, typeof(Button)), fc, "disablePetList");
                 g.transform.Find("Inventory").gameObject.SetActive(false);
 
                 foreach (var (path, id) in new[] {
@@ -98,30 +98,6 @@ namespace Host
                 box.transform.Find("ButtonOK").GetComponent<Button>().onClick.AddListener(() => box.SetActive(false));
                 label(box, "ButtonOK/Text", 109);
             }
-
-            // A panel that FarmController shows itself: a child of `owner` with `types` (and their default references), inactive,
-            // set into the owner's GameObject field of the same name.
-            static GameObject panel(GameObject owner, string ownerType, string name, params string[] types)
-            {
-                var p = piece(owner, name, false, types);
-                set(owner, ownerType, name, p);
-                return p;
-            }
-
-            // A child of `parent` built like a scene root (its components with their default references), in place of a
-            // default child of the same name.
-            static GameObject piece(GameObject parent, string name, bool active, params object[] types)
-            {
-                var old = parent.transform.Find(name);
-                if (old != null) Object.DestroyImmediate(old.gameObject);
-                var p = Engine.buildRoot(name, types.Select(t => t as System.Type ?? type((string)t)).ToArray(), x => x.transform.SetParent(parent.transform, false));
-                if (!active) p.SetActive(false);
-                return p;
-            }
-
-            // The inspector's On Click wiring: the Button on `button` calls `method` of `target`.
-            static void wire(GameObject button, Component target, string method) =>
-                (button.GetComponent<Button>() ?? button.AddComponent<Button>()).onClick.AddPersistentListener(target, method);
         }
     }
 }

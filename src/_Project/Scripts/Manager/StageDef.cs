@@ -9,14 +9,6 @@ namespace app
             Next,
             End,
             CaveBoss,
-            ForestBoss,
-            SwampBoss,
-            RuinBoss,
-            SeaBoss,
-            VolcanoBoss,
-            CastleBoss,
-            IceCaveBoss,
-            SanctuaryBoss,
         }
     }
 }
