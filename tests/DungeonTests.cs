@@ -175,23 +175,23 @@ namespace Tests
             var coins = Singleton<SystemManager>.Instance.userData.coins;
             var items = inventory.items.Count;
             var boxes = Object.FindObjectsOfType<TreasureBox>().Where(b => b.gameObject.activeInHierarchy).ToList();
-            var screen = "";
+            var logged = new System.Collections.Generic.HashSet<string>();
             foreach (var box in boxes)
             {
                 box.warp(GameManager.player.position + new Vector3(20, 0, 0));
-                s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 150");
-                screen += s.run("show Canvas/HUD/BattleLog");
+                s.run("key RightArrow down\nwait 2\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
+                for (int f = 0; f < 150; f++) { s.run("wait 1"); logged.UnionWith(Harness.battleLog()); }
             }
             Assert.All(boxes, b => Assert.False(b));   // opened, emptied and gone
             Assert.True(Singleton<SystemManager>.Instance.userData.coins > coins);
             Assert.True(inventory.items.Count > items);
-            Assert.Contains("コイン", screen);
+            Assert.Contains(logged, l => l.Contains("コイン"));
             Assert.Contains("Text \"" + inventory.items.Count + "/10", s.run("show Canvas/HUD/Bag"));
 
             while (!inventory.isFull) inventory.addItem(new WeaponData());
             var sword = new WeaponData { category = WeaponData.Category.Sword };
             GameManager.Instance.createDropItem(sword, GameManager.player.position);
-            screen = s.run("wait 60\nshow Canvas/HUD/CommonMessage");
+            var screen = s.run("wait 60\nshow Canvas/HUD/CommonMessage");
             Assert.DoesNotContain(sword, inventory.items);
             Assert.Contains(Object.FindObjectsOfType<DropWeapon>(), d => d.itemData == sword);   // left on the floor
             Assert.Contains("CommonMessage \"持ち物がいっぱい 剣(★)攻撃力 10", screen);
@@ -219,17 +219,19 @@ namespace Tests
 
             var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
             var exp = Singleton<SystemManager>.Instance.exp;
+            var logged = new System.Collections.Generic.HashSet<string>();
             for (int i = 0; i < 30 && holder; i++)
             {
                 holder.warp(player.position + new Vector3(20, 0, 0));
-                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 25");
+                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
+                for (int f = 0; f < 25; f++) { s.run("wait 1"); logged.UnionWith(Harness.battleLog()); }
             }
             screen = s.run("wait 30\nshow Canvas/HUD");
             Assert.False(holder);
             Assert.True(Singleton<SystemManager>.Instance.exp > exp);
             Assert.True(GameManager.Instance.hasExitKey);
             Assert.Contains("  ExitKey\n", screen);
-            Assert.Contains("Exp\"", screen);   // the battle log
+            Assert.Contains(logged, l => l.EndsWith("Exp"));   // the battle log
         }
 
         [Fact]

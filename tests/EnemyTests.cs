@@ -56,11 +56,12 @@ namespace Tests
             return drops.Count > 0;
         }
 
-        // The player strikes (D) from the left of `e`.
-        static void strike(Host.Session s, Enemy e)
+        // The player strikes (D) from the left of `e`, then 12 frames pass (`eachFrame` runs after each).
+        static void strike(Host.Session s, Enemy e, System.Action eachFrame = null)
         {
             GameManager.player.warp(e.position - new Vector3(20, 0, 0));
-            s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 12");
+            s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
+            for (int f = 0; f < 12; f++) { s.run("wait 1"); eachFrame?.Invoke(); }
         }
 
         [Fact]
@@ -84,16 +85,13 @@ namespace Tests
             Assert.True(slime.hp < ehp);
             Assert.NotEqual(at.x, slime.position.x, 0);   // knocked back
             bool dropped = false;
+            var logged = new System.Collections.Generic.HashSet<string>();
             for (int i = 0; i < 10 && slime != null; i++)
-            {
-                GameManager.player.warp(slime.position - new Vector3(20, 0, 0));
-                s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");
-                for (int f = 0; f < 12; f++) { s.run("wait 1"); dropped |= Object.FindObjectsOfType<DropItem>().Any(d => !before.Contains(d)); }
-            }
+                strike(s, slime, () => { dropped |= Object.FindObjectsOfType<DropItem>().Any(d => !before.Contains(d)); logged.UnionWith(Harness.battleLog()); });
             Assert.True(slime == null);   // died and went
             Assert.Equal(kills + 1, GameManager.inventory.killCount);
             Assert.True(dropped);   // what it carried (coins, a potion...) lay on the floor
-            Assert.Contains("Exp", s.run("show"));   // the battle log: the experience it gave
+            Assert.Contains(logged, l => l.EndsWith("Exp"));   // the battle log: the experience it gave
         }
     
         [Fact]
@@ -102,10 +100,11 @@ namespace Tests
             var s = startDungeon(0);
             var holder = Object.FindObjectsOfType<Enemy>().Single(e => e.hasKey);
             Assert.False(GameManager.Instance.hasExitKey);
-            for (int i = 0; i < 10 && holder != null; i++) strike(s, holder);
+            var logged = new System.Collections.Generic.HashSet<string>();
+            for (int i = 0; i < 10 && holder != null; i++) strike(s, holder, () => logged.UnionWith(Harness.battleLog()));
             Assert.True(holder == null);
             Assert.True(GameManager.Instance.hasExitKey);
-            Assert.Contains("鍵を手に入れた", s.run("show"));
+            Assert.Contains("鍵を手に入れた", logged);
         }
 
         // Swamp: a ghost keeps its distance and shoots (Bullets[0], a homing shot); the shot, not the ghost, hurts the player.
