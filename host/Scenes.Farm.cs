@@ -49,10 +49,11 @@ namespace Host
 
             static void farmController(GameObject g)
             {
-                // Enemies: the pets' prefabs by EnemyCategory number (Slime = 1).
+                // Enemies: the pets' prefabs by EnemyCategory number, one for each kind the farm finds (MasterTable.PetCategories).
                 var pets = (IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type("Enemy")));
                 for (int i = 0; i < 27; i++) pets.Add(null);
-                pets[1] = Resources.Load("Enemies/EnemySlime", type("Enemy"));
+                foreach (var c in (System.Array)type("MasterTable").GetProperty("PetCategories").GetValue(null))
+                    pets[System.Convert.ToInt32(c)] = Resources.Load("Enemies/Enemy" + c, type("Enemy"));
                 set(g, "FarmController", "Enemies", pets);
 
                 var farmer = g.transform.Find("FarmerInteractable").gameObject;

@@ -48,6 +48,17 @@ namespace Tests
             Assert.Equal("Pochi", Singleton<SystemManager>.Instance.pet.name);
         }
 
+        // Each kind that a search finds (MasterTable.PetCategories) walks in the farm once adopted.
+        [Fact]
+        public void everyKindOfPetWalksInTheFarm()
+        {
+            foreach (var kind in MasterTable.PetCategories)
+            {
+                var save = Village.newPlayer(sm => sm.petData.works.Add(new PetData.Work { name = "Pochi", category = kind, uniqueID = ++sm.userData.uniqIDs }));
+                Assert.Contains($"Enemy{kind}(Clone)", village(save, false).run(toFarmer + "show GameManager/TempParent\n"));
+            }
+        }
+
         [Fact]
         public void searchWithOldCoinsOrAnAd()
         {
