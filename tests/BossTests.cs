@@ -116,7 +116,8 @@ namespace Tests
             Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainScenario02_Swamp));
         }
 
-        // The player's last blow on the boss while it waits (a test's shortcut: the boss is at 1 HP), its death and the
+        // The player's last blow on the boss while it waits (a test's shortcuts: the boss is at 1 HP, and the shots out are
+        // taken away, as a bubble on the way holds the player and its D then struggles free instead), its death and the
         // win: the screen then.
         static string lastBlow(Host.Session session, Enemy boss)
         {
@@ -124,6 +125,7 @@ namespace Tests
             for (int i = 0; i < 5 && !boss.isDead; i++)   // again if a bullet held the player or the blow fell in a guard
             {
                 for (int j = 0; j < 120 && boss.getCurrentStateID() != 0; j++) session.run("wait 5\n");
+                foreach (var b in UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>()) b.dispose();
                 GameManager.player.warp(boss.transform.position + new UnityEngine.Vector3(-20, 0, 0));
                 session.run(strike + "wait 20\n");
             }
