@@ -175,6 +175,13 @@ namespace Tests
             var coins = Singleton<SystemManager>.Instance.userData.coins;
             var items = inventory.items.Count;
             var boxes = Object.FindObjectsOfType<TreasureBox>().Where(b => b.gameObject.activeInHierarchy).ToList();
+            // The equipment and accessories that the boxes hold (their seeds come from the run's item seed, new every game).
+            int held = boxes.Sum(b =>
+            {
+                var drops = new System.Collections.Generic.List<DropData>();
+                GameManager.table.generateTreasure(drops, GameManager.Instance.baseLevel, b.type, b.randomSeed, GameManager.Instance.dropLevel, inventory.orbDropRate);
+                return drops.Count(d => d is DropItemData);
+            });
             var logged = new System.Collections.Generic.HashSet<string>();
             foreach (var box in boxes)
             {
@@ -184,7 +191,7 @@ namespace Tests
             }
             Assert.All(boxes, b => Assert.False(b));   // opened, emptied and gone
             Assert.True(Singleton<SystemManager>.Instance.userData.coins > coins);
-            Assert.True(inventory.items.Count > items);
+            Assert.Equal(System.Math.Min(items + held, inventory.maxCount), inventory.items.Count);
             Assert.Contains(logged, l => l.Contains("コイン"));
             Assert.Contains("Text \"" + inventory.items.Count + "/10", s.run("show Canvas/HUD/Bag"));
 

@@ -12,9 +12,9 @@ namespace Tests
         {
             var save = Village.newPlayer();
             var screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 44) + "wait 19\nclick BaseTreasureBox/MBox/ButtonYes\nwait 2\n" +
-                "show GameManager/TempParent\nshow GUIInteractableManager\n", save);
+                "show GameManager\nshow GUIInteractableManager\n", save);
 
-            Assert.Contains("Drop", screen);                                  // the treasure lies there
+            Assert.Contains("Coin(Clone)", screen);                           // the treasure lies there (its coins, and more)
             Assert.DoesNotContain("Text \"BaseTreasureBox\"", screen);        // closed now
             long opened = SystemManager.Instance.userData.treasureBoxTime;
             Assert.InRange(SystemManager.Instance.currentTime - opened, 0, 5);
