@@ -91,18 +91,7 @@ namespace Host
                 wire(child("TimeGateConfirm/ButtonNo").gameObject, bm, "onTimeGateCanceled");
                 child("PauseButton").gameObject.SetActive(true);   // shown from the start (pause() hides it, resume() shows it)
                 wire(child("PauseButton").gameObject, bm, "onInventoryRequested");
-                var bag = child("Inventory").gameObject;   // GuiInventory
-                foreach (var t in new[] { "ItemData", "MaterialInfo" }) bag.transform.Find(t).gameObject.SetActive(false);
-                wire(bag.transform.Find("ItemData").gameObject, bag.transform.Find("ItemData").GetComponent(type("GuiItem")), "onClicked");
-                var equipment = (System.Collections.IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type("app.gui.GuiItem")));
-                for (int i = 0; i < 8; i++)
-                {
-                    var e = piece(bag, "Equipment" + i, true, "app.gui.GuiItem");
-                    wire(e, e.GetComponent(type("app.gui.GuiItem")), "onClicked");
-                    equipment.Add(e.GetComponent(type("app.gui.GuiItem")));
-                }
-                set(bag, "GuiInventory", "Equipment", equipment);
-                wire(bag.transform.Find("ExitButton").gameObject, bm, "onInventoryExit");
+                inventory(child("Inventory").gameObject, bm);   // GuiInventory, as the dungeon's
                 wire(piece(child("StageSelect").gameObject, "ExitButton", true, typeof(Button)), bm, "onDungeonExit");
                 wire(child("EnemyLibraryWindow/ButtonYes").gameObject, bm, "gotoEnemyLibrary");
                 wire(child("EnemyLibraryWindow/ButtonNo").gameObject, bm, "closeEnemyLibraryWindow");
@@ -115,7 +104,7 @@ namespace Host
                 foreach (var (path, id) in new[] {
                     ("WeaponShop/ExitButton/Text", 200), ("Chestbox/ExitButton/Text", 200), ("ExchangeShop/ExitButton/Text", 200),
                     ("VarietyStore/ExitButton/Text", 200), ("CustomizeShop/ExitButton/Text", 200), ("StageSelect/ExitButton/Text", 200),
-                    ("Inventory/ExitButton/Text", 200), ("Mine/Information/CloseButton/Text", 227), ("TimeGate/CloseButton/Text", 200),
+                    ("Mine/Information/CloseButton/Text", 227), ("TimeGate/CloseButton/Text", 200),
                     ("WeaponShop/BuyPageButton/Text", 201), ("WeaponShop/SellPageButton/Text", 202), ("WeaponShop/ForgePageButton/Text", 203),
                     ("WeaponShop/ExecuteButton/Text", 204), ("WeaponShop/InventoryWindow/SellAllButton/Text", 205),
                     ("StageSelect/Window/Normal/Text", 206), ("StageSelect/Window/Hard/Text", 207), ("StageSelect/Window/VeryHard/Text", 208),

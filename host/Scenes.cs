@@ -198,15 +198,7 @@ namespace Host
                 label(canvasRoot, "Result/" + button + "/Text", id);
             onClick(g, "HUDContoller", "MBContinue.ButtonYes", "onContinueClicked");
             onClick(g, "HUDContoller", "MBContinue.ButtonNo", "onGiveupClicked");
-            Story.inventory(g);   // the pause menu: equipment slots, item slot, exit; its trash, lock and sort buttons
-            var bag = canvasRoot.transform.Find("Inventory").gameObject;
-            onClick(bag, "GuiInventory", "TrushBoxButton", "onTrushBoxClicked");
-            onClick(bag, "GuiInventory", "LockButton", "onLockButtonClicked");
-            var sorts = new List<UnityEngine.UI.Button>();   // SortMode Power, Rarity, Newest
-            foreach (var n in new[] { "SortPower", "SortRarity", "SortNewest" }) sorts.Add(part(bag, n).AddComponent<UnityEngine.UI.Button>());
-            set(bag, "GuiInventory", "SelectionButtons", sorts);
-            foreach (var (button, id) in new[] { ("ExitButton", 200), ("TrushBoxButton", 213), ("LockButton", 247), ("SortPower", 248), ("SortRarity", 249), ("SortNewest", 250) })
-                label(canvasRoot, "Inventory/" + button + "/Text", id);
+            inventory(canvasRoot.transform.Find("Inventory").gameObject, g.GetComponent(type("HUDContoller")));
             var shop = canvasRoot.transform.Find("Shop").gameObject;   // the dungeon shop: the village shop's layout
             var item = shop.transform.Find("Item").gameObject;
             item.SetActive(false);
@@ -214,6 +206,21 @@ namespace Host
             into(shop, "StoreWindow", "Store"); into(shop, "InventoryWindow", "Player", "SellAllButton");
             into(shop, "BuyWindow", "BuyText", "BuyMessage"); into(shop, "SellWindow", "SellText"); into(shop, "SellAllWindow", "SellAllText");
             onClick(g, "HUDContoller", "Shop.ExitButton", "onShopExit");
+        }
+
+        // The pause menu (GuiInventory `bag`, the dungeon's beside the HUD, the village's in BaseManager; its exit calls owner.onInventoryExit):
+        // equipment slots, item slot, exit; its trash, lock and sort buttons.
+        static void inventory(GameObject bag, Component owner)
+        {
+            Story.inventory(bag, owner);
+            bag.transform.Find("MaterialInfo").gameObject.SetActive(false);   // the materials' line, only cloned
+            onClick(bag, "GuiInventory", "TrushBoxButton", "onTrushBoxClicked");
+            onClick(bag, "GuiInventory", "LockButton", "onLockButtonClicked");
+            var sorts = new List<UnityEngine.UI.Button>();   // SortMode Power, Rarity, Newest
+            foreach (var n in new[] { "SortPower", "SortRarity", "SortNewest" }) sorts.Add(part(bag, n).AddComponent<UnityEngine.UI.Button>());
+            set(bag, "GuiInventory", "SelectionButtons", sorts);
+            foreach (var (button, id) in new[] { ("ExitButton", 200), ("TrushBoxButton", 213), ("LockButton", 247), ("SortPower", 248), ("SortRarity", 249), ("SortNewest", 250) })
+                label(bag, button + "/Text", id);
         }
 
         // Fields that a scene holds as prefabs (templates outside the scene): "Field" = the template of the field's class,

@@ -46,11 +46,10 @@ namespace Host
         public static void camera(GameObject gameManager) =>
             Scenes.set(gameManager.transform.Find("Camera/Filter").gameObject, "Filter", "Materials", new[] { new Material() });
 
-        // The pause menu (beside the HUD): eight equipment slots and the slot of its list (Resources/GUI/ItemSlot), and
-        // the buttons' wiring of the scene: a slot -> GuiItem.onClicked, the exit button -> HUDContoller.onInventoryExit.
-        public static void inventory(GameObject hud)
+        // The pause menu: eight equipment slots and the slot of its list (Resources/GUI/ItemSlot), and
+        // the buttons' wiring of the scene: a slot -> GuiItem.onClicked, the exit button -> owner.onInventoryExit (HUDContoller, BaseManager).
+        public static void inventory(GameObject inv, Component owner)
         {
-            var inv = hud.transform.parent.Find("Inventory").gameObject;
             var item = Scenes.type("GuiItem");
             var slot = Resources.Load<GameObject>("GUI/ItemSlot");
             slot.GetComponent<Button>().onClick.AddPersistentListener(slot.GetComponent(item), "onClicked");
@@ -67,7 +66,7 @@ namespace Host
             var window = inv.transform.Find("ItemInfoWindow");   // its line is a prefab (GUIItemInfo)
             Object.Destroy(window.Find("ItemInfo").gameObject);
             Scenes.set(window.gameObject, "GUIItemInfoWindow", "ItemInfo", Resources.Load("GUIItemInfo", Scenes.type("GUIItemInfo")));
-            inv.transform.Find("ExitButton").GetComponent<Button>().onClick.AddPersistentListener(hud.GetComponent(Scenes.type("HUDContoller")), "onInventoryExit");
+            inv.transform.Find("ExitButton").GetComponent<Button>().onClick.AddPersistentListener(owner, "onInventoryExit");
         }
 
         // GUITutorial points at the HUD's pause button and the pause menu's list, equipment slots and buttons.

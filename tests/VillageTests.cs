@@ -118,10 +118,25 @@ namespace Tests
 
             Assert.Contains("StatusText \"Lv.1\\nHP15/15 MP50/50\"", screen);
             Assert.Contains("Equipment2\n", screen);                       // the worn armour among the equipment
-            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(screen, "ItemData\\(Clone\\)").Count);   // the bag
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(screen, "ItemSlot\\(Clone\\)").Count);   // the bag
             var after = screen.Substring(screen.LastIndexOf("BaseManager\n"));
             Assert.DoesNotContain("Inventory", after);
             Assert.Contains("PauseButton", after);
+        }
+
+        // The village's inventory is the dungeon's: a bag item shows its information and goes on in an equipment slot; it locks.
+        [Fact]
+        public void theVillageInventoryInspectsEquipsAndLocks()
+        {
+            var save = Village.newPlayer();
+            const string bag = "BaseManager/Inventory/";
+            var screen = Harness.run(Village.enter + "click BaseManager/PauseButton\nwait 1\nclick " + bag + "ScrollViewContent/ItemSlot(Clone)#2\nwait 1\n" +
+                "show " + bag + "ItemInfoWindow\nclick " + bag + "Equipment0\nwait 1\nclick " + bag + "ScrollViewContent/ItemSlot(Clone)#3\nwait 1\n" +
+                "click " + bag + "LockButton\nwait 1\nclick " + bag + "ExitButton\nwait 1\n", save);
+            Assert.DoesNotContain("exception", screen);
+            Assert.Contains("TextLeft \"弓\"", screen);                     // the bow's information
+            Assert.Equal(WeaponData.Category.Bow, InventoryManager.inventory.weapons[0].category);   // into weapon A
+            Assert.True(InventoryManager.inventory.armor.isLocked);
         }
 
         [Fact]
