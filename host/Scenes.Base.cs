@@ -21,7 +21,7 @@ namespace Host
                 new Root("BaseManager", new[] { "BaseManager" }, baseManager),
                 root("ButtonInteractableManager"), new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, baseHud), root("AppInput"), root("BgmManager"),
                 new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
-                root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
+                root("FadeManager"), root("CollisionSystem"), root("EnemyManager"), root("TouchEventHandler"),
                 new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefabs(g, "GUIInteractableManager", "Interactable")),
                 new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => { at(g, 0, 96); label(g, "MBox/Message", 224); label(g, "MBox/ButtonYes/Text", 107);
                     label(g, "MBox/ButtonNo/Text", 108); }),   // before the spots: its own Interactable

@@ -24,7 +24,7 @@ namespace Host
                 new Root("FarmController", new[] { "FarmController" }, farmController),
                 new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, g => { set(g, "GUIBaseHUD", "HUDMode", "Farm"); prefabs(g, "GUIBaseHUD", "PetText=PetText"); }),
                 root("ButtonInteractableManager"), root("AppInput"), root("BgmManager"), new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
-                root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
+                root("FadeManager"), root("CollisionSystem"), root("EnemyManager"), root("TouchEventHandler"),
                 new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefabs(g, "GUIInteractableManager", "Interactable")),
                 new Root("ReturnToBase", new[] { "ButtonInteractable" }, g =>
                 {

@@ -139,6 +139,18 @@ namespace Tests
             Assert.True(InventoryManager.inventory.armor.isLocked);
         }
 
+        // The on-screen stick (held while the screen is touched) walks the player in the village to the farm's spot, and in the farm to the farmer.
+        [Fact]
+        public void theStickWalksInTheVillageAndTheFarm()
+        {
+            var save = Village.newPlayer();
+            string stick(string xy, int frames) => $"mouse 100 100\nstick {xy}\nwait {frames}\nstick 0 0\nmouse up\nkey Submit down\nkey Submit up\n";
+            var screen = Harness.run(Village.enter + "wait 30\nmouse 100 100\nstick -1 0\nwait 44\n" + stick("0 -1", 44) + "wait 40\n" +
+                stick("-1 0", 30) + "wait 21\nshow FarmController/Farmer\n", save);
+            Assert.Equal("Farm", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Contains("ButtonYes\n    Text \"ペットを探す\"", screen);   // the farmer asks
+        }
+
         [Fact]
         public void theWorldMapAskedForByARunsResultOpensOnArrivalWithCloudsOverUnreachedLandsAndLeavesToTheVillage()
         {
