@@ -28,7 +28,7 @@ namespace Host
                 new Root("Miner", new[] { "Miner" }, g => { at(g, 0, 288); into(g, "Message", "ButtonText"); label(g, "Message/Message", 223); label(g, "Message/ButtonNo/Text", 108); }),
                 spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
                 spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0), spot("EnemyLibrary", 0, -192), spot("TimeGate", 0, -288),
-                spot("Farm", -96, -96),
+                spot("Farm", -96, -96), spot("Trainer", -288, 0), spot("Ending", 96, -96),
             };
 
             // A ButtonInteractable of the village (a shop's door, an NPC) of type `type`, (dx, dy) from the player's start.
@@ -95,6 +95,10 @@ namespace Host
                 wire(piece(child("StageSelect").gameObject, "ExitButton", true, typeof(Button)), bm, "onDungeonExit");
                 wire(child("EnemyLibraryWindow/ButtonYes").gameObject, bm, "gotoEnemyLibrary");
                 wire(child("EnemyLibraryWindow/ButtonNo").gameObject, bm, "closeEnemyLibraryWindow");
+                wire(child("TrainerMBox/ButtonYes").gameObject, bm, "onGotoTutorial");
+                wire(child("TrainerMBox/ButtonNo").gameObject, bm, "hideTrainer");
+                wire(child("EndingMBox/ButtonYes").gameObject, bm, "onGotoEnding");
+                wire(child("EndingMBox/ButtonNo").gameObject, bm, "onHideEnding");
                 labels(g);
             }
 
@@ -111,11 +115,12 @@ namespace Host
                     ("StageSelect/Window/SuperHard/Text", 209), ("ExchangeShop/ExchangeButton/Text", 210), ("Chestbox/ToStorage/Text", 211),
                     ("Chestbox/ToInventory/Text", 212), ("Chestbox/TrashBox/Text", 213), ("Chestbox/SortWeapon/Text", 214), ("Chestbox/SortArmor/Text", 215),
                     ("Chestbox/SortHelm/Text", 216), ("Chestbox/SortBoots/Text", 217), ("Chestbox/SortAccessory/Text", 218), ("Chestbox/SortCategory/Text", 219),
-                    ("TimeGate/Message", 220), ("TimeGate/ButtonNo/Text", 225), ("TimeGate/TimeGateText", 228), ("TimeGateConfirm/Message", 221), ("EnemyLibraryWindow/Message", 222),
+                    ("TimeGate/Message", 220), ("TimeGate/ButtonNo/Text", 225), ("TimeGate/TimeGateText", 228), ("TimeGateConfirm/Message", 221), ("EnemyLibraryWindow/Message", 222), ("TrainerMBox/Message", 229), ("EndingMBox/Message", 230),
                     ("VarietyStore/PurchaseButton/Text", 226) })
                     if (g.transform.Find(path) != null || g.transform.Find(path.Substring(0, path.LastIndexOf('/'))) != null) label(g, path, id);
                 foreach (var box in new[] { "WeaponShop/BuyWindow", "WeaponShop/SellWindow", "WeaponShop/SellAllWindow", "ExchangeShop/ExchangeWindow",
-                             "VarietyStore/MessageBox", "CustomizeShop/MessageBox", "TimeGate", "TimeGateConfirm", "EnemyLibraryWindow", "Mine/MBox" })
+                             "VarietyStore/MessageBox", "CustomizeShop/MessageBox", "TimeGate", "TimeGateConfirm", "EnemyLibraryWindow", "TrainerMBox", "EndingMBox",
+                             "Mine/MBox" })
                 {
                     label(g, box + "/ButtonYes/Text", 107);
                     if (box != "TimeGate") label(g, box + "/ButtonNo/Text", 108);

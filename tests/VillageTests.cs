@@ -151,6 +151,34 @@ namespace Tests
             Assert.Contains("ButtonYes\n    Text \"ペットを探す\"", screen);   // the farmer asks
         }
 
+        // The trainer (left of the start) asks whether to replay the tutorial; Yes starts it.
+        [Fact]
+        public void theTrainerReplaysTheTutorial()
+        {
+            var save = Village.newPlayer();
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Left", 131) + "wait 19\nshow BaseManager/TrainerMBox\n" +
+                "click BaseManager/TrainerMBox/ButtonYes\nwait 10\n", save);
+            Assert.Contains("Message \"チュートリアルをもう一度受けますか？\"", screen);
+            Assert.Equal("Tutorial", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(SystemManager.PlayMode.Tutorial, SystemManager.Instance.playMode);
+        }
+
+        // The ending's spot (right, then down): Yes plays the ending, and from then on the stage select holds the Sanctuary.
+        [Fact]
+        public void theEndingPlaysAndOpensTheSanctuary()
+        {
+            var save = Village.newPlayer();
+            var screen = Harness.run(Village.enter + "key RightArrow down\nwait 44\nkey RightArrow up\n" + Village.walkAndSubmit("Down", 44) +
+                "wait 19\nshow BaseManager/EndingMBox\nclick BaseManager/EndingMBox/ButtonYes\nwait 10\nshow GUIOpening/Message\n", save);
+            Assert.Contains("Message \"エンディングを見ますか？\"", screen);
+            Assert.Contains("Message \"魔物は去り", screen);                    // the ending's story
+            Assert.Equal("Ending", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+            screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage8\nwait 1\n" +
+                "show BaseManager/StageSelect/Window/DungeonName\n", save);
+            Assert.Contains("DungeonName \"聖域\"", screen);
+        }
+
         [Fact]
         public void theWorldMapAskedForByARunsResultOpensOnArrivalWithCloudsOverUnreachedLandsAndLeavesToTheVillage()
         {
