@@ -31,7 +31,7 @@ namespace Tests
         [Fact]
         public void theMinerOpensTheMineAfterAnAdAndWidensItForCoinsAndTheMineGivesOresDoubledByAnAd()
         {
-            var save = Village.newPlayer(sm => sm.userData.addCoin(3000));
+            var save = Village.newPlayer(sm => { sm.userData.addCoin(3000); sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario02_Swamp); });   // the swamp: level 2
             Village.play(Village.enter + Village.walkAndSubmit("Up", 131) + "wait 19\nclick Miner/Message/ButtonOK\nwait 2\n", save);
             Assert.Equal(1, SystemManager.Instance.userData.mineLevel);      // the ad opened the mine
 
@@ -44,6 +44,23 @@ namespace Tests
             Assert.Contains("InformationText \"鉱石を手に入れました\\n鉱石 30\"", screen);   // a full mine of level 2 (15), doubled by the ad
             Assert.Equal(30, InventoryManager.inventory.getMaterialNum(Inventory.Material.Material1));
 
+        }
+
+        // An empty mine (level 0) and a miner whose next level waits for the story (level 1 before the swamp) don't answer: no box, no pause.
+        [Fact]
+        public void anEmptyMineAndTheMinerBeforeTheStoryDoNotAnswer()
+        {
+            var save = Village.newPlayer(sm => sm.userData.addCoin(3000));
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 87) + "wait 19\nshow BaseManager/Mine\nshow GUIInteractableManager\n", save);
+            Assert.DoesNotContain("MBox", screen);
+            Assert.DoesNotContain("Text \"Mine\"", screen);
+            Assert.False(BaseManager.Instance.isPaused);
+
+            Village.change(save, sm => sm.userData.addMineLevel());               // the mine opened (the miner's first, after an ad)
+            screen = Harness.run(Village.enter + Village.walkAndSubmit("Up", 131) + "wait 19\nshow Miner\n", save);
+            Assert.DoesNotContain("ButtonYes", screen);
+            Assert.False(BaseManager.Instance.isPaused);
+            Assert.Equal(1, SystemManager.Instance.userData.mineLevel);
         }
     }
 }

@@ -48,6 +48,14 @@ namespace app
         //アイコン(吹き出し)を出す条件
         public Func<bool> customIconDispCondition { get; set; }
 
+        //反応するか: 持ち主の条件がある間は、状態番号が0(通常)か吹き出しが出ている時だけ(空の鉱山、物語が進むまでの鉱夫は反応しない)
+        public bool isInteractable()
+        {
+            if (disabled) return false;
+            if (customCondition == null && customIconDispCondition == null) return true;
+            return (customCondition != null && customCondition() == 0) || isIconEnabled();
+        }
+
         public bool isIconEnabled()
         {
             if (disabled) return false;

@@ -27,7 +27,7 @@ namespace app
                 float min = float.MaxValue;
                 foreach (var b in FindObjectsOfType<ButtonInteractable>())
                 {
-                    if (b.disabled) continue;
+                    if (!b.isInteractable()) continue;
                     Vector3 d = b.transform.position - p;
                     float sq = d.x * d.x + d.y * d.y;
                     if (sq <= b.range * b.range && sq < min)
