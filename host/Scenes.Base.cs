@@ -144,11 +144,14 @@ namespace Host
 
                 var skills = panel(g, "BaseManager", "VarietyStore", "GUISkillTree");
                 into(skills, "MessageBox", "PriceText");
-                foreach (var (id, max) in new[] { (0, 5), (13, 5) })   // luck, storage (MasterTable.skillList)
+                var kinds = ((System.Array)type("MasterTable").GetProperty("skillList").GetValue(null)).Cast<object>()
+                    .Select(k => System.Convert.ToInt32(k.GetType().GetProperty("type").GetValue(k))).ToList();   // MasterTable.skillList's SkillTypes
+                foreach (var id in Enumerable.Range(0, kinds.Count).Where(i => i == 0 || kinds[i] != kinds[i - 1]))   // a button a group: its first level
                 {
                     var b = piece(skills, "Skill" + id, true, "GUISkillTreeButton");
                     set(b, "GUISkillTreeButton", "SkillID", id);
-                    set(b, "GUISkillTreeButton", "MaxLevel", max);
+                    set(b, "GUISkillTreeButton", "MaxLevel", kinds.Skip(id).TakeWhile(k => k == kinds[id]).Count());
+                    set(b, "GUISkillTreeButton", "MessageID", 150 + kinds[id]);   // Message_Item 150 + SkillType: name, description
                     hide(b, "SelectCursor");
                 }
 
