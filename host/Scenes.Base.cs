@@ -157,7 +157,7 @@ namespace Host
 
                 var costume = panel(g, "BaseManager", "CustomizeShop", "GUICustomizeShop");
                 into(costume, "MessageBox", "PriceText");
-                foreach (var id in new[] { 0, 1, 2 })
+                foreach (var id in Enumerable.Range(0, ((uint[])type("MasterTable").GetProperty("customizePrice").GetValue(null)).Length))   // a skin a price
                 {
                     var e = piece(costume, "Skin" + id, true, "GUICustomizeElement");
                     set(e, "GUICustomizeElement", "ID", id);
