@@ -165,17 +165,20 @@ namespace Host
                 }
             }
 
-            // The enemy library's entries (its Data, as the scene held them; StreamingAssets/EnemyLibrary.dat says where each
-            // appears): 0 the cave's boss, 1 a cave monster (the slime), 2 a monster of the cave's Hard; and the way back to the village.
+            // The enemy library's entries (its Data, as the scene held them), one an EnemyCategory: each monster (StreamingAssets/EnemyLibrary.dat
+            // says where the stage data has it and what it drops) and each boss, with the dungeon (StageType) it rules; and the way back to the village.
             internal static void enemyLibrary(GameObject g)
             {
                 var dataType = type("GUIEnemyLibrary").GetNestedType("EnemyData", System.Reflection.BindingFlags.NonPublic);
-                var data = System.Array.CreateInstance(dataType, 3);
-                for (int i = 0; i < 3; i++)
+                var bosses = new[] { "CaveBoss", "ForestBoss", "SwampBoss", "RuinBoss", "SeaBoss", "VolcanoBoss", "CastleBoss", "", "OldGod" };   // by StageType
+                var categories = System.Enum.GetNames(type("EnemyManager").GetNestedType("EnemyCategory")).TakeWhile(n => n != "Max").ToList();
+                var data = System.Array.CreateInstance(dataType, categories.Count);
+                for (int i = 1; i < categories.Count; i++)   // 0: None
                 {
                     var d = System.Activator.CreateInstance(dataType, true);
-                    dataType.GetField("Image").SetValue(d, new Sprite { name = "Enemy" + i });
-                    dataType.GetField("IsBoss").SetValue(d, i == 0);
+                    dataType.GetField("Image").SetValue(d, new Sprite { name = "Enemy" + categories[i] });
+                    dataType.GetField("IsBoss").SetValue(d, bosses.Contains(categories[i]));
+                    dataType.GetField("Stage").SetValue(d, System.Enum.ToObject(dataType.GetField("Stage").FieldType, System.Math.Max(0, System.Array.IndexOf(bosses, categories[i]))));
                     data.SetValue(d, i);
                 }
                 set(g, "GUIEnemyLibrary", "Data", data);
