@@ -179,6 +179,21 @@ namespace Tests
             Assert.Contains("DungeonName \"聖域\"", screen);
         }
 
+        // Old coins and fine ore are two materials: the village inventory lists each with its own count.
+        [Fact]
+        public void oldCoinsAndFineOreAreCountedApart()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                app.manager.GameManager.inventory.addMaterial(Inventory.Material.OldCoin, 18);    // an arena's rewards
+                app.manager.GameManager.inventory.addMaterial(Inventory.Material.Material2, 4);   // the mine's fine ore
+            });
+            var screen = Harness.run(Village.enter + "click BaseManager/PauseButton\nwait 1\nshow BaseManager/Inventory/MaterialContent\n", save);
+            Assert.Contains("Information \"古代のコイン 18\"", screen);
+            Assert.Contains("Information \"良質な鉱石 4\"", screen);
+            Assert.Equal(18, InventoryManager.inventory.oldCoin);
+        }
+
         [Fact]
         public void theWorldMapAskedForByARunsResultOpensOnArrivalWithCloudsOverUnreachedLandsAndLeavesToTheVillage()
         {

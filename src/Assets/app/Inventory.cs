@@ -608,7 +608,6 @@ namespace app
             Material6,
             Material7,
             Material8,
-            IronOre = Material1,    // 鍛冶で使う素材の先頭
 
             OldCoin,
 
@@ -621,6 +620,7 @@ namespace app
             Num,
 
             Max = 64,
+            IronOre = Material1,    // 鍛冶で使う素材の先頭(別名なので最後に置き、他の値を変えない)
         }
 
         private ushort[] materials { get; } = new ushort[(int)Material.Max];
