@@ -109,6 +109,25 @@ namespace Tests
             Assert.Equal(GameDef.Difficulty.Normal, SystemManager.Instance.setting.difficulty);
         }
     
+        // The list of a dungeon opened after another's keeps its order (the pool's elements come back as they stood): dungeon, boss, other side.
+        [Fact]
+        public void aDungeonsListOpenedAfterAnothersKeepsItsOrder()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 4);   // the cave: five elements
+                sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin);
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario03_Ruin, 2);   // the ruin: three
+            });
+            const string select = "BaseManager/StageSelect";
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click {select}/Stage0\nwait 1\nclick {select}/ExitButton\nwait 1\n" +
+                "key Submit down\nkey Submit up\nwait 2\n" + $"click {select}/Stage3\nwait 1\nshow {select}/Window/Content\nshow {select}/Window/Content/Element(Clone)#2\n" +
+                $"click {select}/Window/Content/Element(Clone)#2\nwait 2\n", save);
+            var places = System.Text.RegularExpressions.Regex.Matches(screen.Substring(0, screen.LastIndexOf("Element(Clone)\n")), "PlaceName \"(.*?)\"");
+            Assert.Equal("ダンジョン,ボス,ダンジョン(裏)", string.Join(",", System.Linq.Enumerable.Select(places, m => m.Groups[1].Value)));
+            Assert.Equal("RuinBoss", SystemManager.Instance.nextSceneName);   // the second element: the ruin's boss
+        }
+
         [Fact]
         public void thePauseButtonOpensTheInventoryAndItsExitGoesBackToTheVillage()
         {

@@ -11,7 +11,7 @@ namespace app
         private PooledObject prefab { get; }
         private Transform parent { get; }
         private List<PooledObject> actives { get; } = new List<PooledObject>();
-        private Stack<PooledObject> frees { get; } = new Stack<PooledObject>();
+        private Queue<PooledObject> frees { get; } = new Queue<PooledObject>();   // 戻された順に取り出す（並びを保つ）
 
         /// <summary>使用中の数</summary>
         public int count => actives.Count;
@@ -34,7 +34,7 @@ namespace app
             PooledObject obj = null;
             while (obj == null && frees.Count > 0)
             {
-                obj = frees.Pop();
+                obj = frees.Dequeue();
             }
             if (obj == null)
             {
@@ -70,7 +70,7 @@ namespace app
         {
             if (actives.Remove(obj))
             {
-                frees.Push(obj);
+                frees.Enqueue(obj);
             }
         }
 
