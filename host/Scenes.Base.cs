@@ -21,14 +21,14 @@ namespace Host
                 new Root("BaseManager", new[] { "BaseManager" }, baseManager),
                 root("ButtonInteractableManager"), new Root("GUIBaseHUD", new[] { "GUIBaseHUD" }, baseHud), root("AppInput"), root("BgmManager"),
                 new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
-                root("FadeManager"), root("CollisionSystem"), root("EnemyManager"),
+                root("FadeManager"), root("CollisionSystem"), root("EnemyManager"), root("TouchEventHandler"),
                 new Root("GUIInteractableManager", new[] { "GUIInteractableManager" }, g => prefabs(g, "GUIInteractableManager", "Interactable")),
                 new Root("BaseTreasureBox", new[] { "BaseTreasureBox" }, g => { at(g, 0, 96); label(g, "MBox/Message", 224); label(g, "MBox/ButtonYes/Text", 107);
                     label(g, "MBox/ButtonNo/Text", 108); }),   // before the spots: its own Interactable
                 new Root("Miner", new[] { "Miner" }, g => { at(g, 0, 288); into(g, "Message", "ButtonText"); label(g, "Message/Message", 223); label(g, "Message/ButtonNo/Text", 108); }),
                 spot("Dungeon", 0, -96), spot("WeaponShop", 96, 0), spot("ExchangeShop", 192, 0), spot("VarietyStore", 288, 0),
                 spot("Chestbox", -96, 0), spot("CustomizeShop", -192, 0), spot("EnemyLibrary", 0, -192), spot("TimeGate", 0, -288),
-                spot("Farm", -96, -96),
+                spot("Farm", -96, -96), spot("Trainer", -288, 0), spot("Ending", 96, -96),
             };
 
             // A ButtonInteractable of the village (a shop's door, an NPC) of type `type`, (dx, dy) from the player's start.
@@ -91,21 +91,14 @@ namespace Host
                 wire(child("TimeGateConfirm/ButtonNo").gameObject, bm, "onTimeGateCanceled");
                 child("PauseButton").gameObject.SetActive(true);   // shown from the start (pause() hides it, resume() shows it)
                 wire(child("PauseButton").gameObject, bm, "onInventoryRequested");
-                var bag = child("Inventory").gameObject;   // GuiInventory
-                foreach (var t in new[] { "ItemData", "MaterialInfo" }) bag.transform.Find(t).gameObject.SetActive(false);
-                wire(bag.transform.Find("ItemData").gameObject, bag.transform.Find("ItemData").GetComponent(type("GuiItem")), "onClicked");
-                var equipment = (System.Collections.IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type("app.gui.GuiItem")));
-                for (int i = 0; i < 8; i++)
-                {
-                    var e = piece(bag, "Equipment" + i, true, "app.gui.GuiItem");
-                    wire(e, e.GetComponent(type("app.gui.GuiItem")), "onClicked");
-                    equipment.Add(e.GetComponent(type("app.gui.GuiItem")));
-                }
-                set(bag, "GuiInventory", "Equipment", equipment);
-                wire(bag.transform.Find("ExitButton").gameObject, bm, "onInventoryExit");
+                inventory(child("Inventory").gameObject, bm);   // GuiInventory, as the dungeon's
                 wire(piece(child("StageSelect").gameObject, "ExitButton", true, typeof(Button)), bm, "onDungeonExit");
                 wire(child("EnemyLibraryWindow/ButtonYes").gameObject, bm, "gotoEnemyLibrary");
                 wire(child("EnemyLibraryWindow/ButtonNo").gameObject, bm, "closeEnemyLibraryWindow");
+                wire(child("TrainerMBox/ButtonYes").gameObject, bm, "onGotoTutorial");
+                wire(child("TrainerMBox/ButtonNo").gameObject, bm, "hideTrainer");
+                wire(child("EndingMBox/ButtonYes").gameObject, bm, "onGotoEnding");
+                wire(child("EndingMBox/ButtonNo").gameObject, bm, "onHideEnding");
                 labels(g);
             }
 
@@ -115,18 +108,19 @@ namespace Host
                 foreach (var (path, id) in new[] {
                     ("WeaponShop/ExitButton/Text", 200), ("Chestbox/ExitButton/Text", 200), ("ExchangeShop/ExitButton/Text", 200),
                     ("VarietyStore/ExitButton/Text", 200), ("CustomizeShop/ExitButton/Text", 200), ("StageSelect/ExitButton/Text", 200),
-                    ("Inventory/ExitButton/Text", 200), ("Mine/Information/CloseButton/Text", 227), ("TimeGate/CloseButton/Text", 200),
+                    ("Mine/Information/CloseButton/Text", 227), ("TimeGate/CloseButton/Text", 200),
                     ("WeaponShop/BuyPageButton/Text", 201), ("WeaponShop/SellPageButton/Text", 202), ("WeaponShop/ForgePageButton/Text", 203),
                     ("WeaponShop/ExecuteButton/Text", 204), ("WeaponShop/InventoryWindow/SellAllButton/Text", 205),
                     ("StageSelect/Window/Normal/Text", 206), ("StageSelect/Window/Hard/Text", 207), ("StageSelect/Window/VeryHard/Text", 208),
                     ("StageSelect/Window/SuperHard/Text", 209), ("ExchangeShop/ExchangeButton/Text", 210), ("Chestbox/ToStorage/Text", 211),
                     ("Chestbox/ToInventory/Text", 212), ("Chestbox/TrashBox/Text", 213), ("Chestbox/SortWeapon/Text", 214), ("Chestbox/SortArmor/Text", 215),
                     ("Chestbox/SortHelm/Text", 216), ("Chestbox/SortBoots/Text", 217), ("Chestbox/SortAccessory/Text", 218), ("Chestbox/SortCategory/Text", 219),
-                    ("TimeGate/Message", 220), ("TimeGate/ButtonNo/Text", 225), ("TimeGate/TimeGateText", 228), ("TimeGateConfirm/Message", 221), ("EnemyLibraryWindow/Message", 222),
+                    ("TimeGate/Message", 220), ("TimeGate/ButtonNo/Text", 225), ("TimeGate/TimeGateText", 228), ("TimeGateConfirm/Message", 221), ("EnemyLibraryWindow/Message", 222), ("TrainerMBox/Message", 229), ("EndingMBox/Message", 230),
                     ("VarietyStore/PurchaseButton/Text", 226) })
                     if (g.transform.Find(path) != null || g.transform.Find(path.Substring(0, path.LastIndexOf('/'))) != null) label(g, path, id);
                 foreach (var box in new[] { "WeaponShop/BuyWindow", "WeaponShop/SellWindow", "WeaponShop/SellAllWindow", "ExchangeShop/ExchangeWindow",
-                             "VarietyStore/MessageBox", "CustomizeShop/MessageBox", "TimeGate", "TimeGateConfirm", "EnemyLibraryWindow", "Mine/MBox" })
+                             "VarietyStore/MessageBox", "CustomizeShop/MessageBox", "TimeGate", "TimeGateConfirm", "EnemyLibraryWindow", "TrainerMBox", "EndingMBox",
+                             "Mine/MBox" })
                 {
                     label(g, box + "/ButtonYes/Text", 107);
                     if (box != "TimeGate") label(g, box + "/ButtonNo/Text", 108);
@@ -150,17 +144,20 @@ namespace Host
 
                 var skills = panel(g, "BaseManager", "VarietyStore", "GUISkillTree");
                 into(skills, "MessageBox", "PriceText");
-                foreach (var (id, max) in new[] { (0, 5), (13, 5) })   // luck, storage (MasterTable.skillList)
+                var kinds = ((System.Array)type("MasterTable").GetProperty("skillList").GetValue(null)).Cast<object>()
+                    .Select(k => System.Convert.ToInt32(k.GetType().GetProperty("type").GetValue(k))).ToList();   // MasterTable.skillList's SkillTypes
+                foreach (var id in Enumerable.Range(0, kinds.Count).Where(i => i == 0 || kinds[i] != kinds[i - 1]))   // a button a group: its first level
                 {
                     var b = piece(skills, "Skill" + id, true, "GUISkillTreeButton");
                     set(b, "GUISkillTreeButton", "SkillID", id);
-                    set(b, "GUISkillTreeButton", "MaxLevel", max);
+                    set(b, "GUISkillTreeButton", "MaxLevel", kinds.Skip(id).TakeWhile(k => k == kinds[id]).Count());
+                    set(b, "GUISkillTreeButton", "MessageID", 150 + kinds[id]);   // Message_Item 150 + SkillType: name, description
                     hide(b, "SelectCursor");
                 }
 
                 var costume = panel(g, "BaseManager", "CustomizeShop", "GUICustomizeShop");
                 into(costume, "MessageBox", "PriceText");
-                foreach (var id in new[] { 0, 1, 2 })
+                foreach (var id in Enumerable.Range(0, ((uint[])type("MasterTable").GetProperty("customizePrice").GetValue(null)).Length))   // a skin a price
                 {
                     var e = piece(costume, "Skin" + id, true, "GUICustomizeElement");
                     set(e, "GUICustomizeElement", "ID", id);
@@ -168,17 +165,20 @@ namespace Host
                 }
             }
 
-            // The enemy library's entries (its Data, as the scene held them; StreamingAssets/EnemyLibrary.dat says where each
-            // appears): 0 the cave's boss, 1 a cave monster (the slime), 2 a monster of the cave's Hard; and the way back to the village.
+            // The enemy library's entries (its Data, as the scene held them), one an EnemyCategory: each monster (StreamingAssets/EnemyLibrary.dat
+            // says where the stage data has it and what it drops) and each boss, with the dungeon (StageType) it rules; and the way back to the village.
             internal static void enemyLibrary(GameObject g)
             {
                 var dataType = type("GUIEnemyLibrary").GetNestedType("EnemyData", System.Reflection.BindingFlags.NonPublic);
-                var data = System.Array.CreateInstance(dataType, 3);
-                for (int i = 0; i < 3; i++)
+                var bosses = new[] { "CaveBoss", "ForestBoss", "SwampBoss", "RuinBoss", "SeaBoss", "VolcanoBoss", "CastleBoss", "", "OldGod" };   // by StageType
+                var categories = System.Enum.GetNames(type("EnemyManager").GetNestedType("EnemyCategory")).TakeWhile(n => n != "Max").ToList();
+                var data = System.Array.CreateInstance(dataType, categories.Count);
+                for (int i = 1; i < categories.Count; i++)   // 0: None
                 {
                     var d = System.Activator.CreateInstance(dataType, true);
-                    dataType.GetField("Image").SetValue(d, new Sprite { name = "Enemy" + i });
-                    dataType.GetField("IsBoss").SetValue(d, i == 0);
+                    dataType.GetField("Image").SetValue(d, new Sprite { name = "Enemy" + categories[i] });
+                    dataType.GetField("IsBoss").SetValue(d, bosses.Contains(categories[i]));
+                    dataType.GetField("Stage").SetValue(d, System.Enum.ToObject(dataType.GetField("Stage").FieldType, System.Math.Max(0, System.Array.IndexOf(bosses, categories[i]))));
                     data.SetValue(d, i);
                 }
                 set(g, "GUIEnemyLibrary", "Data", data);

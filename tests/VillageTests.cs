@@ -109,6 +109,25 @@ namespace Tests
             Assert.Equal(GameDef.Difficulty.Normal, SystemManager.Instance.setting.difficulty);
         }
     
+        // The list of a dungeon opened after another's keeps its order (the pool's elements come back as they stood): dungeon, boss, other side.
+        [Fact]
+        public void aDungeonsListOpenedAfterAnothersKeepsItsOrder()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario00_Cave, 4);   // the cave: five elements
+                sm.scenario.addSenario(Scenario.ScenarioFlag.MainScenario03_Ruin);
+                sm.scenario.setProgress(Scenario.ScenarioFlag.MainScenario03_Ruin, 2);   // the ruin: three
+            });
+            const string select = "BaseManager/StageSelect";
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click {select}/Stage0\nwait 1\nclick {select}/ExitButton\nwait 1\n" +
+                "key Submit down\nkey Submit up\nwait 2\n" + $"click {select}/Stage3\nwait 1\nshow {select}/Window/Content\nshow {select}/Window/Content/Element(Clone)#2\n" +
+                $"click {select}/Window/Content/Element(Clone)#2\nwait 2\n", save);
+            var places = System.Text.RegularExpressions.Regex.Matches(screen.Substring(0, screen.LastIndexOf("Element(Clone)\n")), "PlaceName \"(.*?)\"");
+            Assert.Equal("ダンジョン,ボス,ダンジョン(裏)", string.Join(",", System.Linq.Enumerable.Select(places, m => m.Groups[1].Value)));
+            Assert.Equal("RuinBoss", SystemManager.Instance.nextSceneName);   // the second element: the ruin's boss
+        }
+
         [Fact]
         public void thePauseButtonOpensTheInventoryAndItsExitGoesBackToTheVillage()
         {
@@ -118,10 +137,80 @@ namespace Tests
 
             Assert.Contains("StatusText \"Lv.1\\nHP15/15 MP50/50\"", screen);
             Assert.Contains("Equipment2\n", screen);                       // the worn armour among the equipment
-            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(screen, "ItemData\\(Clone\\)").Count);   // the bag
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(screen, "ItemSlot\\(Clone\\)").Count);   // the bag
             var after = screen.Substring(screen.LastIndexOf("BaseManager\n"));
             Assert.DoesNotContain("Inventory", after);
             Assert.Contains("PauseButton", after);
+        }
+
+        // The village's inventory is the dungeon's: a bag item shows its information and goes on in an equipment slot; it locks.
+        [Fact]
+        public void theVillageInventoryInspectsEquipsAndLocks()
+        {
+            var save = Village.newPlayer();
+            const string bag = "BaseManager/Inventory/";
+            var screen = Harness.run(Village.enter + "click BaseManager/PauseButton\nwait 1\nclick " + bag + "ScrollViewContent/ItemSlot(Clone)#2\nwait 1\n" +
+                "show " + bag + "ItemInfoWindow\nclick " + bag + "Equipment0\nwait 1\nclick " + bag + "ScrollViewContent/ItemSlot(Clone)#3\nwait 1\n" +
+                "click " + bag + "LockButton\nwait 1\nclick " + bag + "ExitButton\nwait 1\n", save);
+            Assert.DoesNotContain("exception", screen);
+            Assert.Contains("TextLeft \"弓\"", screen);                     // the bow's information
+            Assert.Equal(WeaponData.Category.Bow, InventoryManager.inventory.weapons[0].category);   // into weapon A
+            Assert.True(InventoryManager.inventory.armor.isLocked);
+        }
+
+        // The on-screen stick (held while the screen is touched) walks the player in the village to the farm's spot, and in the farm to the farmer.
+        [Fact]
+        public void theStickWalksInTheVillageAndTheFarm()
+        {
+            var save = Village.newPlayer();
+            string stick(string xy, int frames) => $"mouse 100 100\nstick {xy}\nwait {frames}\nstick 0 0\nmouse up\nkey Submit down\nkey Submit up\n";
+            var screen = Harness.run(Village.enter + "wait 30\nmouse 100 100\nstick -1 0\nwait 44\n" + stick("0 -1", 44) + "wait 40\n" +
+                stick("-1 0", 30) + "wait 21\nshow FarmController/Farmer\n", save);
+            Assert.Equal("Farm", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Contains("ButtonYes\n    Text \"ペットを探す\"", screen);   // the farmer asks
+        }
+
+        // The trainer (left of the start) asks whether to replay the tutorial; Yes starts it.
+        [Fact]
+        public void theTrainerReplaysTheTutorial()
+        {
+            var save = Village.newPlayer();
+            var screen = Harness.run(Village.enter + Village.walkAndSubmit("Left", 131) + "wait 19\nshow BaseManager/TrainerMBox\n" +
+                "click BaseManager/TrainerMBox/ButtonYes\nwait 10\n", save);
+            Assert.Contains("Message \"チュートリアルをもう一度受けますか？\"", screen);
+            Assert.Equal("Tutorial", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(SystemManager.PlayMode.Tutorial, SystemManager.Instance.playMode);
+        }
+
+        // The ending's spot (right, then down): Yes plays the ending, and from then on the stage select holds the Sanctuary.
+        [Fact]
+        public void theEndingPlaysAndOpensTheSanctuary()
+        {
+            var save = Village.newPlayer();
+            var screen = Harness.run(Village.enter + "key RightArrow down\nwait 44\nkey RightArrow up\n" + Village.walkAndSubmit("Down", 44) +
+                "wait 19\nshow BaseManager/EndingMBox\nclick BaseManager/EndingMBox/ButtonYes\nwait 10\nshow GUIOpening/Message\n", save);
+            Assert.Contains("Message \"エンディングを見ますか？\"", screen);
+            Assert.Contains("Message \"魔物は去り", screen);                    // the ending's story
+            Assert.Equal("Ending", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+            screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage8\nwait 1\n" +
+                "show BaseManager/StageSelect/Window/DungeonName\n", save);
+            Assert.Contains("DungeonName \"聖域\"", screen);
+        }
+
+        // Old coins and fine ore are two materials: the village inventory lists each with its own count.
+        [Fact]
+        public void oldCoinsAndFineOreAreCountedApart()
+        {
+            var save = Village.newPlayer(sm =>
+            {
+                app.manager.GameManager.inventory.addMaterial(Inventory.Material.OldCoin, 18);    // an arena's rewards
+                app.manager.GameManager.inventory.addMaterial(Inventory.Material.Material2, 4);   // the mine's fine ore
+            });
+            var screen = Harness.run(Village.enter + "click BaseManager/PauseButton\nwait 1\nshow BaseManager/Inventory/MaterialContent\n", save);
+            Assert.Contains("Information \"古代のコイン 18\"", screen);
+            Assert.Contains("Information \"良質な鉱石 4\"", screen);
+            Assert.Equal(18, InventoryManager.inventory.oldCoin);
         }
 
         [Fact]
