@@ -18,6 +18,7 @@ namespace app
         {
             Normal,
             Normal_NoCollision,
+            Wall,   // 部屋の壁に置き、部屋の中へ向ける(RoomGenerator.fillWallTraps)
         }
 
         // 障害物(9方向+端の組み合わせ)のタイル

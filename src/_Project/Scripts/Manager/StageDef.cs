@@ -9,6 +9,14 @@ namespace app
             Next,
             End,
             CaveBoss,
+            ForestBoss,
+            SwampBoss,
+            RuinBoss,
+            SeaBoss,
+            VolcanoBoss,
+            CastleBoss,
+            IceCaveBoss,
+            SanctuaryBoss,
         }
     }
 }
