@@ -21,12 +21,15 @@ namespace app {
 		public float range => 32f * 32f;
 
 		public void onInteract() {
-			Instantiate(
+			var boss = Instantiate(
 				MidBoss,
 				position,
 				Quaternion.identity,
 				GameManager.Instance.tempParent
-			);
+			).GetComponent<Enemy>();
+			// フロアの敵と同じく、フロアのレベルで出す
+			boss.level = GameManager.Instance.baseLevel;
+			boss.randomSeed = AppRandom.itemRandom.Next();
 
 			Destroy(gameObject);
 		}
