@@ -11,7 +11,7 @@ namespace Tests
         // From the program's start to floor 1 of dungeon `row` (MasterTable.settings, its Normal): a new player with that
         // dungeon opened, the village, its stage select (Stage<row>, the first element). The seed replaces the world seed
         // that the stage select drew, and seeds the enemies' free choices, before MainScene is built.
-        static Host.Session startDungeon(int row, int seed = 12345)
+        internal static Host.Session startDungeon(int row, int seed = 12345)
         {
             var flag = MasterTable.settings[row, 0].activeSenario;
             var save = Village.newPlayer(row == 0 ? null : sm => sm.scenario.addSenario(flag));
@@ -125,17 +125,25 @@ namespace Tests
             Assert.True(shot == null);   // spent on the hit
         }
 
-        // Forest: a spike trap (MapChipResource.Traps, set in the floor's ground) rises every few seconds and hurts whoever
-        // stands on it; the player's blows don't break it.
+        // Forest: a spike trap (MapChipResource.Traps, set in the floor's ground: TrapType Normal_NoCollision) rises every few
+        // seconds and hurts whoever walks onto it; the player's blows don't break it.
         [Fact]
-        public void aSpikeTrapHurtsThePlayerOnItAndCannotBeBroken()
+        public void aSpikeTrapHurtsThePlayerWalkingOnItAndCannotBeBroken()
         {
             var s = startDungeon(1);
             var player = GameManager.player;
             var trap = Object.FindObjectsOfType<TrapSpike>().First();
-            player.warp(trap.position);
+            var map = GameManager.Instance.stagegenerator.getAster(trap.position);
+            var (arrow, step) = new[] { ("Right", Vector3.right), ("Left", Vector3.left), ("Up", Vector3.up), ("Down", Vector3.down) }
+                .First(d => map.isSafe(trap.position - d.Item2 * 32));   // from the floor's cell beside it
+            var room = GameManager.Instance.stagegenerator.getRoom(trap.position);
+            foreach (var e in Object.FindObjectsOfType<Enemy>().Where(e => !e.isTrap && GameManager.Instance.stagegenerator.getRoom(e.position) == room))
+                Object.Destroy(e.gameObject);   // the room's enemies beaten
+            player.warp(trap.position - step * 32);
+            s.run($"key {arrow}Arrow down\nwait 14\nkey {arrow}Arrow up");
+            Assert.True((player.position - trap.position).magnitude < 8);   // it stands on the spike
             int hp = player.hp;
-            runUntil(s, trap, () => player.hp < hp, 200);
+            runUntil(s, trap, () => player.hp < hp, 240);
             Assert.True(player.hp < hp);
             strike(s, trap);
             Assert.True(trap != null && !trap.isDead);
