@@ -49,7 +49,7 @@ namespace Tests
                 Assert.Contains($"Name \"{name}\"", screen);
             var fish = System.Array.Find(elements, e => e.Name.text == "魚人").transform.GetSiblingIndex() + 1;
             screen = session.run($"click {library}/ElementPrefab(Clone)#{fish}/Selected\nwait 1\nshow GUIEnemyLibrary/StageInfo\n");
-            Assert.Contains("StageInfo \"海[ノーマル]\\n\"", screen);
+            Assert.Contains("StageInfo \"海[ノーマル]\\n海[", screen);   // the Hard is open (the ruin's progress reached 2): its Hard stage too
         }
     }
 }
