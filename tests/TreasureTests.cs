@@ -1,6 +1,10 @@
 // The village treasure chest (BaseTreasureBox: once in 10 minutes by the NTP time, after an ad), the mine (Mine: collect,
-// an ad doubles) and the miner (Miner: opens the mine after an ad, widens it for coins), from the program's start.
+// an ad doubles) and the miner (Miner: opens the mine after an ad, widens it for coins), from the program's start;
+// the dungeon's treasure shrine (Treasure: its item lies behind the price until it is paid).
+using System.Linq;
 using app;
+using app.manager;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -44,6 +48,31 @@ namespace Tests
             Assert.Contains("InformationText \"鉱石を手に入れました\\n鉱石 30\"", screen);   // a full mine of level 2 (15), doubled by the ad
             Assert.Equal(30, InventoryManager.inventory.getMaterialNum(Inventory.Material.Material1));
 
+        }
+
+        [Fact]
+        public void theShrinesItemIsTakenOnlyAfterItsPriceIsPaid()
+        {
+            var s = new Host.Session(Village.newPlayer());                    // 300 coins
+            s.run(Village.enter + Village.walkAndSubmit("Down", 44) + "click BaseManager/StageSelect/Stage0\nwait 1\n" +
+                "click BaseManager/StageSelect/Window/Content/Element(Clone)");
+            var sm = Singleton<SystemManager>.Instance;
+            sm.gameSeed = 1;                                                  // world seed 1: a shrine on the Cave's floor 1
+            s.run("wait 5");
+            var shrine = Object.FindObjectsOfType<Treasure>().First();
+            var bag = GameManager.inventory.items.Count;
+            GameManager.player.warp(shrine.position + new Vector3(0, -24, 0));
+            s.run("key UpArrow down\nwait 30\nkey UpArrow up\nwait 130");      // up against it: too few coins for any price
+            Assert.Equal(300, sm.userData.coins);
+            Assert.Equal(bag, GameManager.inventory.items.Count);
+
+            sm.userData.setCoin(1300);                                        // as if coins were found
+            s.run("wait 130");
+            var price = 500 + GameManager.Instance.baseLevel * 200;
+            Assert.Contains(1300 - sm.userData.coins, new[] { price, price / 2, price * 3 / 2 });   // by the item's rarity
+            Assert.Equal(bag, GameManager.inventory.items.Count);             // paid, not taken yet
+            s.run("key UpArrow down\nwait 30\nkey UpArrow up\nwait 5");       // the way in is open
+            Assert.Equal(bag + 1, GameManager.inventory.items.Count);
         }
     }
 }
