@@ -55,6 +55,7 @@ namespace Host
             Transform at(string path) => g.transform.Find(path);
             at("Language").SetParent(at("LanguageObj"));
             at("ExitConfig").SetParent(at("Config"));
+            at("RankingButton").gameObject.SetActive(false);     // GUITitle hides it and never shows it
             replace(g, "ExitNotice", at("MBNotice/ButtonOK").GetComponent<UnityEngine.UI.Button>());
             replace(g, "NoticeButtonText", label(g, "NoticeButton/Text", 0));
             at("LanguageObj/Language").GetComponent<UnityEngine.UI.Dropdown>().options =

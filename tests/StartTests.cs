@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using app;
 using app.manager;
-using NCMB;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -102,9 +101,9 @@ namespace Tests
             var screen = Harness.run("wait 2\nselect GUITitle/LanguageObj/Language 1\nwait 2\nshow GUITitle\n" +
                                      "select GUITitle/LanguageObj/Language 0\nwait 2\nshow GUITitle\n", save);
             var shows = screen.Split("GUITitle\n");
-            foreach (var en in new[] { "\"Start\"", "\"Ranking\"", "\"Settings\"", "\"Notice(NEW)\"", "\"Restore from cloud\"", "\"English\"" })
+            foreach (var en in new[] { "\"Start\"", "\"Settings\"", "\"Notice(NEW)\"", "\"Restore from cloud\"", "\"English\"" })
                 Assert.Contains(en, shows[1]);
-            foreach (var ja in new[] { "\"スタート\"", "\"ランキング\"", "\"設定\"", "\"お知らせ(NEW)\"", "\"クラウドから復元\"", "\"日本語\"" })
+            foreach (var ja in new[] { "\"スタート\"", "\"設定\"", "\"お知らせ(NEW)\"", "\"クラウドから復元\"", "\"日本語\"" })
                 Assert.Contains(ja, shows[2]);
         }
 
@@ -119,8 +118,9 @@ namespace Tests
             Assert.Equal("NoticeButton\n  Text \"お知らせ\"\n", Harness.run("wait 2\nshow GUITitle/NoticeButton\n", save));
         }
 
+        // The title offers the cloud restore but no ranking (its list would read NCMB "History" rows that nothing sends).
         [Fact]
-        public void theRankingListAndTheCloudSaveRestore()
+        public void theCloudSaveRestoreAndNoRanking()
         {
             // Device A: the player's data (more coins), in the Google Play cloud with 10 minutes played.
             var a = Harness.newSave();
@@ -133,20 +133,10 @@ namespace Tests
             var cloud = Directory.CreateDirectory(Path.Combine(b, "SavedGames")).FullName;
             File.WriteAllBytes(Path.Combine(cloud, "System.bin"), File.ReadAllBytes(Path.Combine(a, "System.json")).Take(64 * 1024).ToArray());
             File.WriteAllLines(Path.Combine(cloud, "System.meta"), new[] { System.TimeSpan.FromMinutes(10).Ticks.ToString(), "Saved game" });
-            // Cleared runs of world 0 on the game's server.
-            Application.setPersistentDataPath(b);
-            foreach (var (user, time, clear) in new[] { ("Kenji", 3725.5f, true), ("Mika", 1800f, true), ("Taro", 100f, false) })
-            {
-                var o = new NCMBObject("History");
-                o[History.WORLD_ID] = 0; o[History.REASON] = 1; o[History.FLOOR] = 30; o[History.POSITION_X] = 0f; o[History.POSITION_Y] = 0f;
-                o[History.MESSAGE] = "by " + user; o[History.USERNAME] = user; o[History.PLAYTIME] = time; o[History.CLEAR] = clear;
-                o.SaveAsync();
-            }
 
-            var screen = Harness.run("wait 2\nclick GUITitle/RankingButton\nwait 2\nshow GUITitle/Ranking/Message\nwait 21\nclick GUITitle/Ranking/ButtonOK\nwait 11\n" +
-                                     "click GUITitle/CloudSaveButton\nwait 21\nclick GUITitle/CloudSave/ButtonYes\nwait 21\nshow GUITitle/CloudSave\n" +
+            var screen = Harness.run("wait 2\nshow GUITitle\nclick GUITitle/CloudSaveButton\nwait 21\nclick GUITitle/CloudSave/ButtonYes\nwait 21\nshow GUITitle/CloudSave\n" +
                                      "click GUITitle/CloudSave/ButtonOK\nwait 3\nshow GUITitle\n", b);
-            Assert.Contains("Message \"1|Mika|00:30:00|\\nby Mika\\n2|Kenji|01:02:05|\\nby Kenji\\n\"", screen);
+            Assert.DoesNotContain("RankingButton", screen);
             Assert.Contains("クラウドからデータを読み込みました", screen);
             Assert.Contains("ButtonOK\n    Text \"OK\"", screen);
             Assert.EndsWith("CloudSaveButton\n    Text \"クラウドから復元\"\n", screen);              // back on a fresh title

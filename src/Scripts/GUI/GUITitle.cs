@@ -616,7 +616,6 @@ namespace app
 
             ConfigButton.gameObject.SetActive(true);
             NoticeButton.gameObject.SetActive(true);
-            RankingButton.gameObject.SetActive(true);
             CloudSaveButton.gameObject.SetActive(true);
 
             StartButton.OnClickAsObservable().Where(_ => !Ranking.gameObject.activeSelf).Where(_ => !this.buttonMask).Subscribe(
