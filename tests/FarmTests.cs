@@ -19,9 +19,10 @@ namespace Tests
         // A new player with old coins (found in dungeons).
         static string oldCoins(int n) => Village.newPlayer(_ => app.manager.GameManager.inventory.addMaterial(Inventory.Material.OldCoin, n));
 
-        // From the village's start: walk to the Farm spot (left, down), enter, walk to the farmer and talk.
-        const string toFarmer = "wait 30\nkey LeftArrow down\nwait 44\nkey LeftArrow up\n" +
-            "key DownArrow down\nwait 44\nkey DownArrow up\nkey Submit down\nkey Submit up\nwait 40\n" +
+        // From the village's start: walk to the Farm spot (left, down), enter; walk to the farmer and talk.
+        const string toFarm = "wait 30\nkey LeftArrow down\nwait 44\nkey LeftArrow up\n" +
+            "key DownArrow down\nwait 44\nkey DownArrow up\nkey Submit down\nkey Submit up\nwait 40\n";
+        const string toFarmer = toFarm +
             "key LeftArrow down\nwait 30\nkey LeftArrow up\nkey Submit down\nkey Submit up\nwait 21\n";
 
         // The farmer's "Find a pet": the first search finds a slime; named Pochi, adopted (Yes: taken along or No).
@@ -46,17 +47,6 @@ namespace Tests
             Assert.Contains("TakeText \"預ける\"", screen);   // taken along: the button leaves it
             Assert.Contains("EnemySlime(Clone)", screen);    // it walks in the farm
             Assert.Equal("Pochi", Singleton<SystemManager>.Instance.pet.name);
-        }
-
-        // Each kind that a search finds (MasterTable.PetCategories) walks in the farm once adopted.
-        [Fact]
-        public void everyKindOfPetWalksInTheFarm()
-        {
-            foreach (var kind in MasterTable.PetCategories)
-            {
-                var save = Village.newPlayer(sm => sm.petData.works.Add(new PetData.Work { name = "Pochi", category = kind, uniqueID = ++sm.userData.uniqIDs }));
-                Assert.Contains($"Enemy{kind}(Clone)", village(save, false).run(toFarmer + "show GameManager/TempParent\n"));
-            }
         }
 
         [Fact]
@@ -150,10 +140,12 @@ namespace Tests
             Assert.Contains("PetSupportIcon(Clone)", screen);               // defence support near the player
         }
 
-        // A new player with a taken pet Pochi of the given skills (rank 3), as the farm's search, adoption and Take do it.
-        static string petWith(params MasterTable.PetSkills[] skills) => Village.newPlayer(sm =>
+        // A new player with a taken pet Pochi (a slime, or the given kind) of the given skills (rank 3), as the farm's search,
+        // adoption and Take do it.
+        static string petWith(params MasterTable.PetSkills[] skills) => petWith(app.manager.EnemyManager.EnemyCategory.Slime, skills);
+        static string petWith(app.manager.EnemyManager.EnemyCategory kind, params MasterTable.PetSkills[] skills) => Village.newPlayer(sm =>
         {
-            var pet = new PetData.Work { name = "Pochi", category = app.manager.EnemyManager.EnemyCategory.Slime, uniqueID = ++sm.userData.uniqIDs };
+            var pet = new PetData.Work { name = "Pochi", category = kind, uniqueID = ++sm.userData.uniqIDs };
             foreach (var skill in skills) pet.setupSkill(skill, 3);
             sm.petData.works.Add(pet);
             sm.takePet(pet);
@@ -217,6 +209,33 @@ namespace Tests
             Assert.Equal(322, Singleton<SystemManager>.Instance.userData.coins);
             Assert.Equal(1, materials());
             Assert.Equal(4, inventory.items.Count);
+        }
+
+        // Each kind that a search finds (MasterTable.PetCategories), adopted and taken: it walks in the farm, and in a run
+        // it fetches what a room hid (its battle-log line).
+        [Fact]
+        public void everyKindOfPetWalksInTheFarmAndFetchesInARun()
+        {
+            foreach (var kind in MasterTable.PetCategories)
+            {
+                var save = petWith(kind, MasterTable.PetSkills.FindCoin, MasterTable.PetSkills.FindMaterial, MasterTable.PetSkills.FindEquipment);
+                var s = village(save, false);
+                s.run(toFarm);
+                var pet = Object.FindObjectsOfType<Enemy>().Single(e => e.isPet);
+                Assert.Equal($"Enemy{kind}(Clone)", pet.name);
+                var places = Enumerable.Range(0, 6).Select(_ => { s.run("wait 60\n"); return pet.transform.position; }).ToList();
+                Assert.True(places.Distinct().Count() > 2, $"{kind} stays in the farm");
+
+                s = intoTheCave(save, 11, 1);
+                var gm = app.manager.GameManager.Instance;
+                foreach (var e in Object.FindObjectsOfType<Enemy>()) if (!e.isPet) Object.Destroy(e.gameObject);   // the floor without its monsters
+                var safe = gm.stagegenerator.roomList[2].safeArea;                 // a room where coins are hid
+                app.manager.GameManager.player.warp(safe[0]);
+                gm.petI.warp(safe[1]);
+                bool found = false;
+                for (int i = 0; i < 400 && !found; i++) { s.run("wait 1\n"); found = Harness.battleLog().Contains("ペットがコインを見つけてきた"); }
+                Assert.True(found, $"{kind} never comes back with its find");
+            }
         }
 
         // The farm's time (NTP): a launch adds a point of exp for each minute since the pets' last time.

@@ -386,18 +386,13 @@ namespace app
             None,
         }
 
-        //牧場で見つかるペットの種類(先頭は最初の一匹)
+        //牧場で見つかるペットの種類(先頭は最初の一匹): ペットの処理を持つ敵(Slime, Chaser, JerryFish, Flyer, Stomper)のカテゴリ
         public static EnemyManager.EnemyCategory[] PetCategories { get; set; } = {
             EnemyManager.EnemyCategory.Slime,
-            EnemyManager.EnemyCategory.Bat,
-            EnemyManager.EnemyCategory.Plant,
-            EnemyManager.EnemyCategory.Frog,
-            EnemyManager.EnemyCategory.Ghost,
-            EnemyManager.EnemyCategory.Zombie,
-            EnemyManager.EnemyCategory.Ogre,
-            EnemyManager.EnemyCategory.Golem,
-            EnemyManager.EnemyCategory.Drake,
-            EnemyManager.EnemyCategory.Fish,
+            EnemyManager.EnemyCategory.MonoHornRabbit,
+            EnemyManager.EnemyCategory.JerryFish,
+            EnemyManager.EnemyCategory.Bird,
+            EnemyManager.EnemyCategory.IceGiant,
         };
 
         const int maxPetLevel = 30;
