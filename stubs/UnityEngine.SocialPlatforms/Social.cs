@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.Social and UnityEngine.SocialPlatforms (Unity engine): the local player signs in at
-// once; reported scores are kept in a file under persistentDataPath; the UIs only count that they were asked.
+// once; reported scores are kept in a file under persistentDataPath; the leaderboard UI prints each board's scores,
+// best first, to standard output (as the service's screen shows them); both UIs count that they were asked.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
@@ -62,6 +64,17 @@ namespace UnityEngine.SocialPlatforms
         }
 
         public void ShowAchievementsUI() => achievementsUIShown++;
-        public void ShowLeaderboardUI() => leaderboardUIShown++;
+        public void ShowLeaderboardUI()
+        {
+            leaderboardUIShown++;
+            var lines = File.Exists(scoresFile) ? File.ReadAllLines(scoresFile) : new string[0];
+            foreach (var board in lines.Select(l => l.Split('\t')).Where(p => p.Length == 2).GroupBy(p => p[0]))
+            {
+                Console.WriteLine("Leaderboard " + board.Key);
+                int rank = 0;
+                foreach (var score in board.Select(p => long.Parse(p[1])).OrderByDescending(v => v))
+                    Console.WriteLine("  " + ++rank + ". " + score);
+            }
+        }
     }
 }
