@@ -14,7 +14,7 @@ namespace Host
             new Root("GameManager", new[] { "GameManager" }, g =>
             {
                 set(g, "GameManager", "Mode", "BossBattle");
-                prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "DamageNumber", "HitEffect", "Shadow",
+                prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow",
                     "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
                 cameraFilter(g.transform.Find("Camera").gameObject);
                 set(g, "GameManager", "StageColor", Resources.Load("BossStageColor", type("StageColor")));
@@ -26,7 +26,7 @@ namespace Host
                 hud(g);
                 set(g, "HUDContoller", "Boss", Object.FindObjectOfType(type("BossArea")) is Component a ? a.transform.Find("Boss").GetComponent(type("Enemy")) : null);
             }),
-            root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"), root("DebugManager"),
+            root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"), root("DebugManager"), root("TouchEventHandler"),
             new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
         };
 

@@ -43,8 +43,8 @@ namespace Host
             ["RuinBoss"] = bossScene("EnemyBall", "MaskarianBoss", "MainScenario04_Sea"),
             ["SeaBoss"] = bossScene("EnemySquid", "MysteryBoss", "MainScenario05_Volcano"),
             ["VolcanoBoss"] = bossScene("EnemyDragon", "DarkOneBoss", "MainScenario06_Castle"),
-            ["CastleBoss"] = bossScene("EnemyQueen", "ColossBoss", "MainScenario07_IceCave"),
-            ["IceCaveBoss"] = bossScene("EnemyIce", "SandBossManiac", "MainScenario08_Sanctuary"),
+            ["CastleBoss"] = bossScene("EnemyQueen", "ColossBoss", "MainSenarioEnd"),
+            ["IceCaveBoss"] = bossScene("EnemyIce", "SandBossManiac", "MainScenario07_IceCave"),
             ["SanctuaryBoss"] = bossScene("EnemyOldGodA", "SanctuaryBoss", "MainScenario08_Sanctuary"),
         };
 

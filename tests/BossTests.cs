@@ -12,7 +12,7 @@ namespace Tests
     public class BossTests
     {
         // A player whose dungeon `stage` (0 the cave, 1 the forest ...) is done (the progress its run gives), at the stage
-        // select's boss of that dungeon (its second element), with the level its dungeons gave.
+        // select's boss of that dungeon (its second element), with the level its dungeons gave; the screen shows the boss's bar.
         static Host.Session atBossStage(int stage, Scenario.ScenarioFlag flag, out string save, out string screen)
         {
             save = Village.newPlayer(sm =>
@@ -24,19 +24,20 @@ namespace Tests
             });
             var session = new Host.Session(save);
             screen = session.run(Village.enter + Village.walkAndSubmit("Down", 44) + $"click BaseManager/StageSelect/Stage{stage}\nwait 1\n" +
-                "show BaseManager/StageSelect/Window/Content/Element(Clone)#2\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#2\nwait 3\n");
+                "show BaseManager/StageSelect/Window/Content/Element(Clone)#2\nclick BaseManager/StageSelect/Window/Content/Element(Clone)#2\nwait 3\n" +
+                "show Canvas/HUD/BossLifeBar\n");
             return session;
         }
 
         // The boss's states and the classes of the bullets out, seen over at most `frames` frames (sampled every 5),
-        // until `enough` holds.
+        // until `enough` holds; an exception thrown meanwhile is seen too ("exception ...").
         static HashSet<string> watch(Host.Session session, Enemy boss, int frames, System.Func<HashSet<string>, bool> enough)
         {
             var names = boss.GetType().GetNestedTypes(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).First(t => t.IsEnum && t.Name.EndsWith("State"));
             var seen = new HashSet<string>();
             for (int i = 0; i < frames && !enough(seen); i += 5)
             {
-                session.run("wait 5\n");
+                foreach (var line in session.run("wait 5\n").Split('\n')) if (line.StartsWith("exception")) seen.Add(line);
                 seen.Add(System.Enum.GetName(names, boss.getCurrentStateID()));
                 foreach (var b in UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>()) seen.Add(b.GetType().Name);
             }
@@ -62,10 +63,11 @@ namespace Tests
         }
 
         [Fact]
-        public void theCaveBossFallsTheGateOpensAndTheWinIsSaved()
+        public void theCaveBossTakesBlowsWhereItStandsFallsTheGateOpensAndTheWinIsSaved()
         {
             var session = atBossStage(0, Scenario.ScenarioFlag.MainScenario00_Cave, out var save, out var screen);
             Assert.Contains("PlaceName \"ボス\"", screen);
+            Assert.Contains("BossLifeBarText \"アタッカーキング Lv.5\"", screen);
             Assert.Equal("CaveBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyAttackerKing>();
             var player = GameManager.player;
@@ -75,6 +77,19 @@ namespace Tests
             // The boss acts by its table: it leaves its wait (a chase, a thrown rock or a ground attack).
             var seen = watch(session, boss, 120, _ => false);
             Assert.True(seen.Count >= 2, string.Join(",", seen));
+
+            // Blows from full HP, from its left: each hits (its hit effect) and the boss stays where it stands (a boss's weight).
+            var start = boss.position;
+            int hp = boss.hp;
+            var blows = "";
+            for (int i = 0; i < 20; i++)
+            {
+                player.warp(boss.position + new UnityEngine.Vector3(-20, 0, 0));
+                blows += session.run(strike + "wait 5\n");
+            }
+            Assert.True(boss.hp < hp);
+            Assert.DoesNotContain("exception", blows);
+            Assert.True(boss.position.x < start.x + 16, $"{start} -> {boss.position}");
 
             // The last blow (a test's shortcut: the boss is at 1 HP), then its death (120 frames) and the win.
             typeof(Character).GetProperty("hp").SetValue(boss, 1);
@@ -102,14 +117,50 @@ namespace Tests
         }
 
         [Fact]
+        public void inABossBattleTheStickMovesThePlayerAFallContinuesOnceAndTheResultRetriesTheBoss()
+        {
+            var session = atBossStage(0, Scenario.ScenarioFlag.MainScenario00_Cave, out _, out _);
+            var player = GameManager.player;
+            var start = player.position;
+            session.run("mouse 100 100\nstick 1 0\nwait 8\n");   // the on-screen stick held right
+            Assert.True(player.position.x > start.x + 8, $"{start} -> {player.position}");
+            session.run("stick 0 0\nmouse up\nwait 1\n");
+
+            void fall()   // worn down to the last point, the boss at hand
+            {
+                GameManager.parameter.hp = 1;
+                for (int i = 0; i < 40 && !GameManager.Instance.isGameOver; i++)
+                {
+                    UnityEngine.Object.FindObjectOfType<EnemyAttackerKing>().warp(player.position + new UnityEngine.Vector3(24, 0, 0));
+                    session.run("wait 30\n");
+                }
+                Assert.True(GameManager.Instance.isGameOver);
+            }
+            fall();
+            var screen = session.run("wait 21\nclick Canvas/MBContinuePanel/MBContinue/ButtonYes\nwait 2\n");
+            Assert.DoesNotContain("exception", screen);
+            Assert.False(GameManager.Instance.isGameOver);   // the video's end revived the player
+            Assert.True(player.hp > 0);
+
+            fall();   // the second time: the result, whose retry starts the boss battle again
+            screen = session.run("wait 70\nshow Canvas/Result\nclick Canvas/Result/ButtonRetryStageBoss\nwait 5\n");
+            Assert.Contains("ButtonRetryStageBoss", screen);
+            Assert.Equal("CaveBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.False(GameManager.Instance.isGameOver);
+            Assert.Equal(GameManager.player.maxHP, GameManager.player.hp);
+        }
+
+        [Fact]
         public void theForestBossSowsSeedsRaisesRootsAndFallsToTheLastBlow()
         {
             var session = atBossStage(1, Scenario.ScenarioFlag.MainScenario01_Forest, out var save, out var screen);
             Assert.Equal("ForestBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Contains("BossLifeBarText \"森の主 Lv.9\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyForestBoss>();
             var seen = watch(session, boss, 3000, x => x.Contains("ForestBossRoot") && x.Contains("BulletStraight"));
             Assert.Contains("ForestBossRoot", seen);   // CreateRootEasy
             Assert.Contains("BulletStraight", seen);   // the seeds of SeedLR / SeedRL
+            Assert.DoesNotContain(seen, x => x.StartsWith("exception"));
 
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.ForestBoss));
@@ -134,28 +185,72 @@ namespace Tests
             return $"boss hp {boss?.hp} state {boss?.getCurrentStateID()}, player hp {GameManager.player.hp} held {GameManager.player.isTempStatus(Character.CharacterTempStatus.Detention)} nodmg {boss?.isTempStatus(Character.CharacterTempStatus.NoDamage)} pstate {GameManager.player.getCurrentStateID()}\n" + screen;
         }
 
-        [Fact]
-        public void theSwampBossThrowsSwordsAndFalls()
+        // The player stands on the first shot out whose name starts with `shot` (a test's shortcut: the boss aims at random),
+        // until one hits it (at most `frames` frames), kept alive meanwhile (its HP refilled): what hit it, and the
+        // exceptions thrown ("exception ...").
+        static List<string> hitBy(Host.Session session, string shot, int frames)
         {
-            var session = atBossStage(2, Scenario.ScenarioFlag.MainScenario02_Swamp, out _, out _);
+            var player = GameManager.player;
+            var hits = new List<string>();
+            System.Action<CollisionContoller.DamageData, GameModel, int> hit = (_, by, __) => hits.Add(by.name);
+            player.cachedCollisionController.onDamageHit += hit;
+            for (int i = 0; i < frames && !hits.Any(h => h.StartsWith(shot)); i += 5)
+            {
+                if (UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>().FirstOrDefault(b => b.name.StartsWith(shot)) is app.bullet.Bullet b) player.warp(b.position);
+                if (player.hp < player.maxHP / 2) GameManager.parameter.hp = player.maxHP;
+                hits.AddRange(session.run("wait 5\n").Split('\n').Where(l => l.StartsWith("exception")));
+            }
+            player.cachedCollisionController.onDamageHit -= hit;
+            return hits;
+        }
+
+        [Fact]
+        public void theSwampBossThrowsSwordsAndBoomerangsThatComeBackAndFalls()
+        {
+            var session = atBossStage(2, Scenario.ScenarioFlag.MainScenario02_Swamp, out _, out var screen);
+            Assert.Contains("BossLifeBarText \"ゴーストキング Lv.14\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyGhostKing>();
             var seen = watch(session, boss, 1200, x => x.Contains("Bullet"));
             Assert.Contains("Bullet", seen);   // the swords of AttackA
             Assert.True(seen.Contains("AttackA_EasyPatternA") || seen.Contains("AttackA_EasyPatternB"), string.Join(",", seen));
+
+            // Below 70% HP (a test's shortcut) its table holds AttackF: four boomerangs fly down, then come back up.
+            typeof(Character).GetProperty("hp").SetValue(boss, boss.maxHP / 2);
+            app.bullet.Bullet boomerang() => UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>().FirstOrDefault(b => b.name.StartsWith("GhostKingBoomerang"));
+            seen = watch(session, boss, 6000, _ => boomerang() != null);
+            var first = boomerang();
+            Assert.True(first != null, string.Join(",", seen));
+            float y0 = first.position.y, low = y0, y = y0;
+            var flight = "";
+            for (int i = 0; i < 60 && first.gameObject.activeSelf; i++)
+            {
+                flight += session.run("wait 5\n");
+                y = first.position.y;
+                low = System.Math.Min(low, y);
+            }
+            Assert.DoesNotContain("exception", flight);
+            Assert.True(low < y0 - 64 && y > low + 64, $"{y0} {low} {y}");
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SwampBoss));
         }
 
         [Fact]
-        public void theSeaBossRaisesItsTentaclesShootsStingersAndBubblesAndFalls()
+        public void theSeaBossRaisesItsTentaclesShootsStingersBubblesAndTornadoesAndFalls()
         {
-            var session = atBossStage(4, Scenario.ScenarioFlag.MainScenario04_Sea, out _, out _);
+            var session = atBossStage(4, Scenario.ScenarioFlag.MainScenario04_Sea, out _, out var screen);
+            Assert.Contains("BossLifeBarText \"クラーケン Lv.24\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<EnemySquid>();
             var seen = watch(session, boss, 1500, x => x.Contains("BulletStinger") && x.Contains("BulletBubble"));
             Assert.Contains("Appear", seen);
             Assert.Contains("BulletStinger", seen);
             Assert.Contains("BulletBubble", seen);
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyTentacle>().Length);
+
+            // Below 70% HP (a test's shortcut) it raises a tornado, which hits.
+            typeof(Character).GetProperty("hp").SetValue(boss, boss.maxHP / 2);
+            var hits = hitBy(session, "SquidTornade", 6000);
+            Assert.Contains("SquidTornade(Clone)", hits);
+            Assert.DoesNotContain(hits, x => x.StartsWith("exception"));
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.SeaBoss));
         }
@@ -163,20 +258,23 @@ namespace Tests
         [Fact]
         public void theVolcanoBossBreathesFlamesDropsMeteorsAndFalls()
         {
-            var session = atBossStage(5, Scenario.ScenarioFlag.MainScenario05_Volcano, out _, out _);
+            var session = atBossStage(5, Scenario.ScenarioFlag.MainScenario05_Volcano, out _, out var screen);
+            Assert.Contains("BossLifeBarText \"炎竜 Lv.29\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyDragon>();
             var seen = watch(session, boss, 2400, x => x.Contains("BulletFlameBall") && x.Contains("BulletMeteor"));
             Assert.Contains("BulletFlameBall", seen);   // AttackFlameL / AttackFlameR
             Assert.Contains("BulletMeteor", seen);      // the meteors
+            Assert.DoesNotContain(seen, x => x.StartsWith("exception"));
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyDragonHand>().Length);
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.VolcanoBoss));
         }
 
         [Fact]
-        public void theCastleBossWakesWhenThePlayerComesUpAttacksWithHerShurikensAndEndsAsAHuman()
+        public void theCastleBossWakesWhenThePlayerComesUpFallsToBlowsOnHerShurikensAndEndsAsAHumanAndTheSanctuaryOpens()
         {
-            var session = atBossStage(6, Scenario.ScenarioFlag.MainScenario06_Castle, out _, out _);
+            var session = atBossStage(6, Scenario.ScenarioFlag.MainScenario06_Castle, out var save, out var screen);
+            Assert.Contains("BossLifeBarText \"女王 Lv.34\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<app.enemy.EnemyQueen>();
             session.run("wait 60\n");
             Assert.Equal("Setup", watch(session, boss, 5, _ => false).First());   // asleep until the player comes up
@@ -185,52 +283,96 @@ namespace Tests
             Assert.Contains("Idle", seen);
             Assert.True(seen.Overlaps(new[] { "ElectricA", "ElectricB", "ElectricC", "ElectricD", "ElectricE", "AttackHomingBulletA", "AttackHomingBulletB",
                 "RotateA", "RotateB", "StraightA", "StraightB", "StraightC", "Barrier", "Beam", "Homing", "DelayExplosion" }), string.Join(",", seen));
-            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<app.enemy.EnemyShuriken>().Length);
-            Assert.Contains("  Gate\n", lastBlow(session, boss));   // after the queen's human form fades (EnemyQueenHuman)
+            var shurikens = UnityEngine.Object.FindObjectsOfType<app.enemy.EnemyShuriken>();
+            Assert.Equal(2, shurikens.Length);
+
+            // Unhurt and beyond blows herself until she wakes (70% HP), she takes the blows on her shurikens.
+            Assert.Equal(boss.maxHP, boss.hp);
+            Assert.False(boss.isAwaken());
+            for (int i = 0; i < 200 && !boss.isAwaken(); i++)
+            {
+                GameManager.player.warp(shurikens[i % 2].position + new UnityEngine.Vector3(-20, 0, 0));
+                session.run(strike + "wait 10\n");
+                if (GameManager.player.hp < GameManager.player.maxHP / 2) GameManager.parameter.hp = GameManager.player.maxHP;   // kept alive
+            }
+            Assert.True(boss.isAwaken());
+            Assert.True(boss.hp <= boss.maxHP * 0.7f, $"{boss.hp}/{boss.maxHP}");
+
+            // Below 40% HP (a test's shortcut) her delayed explosions come, and hit.
+            typeof(Character).GetProperty("hp").SetValue(boss, boss.maxHP / 3);
+            var hits = hitBy(session, "QueenExplosion", 6000);
+            Assert.Contains("QueenExplosion(Clone)", hits);
+            Assert.DoesNotContain(hits, x => x.StartsWith("exception"));
+
+            // The win ends the main story: its first clear opens the sanctuary at the stage select.
+            screen = lastBlow(session, boss);
+            Assert.Contains("  Gate\n", screen);   // after the queen's human form fades (EnemyQueenHuman)
+            Assert.Contains("Message \"ボスを倒した！新しいエリアへの道が開かれた\"", screen);
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.CastleBoss));
+            Assert.True(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainSenarioEnd));
+            screen = Harness.run(Village.enter + Village.walkAndSubmit("Down", 44) + "show BaseManager/StageSelect\n", save);
+            Assert.Contains("  Stage8\n", screen);
         }
 
         [Fact]
         public void theIceCaveBossSmashesTacklesThrowsIciclesAndFalls()
         {
-            var session = atBossStage(7, Scenario.ScenarioFlag.MainScenario07_IceCave, out _, out _);
+            var session = atBossStage(7, Scenario.ScenarioFlag.MainScenario07_IceCave, out _, out var screen);
+            Assert.Contains("BossLifeBarText \"アイスジャイアント Lv.24\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyIce>();
             var seen = watch(session, boss, 1500, x => x.Contains("BulletStraight") && x.Overlaps(new[] { "AttackB", "AttackC" }));
             Assert.Contains("BulletStraight", seen);   // the icicles of AttackA
             Assert.True(seen.Overlaps(new[] { "AttackB", "AttackC" }), string.Join(",", seen));
-            Assert.Contains("  Gate\n", lastBlow(session, boss));
+            // The ice cave is a side area (it opens with the ruin): its win opens no other, so no first-clear message.
+            screen = lastBlow(session, boss);
+            Assert.Contains("  Gate\n", screen);
+            Assert.DoesNotContain("ボスを倒した", screen);
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.IceCaveBoss));
+            Assert.False(SystemManager.Instance.scenario.isScenario(Scenario.ScenarioFlag.MainScenario08_Sanctuary));
         }
 
         [Fact]
-        public void theOldGodFallsThenRisesInItsSecondFormAndFallsAgain()
+        public void theOldGodFallsThenRisesInItsSecondFormShootsItsRingAndFallsAgain()
         {
-            var session = atBossStage(8, Scenario.ScenarioFlag.MainScenario08_Sanctuary, out _, out _);
+            var session = atBossStage(8, Scenario.ScenarioFlag.MainScenario08_Sanctuary, out _, out var screen);
             Assert.Equal("SanctuaryBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Contains("BossLifeBarText \"古き神 Lv.54\"", screen);
             var first = UnityEngine.Object.FindObjectOfType<EnemyOldGodA>();
             static int attacks(HashSet<string> x) => x.Count(n => n.StartsWith("Attack") && !n.Contains("Start") && n != "AttackEnd");
             var seen = watch(session, first, 1500, x => attacks(x) >= 3);
             Assert.True(attacks(seen) >= 3, string.Join(",", seen));
             Assert.True(seen.Overlaps(new[] { "BulletOldGodHoming", "BulletBeam", "BulletSinCurve", "BulletOldGodCyclone" }), string.Join(",", seen));
 
-            var screen = lastBlow(session, first);
+            screen = lastBlow(session, first);
             Assert.DoesNotContain("  Gate\n", screen);                    // the second form wakes: the battle goes on
             var second = UnityEngine.Object.FindObjectOfType<EnemyOldGodB>();
             seen = watch(session, second, 1500, x => attacks(x) >= 1);
             Assert.Contains("Appear0", seen);
             Assert.True(attacks(seen) >= 1, string.Join(",", seen));
-            Assert.Contains("  Gate\n", lastBlow(session, second));
+            var hits = hitBy(session, "OldGodBullet", 12000);   // the ring of shots of AttackC (a rare draw of its table)
+            Assert.Contains("OldGodBullet(Clone)", hits);
+            Assert.DoesNotContain(hits, x => x.StartsWith("exception"));
+            screen = lastBlow(session, second);
+            Assert.Contains("  Gate\n", screen);
+            Assert.DoesNotContain("ボスを倒した", screen);   // the last boss opens no new area
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.OldGod));
         }
 
         [Fact]
-        public void theRuinBossAppearsThroughTheFilterAttacksAndFalls()
+        public void theRuinBossAppearsThroughTheFilterAttacksRingsItselfWithShotsAndFalls()
         {
-            var session = atBossStage(3, Scenario.ScenarioFlag.MainScenario03_Ruin, out _, out _);
+            var session = atBossStage(3, Scenario.ScenarioFlag.MainScenario03_Ruin, out _, out var screen);
+            Assert.Contains("BossLifeBarText \"遺跡の魔眼 Lv.19\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyBall>();
             var seen = watch(session, boss, 1200, x => x.Count > 3);
             Assert.Contains("Appear", seen);
             Assert.True(seen.Overlaps(new[] { "Stomp", "BoundEasyA", "BoundEasyB", "BoundEasyC", "BoundEasyD", "CreateBulletStraight", "CreateBulletHoming", "CreateBulletCircle" }), string.Join(",", seen));
+
+            // Below 70% HP (a test's shortcut) it rings itself with shots (CreateCircleNormal), which hit.
+            typeof(Character).GetProperty("hp").SetValue(boss, boss.maxHP / 2);
+            var hits = hitBy(session, "BallCircle", 6000);
+            Assert.Contains("BallCircle(Clone)", hits);
+            Assert.DoesNotContain(hits, x => x.StartsWith("exception"));
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.RuinBoss));
         }
