@@ -151,7 +151,7 @@ namespace Tests
         }
 
         [Fact]
-        public void theForestBossSowsSeedsRaisesRootsAndFallsToTheLastBlow()
+        public void theForestBossSowsSeedsRaisesRootsDropsSpikesAndFallsToTheLastBlow()
         {
             var session = atBossStage(1, Scenario.ScenarioFlag.MainScenario01_Forest, out var save, out var screen);
             Assert.Equal("ForestBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -161,6 +161,12 @@ namespace Tests
             Assert.Contains("ForestBossRoot", seen);   // CreateRootEasy
             Assert.Contains("BulletStraight", seen);   // the seeds of SeedLR / SeedRL
             Assert.DoesNotContain(seen, x => x.StartsWith("exception"));
+
+            // Below 70% HP (a test's shortcut) spikes fall, hit and burst (their sprite animation).
+            typeof(Character).GetProperty("hp").SetValue(boss, boss.maxHP / 2);
+            var hits = hitBy(session, "ForestSpike", 6000);
+            Assert.Contains("ForestSpike(Clone)", hits);
+            Assert.DoesNotContain(hits, x => x.StartsWith("exception"));
 
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.ForestBoss));
@@ -185,10 +191,10 @@ namespace Tests
             return $"boss hp {boss?.hp} state {boss?.getCurrentStateID()}, player hp {GameManager.player.hp} held {GameManager.player.isTempStatus(Character.CharacterTempStatus.Detention)} nodmg {boss?.isTempStatus(Character.CharacterTempStatus.NoDamage)} pstate {GameManager.player.getCurrentStateID()}\n" + screen;
         }
 
-        // The player stands on the first shot out whose name starts with `shot` (a test's shortcut: the boss aims at random),
-        // until one hits it (at most `frames` frames), kept alive meanwhile (its HP refilled): what hit it, and the
-        // exceptions thrown ("exception ...").
-        static List<string> hitBy(Host.Session session, string shot, int frames)
+        // The player stands on the first shot out whose name starts with `shot` (on the spot it falls to with `landing`; a
+        // test's shortcut: the boss aims at random), until one hits it (at most `frames` frames) and 30 frames on, kept alive meanwhile (its HP refilled): what hit it,
+        // and the exceptions thrown ("exception ...").
+        static List<string> hitBy(Host.Session session, string shot, int frames, bool landing = false)
         {
             var player = GameManager.player;
             var hits = new List<string>();
@@ -196,10 +202,11 @@ namespace Tests
             player.cachedCollisionController.onDamageHit += hit;
             for (int i = 0; i < frames && !hits.Any(h => h.StartsWith(shot)); i += 5)
             {
-                if (UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>().FirstOrDefault(b => b.name.StartsWith(shot)) is app.bullet.Bullet b) player.warp(b.position);
+                if (UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>().FirstOrDefault(b => b.name.StartsWith(shot)) is app.bullet.Bullet b) player.warp(landing ? b.targetPos : b.position);
                 if (player.hp < player.maxHP / 2) GameManager.parameter.hp = player.maxHP;
                 hits.AddRange(session.run("wait 5\n").Split('\n').Where(l => l.StartsWith("exception")));
             }
+            hits.AddRange(session.run("wait 30\n").Split('\n').Where(l => l.StartsWith("exception")));
             player.cachedCollisionController.onDamageHit -= hit;
             return hits;
         }
@@ -256,7 +263,7 @@ namespace Tests
         }
 
         [Fact]
-        public void theVolcanoBossBreathesFlamesDropsMeteorsAndFalls()
+        public void theVolcanoBossBreathesFlamesDropsMeteorsAndRainsSmallOnesAndFalls()
         {
             var session = atBossStage(5, Scenario.ScenarioFlag.MainScenario05_Volcano, out _, out var screen);
             Assert.Contains("BossLifeBarText \"炎竜 Lv.29\"", screen);
@@ -265,6 +272,10 @@ namespace Tests
             Assert.Contains("BulletFlameBall", seen);   // AttackFlameL / AttackFlameR
             Assert.Contains("BulletMeteor", seen);      // the meteors
             Assert.DoesNotContain(seen, x => x.StartsWith("exception"));
+            typeof(Character).GetProperty("hp").SetValue(boss, boss.maxHP / 2);   // below 70% HP (a test's shortcut): rains of small meteors
+            var hits = hitBy(session, "DragonMeteorSmall", 6000, landing: true);
+            Assert.Contains("DragonMeteorSmall(Clone)", hits);
+            Assert.DoesNotContain(hits, x => x.StartsWith("exception"));
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyDragonHand>().Length);
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.VolcanoBoss));
