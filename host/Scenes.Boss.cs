@@ -8,7 +8,8 @@ namespace Host
     public static partial class Scenes
     {
         // A boss scene: `boss` = the boss's prefab (Resources/Enemies/<boss>), `category` = BossArea's StageType,
-        // `scenario` = the ScenarioFlag that its win records (the next area: it opens it).
+        // `scenario` = the ScenarioFlag that its win records (the next area: it opens it; the castle's win ends the main story,
+        // MainSenarioEnd, which opens the sanctuary; the ice cave, a side area, and the Old God open none: their own flag).
         static Root[] bossScene(string boss, string category, string scenario) => new[]
         {
             new Root("GameManager", new[] { "GameManager" }, g =>
