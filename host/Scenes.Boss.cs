@@ -8,13 +8,14 @@ namespace Host
     public static partial class Scenes
     {
         // A boss scene: `boss` = the boss's prefab (Resources/Enemies/<boss>), `category` = BossArea's StageType,
-        // `scenario` = the ScenarioFlag that its win records (the next area: it opens it).
+        // `scenario` = the ScenarioFlag that its win records (the next area: it opens it; the castle's win ends the main story,
+        // MainSenarioEnd, which opens the sanctuary; the ice cave, a side area, and the Old God open none: their own flag).
         static Root[] bossScene(string boss, string category, string scenario) => new[]
         {
             new Root("GameManager", new[] { "GameManager" }, g =>
             {
                 set(g, "GameManager", "Mode", "BossBattle");
-                prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "DamageNumber", "HitEffect", "Shadow",
+                prefabs(g, "GameManager", "PlayerPrefab=Player", "TreasureBoxPrefab=TreasureBox", "DamageNumber", "HitEffect=Effects/HitEffect", "Shadow",
                     "Warning", "Arrow", "DieEffect", "Lighting", "Coin", "Weapon", "Portion", "Heal", "Orb", "TBox", "PetIcon");
                 cameraFilter(g.transform.Find("Camera").gameObject);
                 set(g, "GameManager", "StageColor", Resources.Load("BossStageColor", type("StageColor")));
@@ -26,7 +27,7 @@ namespace Host
                 hud(g);
                 set(g, "HUDContoller", "Boss", Object.FindObjectOfType(type("BossArea")) is Component a ? a.transform.Find("Boss").GetComponent(type("Enemy")) : null);
             }),
-            root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"), root("DebugManager"),
+            root("AppInput"), root("EnemyManager"), root("FadeManager"), root("BgmManager"), root("CollisionSystem"), root("DebugManager"), root("TouchEventHandler"),
             new Root("SEManager", new[] { "SEManager" }, g => filled(g, "SEManager", "AudioResources", 17)),
         };
 
