@@ -52,7 +52,7 @@ namespace Host
                 // Enemies: the pets' prefabs by EnemyCategory number, one for each kind the farm finds (MasterTable.PetCategories),
                 // Enemies/Enemy<category> as a run takes it (GameManager.initCharacters).
                 var pets = (IList)System.Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type("Enemy")));
-                for (int i = 0; i < 42; i++) pets.Add(null);                     // up to IceGiant (41)
+                for (int i = 0; i < 29; i++) pets.Add(null);                     // up to Bird (28)
                 foreach (var c in (System.Array)type("MasterTable").GetProperty("PetCategories").GetValue(null))
                     pets[System.Convert.ToInt32(c)] = Resources.Load("Enemies/Enemy" + c, type("Enemy"));
                 set(g, "FarmController", "Enemies", pets);

@@ -271,12 +271,12 @@ namespace Tests
             var seen = watch(session, boss, 2400, x => x.Contains("BulletFlameBall") && x.Contains("BulletMeteor"));
             Assert.Contains("BulletFlameBall", seen);   // AttackFlameL / AttackFlameR
             Assert.Contains("BulletMeteor", seen);      // the meteors
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyDragonHand>().Length);
             Assert.DoesNotContain(seen, x => x.StartsWith("exception"));
             typeof(Character).GetProperty("hp").SetValue(boss, boss.maxHP / 2);   // below 70% HP (a test's shortcut): rains of small meteors
             var hits = hitBy(session, "DragonMeteorSmall", 6000, landing: true);
             Assert.Contains("DragonMeteorSmall(Clone)", hits);
             Assert.DoesNotContain(hits, x => x.StartsWith("exception"));
-            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnemyDragonHand>().Length);
             Assert.Contains("  Gate\n", lastBlow(session, boss));
             Assert.True(SystemManager.Instance.achievement.checkFlag(Achievement.Flag.VolcanoBoss));
         }

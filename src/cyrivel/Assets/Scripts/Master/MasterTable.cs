@@ -392,7 +392,7 @@ namespace app
             EnemyManager.EnemyCategory.MonoHornRabbit,
             EnemyManager.EnemyCategory.JerryFish,
             EnemyManager.EnemyCategory.Bird,
-            EnemyManager.EnemyCategory.IceGiant,
+            EnemyManager.EnemyCategory.LavaAnimal,
         };
 
         const int maxPetLevel = 30;
