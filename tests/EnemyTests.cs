@@ -57,7 +57,7 @@ namespace Tests
         }
 
         // The player strikes (D) from the left of `e`, then 12 frames pass (`eachFrame` runs after each).
-        static void strike(Host.Session s, Enemy e, System.Action eachFrame = null)
+        internal static void strike(Host.Session s, Enemy e, System.Action eachFrame = null)
         {
             GameManager.player.warp(e.position - new Vector3(20, 0, 0));
             s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up");

@@ -68,13 +68,6 @@ namespace Tests
             }
         }
 
-        // The player's strike (D) from the left of `e`.
-        static void strike(Host.Session s, Enemy e)
-        {
-            GameManager.player.warp(e.position - new Vector3(20, 0, 0));
-            s.run("key RightArrow down\nwait 1\nkey RightArrow up\nkey D down\nwait 1\nkey D up\nwait 12");
-        }
-
         // The other enemies of the room around `position` are gone (beaten), the traps stay.
         static void clearRoom(Host.Session s, Vector3 position, Enemy keep = null)
         {
@@ -167,7 +160,7 @@ namespace Tests
             typeof(Character).GetProperty("hp").SetValue(ogre, 1);
             var kills = GameManager.inventory.sEnemykillCount;
             var boxes = Object.FindObjectsOfType<TreasureBox>().ToList();
-            for (int i = 0; i < 10 && !ogre.isDead; i++) strike(s, ogre);
+            for (int i = 0; i < 10 && !ogre.isDead; i++) EnemyTests.strike(s, ogre);
             screen = s.run("wait 150");
             Assert.DoesNotContain("Exception", screen);
             Assert.Equal(kills + 1, GameManager.inventory.sEnemykillCount);
