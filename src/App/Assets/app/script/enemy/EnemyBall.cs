@@ -539,7 +539,7 @@ namespace app
             circlePool.disposeAll();
             homingPool.disposeAll();
             straightPool.disposeAll();
-            BgmManager.Instance.stopBGM();
+            BgmManager.Instance?.stopBGM();
 
             Observable.Interval(System.TimeSpan.FromMilliseconds(300)).Subscribe(_ =>
             {
