@@ -18,7 +18,7 @@ namespace app {
 
 		private void Start() {
 			this.cachedTransform = this.transform;
-			this.original = this.transform.position;
+			this.original = this.transform.localPosition;
 		}
 
 		public void setup( float _amp, float _timer ) {
