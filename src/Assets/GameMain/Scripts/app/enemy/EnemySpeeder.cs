@@ -112,10 +112,10 @@ namespace app
 
             attackTimer += deltaTime; // 時間加算
 
-            // 攻撃間隔の時間を超えたのでAttackステートに遷移する
+            // 攻撃間隔の時間を超えたのでAttackStartステートに遷移する
             if (attackTimer >= param.AttackTiming)
             {
-                setState(State.Attack); attackTimer = 0;
+                setState(ECState.AttackStart); attackTimer = 0;
                 return;
             }
         }
