@@ -568,12 +568,12 @@ namespace app
 					currentRoom.petMaterialSeed = 0;
                 }
 				// コイン
-				if( setupPetTrace( currentRoom.petCoinSeed, MasterTable.PetSkills.FindCoin ) )
+				else if( setupPetTrace( currentRoom.petCoinSeed, MasterTable.PetSkills.FindCoin ) )
 				{
 					currentRoom.petCoinSeed = 0;
 				}
 				// 装備
-				if( setupPetTrace( currentRoom.petEquipmentSeed, MasterTable.PetSkills.FindEquipment ) )
+				else if( setupPetTrace( currentRoom.petEquipmentSeed, MasterTable.PetSkills.FindEquipment ) )
 				{
 					currentRoom.petEquipmentSeed = 0;
 				}
