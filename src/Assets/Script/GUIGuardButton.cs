@@ -14,12 +14,16 @@ namespace app
                 onClick?.Invoke();
             }
         }
+        public override void OnPointerClick(PointerEventData eventData)
+        {
+        }
         public override void OnPointerUp(PointerEventData eventData)
         {
             Singleton<AppInput>.Instance?.setGuard(false);
         }
         protected override void OnDisable()
         {
+            base.OnDisable();
             Singleton<AppInput>.Instance?.setGuard(false);
         }
         protected override void OnDestroy()
