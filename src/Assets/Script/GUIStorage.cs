@@ -84,6 +84,7 @@ namespace app {
             //全部クリア
             inventoryItems.Remove(grabItem.data);
             storageItems.Remove(grabItem.data);
+            disarmament(grabItem.data);
             storageOrig.Remove(grabItem);
             inventoryOrig.Remove(grabItem);
             grabItem.dispose();
