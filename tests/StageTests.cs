@@ -141,7 +141,7 @@ namespace Tests
         [Fact]
         public void theVolcanoGatesOgreComesAtTheFloorsLevelAsAMidBoss()
         {
-            var s = EnemyTests.startDungeon(5);
+            var s = EnemyTests.startDungeon(5, 3);   // world seed 3: a second Ogre on the gate's floor
             var gate = Object.FindObjectsOfType<EnemyGate>().First();
             clearRoom(s, gate.position);
             var ogres = Object.FindObjectsOfType<EnemyOgre>().ToList();

@@ -589,7 +589,7 @@ namespace app
 
             if (stageProfile.AdditionalObjects != null && stageProfile.AdditionalObjects.Count > 0 && AppRandom.check(AppRandom.stageRandom, 0.1f))
             {
-                GameObject.Instantiate(stageProfile.AdditionalObjects[AppRandom.range(AppRandom.stageRandom, 0, stageProfile.AdditionalObjects.Count - 1)],
+                GameObject.Instantiate(stageProfile.AdditionalObjects[AppRandom.range(AppRandom.stageRandom, 0, stageProfile.AdditionalObjects.Count)],
                          getRandomSafePos(), Quaternion.identity,
                          Singleton<GameManager>.Instance.stage.transform);
             }
