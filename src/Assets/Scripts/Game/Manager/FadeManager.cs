@@ -38,7 +38,10 @@ namespace app.manager
         {
             if (updateInternal((f) => { return f; }))
             {
-                Panel.gameObject.SetActive(false);
+                if (updater == null)
+                {
+                    Panel.gameObject.SetActive(false);
+                }
                 isFaded = false;
             }
         }
@@ -59,9 +62,9 @@ namespace app.manager
                 this.timer = 0F;
                 updater = null;
 
-                eventHandler?.Invoke();
-
+                var handler = eventHandler;
                 eventHandler = null;
+                handler?.Invoke();
 
                 isEnded = true;
             }
