@@ -60,7 +60,7 @@ namespace app.bullet.rocketpunch.action
                     distance2 * dir.sin(), 0f);
 
                 // 前方に障害物が無ければ移動
-                if (!GameManager.Instance.stagegenerator.checkWall(cachedBullet.position + target.normalized * Extentions.block(0.5f), target, 6))
+                if (!GameManager.Instance.stagegenerator.checkWall(cachedBullet.position + (target - cachedBullet.position).normalized * Extentions.block(0.5f), target, 6))
                 {
                     cachedBullet.position = target;
                 }
