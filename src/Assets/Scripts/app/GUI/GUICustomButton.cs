@@ -68,6 +68,7 @@ namespace app
 
         protected override void OnDisable()
         {
+            base.OnDisable();
             if (AppInput.Instance != null)
             {
                 checkButton?.Invoke(false);
