@@ -181,7 +181,7 @@ namespace app {
 
     public bool isCharacterProgress(Characters chara, byte cProgress)
     {
-      return cProgress >= characterProgress[(int)chara];
+      return characterProgress[(int)chara] >= cProgress;
     }
 
 
