@@ -121,6 +121,7 @@ namespace app {
         .add(new PlayAnimation(AnimationHashes.AttackBEnd))
         .addThinkFinishedEvent(() => {
           setState(EGState.Wait);
+          attackTimer = 0;
         });
       createState((int)EGState.Run)
         .add(new Chase(MultiAnimationHashes.Run,Extentions.block(param.ChaseRange-0.5f)))
