@@ -93,7 +93,7 @@ namespace app
             }
             else{
                 var v = playerPosition - this.position;
-                if(v.magnitudeXYSQ() > 4.0f.sq()){
+                if(v.magnitudeXYSQ() > 4.0f.block().sq()){
                     bul.targetPos = this.position + (v.normalized*4.0f.block());
                 }else{
                     bul.targetPos = playerPosition;
