@@ -204,6 +204,11 @@ namespace app
         public void read(BinaryReader reader)
         {
             items.Clear();
+            System.Array.Clear(weapons, 0, weapons.Length);
+            System.Array.Clear(armors, 0, armors.Length);
+            clearAccessory();
+            updateArmor();
+            updateAccessory();
 
             int weapon0Index = reader.ReadInt32();
             int weapon1Index = reader.ReadInt32();
