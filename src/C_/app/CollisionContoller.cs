@@ -310,11 +310,13 @@ namespace app {
 					if( data.Category == CollisionData.CollisionCategory.Attack ) {
 						var w = getWork();
 						w.Value.index = d.index;
+						w.Value.data = d.data;
 						attacks.Add( w );
 					}
 					else {
 						var w = getWork();
 						w.Value.index = d.index;
+						w.Value.data = d.data;
 						damages.Add( w );
 					}
 
