@@ -124,6 +124,7 @@ namespace app.gui
                 return;
             }
             PriceText.text = grabItem.price.ToString();
+            setInteractable(false);
             MessageBox.gameObject.SetActive(true);
             MessageBox.enableYesNo();
         }
