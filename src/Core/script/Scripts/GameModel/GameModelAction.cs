@@ -333,6 +333,10 @@ namespace app.gamemodel.action
                 {
                     dir = d;
                     updateHashID();
+                    if (cachedAnimator != null)
+                    {
+                        cachedAnimator.Play(hashID, -1, cachedAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime);
+                    }
                 }
             }
         }
@@ -560,6 +564,7 @@ namespace app.gamemodel.action
     {
         Func<bool> condition { get; set; }
         Action action { get; set; }
+        bool started { get; set; } = false;
         public Conditional(Func<bool> condition , Action action)
         {
             this.condition = condition;
@@ -569,6 +574,7 @@ namespace app.gamemodel.action
         public override void start()
         {
             base.start();
+            started = false;
             if (!condition())
             {
                 isFinished = true;
@@ -576,6 +582,7 @@ namespace app.gamemodel.action
             }
             action.cachedGameModel = cachedGameModel;
             action.start();
+            started = true;
         }
 
         public override void update()
@@ -583,6 +590,25 @@ namespace app.gamemodel.action
             base.update();
             action.update();
             isFinished = action.isFinished;
+        }
+
+        public override void lateUpdate()
+        {
+            base.lateUpdate();
+            if (started)
+            {
+                action.lateUpdate();
+            }
+        }
+
+        public override void end()
+        {
+            if (started)
+            {
+                action.end();
+                started = false;
+            }
+            base.end();
         }
     }
 
