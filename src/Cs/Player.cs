@@ -1486,9 +1486,9 @@ namespace app {
 			return false;
 		}
 
-		float getBlock (WeaponData.Category data) {
+		float getBlock (WeaponData.Category data, int weaponIndex) {
 			if(data >= WeaponData.Category.RuneStart && data <= WeaponData.Category.RuneStart + 2) {
-				if(hasWeaponSkill(WeaponData.Skills.Half)) {
+				if(inventory.hasWeaponSkills(WeaponData.Skills.Half, weaponIndex)) {
 					return 37.5f;
 				}
 				return 50;
@@ -1501,7 +1501,7 @@ namespace app {
 			var w = inventory.weapons[index];
 
 			if(w != null) {
-				float block = getBlock(w.category);
+				float block = getBlock(w.category, index);
 				if(isDown) {
 					if(w.arts >= 0 && mp >= block) {
 						activeWeaponIndex = index;
