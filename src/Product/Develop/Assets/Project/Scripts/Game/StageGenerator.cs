@@ -197,9 +197,11 @@ namespace app
                     var (certain, candidate) = Singleton<GameManager>.Instance.uniqueMapList[GameManager.floor - 1];
                     if (certain != null)
                     {
-                        uniqueList.random(AppRandom.stageRandom).unique = certain;
+                        var certainRoom = uniqueList.random(AppRandom.stageRandom);
+                        certainRoom.unique = certain;
+                        uniqueList.Remove(certainRoom);
                     }
-                    if (candidate != null)
+                    if (candidate != null && uniqueList.Count > 0)
                     {
                         uniqueList.random(AppRandom.stageRandom).unique = candidate;
                     }
