@@ -27,7 +27,7 @@ namespace app
             .add(new PlayAnimation3(MultiAnimationHashes.Wait){ noAutoFinish=true })
             .wait(60.0f)
             .add(new ApplyKnockBack())
-            .addThinkEvent(()=>{
+            .addThinkFinishedEvent(()=>{
                 this.setState(State.Wait);
             });
 
