@@ -26,6 +26,7 @@ namespace app.gamemodel.action
         public override void start()
         {
             base.start();
+            timer = 0.0f;
             foreach (var it in works)
             {
                 it.action.cachedGameModel = cachedGameModel;
