@@ -329,7 +329,7 @@ namespace app.gamemodel.action
                     cachedGameModel.requestSE(table, se);
                 }
 
-                if (timer >= d)
+                if (timer >= d || divTime <= 0f)
                 {
                     isFinished = true;
                     b.rotationZ = e;
