@@ -36,7 +36,7 @@ namespace app.gamemodel.action
         {
             base.update();
 
-            if (waitFinish && vfx != null && !vfx.isPlaying)
+            if (waitFinish && (vfx == null || !vfx.isPlaying))
             {
                 isFinished = true;
             }
