@@ -1113,7 +1113,7 @@ namespace app.gui {
                     this.ExpUP.gameObject.SetActive(true);
                     float timer = Singleton<SystemManager>.Instance.expUPTimer;
                     int minutes = (int)(timer / 60f);
-                    int secs = (int)((timer - minutes * 60f)*0.6f);
+                    int secs = (int)(timer - minutes * 60f);
                     this.ExpUPText.text = AppString.build("ExpUP").Append(string.Format($" {minutes:00}:{secs:00}")).ToString();
 
                 }
