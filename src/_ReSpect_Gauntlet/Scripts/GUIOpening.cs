@@ -87,6 +87,8 @@ namespace app
       }
       else
       {
+        if (isFinished) return;
+        isFinished = true;
         Skip.interactable = false;
         SkipText.DOFade(0.0f,2.0f*60.0f);
         BackGround.DOColor(new Color(0.0f,0.0f,0.0f,0.0f),2.0f*60.0f);
