@@ -15,7 +15,7 @@ namespace app.player.action
         public ArtsAnimation(WeaponData.Category category, int index = 0, bool isLoop = false)
         {
             animationHash = Animator.StringToHash(AppString.build(category.ToString()).Append(index).ToString());
-            this.isLoop = false;
+            this.isLoop = isLoop;
         }
 
         public override void start()
