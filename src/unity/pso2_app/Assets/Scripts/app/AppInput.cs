@@ -221,6 +221,7 @@ public partial class AppInput : Singleton<AppInput> {
         // タッチパネル入力（ドラッグ）
         // ガードボタン入力チェック
         //------------------------------
+        bool isGuardOld = isGuard;
         isGuardTrigger = false;
         isGuard = false;
         if(TouchEventHandler.Instance != null && TouchEventHandler.Instance.IsDragging)
@@ -229,7 +230,7 @@ public partial class AppInput : Singleton<AppInput> {
             {
                 if(!isMoved)
                 {
-                    if(!isGuard)
+                    if(!isGuardOld)
                     {
                         isGuardTrigger = true;
                     }
