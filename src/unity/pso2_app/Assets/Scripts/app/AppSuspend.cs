@@ -21,7 +21,11 @@ public class AppSuspend : SaveData {
     public void load(BinaryReader reader)
     {
         int NotUsed1 = reader.ReadInt32();
-        bool NotUsed2 = reader.ReadBoolean();
+        bool isNotNull = reader.ReadBoolean();
+        if(!isNotNull)
+        {
+            return;
+        }
         SystemManager.SuspendData s = new SystemManager.SuspendData();
         SystemManager.Instance.suspendData = s;
         s.read(reader);
