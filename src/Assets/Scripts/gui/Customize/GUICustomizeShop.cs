@@ -155,6 +155,7 @@ namespace app.gui
             }
 
             PriceText.text = grabItem.price.ToString();
+            setInteractable(false);
             MessageBox.gameObject.SetActive(true);
             MessageBox.enableYesNo();
         }
