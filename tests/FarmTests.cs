@@ -211,6 +211,22 @@ namespace Tests
             Assert.Equal(4, inventory.items.Count);
         }
 
+        // A room that hid both a material and coins: the pet fetches the one, then the other.
+        [Fact]
+        public void takenPetFetchesBothFindsOfARoomInTurn()
+        {
+            var s = intoTheCave(petWith(MasterTable.PetSkills.FindCoin, MasterTable.PetSkills.FindMaterial), 11, 1);
+            var gm = app.manager.GameManager.Instance;
+            foreach (var e in Object.FindObjectsOfType<Enemy>()) if (!e.isPet) Object.Destroy(e.gameObject);
+            var room = gm.stagegenerator.roomList.First(r => r.petMaterialSeed != 0 && r.petCoinSeed != 0);
+            app.manager.GameManager.player.warp(room.safeArea[0]);
+            gm.petI.warp(room.safeArea[1]);
+            var logged = new System.Collections.Generic.HashSet<string>();
+            for (int i = 0; i < 160; i++) { s.run("wait 10"); logged.UnionWith(Harness.battleLog()); }
+            Assert.Contains("ペットが素材を見つけてきた", logged);
+            Assert.Contains("ペットがコインを見つけてきた", logged);
+        }
+
         // Each kind that a search finds (MasterTable.PetCategories), adopted and taken: it walks in the farm, and in a run
         // it fetches what a room hid (its battle-log line).
         [Fact]

@@ -13,10 +13,11 @@ namespace Tests
             const string tree = "BaseManager/VarietyStore";
             int storage = SystemManager.Instance.skillData.storage;
             var screen = Harness.run(Village.enter + Village.walkAndSubmit("Right", 131) +
-                $"click {tree}/Skill13\nclick {tree}/PurchaseButton\nwait 21\nshow {tree}/MessageBox\nclick {tree}/MessageBox/ButtonYes\nwait 2\n" +
+                $"click {tree}/Skill13\nclick {tree}/PurchaseButton\nwait 21\nshow {tree}/MessageBox\nclick {tree}/Skill26\nclick {tree}/MessageBox/ButtonYes\nwait 2\n" +
                 $"show {tree}/Skill13\n", save);
 
             Assert.Contains("PriceText \"300\"", screen);
+            Assert.Contains("Skill26: not clickable", screen);              // while the box asks, the other skills wait
             Assert.Contains("Price \"600\"", screen);                      // the next level
             Assert.Equal(0, SystemManager.Instance.userData.coins);
             Assert.Equal(storage + 10, SystemManager.Instance.skillData.storage);

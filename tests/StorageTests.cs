@@ -21,6 +21,8 @@ namespace Tests
             Assert.Contains("StorageContent\n", screen);                    // the weapon filter hides the armour in the chest
             Assert.DoesNotContain("StorageContent\n  Item(Clone)", screen);
             Assert.Contains("InventoryCapacity \"1/10\"", screen);          // one weapon thrown away
+            var inventory = InventoryManager.inventory;
+            Assert.All(inventory.weapons, w => Assert.True(w == null || inventory.items.Contains(w)));   // and no longer held
 
             Harness.run("wait 3\n", save);                                   // the next launch reads the save
             Assert.Single(SystemManager.Instance.storage.items);
