@@ -94,6 +94,23 @@ namespace Tests
             Assert.Contains(logged, l => l.EndsWith("Exp"));   // the battle log: the experience it gave
         }
     
+        // Ruin: a golem beside the player punches (AttackBStart .. AttackBEnd), then waits its attack interval before the next.
+        [Fact]
+        public void aGolemWaitsItsIntervalAfterAPunch()
+        {
+            var s = startDungeon(3);
+            var golem = Object.FindObjectsOfType<EnemyGolem>().First(e => !e.hasKey);
+            enterRoomOf(s, golem, 40);
+            GameManager.parameter.maxHP = GameManager.parameter.hp = 9999;   // a test's shortcut: the player outlasts the punches
+            var states = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < 600; i++) { s.run("wait 1"); states.Add(golem.getCurrentStateID()); }
+            const int attackStart = 2, attackBStart = 5, attackBEnd = 7;
+            int waiting = states.FindIndex(states.IndexOf(attackBEnd), x => x != attackBEnd);
+            Assert.True(waiting > 0, string.Join(",", states));
+            int next = states.FindIndex(waiting, x => x == attackStart || x == attackBStart);
+            Assert.True(next - waiting >= golem.param.AttackTiming - 1, string.Join(",", states));
+        }
+
         [Fact]
         public void theKeyHolderLeavesTheExitKeyWhenItDies()
         {
