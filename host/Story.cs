@@ -1,5 +1,5 @@
 // Values the Opening, Ending and Tutorial scenes set before Awake (used by their rows of Scenes.table).
-// Labels show Message_Message ids of issue 8's range (180-199).
+// Labels show Message_Message ids 180-199.
 using System.Collections;
 using System.Linq;
 using System.Reflection;

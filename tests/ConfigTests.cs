@@ -1,4 +1,4 @@
-// The config screen (GUIConfig in the title's Config panel), the pad layout (GUIButtonLayout) and the paid unlock (issue 7).
+// The config screen (GUIConfig in the title's Config panel), the pad layout (GUIButtonLayout) and the paid unlock.
 using System;
 using System.IO;
 using System.Reflection;
@@ -80,7 +80,7 @@ namespace Tests
             Assert.False(configuration.isFlag(Configuration.Flag.HidePad));
         }
 
-        // Issue 14: the hi-res toggle called hiRes(true) whatever it said, so it could not be turned off.
+        // The hi-res toggle turns the setting off as well as on.
         [Fact]
         public void hiResToggleTurnsOff()
         {

@@ -1,4 +1,4 @@
-// The start and the title screen (issue 6), each job run from the program's start as a user would.
+// The start and the title screen, each job run from the program's start as a user would.
 using System.IO;
 using System.Linq;
 using app;
