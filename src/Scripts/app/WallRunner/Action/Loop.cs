@@ -93,7 +93,7 @@ namespace app.wallrunner.action
 
         bool checkBit(GameModel.Direction dir, int bit)
         {
-            return (bit & ((int)1 << (int)dir)) != 0;
+            return (bit & (1 << (int)dir)) != 0;
         }
 
         bool checkDir(GameModel.Direction dir, int bit, Vector3Int pos, AStarController astar, bool checkOld)
