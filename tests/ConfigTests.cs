@@ -80,13 +80,18 @@ namespace Tests
             Assert.False(configuration.isFlag(Configuration.Flag.HidePad));
         }
 
-        // The hi-res toggle turns the setting off as well as on.
+        // The hi-res toggle turns its own setting on and off; the 60 FPS setting and the frame rate stay.
         [Fact]
-        public void hiResToggleTurnsOff()
+        public void hiResToggleTurnsOnAndOffAndLeavesTheFrameRate()
         {
             var s = save();
             config($"click {Panel}/HiRes\nclick GUITitle/Config/ExitConfig\n", s);
+            Assert.True(configuration.isFlag(Configuration.Flag.HiRes));
+            Assert.Contains("FPS60 (on)", config($"show {Panel}\n", s));
+            config($"click {Panel}/HiRes\nclick GUITitle/Config/ExitConfig\n", s);
             Assert.False(configuration.isFlag(Configuration.Flag.HiRes));
+            Assert.True(configuration.isFlag(Configuration.Flag.FPS60));
+            Assert.Equal(60, Application.targetFrameRate);
             Assert.Contains("HiRes (off)", config($"show {Panel}\n", s));
         }
 

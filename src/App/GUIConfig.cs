@@ -347,7 +347,7 @@ namespace app
             GuardArea.value = config.guradArea;
             FPS60.isOn = config.isFlag(Configuration.Flag.Default);
             HidePad.isOn = config.isFlag(Configuration.Flag.HidePad);
-            HiRes.isOn = config.isFlag(Configuration.Flag.Default);
+            HiRes.isOn = config.isFlag(Configuration.Flag.HiRes);
             CameraShakeOff.isOn = config.isFlag(Configuration.Flag.DisableCameraShake);
             AutoAim.value = config.autoAim;
             GuardType.value = config.guardType;

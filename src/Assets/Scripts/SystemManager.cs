@@ -166,11 +166,11 @@ namespace app
         {
             if (flag)
             {
-                configuration.addFlag(Configuration.Flag.Default);
+                configuration.addFlag(Configuration.Flag.HiRes);
             }
             else
             {
-                configuration.subFlag(Configuration.Flag.Default);
+                configuration.subFlag(Configuration.Flag.HiRes);
             }
 
             changeConfigValue();
