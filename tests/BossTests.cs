@@ -157,6 +157,14 @@ namespace Tests
             Assert.Equal("ForestBoss", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Contains("BossLifeBarText \"森の主 Lv.9\"", screen);
             var boss = UnityEngine.Object.FindObjectOfType<EnemyForestBoss>();
+            // A seed comes out 2.25 blocks below the boss (BulletGeneratorRot's offset from its owner).
+            app.bullet.Bullet seed = null;
+            for (int i = 0; i < 3000 && seed == null; i++)
+            {
+                session.run("wait 1\n");
+                seed = UnityEngine.Object.FindObjectsOfType<app.bullet.Bullet>().FirstOrDefault(b => b.name.StartsWith("ForestSeed"));
+            }
+            Assert.True((seed.position - (boss.position + new UnityEngine.Vector3(0f, -72f, 0f))).magnitude < 16f, $"{seed.position} {boss.position}");
             var seen = watch(session, boss, 3000, x => x.Contains("ForestBossRoot") && x.Contains("BulletStraight"));
             Assert.Contains("ForestBossRoot", seen);   // CreateRootEasy
             Assert.Contains("BulletStraight", seen);   // the seeds of SeedLR / SeedRL

@@ -322,7 +322,7 @@ namespace app.gamemodel.action
                 var b = pool.request<bullet.Bullet>(GameManager.objectPoolParent);
                 b.owner = cachedGameModel;
                 b.level = cachedGameModel.level;
-                b.position = offset;
+                b.position = cachedGameModel.position + offset;
                 b.rotation = Quaternion.identity;
                 if (se >= 0)
                 {
