@@ -183,8 +183,8 @@ namespace app
                             if (this.Gate != null)
                             {
                                 this.Gate.SetActive(true);
-                                this.state = BossArea.State.Cleared;
                             }
+                            this.state = BossArea.State.Cleared;
                             BgmManager.Instance.playFade(1, 300);
                             this.BOSSVideoMessage.gameObject.SetActive(true);
                             GameManager.Instance.requestPause();
