@@ -865,8 +865,9 @@ namespace app
         public void autoStopSpriteAnimation(int id)
         {
             GameObject obj = AnimatedSPrites[id];
+            var scale = obj.transform.localScale;
             var tween = obj.transform.DOScaleY(0f, 10f);
-            tween.OnComplete(() => { obj?.SetActive(false); });
+            tween.OnComplete(() => { obj?.SetActive(false); obj.transform.localScale = scale; });
             return;
         }
 
@@ -1219,11 +1220,11 @@ namespace app
                 }
                 if (scaleFlipMode == 1)
                 {
-                    return transform.localScale.x > 0;
+                    return transform.localScale.x < 0;
                 }
                 else if (scaleFlipMode == 2)
                 {
-                    return transform.localScale.x < 0;
+                    return transform.localScale.x > 0;
                 }
                 return false;
             }
